@@ -1,0 +1,13 @@
+namespace Dashboard
+{
+    /// <summary>
+    /// Non-selectable entry for further capture options.
+    /// </summary>
+    public class GlobalCaptureOtherItem : GlobalItem
+    {
+        public GlobalCaptureOtherItem()
+        {
+            IsSelectable = false;
+        }
+    }
+}

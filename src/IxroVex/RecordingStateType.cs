@@ -1,0 +1,11 @@
+namespace IxroVex
+{
+    /// <summary>
+    /// YellowCircle is 0 and therefore the default state.
+    /// </summary>
+    public enum RecordingStateType
+    {
+        YellowCircle,
+        RedCircle
+    }
+}
