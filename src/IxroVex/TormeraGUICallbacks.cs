@@ -138,5 +138,20 @@ namespace IxroVex
         public static ShowSearchResultsDuplicatesInfo_Delegate Action_ShowSearchResultsDuplicatesInfo;
 
         public static Action<bool> Action_RefreshCurrentSearch;
+
+        /// <summary>
+        /// Asks whether to start recording while the computer runs on battery (true = start).
+        /// </summary>
+        public static Func<bool> Func_ShowComputerRunningOnBatteryDialog;
+
+        /// <summary>
+        /// Warns that the computer has less RAM than recording needs (true = start anyway).
+        /// </summary>
+        public static Func<ICaptureVideoConfig, bool> Func_ShowRAMLimitsWarningDialog;
+
+        /// <summary>
+        /// Lists running applications that may disturb recording (true = start anyway).
+        /// </summary>
+        public static Func<ICaptureConfig, List<Capture.IIncompatibleApplication>, bool> Func_ShowIncompatibleApplicationsDialog;
     }
 }
