@@ -34,7 +34,7 @@ namespace Capture
 
         public void RemoveAll()
         {
-            checkedHosts.Clear();
+            checkedHosts = new ConcurrentBag<string>();
         }
 
         public bool ExistInBag(string domain)

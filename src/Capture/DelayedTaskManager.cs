@@ -124,7 +124,7 @@ namespace Capture
                 // Run and completed callbacks fire in that order; their return values are ignored.
                 functionToRun?.Invoke();
                 functionToCompleted?.Invoke();
-                await furtherTask?.Run();
+                if (furtherTask != null) await furtherTask.Run();
             }
         }
 

@@ -10,6 +10,10 @@ namespace Capture
     public enum OpenedSourcesListenerState
     {
         /// <summary>
+        /// NONE: the listener was never started or stopped
+        /// </summary>
+        NONE = -1,
+        /// <summary>
         /// STOPPED
         /// </summary>
         STOPPED = 0,

@@ -19,7 +19,7 @@ namespace Capture
                 var isInstalled = IsPlayerAppInstalled(sessionInfo);
                 // IsRunning is called whenever the session is not null, before HasPlayerApp is
                 // looked at.
-                var isRunning = sessionInfo.PlayerApp.IsRunning();
+                var isRunning = sessionInfo.HasPlayerApp && sessionInfo.PlayerApp.IsRunning();
                 return isInstalled && isRunning;
             }
 

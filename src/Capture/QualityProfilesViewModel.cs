@@ -1,4 +1,3 @@
-using EncodingDevice.Tag;
 using ManagedInterfaces;
 using System;
 using System.Collections.Generic;

@@ -38,15 +38,18 @@ namespace Capture
         public bool IsInstalled { get; set; }
         public bool IsDefault { get; set; }
         public bool IsProtected { get; set; }
+        public bool IsHighSpeedVideoRecordingSupported { get; set; }
+        public bool DoesSubtitleCaptureRequireWorkaround { get; set; }
+        public bool IsAdvancedSplittingSupported { get; set; }
 
         /// <summary>
         /// Launch(string) and Launch(LaunchParams) are both abstract; each subclass must implement
         /// both overloads.
         /// </summary>
         public abstract bool Launch(string url);
-        public abstract bool Launch(LaunchParams param);
+        public abstract bool Launch(Capture.LaunchParams param);
         public abstract bool IsRunning();
-        public abstract bool IsRunning(out RunningParams param);
+        public abstract bool IsRunning(out Capture.RunningParams param);
         public abstract bool Kill();
         public abstract bool Close();
 

@@ -21,6 +21,7 @@ namespace Capture
         public abstract bool IsRunning();
         public abstract bool Kill();
         public abstract bool Close();
+        public abstract bool BringToTop();
     }
 
     #endregion

@@ -1,19 +1,24 @@
 namespace CaptureCore
 {
     /// <summary>
-    /// Running average of doubles. The start value is added to the sum but not counted as a sample.
+    /// Running average of doubles. The start value is reported until the first sample arrives.
     /// </summary>
     internal class AverageDoubleValue
     {
         public AverageDoubleValue(double defaultValue)
         {
-            // With no updates, Value returns this start value. After updates it still adds to the
-            // sum: start 10, updates 20 and 30 give (10+20+30)/2 = 30.
+            // With no updates, Value returns this start value. After updates only the readings
+            // count: start 10, updates 20 and 30 give (20+30)/2 = 25.
             Sum = defaultValue;
         }
 
         public void Update(double value)
         {
+            // The start value only stands for "no reading yet"; the first reading replaces it.
+            if (Times == 0)
+            {
+                Sum = 0;
+            }
             Sum += value;
             Times++;
         }

@@ -201,8 +201,8 @@ namespace CaptureCore
                 this.systemLoad = systemLoad;
                 usedBuffersPercent_avg.Update(usedBuffersPercent);
                 cpuUsagePercent_avg.Update(systemLoadParams.cpuUsagePercent);
-                // Disks are averaged per key. The first reading for a key becomes the start value
-                // and is not counted, so readings 40 then 60 give (40+60)/1 = 100.
+                // Disks are averaged per key. The first reading for a key is the start value and the
+                // first sample, so readings 40 then 60 give (40+60)/2 = 50.
                 foreach (var kvp in systemLoadParams.diskUsagePercent)
                 {
                     if (diskUsagePercent_avg.ContainsKey(kvp.Key))
@@ -212,6 +212,7 @@ namespace CaptureCore
                     else
                     {
                         diskUsagePercent_avg[kvp.Key] = new AverageDoubleValue(kvp.Value);
+                        diskUsagePercent_avg[kvp.Key].Update(kvp.Value);
                     }
                 }
                 systemLoad_avg.Update(systemLoad);

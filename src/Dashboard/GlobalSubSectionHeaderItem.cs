@@ -4,7 +4,7 @@ namespace Dashboard
 {
    public class GlobalSubSectionHeaderItem : GlobalItem
    {
-      public GlobalSubSectionHeaderItem( string text ) : base( null )
+      public GlobalSubSectionHeaderItem( string text ) : base()
       {
          Text = text;
       }

@@ -14,8 +14,8 @@ namespace Dialog_API
     public partial class ChangeViewConfirmationDlg : WPFWindow
     {
 
-        private IxroVex.TormeraViewType oldView;
-        private IxroVex.TormeraViewType newView;
+        private ManagedInterfaces.TormeraViewType oldView;
+        private ManagedInterfaces.TormeraViewType newView;
 
         public enum ChangeViewReason { Try, Reset }
         private ChangeViewReason reason;
@@ -24,7 +24,7 @@ namespace Dialog_API
         /// Only stores the arguments; the localized text is resolved later in Window_Loaded, once
         /// the window is shown.
         /// </summary>
-        public ChangeViewConfirmationDlg(ChangeViewReason reason, IxroVex.TormeraViewType oldView, IxroVex.TormeraViewType newView)
+        public ChangeViewConfirmationDlg(ChangeViewReason reason, ManagedInterfaces.TormeraViewType oldView, ManagedInterfaces.TormeraViewType newView)
         {
             InitializeComponent();
 

@@ -91,11 +91,14 @@ namespace IxroVex
                 Logger.Instance().WriteLog(LogLevels.LOG_LEVEL_INFO_RESOURCE_STATE,
                     $"BONJOUR detected service='{host.DisplayName}', endpoint='{host.IPAddress}', serive name='{host.Services.Values.First().Name}', port='{host.Services.Values.First().Port}'");
 
+                lock (allDevices)
+                {
                 // Display Name is [secdevice.]{MAC}@{ComputerName}
                 allDevices[host.DisplayName.Split(new char[] { '@' }).Last()] = new Endpoint(host.IPAddress, host.Services.Values.First().Port);
 
                 // Set through Instance, so the notification comes from the shared model.
                 Instance.IsAirplayDetected = allDevices.Count > 0;
+                }
             }
         }
 

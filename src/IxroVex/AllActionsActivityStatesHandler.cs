@@ -26,7 +26,7 @@ namespace IxroVex
             // misses a key for a defined value.
             foreach(ManagedInterfaces.ETabButtonsSelection type in Enum.GetValues(typeof(ManagedInterfaces.ETabButtonsSelection)))
             {
-                allTabIconStates.Add(type, new TabIconState(type));
+                allTabIconStates[type] = new TabIconState(type);
             }
         }
 

@@ -16,7 +16,7 @@ namespace IxroVex
 			{
 				HardwareAccelerationKey hardwareAccelerationForHardwareEncoding = EncodingProfilesDataModel.Instance.GetAvailableHardwareAccelerationKey();
 
-				if ((hardwareAccelerationForHardwareEncoding != HardwareAccelerationKey.NoHardwareAcceleration))
+				if ((hardwareAccelerationForHardwareEncoding != HardwareAccelerationKey.NotAvailable))
 				{
 					bool isAvailable = EncodingProfilesDataModel.Instance.IsGPUHardwareAccelerationAvailable(hardwareAccelerationForHardwareEncoding);
 					if (isAvailable)
@@ -37,7 +37,7 @@ namespace IxroVex
 			{
 				HardwareAccelerationKey hardwareAccelerationForHardwareEncoding = EncodingProfilesDataModel.Instance.GetAvailableHardwareAccelerationKey();
 
-				if ((hardwareAccelerationForHardwareEncoding != HardwareAccelerationKey.NoHardwareAcceleration))
+				if ((hardwareAccelerationForHardwareEncoding != HardwareAccelerationKey.NotAvailable))
 				{
 					EncodingProfilesDataModel.Instance.SetGPUHardwareAcceleration(hardwareAccelerationForHardwareEncoding, newValue);
 					return true;

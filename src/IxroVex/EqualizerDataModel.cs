@@ -94,7 +94,7 @@ namespace IxroVex
             playingStartedTimer.Stop();
             // Runs on a timer thread, and it throws if no business logic is set when the timer
             // fires.
-            IsUsedByCurrentPlayingItem = EqualizerBusinessLogic.isEqualizerUsedByCurrentPlayingItem();
+            IsUsedByCurrentPlayingItem = EqualizerBusinessLogic?.isEqualizerUsedByCurrentPlayingItem() ?? true;
         }
 
 

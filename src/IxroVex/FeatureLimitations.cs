@@ -349,6 +349,7 @@ namespace IxroVex
             // never end.
             while (true)
             {
+                if (minLevel > (int)FeatLvl.Premium) return -1;
                 FeatureLimitationType levelFeatureLimitation = getFeatureLimitation(feature, (FeatLvl)minLevel);
                 switch (levelFeatureLimitation)
                 {

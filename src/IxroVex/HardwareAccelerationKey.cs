@@ -1,15 +1,11 @@
-using AST;
 using MediaManager.Model;
 using MediaManager.TabMusic;
 using MediaManager.ViewModel;
-using MMControls;
 using System.Timers;
 using System.Windows.Threading;
 using System.Windows;
-using BelsaTra.Localization;
 using SolneTor;
 using ManagedInterfaces;
-using jData.media.Tag;
 using IxroVex.Utils;
 using jData.media;
 using log4net.Repository.Hierarchy;

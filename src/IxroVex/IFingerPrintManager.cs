@@ -1,4 +1,3 @@
-using MMControls;
 
 namespace IxroVex
 {

@@ -103,7 +103,7 @@ namespace IxroVex
                 try
                 {
                     using (Microsoft.Win32.RegistryKey base32 = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
-                    using (Microsoft.Win32.RegistryKey ellemex_key = base32.OpenSubKey("SOFTWARE\\Ellemex\\Shared\\ProductType", true))
+                    using (Microsoft.Win32.RegistryKey ellemex_key = base32.OpenSubKey("SOFTWARE\\Ellemex\\Shared\\ProductType", false))
                     {
                         // A missing key makes the null-conditional yield null, and a non-string
                         // value gives null through 'as'. Either way the license is set to null.

@@ -1,14 +1,11 @@
-using AST;
 using IxroVex.TormeraEvents;
 using IxroVex.TormeraServerAPI;
-using IxroVex.TormeraServerAPI.Login;
 using IxroVex.Utils;
 using SolneTor;
 using jData.events;
 using jData.media;
 using log4net;
 using IxroVex.MM;
-using BelsaTra.DbLayer;
 using BelsaTra.Utils;
 using RSControls;
 using SearchMusic;
@@ -24,6 +21,7 @@ namespace IxroVex
         Shows,
         Playlists,
         Suggestions,
-        News
+        News,
+        ShowsAndPodcasts = Shows
     }
 }

@@ -6,6 +6,8 @@ namespace IxroVex
     public enum RecordingStateType
     {
         YellowCircle,
-        RedCircle
+        RedCircle,
+        NONE = YellowCircle,
+        WITH_TRACK = RedCircle
     }
 }

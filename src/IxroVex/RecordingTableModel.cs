@@ -1,7 +1,6 @@
 using jData.media;
 using BelsaTra.Utils;
 using MediaManager.ViewModel;
-using BelsaTra.Localization;
 using MediaManager.Model;
 
 namespace IxroVex
@@ -83,7 +82,8 @@ namespace IxroVex
     /// </summary>
     public enum eRadioStreamType
     {
-        ICY_MP3 = 1     // For ShoutCaste and Icecast Mp3 streams
+        UNKOWN = 0
+       ,ICY_MP3 = 1     // For ShoutCaste and Icecast Mp3 streams
        ,ICY_AAC = 2     // For ShoutCaste and Icecast Aac and Aac+ streams
        ,MP3 = 3         // MP3 stream 
     }

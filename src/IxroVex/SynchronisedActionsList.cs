@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ManagedInterfaces;
 
 namespace IxroVex
 {
@@ -42,6 +43,7 @@ namespace IxroVex
                 activeActionsList.Remove(action);
                 passiveActionsList.Remove(action);
             }
+            onActionStatusChanged();
         }
 
         /// <summary>

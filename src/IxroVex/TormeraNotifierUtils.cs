@@ -1,11 +1,7 @@
-using IxroVex.OpenLinkInBrowser;
 using log4net;
 using Microsoft.Win32;
 using BelsaTra;
-using BelsaTra.Executors;
 using BelsaTra.Utils;
-using RSControls.navigationContainer;
-using RSControls.windowItems;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -206,6 +202,7 @@ namespace IxroVex
             stopEvent = Kernel32.CreateEvent(IntPtr.Zero, false, false, null);
             this.RegistryValueChanged = callbackOnRegValueChanged;
             System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(backgroundThreadRun));
+            thread.IsBackground = true;
             thread.Start(this.stopEvent);
         }
 
@@ -265,6 +262,8 @@ namespace IxroVex
                             }
                             break;
                         default:
+                            // WAIT_FAILED (e.g. the stop event was closed): leave the loop.
+                            continueMonitor = false;
                             break;
                     }
                 }

@@ -50,6 +50,29 @@ namespace IxroVex
         {
             return currentView;
         }
+        /// <summary>
+        /// The edition view of this process; set by the derived class's constructor.
+        /// </summary>
+        public static TormeraView Instance { get; protected set; }
+
+        /// <summary>
+        /// The edition the program runs as now.
+        /// </summary>
+        public TormeraViewType ActiveTormeraView => currentView;
+
+        /// <summary>
+        /// The edition the installer set up (Undefined when it said none).
+        /// </summary>
+        public TormeraViewType InstalledTormeraView { get; set; } = TormeraViewType.Undefined;
+
+        /// <summary>
+        /// Light skins have "light" in their name (e.g. a14light01); the others are dark.
+        /// </summary>
+        public bool isSkinLight(string skinName)
+        {
+            return !string.IsNullOrEmpty(skinName) && skinName.IndexOf("light", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
 
         /// <summary>
         /// Sets the edition and derives every edition-only flag from it. Each call appends the full

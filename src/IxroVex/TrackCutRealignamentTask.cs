@@ -231,11 +231,19 @@ namespace IxroVex
 
         private void RunThreadFunc()
         {
-            if (wasNotCanceled)
-                _startIndex = FindStartIndex();
+            try
+            {
+                if (wasNotCanceled)
+                    _startIndex = FindStartIndex();
 
-            if (wasNotCanceled)
-                _endIndex = FindEndIndex();
+                if (wasNotCanceled)
+                    _endIndex = FindEndIndex();
+            }
+            catch (Exception ex)
+            {
+                // A bad sequence or an unreadable file counts as not found; the indexes stay -1.
+                Logger.Instance().WriteLog(LogLevels.logERROR, "TrackCutRealignamentTask for " + songId + " failed: " + ex.Message);
+            }
 
             _jobsDone = true;
         }

@@ -1,13 +1,8 @@
 using IxroVex.TormeraServerAPI;
 using jData.media;
-using jData.tv;
-using IxroVex.Persistence;
 using BelsaTra.Utils;
 using RSControls;
-using BelsaTra.DbLayer;
 using System.Windows;
-using BelsaTra.Localization;
-using IxroVex.TormeraServerAPI.Login;
 using IxroVex.Utils;
 
 namespace IxroVex

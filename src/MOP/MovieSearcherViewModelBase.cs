@@ -1,5 +1,4 @@
 using ManagedInterfaces;
-using MediaManager.Base;
 using BelsaTra.Utils;
 using System;
 using System.Linq;
@@ -55,8 +54,8 @@ namespace MOP
                 this.searchInput.Title = value.Title;
                 if (value.IsMovie)
                 {
-                    this.searchInput.SeasonNr = 0;
-                    this.searchInput.EpisodeNr = 0;
+                    this.searchInput.SeasonNr = "0";
+                    this.searchInput.EpisodeNr = "0";
                 }
                 else
                 {

@@ -732,5 +732,15 @@ namespace ManagedConfig {
                     return true;
             return false;
         }
+
+        /// <summary>
+        /// How the albums of an artist are ordered. The values match SearchResultsSortMethod's:
+        /// by date is the popularity (release) order, by name is A-Z.
+        /// </summary>
+        public enum albumOrderTypeEnum
+        {
+            ALBUMORDER_DATE = 0,
+            ALBUMORDER_NAME = 1
+        }
     }
 }

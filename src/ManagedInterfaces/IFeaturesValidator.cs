@@ -7,9 +7,10 @@ namespace ManagedInterfaces
     {
         /// <summary>
         /// The showLicenseDlg flag decides whether a refused feature also shows the license dialog;
-        /// the overload with owner sets the parent window of that dialog.
+        /// the overload with owner sets the parent window of that dialog. Asked without the flag,
+        /// nothing is shown.
         /// </summary>
-        bool isFeatureAllowed(EnumTormeraFeatures feature, bool showLicenseDlg);
+        bool isFeatureAllowed(EnumTormeraFeatures feature, bool showLicenseDlg = false);
         bool isFeatureAllowed(EnumTormeraFeatures feature, bool showLicenseDlg, Window owner);
         bool isFeatureVisible(EnumTormeraFeatures feature);
         bool isFeatureLimited(EnumTormeraFeatures feature);
@@ -22,5 +23,13 @@ namespace ManagedInterfaces
         int getFeatureSizeLimit(EnumTormeraFeatures feature, bool silent);
         void onLimitExceeded(EnumTormeraFeatures feature);
         void onLimitedMedia(List<EnumTormeraFeatures> featuresList);
+
+        /// <summary>
+        /// Licence classes of the installed licences; they choose the tab set and the features of
+        /// the edition.
+        /// </summary>
+        bool IsGenericPlatinumLicense();
+        bool IsStandard();
+        bool IsGenericPremiumLicense();
     }
 }

@@ -1,5 +1,4 @@
 using ManagedInterfaces;
-using MediaManager.Base;
 using BelsaTra.Utils;
 using System;
 

@@ -27,6 +27,16 @@ namespace SearchMusic
 
         public bool HasFunctionality_DownloadEx { get; private set; }
 
+        /// <summary>
+        /// Address the plugin's favicon is cached from; null when the plugin names none.
+        /// </summary>
+        public string UrlForFavIconsCache { get; set; }
+
+        /// <summary>
+        /// True for plugins of installed software with a player of its own (rather than a web site).
+        /// </summary>
+        public bool HasLocalPlayerFunctionality { get; set; }
+
         public string NameAndVersion
         {
             get { return Name + ":" + Version; }

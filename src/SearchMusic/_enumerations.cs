@@ -33,7 +33,9 @@ namespace SearchMusic
 		  Search = 1,
 		  TopArtists = 2,
 		  OwnArtists = 3,
-		  Charts = 4
+		  Charts = 4,
+		  MusicZoom = 5,
+		  Wishes = 6
 		} // SearchTabType
 		#endregion
 

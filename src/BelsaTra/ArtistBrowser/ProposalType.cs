@@ -11,6 +11,7 @@ namespace BelsaTra.ArtistBrowser
 		ArtistTrack,
 		RadioStation,
 		Genre,
-		NoMatchesFound
+		NoMatchesFound,
+		Special
 	}
 }

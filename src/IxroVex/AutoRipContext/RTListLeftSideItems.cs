@@ -29,11 +29,5 @@ namespace IxroVex.AutoRipContext
         }
     }
 
-    public class FrequentArtistsPlaceHolder
-    {
-        public FrequentArtistsPlaceHolder()
-        {
-        }
-    }
 
 }

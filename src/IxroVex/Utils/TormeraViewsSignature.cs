@@ -107,6 +107,15 @@ namespace IxroVex.Utils
             return "AAI " + AAI + ":" + GetSignature();
         }
 
+        /// <summary>
+        /// HTTP basic authentication value for an account: "Basic " + Base64(UTF-8 "user:password").
+        /// </summary>
+        public static string createAuthHeader(string username, string password)
+        {
+            string credentials = (username ?? string.Empty) + ":" + (password ?? string.Empty);
+            return "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
+        }
+
         public WebHeaderCollection GetAuthentificationHeader(){
             WebHeaderCollection wc = new WebHeaderCollection();
             wc.Add("X-AID-Timestamp", UnixTimestamp);

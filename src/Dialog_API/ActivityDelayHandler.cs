@@ -1,0 +1,57 @@
+using System;
+
+namespace Dialog_API
+{
+    /// <summary>
+    /// Runs an action once the user has been idle for IdleTime after activity: NotifyAfterActivity
+    /// arms it, OnActivity (called on user input) restarts the wait, autoStop disarms it after
+    /// the first run.
+    /// </summary>
+    public class ActivityDelayHandler
+    {
+        private System.Windows.Threading.DispatcherTimer timer;
+        private Action action;
+        private bool autoStop;
+
+        public TimeSpan IdleTime { get; set; } = TimeSpan.FromSeconds(30);
+        public bool isInited { get; private set; }
+
+        public void Init()
+        {
+            timer = new System.Windows.Threading.DispatcherTimer();
+            timer.Tick += (s, e) =>
+            {
+                if (autoStop)
+                {
+                    timer.Stop();
+                }
+                action?.Invoke();
+            };
+            isInited = true;
+        }
+
+        public void NotifyAfterActivity(Action actionToTake, bool autoStopTimer)
+        {
+            action = actionToTake;
+            autoStop = autoStopTimer;
+            timer.Interval = IdleTime;
+            timer.Stop();
+            timer.Start();
+        }
+
+        public void OnActivity()
+        {
+            if (isInited && timer.IsEnabled)
+            {
+                timer.Stop();
+                timer.Start();
+            }
+        }
+
+        public void StopNotifyingAfterActivity()
+        {
+            timer.Stop();
+            action = null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ManagedInterfaces
+{
+    /// <summary>
+    /// Settings of the audio capture session.
+    /// </summary>
+    public interface ICaptureAudioConfig : ICaptureConfig
+    {
+    }
+}

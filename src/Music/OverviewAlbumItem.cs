@@ -1,0 +1,24 @@
+namespace Music
+{
+    /// <summary>
+    /// An album tile of the overview.
+    /// </summary>
+    public abstract class OverviewAlbumItem : OverviewItem
+    {
+        protected OverviewAlbumItem(object source) : base(source)
+        {
+        }
+
+        public string Title { get; set; }
+        public string Artist { get; set; }
+        /// <summary>
+        /// 0 when the year is unknown.
+        /// </summary>
+        public int Year { get; set; }
+
+        public string YearText
+        {
+            get { return Year > 0 ? Year.ToString() : string.Empty; }
+        }
+    }
+}

@@ -1,0 +1,227 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using EncodingProfiles;
+
+namespace PostProcessing
+{
+    /// <summary>
+    /// Converts one file with ffmpeg into the format of an encoding profile. The result is
+    /// written next to the source (name.ext of the profile, "name (2).ext" when that exists).
+    /// Progress comes from the time ffmpeg reports against the source's length.
+    /// </summary>
+    public class ConvertJob : PPQJob
+    {
+        private static log4net.ILog logger = log4net.LogManager.GetLogger("PPQ");
+        private static readonly Regex durationRegex = new Regex(@"Duration:\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
+        private static readonly Regex timeRegex = new Regex(@"time=\s*(\d+):(\d+):(\d+(?:\.\d+)?)");
+
+        private readonly string sourcePath;
+        private readonly Profile profile;
+        private readonly string videoEncoder;
+        private readonly object syncObject = new object();
+
+        private Process process;
+        private JobStateType state = JobStateType.JobStateQueued;
+        private double durationSeconds;
+        private int progress;
+        private bool stopRequested;
+
+        /// <param name="videoEncoder">The video encoder to use (a GPU encoder when one is on);
+        /// null takes the profile's codec.</param>
+        public ConvertJob(string sourcePath, Profile profile, string videoEncoder = null)
+        {
+            this.sourcePath = sourcePath;
+            this.profile = profile;
+            this.videoEncoder = videoEncoder ?? profile.EncodingProfileSettings.Codec;
+            TargetPath = targetPathFor(sourcePath, profile);
+        }
+
+        public string TargetPath { get; private set; }
+
+        private static string extensionOf(Profile profile)
+        {
+            switch (profile.EncodingProfileSettings.EncodingProfileContainerFormat)
+            {
+                case "AAC":
+                case "M4A": return ".m4a";
+                case "WMA":
+                case "WMA Pro": return ".wma";
+                case "WMV": return ".wmv";
+                default: return "." + profile.EncodingProfileSettings.EncodingProfileContainerFormat.ToLowerInvariant();
+            }
+        }
+
+        private static string targetPathFor(string sourcePath, Profile profile)
+        {
+            string folder = Path.GetDirectoryName(sourcePath) ?? string.Empty;
+            string name = Path.GetFileNameWithoutExtension(sourcePath);
+            string ext = extensionOf(profile);
+            string target = Path.Combine(folder, name + ext);
+            for (int i = 2; File.Exists(target) || string.Equals(target, sourcePath, StringComparison.OrdinalIgnoreCase); i++)
+                target = Path.Combine(folder, string.Format("{0} ({1}){2}", name, i, ext));
+            return target;
+        }
+
+        /// <summary>
+        /// ffmpeg's arguments for the profile: audio profiles drop the video, lossy ones set the
+        /// bit rate, lossless ones the sample rate; keep-original copies the streams.
+        /// </summary>
+        public string BuildArguments()
+        {
+            var s = profile.EncodingProfileSettings;
+            // Keep original copies a stream that is already in the profile's format and encodes
+            // only the others (in the best quality of the format).
+            bool copy = s.IsKeepOriginal && string.Equals(Path.GetExtension(sourcePath), extensionOf(profile), StringComparison.OrdinalIgnoreCase);
+            string codecs;
+            if (profile.IsAudio)
+            {
+                codecs = "-vn -c:a " + (copy ? "copy" : s.Codec);
+                if (s.IsKeepOriginal && !copy && !s.IsLossless)
+                    codecs += " -b:a 320k";
+                if (!s.IsKeepOriginal && !s.IsLossless && s.EncodingProfileBitRate > 0)
+                    codecs += " -b:a " + s.EncodingProfileBitRate + "k";
+                if (!s.IsKeepOriginal && s.IsLossless && s.EncodingProfileSampleRate > 0)
+                    codecs += " -ar " + s.EncodingProfileSampleRate;
+            }
+            else if (copy)
+            {
+                codecs = "-c copy";
+            }
+            else if (s.IsKeepOriginal)
+            {
+                codecs = "-c:v libx264 -crf 18 -c:a aac";
+            }
+            else
+            {
+                codecs = "-c:v " + videoEncoder + (s.EncodingProfileBitRate > 0 ? " -b:v " + s.EncodingProfileBitRate + "k" : "") + " -c:a aac";
+            }
+            return "-y -hide_banner -i \"" + sourcePath + "\" " + codecs + " \"" + TargetPath + "\"";
+        }
+
+        public override JobStateType getState()
+        {
+            lock (syncObject)
+                return state;
+        }
+
+        public override bool startJob()
+        {
+            if (!File.Exists(sourcePath))
+            {
+                setState(JobStateType.JobStateFinishedUnsuccessful);
+                return false;
+            }
+            try
+            {
+                var startInfo = new ProcessStartInfo("ffmpeg" + (Environment.Is64BitOperatingSystem ? "_x64" : "_32"))
+                {
+                    Arguments = BuildArguments() + " RS 65535",
+                    CreateNoWindow = true,
+                    UseShellExecute = false,
+                    RedirectStandardError = true,
+                    RedirectStandardOutput = true,
+                };
+                process = new Process { StartInfo = startInfo, EnableRaisingEvents = true };
+                process.ErrorDataReceived += (s, e) => parseProgress(e.Data);
+                process.OutputDataReceived += (s, e) => { };
+                process.Exited += onExited;
+                setState(JobStateType.JobStateActive);
+                process.Start();
+                process.BeginErrorReadLine();
+                process.BeginOutputReadLine();
+                return true;
+            }
+            catch (Exception e)
+            {
+                logger.Warn("conversion of " + sourcePath + " not started: " + e.Message);
+                setState(JobStateType.JobStateFinishedUnsuccessful);
+                return false;
+            }
+        }
+
+        private void parseProgress(string line)
+        {
+            if (string.IsNullOrEmpty(line))
+                return;
+            var m = durationRegex.Match(line);
+            if (m.Success && durationSeconds <= 0)
+                durationSeconds = seconds(m);
+            m = timeRegex.Match(line);
+            if (m.Success && durationSeconds > 0)
+            {
+                lock (syncObject)
+                    progress = Math.Min(100, (int)(100 * seconds(m) / durationSeconds));
+            }
+        }
+
+        private static double seconds(Match m)
+        {
+            return int.Parse(m.Groups[1].Value) * 3600 + int.Parse(m.Groups[2].Value) * 60
+                + double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
+        }
+
+        private void onExited(object sender, EventArgs e)
+        {
+            int exitCode = -1;
+            try { exitCode = process.ExitCode; } catch (InvalidOperationException) { }
+            if (stopRequested)
+                setState(JobStateType.JobStateCancelled);
+            else if (exitCode == 0 && File.Exists(TargetPath))
+                setState(JobStateType.JobStateFinishedSuccessful);
+            else
+                setState(JobStateType.JobStateFinishedUnsuccessful);
+        }
+
+        public override bool stopJob()
+        {
+            stopRequested = true;
+            try
+            {
+                if (process != null && !process.HasExited)
+                    process.Kill();
+                else
+                    setState(JobStateType.JobStateCancelled);
+            }
+            catch (InvalidOperationException)
+            {
+                setState(JobStateType.JobStateCancelled);
+            }
+            return true;
+        }
+
+        public override void releaseJob()
+        {
+            if (process != null)
+                process.Dispose();
+            process = null;
+            if (getState() != JobStateType.JobStateFinishedSuccessful && File.Exists(TargetPath))
+            {
+                try { File.Delete(TargetPath); } catch (IOException) { }
+            }
+        }
+
+        public override void getJobProgress(PPQJobProgressInfo info)
+        {
+            lock (syncObject)
+            {
+                info.progress = progress;
+                info.statusText = string.Format("{0}%", progress);
+                info.tooltipText = Path.GetFileName(sourcePath) + " -> " + profile.FriendlyName;
+            }
+        }
+
+        public override void writeJobResultTo(SolneTor.TormeraItemData itemData)
+        {
+            itemData.currentFilePath = TargetPath;
+        }
+
+        private void setState(JobStateType newState)
+        {
+            lock (syncObject)
+                state = newState;
+        }
+    }
+}

@@ -1,0 +1,200 @@
+// Stand-in for the engine's search plugin manager (the unmanaged plugin host behind
+// SearchPluginsStore and IBackgroundSearcher). It does no web access: it knows the plugins it is
+// given (RegisterPlugin, or the file "SearchPlugins.txt" next to the program: one plugin a line,
+// "name;infoString;hasVideo;hasDownloadEx[;imagePath]") and the media each plugin can find
+// (AddMedia), and a search reports the known media of the plugin that match the search text.
+// Downloads are recorded as jobs and reported finished.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace SearchPlugins
+{
+    public class SearchPluginManager
+    {
+        public const string PLUGINS_FILE_NAME = "SearchPlugins.txt";
+
+        private static readonly Lazy<SearchPluginManager> instance = new Lazy<SearchPluginManager>(() => new SearchPluginManager(true));
+        public static SearchPluginManager Instance { get { return instance.Value; } }
+
+        private readonly object sync = new object();
+        private readonly List<SearchPluginDescription> plugins = new List<SearchPluginDescription>();
+        private readonly List<PluginMediaItem> media = new List<PluginMediaItem>();
+        private readonly List<DownloadJob> downloads = new List<DownloadJob>();
+
+        public SearchPluginManager(bool readPluginsFile)
+        {
+            if (readPluginsFile)
+                loadPluginsFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PLUGINS_FILE_NAME));
+            IsInitialized = true;
+        }
+
+        /// <summary>
+        /// The host reports ready once its plugins are loaded.
+        /// </summary>
+        public bool IsInitialized { get; private set; }
+
+        private void loadPluginsFile(string path)
+        {
+            if (!File.Exists(path))
+                return;
+            foreach (string rawLine in File.ReadAllLines(path))
+            {
+                string line = rawLine.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                string[] f = line.Split(';');
+                if (f.Length < 4 && !(f.Length >= 2 && line.Contains("Version=")))
+                    continue;
+                // The info string itself contains ';', so it is everything between the name and
+                // the last two (or three) flags.
+                int flagsStart = f.Length - 2;
+                string imagePath = null;
+                if (f.Length >= 5 && !isBool(f[f.Length - 1]))
+                {
+                    imagePath = f[f.Length - 1];
+                    flagsStart = f.Length - 3;
+                }
+                RegisterPlugin(new SearchPluginDescription
+                {
+                    Name = f[0],
+                    InfoString = string.Join(";", f.Skip(1).Take(flagsStart - 1)) + ";",
+                    HasVideo = parseBool(f[flagsStart]),
+                    HasDownloadEx = parseBool(f[flagsStart + 1]),
+                    ImagePath = imagePath
+                });
+            }
+        }
+
+        private static bool isBool(string s)
+        {
+            bool b;
+            return bool.TryParse(s.Trim(), out b) || s.Trim() == "0" || s.Trim() == "1";
+        }
+
+        private static bool parseBool(string s)
+        {
+            s = s.Trim();
+            return s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public void RegisterPlugin(SearchPluginDescription plugin)
+        {
+            if (plugin == null || string.IsNullOrEmpty(plugin.Name))
+                return;
+            lock (sync)
+            {
+                plugins.RemoveAll(p => p.Name == plugin.Name);
+                plugins.Add(plugin);
+            }
+        }
+
+        public void UnregisterPlugin(string name)
+        {
+            lock (sync)
+            {
+                plugins.RemoveAll(p => p.Name == name);
+            }
+        }
+
+        public List<SearchPluginDescription> GetSearchPlugins()
+        {
+            lock (sync)
+            {
+                return plugins.ToList();
+            }
+        }
+
+        /// <summary>
+        /// Accepts "name" as well as "name:version".
+        /// </summary>
+        public SearchPluginDescription FindPlugin(string nameOrNameAndVersion)
+        {
+            if (string.IsNullOrEmpty(nameOrNameAndVersion))
+                return null;
+            string name = nameOrNameAndVersion.Split(':')[0];
+            lock (sync)
+            {
+                return plugins.FirstOrDefault(p => p.Name == name);
+            }
+        }
+
+        public void AddMedia(PluginMediaItem item)
+        {
+            if (item == null || string.IsNullOrEmpty(item.Plugin))
+                return;
+            lock (sync)
+            {
+                media.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// What the plugin finds for the text: its known media that match, at most 10 a result
+        /// page; an unknown plugin finds nothing.
+        /// </summary>
+        public List<PluginMediaItem> Search(string pluginNameOrNameAndVersion, string searchString, int maxResultPages)
+        {
+            var plugin = FindPlugin(pluginNameOrNameAndVersion);
+            if (plugin == null)
+                return new List<PluginMediaItem>();
+            int limit = maxResultPages > 0 ? maxResultPages * 10 : int.MaxValue;
+            lock (sync)
+            {
+                return media.Where(m => m.Plugin == plugin.Name && m.Matches(searchString)).Take(limit).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The media a plugin knows under the page url (for extra info and quality choosing).
+        /// </summary>
+        public PluginMediaItem GetMediaByPageUrl(string pluginName, string pageUrl)
+        {
+            var plugin = FindPlugin(pluginName);
+            lock (sync)
+            {
+                return media.FirstOrDefault(m => (plugin == null || m.Plugin == plugin.Name) && string.Equals(m.PageUrl, pageUrl, StringComparison.OrdinalIgnoreCase));
+            }
+        }
+
+        #region downloads
+        public class DownloadJob
+        {
+            public int Id { get; set; }
+            public string Plugin { get; set; }
+            public string PageUrl { get; set; }
+            public bool AsAudio { get; set; }
+            public string FormatId { get; set; }
+            public bool Succeeded { get; set; }
+        }
+
+        /// <summary>
+        /// Records a download of the page by the plugin and returns it. It succeeds when the
+        /// plugin is installed and knows the page (or the page is a file URL that exists).
+        /// </summary>
+        public DownloadJob Download(string pluginName, string pageUrl, bool asAudio, string formatId)
+        {
+            var plugin = FindPlugin(pluginName);
+            bool known = plugin != null && GetMediaByPageUrl(pluginName, pageUrl) != null;
+            Uri uri;
+            if (!known && Uri.TryCreate(pageUrl ?? "", UriKind.Absolute, out uri) && uri.IsFile)
+                known = File.Exists(uri.LocalPath);
+            lock (sync)
+            {
+                var job = new DownloadJob { Id = downloads.Count + 1, Plugin = plugin?.Name ?? pluginName, PageUrl = pageUrl, AsAudio = asAudio, FormatId = formatId, Succeeded = known };
+                downloads.Add(job);
+                return job;
+            }
+        }
+
+        public List<DownloadJob> GetDownloads()
+        {
+            lock (sync)
+            {
+                return downloads.ToList();
+            }
+        }
+        #endregion
+    }
+}
