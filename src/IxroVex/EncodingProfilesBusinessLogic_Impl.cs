@@ -30,6 +30,9 @@ namespace IxroVex
 			if (profile.EncodingProfileSettings.IsKeepOriginal)
 				return true;
 
+			// Without the licence manager nothing is known to be licensed.
+			if (LicensesManager.Instance == null)
+				return false;
 			EnumTormeraFeatures feature = codecFeatureOf(profile);
 			return isEnabled(FeatureLimitations.Instance.getCurrentFeatureLimitation(feature));
 		}

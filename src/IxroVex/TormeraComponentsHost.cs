@@ -25,6 +25,17 @@ namespace IxroVex
 		public InterfacesCollector InterfacesCollector { get; } = new InterfacesCollector();
 
 		/// <summary>
+		/// "Component.step: message" of every step that failed.
+		/// </summary>
+		public List<string> Failures { get; } = new List<string>();
+
+		private void fail(ITormeraComponent c, string step, Exception ex)
+		{
+			Failures.Add(c.GetType().Name + "." + step + ": " + (ex == null ? "returned false" : ex.GetType().Name + ": " + ex.Message));
+			Logger.Instance().WriteLog(LogLevels.logERROR, step + " of " + c.GetType().Name + " failed: " + (ex == null ? "returned false" : ex.ToString()));
+		}
+
+		/// <summary>
 		/// The first component of the given type, or null.
 		/// </summary>
 		public T getComponent<T>() where T : class, ITormeraComponent
@@ -40,32 +51,49 @@ namespace IxroVex
 
 		/// <summary>
 		/// initializeComponent of all, then getInterfaces of all, then initializeBussinessLogic of
-		/// all. False when one business logic could not be created (the others are still created).
+		/// all. False when a step of one component failed (the others still go through every step).
+		/// The failures are kept in <see cref="Failures"/>.
 		/// </summary>
 		public bool initializeAll(ITormeraSettings settings, ITormeraInterfaces interfaces, bool appWasStartedByICE)
 		{
-			foreach (ITormeraComponent c in components)
-			{
-				c.initializeComponent(settings);
-			}
-			foreach (ITormeraComponent c in components)
-			{
-				c.getInterfaces(InterfacesCollector);
-			}
 			bool ok = true;
+			foreach (ITormeraComponent c in components)
+			{
+				try
+				{
+					c.initializeComponent(settings);
+				}
+				catch (Exception ex)
+				{
+					fail(c, "initializeComponent", ex);
+					ok = false;
+				}
+			}
+			foreach (ITormeraComponent c in components)
+			{
+				try
+				{
+					c.getInterfaces(InterfacesCollector);
+				}
+				catch (Exception ex)
+				{
+					fail(c, "getInterfaces", ex);
+					ok = false;
+				}
+			}
 			foreach (ITormeraComponent c in components)
 			{
 				try
 				{
 					if (!c.initializeBussinessLogic(interfaces, appWasStartedByICE))
 					{
-						Logger.Instance().WriteLog(LogLevels.logERROR, "initializeBussinessLogic of " + c.GetType().Name + " returned false");
+						fail(c, "initializeBussinessLogic", null);
 						ok = false;
 					}
 				}
 				catch (Exception ex)
 				{
-					Logger.Instance().WriteLog(LogLevels.logERROR, "initializeBussinessLogic of " + c.GetType().Name + " failed: " + ex);
+					fail(c, "initializeBussinessLogic", ex);
 					ok = false;
 				}
 			}

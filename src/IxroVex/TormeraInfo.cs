@@ -121,7 +121,7 @@ namespace IxroVex
 			{
 				if (!string.IsNullOrEmpty(uuid))
 					return uuid;
-				string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IxroVex", "uuid.txt");
+				string file = Path.Combine(GenUtils.LocalAppDataRoot, "uuid.txt");
 				try
 				{
 					if (File.Exists(file))

@@ -99,7 +99,7 @@ namespace IxroVex
                 string country = countryString.Substring(0, 2);
 
                 Dictionary<string, TvGroupLevels> groupsDictionary = new Dictionary<string, TvGroupLevels>();
-                string[] groupStrings = countryString.Substring(3).Split(new string[] { separatorGroups }, StringSplitOptions.None);
+                string[] groupStrings = System.Text.RegularExpressions.Regex.Split(countryString.Substring(3), "(?<!<<)" + separatorGroups + "(?!>>)");
                 foreach (string groupString in groupStrings)
                 {
                     if (groupString.Length <= 1 || !char.IsDigit(groupString[0]))

@@ -107,6 +107,7 @@ namespace MOP {
 				if (artistsDisplayType != value) {
 					artistsDisplayType = value;
 					Notify(nameof(ArtistsDisplayType));
+					Notify(nameof(ShowArtistsImages));
 					Notify(nameof(ShowArtistsLargeImages));
 					Notify(nameof(ShowArtistsSmallImages));
 					Notify(nameof(ShowArtistsTextOnly));

@@ -1,7 +1,8 @@
 namespace ManagedInterfaces
 {
     /// <summary>
-    /// Kind of critical operation (shutdown, standby ...) that the mediator asks disturbers (recordings, captures) about; none means no critical operation.
+    /// Kind of critical operation (shutdown, standby ...) that the mediator asks disturbers
+    /// (recordings, captures) about; none means no critical operation.
     /// </summary>
     public enum CriticalOperationType
     {

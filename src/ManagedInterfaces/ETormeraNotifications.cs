@@ -1,7 +1,8 @@
 namespace ManagedInterfaces
 {
     /// <summary>
-    /// Notifications the kernel sends to every component through ITormeraComponent.onNotificationFromKernel.
+    /// Notifications the kernel sends to every component through
+    /// ITormeraComponent.onNotificationFromKernel.
     /// </summary>
     public enum ETormeraNotifications
     {

@@ -4,7 +4,8 @@ using System.Windows.Input;
 namespace ManagedInterfaces
 {
     /// <summary>
-    /// ICommand that runs a parameterless action; the optional predicate decides whether it can run.
+    /// ICommand that runs a parameterless action; the optional predicate decides whether it can
+    /// run.
     /// </summary>
     public class RelayCommand : ICommand
     {

@@ -1,7 +1,8 @@
 namespace ManagedInterfaces
 {
     /// <summary>
-    /// Resource names of the tab buttons' captions and icons; the enum name is the resource key suffix.
+    /// Resource names of the tab buttons' captions and icons; the enum name is the resource key
+    /// suffix.
     /// </summary>
     public enum TabResNames
     {

@@ -159,7 +159,9 @@ namespace PostProcessing
                     snapshot = new List<Entry>(entries);
                 }
 
-                int active = snapshot.Count(e => e.Started && !e.Stopped);
+                // Place holders of work the engine does elsewhere (a track still being recorded)
+                // take no turn: they are only watched until they end.
+                int active = snapshot.Count(e => e.Started && !e.Stopped && !isPlaceHolder(e));
                 foreach (var entry in snapshot)
                 {
                     if (entry.Stopped)
@@ -172,7 +174,11 @@ namespace PostProcessing
                         continue;
                     }
 
-                    if (!entry.Started)
+                    if (!entry.Started && isPlaceHolder(entry))
+                    {
+                        entry.Started = true;
+                    }
+                    else if (!entry.Started)
                     {
                         if (active >= MaxActiveJobs)
                             continue;
@@ -200,16 +206,16 @@ namespace PostProcessing
                         case JobStateType.JobStateFinishedSuccessful:
                             entry.Job.writeJobResultTo(entry.Data);
                             finish(entry, true);
-                            active--;
+                            if (!isPlaceHolder(entry)) active--;
                             break;
                         case JobStateType.JobStateFinishedUnsuccessful:
                         case JobStateType.JobStateCancelled:
                             finish(entry, false);
-                            active--;
+                            if (!isPlaceHolder(entry)) active--;
                             break;
                         case JobStateType.JobStateFilteredOut:
                             filteredOut(entry);
-                            active--;
+                            if (!isPlaceHolder(entry)) active--;
                             break;
                     }
                 }
@@ -222,6 +228,11 @@ namespace PostProcessing
             {
                 Interlocked.Exchange(ref processing, 0);
             }
+        }
+
+        private static bool isPlaceHolder(Entry entry)
+        {
+            return entry.Job != null && entry.Job.NoActionsAllowedInPpqGui();
         }
 
         private static bool isFinalFailure(JobStateType state)

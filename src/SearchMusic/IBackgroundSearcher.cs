@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using IxroVex.TormeraServerAPI;
+using PluginPlaylists;
 
 namespace SearchMusic
 {
@@ -28,14 +29,4 @@ namespace SearchMusic
 
     } // interface IBackgroundSearcher
 
-    /// <summary>
-    /// RUNNING is the default value, while the other three members are end states.
-    /// </summary>
-    public enum EPluginStatus
-    {
-        RUNNING,
-        COMPLETED,
-        CANCELED,
-        FAILED
-    }
 }

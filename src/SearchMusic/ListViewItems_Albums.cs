@@ -3,7 +3,6 @@ using System;
 using log4net;
 using BelsaTra.ArtistBrowser;
 using BelsaTra.Utils;
-using IxroVex.Downloader;
 using IxroVex.Utils;
 
 namespace SearchMusic
@@ -14,7 +13,7 @@ namespace SearchMusic
     /// </summary>
     public abstract class ListView_AlbumBase : SearchMusicItemBase, IRichPanelItem, Wishlist.IWishableItem
     {
-        protected ListView_AlbumBase(jData.media.Album albumData, bool isImage, bool isTopHits, Wishlist.BaseWish wishItem) : base(albumData)
+        protected ListView_AlbumBase(jData.media.Album albumData, bool isImage, bool isTopHits, Wishlist.BaseWish wishItem) : base(albumData, false)
         {
             this.isImage = isImage;
             this.wishItem = wishItem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using IxroVex;
 using jData;
 using MOP;
-using Threading;
 
 namespace SearchMusic
 {

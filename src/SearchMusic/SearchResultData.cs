@@ -3,14 +3,10 @@ using IxroVex;
 using IxroVex.Utils;
 using jData.media;
 using BelsaTra;
-using BelsaTra.Controls;
-using BelsaTra.Graphics;
 using SearchMusic;
 using jData;
 using SolneTor;
-using BelsaTra.Extensions;
 using Track = jData.media.Track;
-using BelsaTra.Types;
 using log4net;
 
 namespace SearchMusic
@@ -49,7 +45,8 @@ namespace SearchMusic
 			// This value is overwritten on the next line, so only starRating decides Rating; for
 			// example starRating 4 gives 0.8.
 			Rating = searchResult.rating.GetValueOrDefault(0) / 100.0; //(0 <= x <= 1)
-			Rating = searchResult.starRating.GetValueOrDefault(0) / 5.0; // (0 <= x <= 1)
+			if (searchResult.starRating.HasValue)
+				Rating = searchResult.starRating.Value / 5.0; // (0 <= x <= 1)
 			// Clamps to 0..1, so a starRating of 7 yields 1 rather than 1.4.
 			if (Rating < 0) Rating = 0; else if (Rating > 1) Rating = 1;
 
@@ -142,6 +139,11 @@ namespace SearchMusic
 		}
 
 		public bool CanHaveWishIcon { get; set; }
+
+		/// <summary>
+		/// True when the result stands for a hit track (set from its track group).
+		/// </summary>
+		public bool IsHit { get; set; }
 
 		public SearchMusicGroupBase ParentGroup { get; private set; }
 

@@ -1,13 +1,8 @@
 using BelsaTra;
 using System;
 
-using BelsaTra.Types;
 
 
-using BelsaTra.Controls; 
-using BelsaTra.Attributes;
-using BelsaTra.Graphics;
-using BelsaTra.Extensions;
 using System.Web.Util;
 
 using System.ComponentModel.Design;
@@ -15,8 +10,6 @@ using jData;
 using log4net;
 using jData.media;
 using System.Windows;
-using BelsaTra.Exceptions;
-using IxroVex.Menu;
 using IxroVex;
 using IxroVex.Utils;
 

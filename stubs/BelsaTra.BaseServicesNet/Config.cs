@@ -2,7 +2,8 @@
 // Keys "USER.<Section>.<Name>" / "MACHINE.<Section>.<Name>" (case-insensitive) get a default by Register, are read
 // typed (Is/GetInt/GetLong/GetDouble/GetString) and written by Set. Every change raises Changed (ConfigChangeEventArgs)
 // and is written at once to a JSON file, so the values outlive the process. The file is
-// <local app data>/BelsaTra/Tormera/settings.json; FilePath redirects it (tests), Reload() reads it again.
+// settings.json in GenUtils.LocalAppDataRoot (<local app data>/BelsaTra/Tormera); FilePath redirects it (tests),
+// Reload() reads it again.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,7 +43,7 @@ namespace BelsaTra.BaseServicesNet
                 lock (instanceLock)
                 {
                     if (string.IsNullOrEmpty(filePath))
-                        filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BelsaTra", "Tormera", "settings.json");
+                        filePath = Path.Combine(BelsaTra.Utils.GenUtils.LocalAppDataRoot, "settings.json");
                     return filePath;
                 }
             }

@@ -38,8 +38,8 @@ namespace BelsaTra.Utils
         }
 
         /// <summary>
-        /// The full path with each existing part in the spelling the file system has it (or the full path of
-        /// the text when it does not exist).
+        /// The absolute, normalised path ("..", "." and doubled separators resolved) with each existing part
+        /// in the spelling the file system has it; parts that do not exist are kept as written.
         /// </summary>
         public static string GetFinalPath(this string path)
         {
@@ -53,16 +53,19 @@ namespace BelsaTra.Utils
                 string rest = full.Substring(root.Length);
                 foreach (var part in rest.Split(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    string next = Path.Combine(current, part);
-                    if (Directory.Exists(current))
+                    string name = part;
+                    // only file systems that ignore case (Windows) have another spelling of the same name
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT && Directory.Exists(current))
                     {
-                        var match = Directory.EnumerateFileSystemEntries(current)
-                            .FirstOrDefault(e => string.Equals(Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase) && Path.GetFileName(e) != part
-                                                 && !File.Exists(next) && !Directory.Exists(next));
-                        if (match != null)
-                            next = match;
+                        var names = Directory.EnumerateFileSystemEntries(current).Select(Path.GetFileName).ToList();
+                        if (!names.Contains(part))
+                        {
+                            string other = names.FirstOrDefault(n => string.Equals(n, part, StringComparison.OrdinalIgnoreCase));
+                            if (other != null)
+                                name = other;
+                        }
                     }
-                    current = next;
+                    current = Path.Combine(current, name);
                 }
                 return current;
             }

@@ -30,7 +30,9 @@ namespace BelsaTra.Utils
                 catch (Exception) { }
                 if (!string.IsNullOrEmpty(configured))
                     return Normalize(configured);
-                return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+                string system = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+                // the invariant culture ("iv") stands for no language: English
+                return string.IsNullOrEmpty(system) || system == "iv" ? "en" : system;
             }
             set { currentLanguage = string.IsNullOrEmpty(value) ? null : Normalize(value); }
         }

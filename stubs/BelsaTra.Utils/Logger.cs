@@ -28,8 +28,31 @@ namespace BelsaTra.Utils
                     logFilePath = Path.Combine(GenUtils.GetLocalAppDataFolder("Logs"), "Tormera.log");
                 return logFilePath;
             }
-            set { logFilePath = value; }
+            set
+            {
+                lock (sync)
+                {
+                    logFilePath = value;
+                    // already writing: move our file appender to the new file
+                    if (ownAppender != null && !string.IsNullOrEmpty(value))
+                    {
+                        string dir = Path.GetDirectoryName(value);
+                        if (!string.IsNullOrEmpty(dir))
+                            Directory.CreateDirectory(dir);
+                        ownAppender.File = value;
+                        ownAppender.ActivateOptions();
+                    }
+                }
+            }
         }
+
+        private static RollingFileAppender ownAppender;
+
+        /// <summary>
+        /// When set before the first log line, verbose lines (scope traces) are written too; otherwise the log
+        /// starts at debug level.
+        /// </summary>
+        public static bool Verbose { get; set; }
 
         // named channels used directly by the code
         public static ILog kernelLog { get { return Get("Kernel"); } }
@@ -170,12 +193,12 @@ namespace BelsaTra.Utils
                         MaxSizeRollBackups = 5,
                         MaximumFileSize = "10MB",
                         StaticLogFileName = true,
-                        LockingModel = new FileAppender.MinimalLock(),
                         Layout = layout,
                     };
                     appender.ActivateOptions();
                     hierarchy.Root.AddAppender(appender);
-                    hierarchy.Root.Level = Level.All;
+                    ownAppender = appender;
+                    hierarchy.Root.Level = Verbose ? Level.All : Level.Debug;
                     hierarchy.Configured = true;
                 }
                 catch (Exception ex)

@@ -49,6 +49,12 @@ namespace CaptureEngine
         public double FailAfterSec { get; set; }
         /// <summary>The item is only listed (pick video) and starts when SaveItem is called.</summary>
         public bool WaitForSave { get; set; }
+        /// <summary>Share of the video frames the capturer loses, 0..100 (video items).</summary>
+        public double DroppedFramesPercent { get; set; }
+        /// <summary>Share of the video buffers in use, 0..100 (how far the encoder lags).</summary>
+        public int BufferLoadPercent { get; set; }
+        /// <summary>Variance of the frame intervals the video hooking measures, 0..50.</summary>
+        public double FrameRateVariance { get; set; }
 
         public CaptureEngineRecordRequest()
         {
@@ -87,6 +93,35 @@ namespace CaptureEngine
         public double RecordedSec { get; internal set; }
         public long BytesWritten { get; internal set; }
         public string FilePath { get; private set; }
+
+        /// <summary>Video frames captured so far.</summary>
+        public long CapturedFrames
+        {
+            get { return (long)(RecordedSec * Request.FrameRate * (100.0 - Request.DroppedFramesPercent) / 100.0); }
+        }
+
+        /// <summary>Video frames lost so far.</summary>
+        public long DroppedFrames
+        {
+            get { return (long)(RecordedSec * Request.FrameRate) - CapturedFrames; }
+        }
+
+        /// <summary>Frames a second the capturer delivers.</summary>
+        public double CapturedFrameRate
+        {
+            get { return Request.FrameRate * (100.0 - Request.DroppedFramesPercent) / 100.0; }
+        }
+
+        /// <summary>Video buffers of the encoder queue: six seconds of frames.</summary>
+        public int AllVideoBuffers
+        {
+            get { return Math.Max(1, (int)(Request.FrameRate * 6)); }
+        }
+
+        public int FreeVideoBuffers
+        {
+            get { return AllVideoBuffers - AllVideoBuffers * Math.Max(0, Math.Min(100, Request.BufferLoadPercent)) / 100; }
+        }
 
         /// <summary>The user asked to keep the item (pick video / save).</summary>
         public bool IsSaved { get; internal set; }

@@ -5,6 +5,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using IxroVex.TormeraServerAPI;
+using PluginPlaylists;
 using SearchMusic;
 
 namespace SearchPlugins

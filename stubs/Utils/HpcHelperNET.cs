@@ -1,6 +1,6 @@
 // Replaces Utils.HpcHelperNET of the maker's (top-level) Utils library: a high performance counter for a scope
 // (`using (new HpcHelperNET("name")) {...}`); on Dispose the time taken is written into the program log
-// (debug level) and added to the per-name totals.
+// (verbose level) and added to the per-name totals.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -39,7 +39,7 @@ namespace Utils
                 counts.TryGetValue(name, out count);
                 counts[name] = count + 1;
             }
-            Logger.Instance().WriteLog(LogLevels.logDEBUG, "HPC " + name + ": " + watch.Elapsed.TotalMilliseconds.ToString("F3") + " ms");
+            Logger.Instance().WriteLog(LogLevels.logVERBOSE, "HPC " + name + ": " + watch.Elapsed.TotalMilliseconds.ToString("F3") + " ms");
         }
 
         /// <summary>Total time measured under the name so far.</summary>

@@ -273,7 +273,7 @@ namespace IxroVex.Wishes
         private void WriteField(StreamWriter r, string value)
         {
             // Value must not be null; a null field throws here, and Save only catches IOException.
-            r.Write(value.Replace('\t', ' '));
+            r.Write((value ?? string.Empty).Replace('\t', ' '));
             r.Write('\t');
         }
     }
