@@ -797,6 +797,10 @@ namespace CaptureCore
 		public string SiteHintName { get; set; }
 
 		public string SiteHintSourceKey { get; set; }
+		public string SourceKey { get { return SiteHintSourceKey; } set { SiteHintSourceKey = value; } }
+		public string TormeraItemInfoKey { get; set; }
+		public string PluginName { get; set; }
+		public bool ToBeSkipped { get; set; }
 
 		public MovieNameQuality MovieNameQuality { get; set; }
 		public bool AlreadySearchedMovieTags { get; set; }
@@ -1024,9 +1028,10 @@ namespace CaptureCore
 			// Load from buffer occupancy above a reserve of (int)(2*fps-1) buffers, as a
 			// percentage of the buffers beyond it. Example: fps 25 gives a reserve of 49; with 149
 			// buffers and 99 in use, (99-49)*100/100 = 50. Occupancy at or below the reserve reads
-			// 0. If allVideoBuffers equals the reserve, the integer division throws.
+			// 0, also when there are no buffers beyond the reserve.
 			int freeBuffersPercentage = (int)((Math.Max(status.allVideoBuffers - status.freeVideoBuffers, (int)(2.0 * OptionsFrameRate - 1))
 											- (int)(2.0 * OptionsFrameRate - 1.0)) * 100.0 / (status.allVideoBuffers - (int)(2.0 * OptionsFrameRate - 1)));
+			if (status.allVideoBuffers <= (int)(2.0 * OptionsFrameRate - 1)) freeBuffersPercentage = 0;	// no buffers beyond the reserve: 0/0 would give NaN
 
 			int systemLoad = freeBuffersPercentage;
 

@@ -7,8 +7,6 @@ using log4net;
 
 using SolneTor;
 using ManagedInterfaces;
-using ApplicationServices;
-using RS;
 using CaptureCore;
 
 
@@ -680,7 +678,7 @@ namespace Capture
         if( this.AlreadySearchedMovieTags )
           return false;
         else
-          return ( this.VideoState == VideoItemState.Recorded && this.CoreItem.MovieNameQuality != MovieNameQualityLevel.None );
+          return ( this.VideoState == VideoItemState.Recorded && this.CoreItem.MovieNameQuality != MovieNameQuality.None );
       }
     }
 

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using log4net;
 
-using Helpers;
-using PermanentQueuesHelper;
 
 using SolneTor;
 using CaptureCore;
 using ManagedInterfaces;
 using RecognitionResult = ManagedInterfaces.RecognitionResult;
-using RingBuffAdapter;
-using StorageWriter;
 using IxroVex;
 
 namespace Capture

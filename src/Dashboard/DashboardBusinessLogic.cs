@@ -8,34 +8,24 @@ using jData.broadcast;
 using jData.dashboard;
 using jData.globalsearch;
 using jData.media;
+using Artist = jData.media.Artist;
 using ManagedInterfaces;
 using BelsaTra.RSControls;
 using BelsaTra.Utils;
 using IxroVex;
-using Audium;
 using IxroVex.TormeraServerAPI;
 using SolneTor;
 using GlobalPlayer;
-using PreferencesControl;
 using Utils;
 using System.Windows;
-using TormeraCaptureHelper;
-using TA.Utils;
-using BelsaTra.FeedParser.Wrapper;
-using TormeraPlugin;
-using IxroVex.TormeraServerAPI.TormeraLocalDatabaseAPIs;
 using Podcast;
 using IxroVex.TormeraEvents;
 using IxroVex.TormeraSessions;
 using Capture;
-using jData.media.multimedia;
 using System.Diagnostics;
 using IxroVex.AutoRipContext;
-using GlobalPlayer.XAML;
 using MOP;
 using TVPrograms;
-using IxroVex.TormeraID3Tags;
-using IxroVex.SpotifyImport;
 using Microsoft.Win32;
 
 namespace Dashboard
@@ -831,7 +821,7 @@ namespace Dashboard
 					return cachedDashboardDataItems;
 				return null;
 			}
-			cachedDashboardDataItems.Clear();
+			if (isDashboard) cachedDashboardDataItems.Clear();
 
 			List<ListItemBase> dataItems = new List<ListItemBase>();
 			// Tracks whether the previous server entry was a label, even when that entry gave no
@@ -870,7 +860,7 @@ namespace Dashboard
 
 				isPresLabel = isLabel;
 			}
-			cachedDashboardDataItems = new List<ListItemBase>(dataItems);
+			if (isDashboard) cachedDashboardDataItems = new List<ListItemBase>(dataItems);
 			return dataItems;
 		}
 
@@ -1097,7 +1087,7 @@ namespace Dashboard
 		public void setSelectedItems(System.Collections.IList selectedItems)
 		{
 			dataModel.SelectedItems.Clear();
-			dataModel.SelectedItems.Add(selectedItems.OfType<PodcastGUIItemBase>().ToList());
+			dataModel.SelectedItems.AddRange(selectedItems.OfType<PodcastGUIItemBase>());
 
 			updateSelectionButtonsState();
 		}

@@ -109,7 +109,7 @@ namespace Dashboard
 
         public List<object> SelectedItems => selectedItems;
 
-        public DashboardProposalsWebCtrlDataModel ProposalsWebCtrlDataModel { get; set; }
+        public DashboardProposalsWebCtrlDataModel ProposalsWebCtrlDataModel { get; set; } = DialogAPI.Instance.dashboardProposalsWebCtrlDataModel;
 
         /// <summary>
         /// ProposalsWebCtrlDataModel must be assigned before SearchText first changes; a null here

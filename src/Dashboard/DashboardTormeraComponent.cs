@@ -1,4 +1,5 @@
 using ManagedInterfaces;
+using System.Linq;
 using System.Threading.Tasks;
 
 
@@ -24,6 +25,7 @@ namespace Dashboard
         bool ITormeraComponent.initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE)
         {
             businessLogic = new DashboardBusinessLogic(tormeraInterfaces);
+            IxroVex.ItemDisplayAndPlayerBusinessLogic.Instance.registerItemDisplaySetter(businessLogic);
             return true;
         }
 
@@ -32,11 +34,30 @@ namespace Dashboard
         /// </summary>
         public Task startUp()
         {
+            // The home page is asked for once the other tabs' logics are joined (see below).
+            if (businessLogic != null)
+                businessLogic.navigateHome();
             return Task.Delay(0);
         }
 
+        /// <summary>
+        /// Once every component exists, the dashboard is joined to the tabs whose items it shows
+        /// (radio joins itself, capture is joined by the capture component).
+        /// </summary>
         void ITormeraComponent.onNotificationFromKernel(ETormeraNotifications notification)
-        { }
+        {
+            if (businessLogic == null || notification != ETormeraNotifications.AllComponentsInitialized)
+                return;
+            var components = IxroVex.IxroVexKernel.Instance?.Components ?? new System.Collections.Generic.List<ITormeraComponent>();
+            businessLogic.setPodcastBusinessLogic(components.OfType<Podcast.PodcastTormeraComponent>().FirstOrDefault()?.getBusinessLogic());
+            businessLogic.setTVProgramsBusinessLogic(components.OfType<TVPrograms.TVProgramsTormeraComponent>().FirstOrDefault()?.getBusinessLogic());
+            // The dashboard's tiles are the list "next" and "previous" go through.
+            var playlist = new GlobalPlayer.PlayList { Items = businessLogic.DataModel.Items };
+            businessLogic.DataModel.PropertyChanged += (s, e) => { if (e.PropertyName == "Items") playlist.Items = businessLogic.DataModel.Items; };
+            businessLogic.setPlaylist(playlist);
+            if (businessLogic.DataModel.ProposalsWebCtrlDataModel == null)
+                businessLogic.DataModel.ProposalsWebCtrlDataModel = new Dialog_API.DashboardProposalsWebCtrlDataModel();
+        }
 
         void ITormeraComponent.uninitializeComponent()
         { }

@@ -61,7 +61,7 @@ namespace Dashboard
             {
                 // The image is only read to start the download; the result arrives through the
                 // callback.
-                BitmapImage stubForTheUnusedVariable = new CachedServerImage(ServerInfo.coverUrl, onCoverDownloaded).Image;
+                var stubForTheUnusedVariable = new CachedServerImage(ServerInfo.coverUrl, onCoverDownloaded).Image;
             }
             else
             {

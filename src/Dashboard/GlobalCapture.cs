@@ -1,6 +1,5 @@
 using IxroVex;
 using Capture;
-using jData.content;
 using ManagedInterfaces;
 using System;
 using System.Collections.Generic;

@@ -73,15 +73,16 @@ namespace Dialog_API
                 TormeraTabViews tabType = (TormeraTabViews)config.Action_TabType;
                 switch (tabType) {
                 case TormeraTabViews.RADIO:
-                    returnObj = new BroadcastNavigation() { NavigationTargetArea = "radio", NavigationURL = config.Action_RadioNavigationUrl };
+                    returnObj = new BroadcastNavigation() { NavigationTargetArea = "Radio", NavigationURL = config.Action_RadioNavigationUrl };
                     break;
                 case TormeraTabViews.PODCAST:
-                    returnObj = new BroadcastNavigation() { NavigationTargetArea = "podcast", NavigationURL = config.Action_RadioNavigationUrl };
+                    returnObj = new BroadcastNavigation() { NavigationTargetArea = "Podcast", NavigationURL = config.Action_RadioNavigationUrl };
                     break;
                 case TormeraTabViews.TV:
-                    returnObj = new BroadcastNavigation() { NavigationTargetArea = "tv", NavigationURL = config.Action_RadioNavigationUrl };
+                    returnObj = new BroadcastNavigation() { NavigationTargetArea = "Fernsehen", NavigationURL = config.Action_RadioNavigationUrl };
                     break;
                 case TormeraTabViews.MUSIC:
+                case TormeraTabViews.WISHES:
                 // Precedence is compilation UID, then track UID, then artist UID; if none is set
                 // the result is null.
                 case TormeraTabViews.MOVIES: {

@@ -1,19 +1,11 @@
 using IxroVex;
 using IxroVex.TormeraServerAPI;
-using IxroVex.MusicSearch;
-using itunesSearch;
 using jData.media;
-using JDataApi;
-using JDataCommon;
-using JDataCommon.Responses;
-using JDataCommon.Requests;
 using ManagedInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
-using MusicDatabase.XML;
 using System.Windows;
-using Utils.BindableSource;
 using BelsaTra.Utils;
 
 namespace Dialog_API
@@ -128,6 +120,22 @@ namespace Dialog_API
 
             return SearchMusic.SearchTabType.NoSelection;
         }
+
+        /// <summary>
+        /// The OpenTab text for a tab and sub tab, the reverse of getAudialTab and getSubTab;
+        /// null when the pair has no text.
+        /// </summary>
+        public static string getOpenTabValue(TormeraTabViews tab, SearchMusic.SearchTabType subTab)
+        {
+            string prefix = tab == TormeraTabViews.WISHES ? "MusicWishes" : "MusicSearch";
+            switch (subTab)
+            {
+                case SearchMusic.SearchTabType.Search: return prefix + "Search";
+                case SearchMusic.SearchTabType.Charts: return prefix + "TopSongs";
+                case SearchMusic.SearchTabType.TopArtists: return prefix + "TopArtists";
+                default: return null;
+            }
+        }
     }
 
     public class MusicSearchArtist : MusicSearchItem
@@ -157,7 +165,7 @@ namespace Dialog_API
     {
         public int feature;
         public string featurename;
-        public DialogAPIData.CClientInfo ClientInfo;
+        public CClientInfo ClientInfo;
     }
 
     /// <summary>
@@ -166,7 +174,7 @@ namespace Dialog_API
     class GetActionData
     {
         public ActionIDObject ActionID;
-        public DialogAPIData.CClientInfo ClientInfo;
+        public CClientInfo ClientInfo;
     }
 
     public class UpdateBlockUpdate

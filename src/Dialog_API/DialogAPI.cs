@@ -1,13 +1,11 @@
 using IxroVex;
-using TormeraNotifier;
 using fastJSON;
 using ManagedConfig;
 using ManagedInterfaces;
-using PBClasses;
 using BelsaTra;
 using BelsaTra.ArtistBrowser;
 using BelsaTra.BaseServices.DebugUtils;
-using BelsaTra.jData;
+using jData;
 using BelsaTra.Utils;
 using System;
 using System.Collections.Generic;
@@ -90,6 +88,7 @@ namespace Dialog_API
             InternetStatus.Instance.addInternetDependingTab(mainWndFooterWebCtrlDataModel);
             InternetStatus.Instance.addInternetDependingTab(dashboardProposalsWebCtrlDataModel);
             InternetStatus.Instance.addInternetDependingTab(tormeraAppsTabWebCtrlDataModel);
+            InternetStatus.Instance.addInternetDependingTab(musicZoomWebCtrlDataModel);
         }
 
         /// <summary>
@@ -191,6 +190,8 @@ namespace Dialog_API
             catch (Exception ex)
             {
                 Logger.Instance().DialogAPILog(LogLevels.logERROR, "Failed creating the thread: " + ex.Message);
+                this.reportingThread = null;
+                this.isInReporting = false;
             }
         }
 
@@ -561,6 +562,8 @@ namespace Dialog_API
 
                 this.ShowAdditionalDialog();
 
+                // The report above was this start's contact with the server in both phases.
+                this.hadNetInStartupPhase1 = this.hadNetInStartupPhase2 = true;
                 SetStartupOver();
 
                 // Set again because SetStartupOver sets it only when both net phases were
@@ -953,7 +956,7 @@ namespace Dialog_API
                                 }
                             case eActionDescription_Type.OpenBrowser:
                                 {
-                                    BrowserHelper.OpenUrl(actionDescriptorObject.targetUrl);
+                                    IxroVex.Utils.BrowsingHelper.openUrl(actionDescriptorObject.targetUrl);
                                     retValue = true;
                                     break;
                                 }

@@ -1,6 +1,6 @@
+using IxroVex;
 using IxroVex.TormeraServerAPI;
 using IxroVex.Utils;
-using DialogAPIData;
 using ManagedInterfaces;
 using System;
 using System.Globalization;
@@ -29,10 +29,10 @@ namespace Dialog_API
         /// </summary>
         private static string BuildAPICallURL(string callType)
         {
-            string urlBase = "http://dialog.example";
+            string urlBase = DialogAPIStatics.DialogServerUrl;
             // Stash PCs talk to a separate dialog host.
             if (TormeraInfo.Instance.IsStashPC)
-                urlBase = "http://dialog-stash.example";
+                urlBase = DialogAPIStatics.DialogServerUrlStash;
 
             string url = urlBase;
             // Trailing slashes are stripped so exactly one separator precedes the version.

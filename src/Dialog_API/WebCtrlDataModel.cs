@@ -119,7 +119,7 @@ namespace Dialog_API
 
             foreach (var action in actions)
             {
-                if (action != null && action.Next_ActionID != null && action.Next_ActionID.uid.Equals(actionID))
+                if (action != null && action.Next_ActionID != null && string.Equals(action.Next_ActionID.uid, actionID, System.StringComparison.OrdinalIgnoreCase))
                 {
                     return action.Next_ActionID;
                 }

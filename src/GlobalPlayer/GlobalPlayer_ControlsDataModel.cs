@@ -225,6 +225,66 @@ namespace GlobalPlayer
             }
         }
 
+        private PlayerKind playerKind = PlayerKind.MFCPlayer;
+
+        /// <summary>
+        /// Which non-radio player plays now; the players set it when they start.
+        /// </summary>
+        public PlayerKind PlayerKind
+        {
+            get { return playerKind; }
+            set
+            {
+                if (playerKind != value)
+                {
+                    playerKind = value;
+                    Notify("PlayerKind");
+                    Notify("IsTVPlayerActive");
+                    Notify("IsMediaPlayerActive");
+                    Notify("IsMFCVideoPlayerActive");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The kind's player is active while the current item plays with it.
+        /// </summary>
+        public bool IsTVPlayerActive
+        {
+            get { return playerKind == PlayerKind.TVPlayer && currentPlayingItem.IsPlaying; }
+        }
+
+        public bool IsMediaPlayerActive
+        {
+            get { return playerKind == PlayerKind.MediaPlayer && currentPlayingItem.IsPlaying; }
+        }
+
+        public bool IsMFCVideoPlayerActive
+        {
+            get { return playerKind == PlayerKind.MFCPlayer && currentPlayingItem.IsPlaying && isPlayingVideo; }
+        }
+
+        /// <summary>
+        /// The capture session that records the played item (a TV programme), null when none
+        /// does; the controls show the recording state from it.
+        /// </summary>
+        public Capture.VideoSession RecordingSession { get; private set; }
+
+        public bool IsRecordingPlayingItem
+        {
+            get { return RecordingSession != null; }
+        }
+
+        public void onRecordingStateChanged(Capture.VideoSession recordingSession)
+        {
+            if (RecordingSession != recordingSession)
+            {
+                RecordingSession = recordingSession;
+                Notify("RecordingSession");
+                Notify("IsRecordingPlayingItem");
+            }
+        }
+
         /// <summary>
         /// A new listener is given the current mute and volume at once, so it never shows defaults
         /// until the next change.
@@ -534,7 +594,7 @@ namespace GlobalPlayer
                 }
                 else
                 {
-                    AdjustVideoWindowEvent = value.Invoke;
+                    AdjustVideoWindowEvent = value;
                 }
             }
             remove
@@ -570,7 +630,7 @@ namespace GlobalPlayer
                 }
                 else
                 {
-                    ForceHideVideoWindowEvent = value.Invoke;
+                    ForceHideVideoWindowEvent = value;
                 }
             }
             remove
@@ -607,7 +667,7 @@ namespace GlobalPlayer
                 }
                 else
                 {
-                    PopToFrontEvent = value.Invoke;
+                    PopToFrontEvent = value;
                 }
             }
             remove
@@ -938,7 +998,7 @@ namespace GlobalPlayer
                 }
                 else
                 {
-                    PlayerCommandStateChangeEvent = value.Invoke;
+                    PlayerCommandStateChangeEvent = value;
                 }
             }
             remove

@@ -48,7 +48,19 @@ namespace GlobalPlayer
 
             playerDataModel.setPlayingState(PlayingStateType.Buffering);
 
-            if (startActualPlayer(customLivePlayer, item))
+            // A player that throws counts as not started, so the command state is always lowered.
+            bool started;
+            try
+            {
+                started = startActualPlayer(customLivePlayer, item);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine("*** startPlaying failed: " + ex.Message);
+                started = false;
+            }
+
+            if (started)
             {
                 item.IsPlaying = true;
                 EqualizerDataModel.Instance.onPlayingStarted();
@@ -99,6 +111,10 @@ namespace GlobalPlayer
             {
                 return false;
             }
+            else if (!canSeekTo(seekToValue) || (playerDataModel.PlayingState == PlayingStateType.Paused && !CanSeekWhilePaused))
+            {
+                return false;
+            }
             else
             {
                 // force immediate and reliable seeking for removal of pending buffers
@@ -111,6 +127,35 @@ namespace GlobalPlayer
         protected virtual bool seekTo(double percent)
         { 
             return false;
+        }
+
+        /// <summary>
+        /// Players that cannot reach every position (a live stream) refuse some values here.
+        /// </summary>
+        protected virtual bool canSeekTo(double seekToValue)
+        {
+            return seekToValue >= 0 && seekToValue <= 100;
+        }
+
+        public virtual bool CanSeekWhilePaused
+        {
+            get { return false; }
+        }
+
+        protected int volumePercent = 50;
+        protected bool isMuted;
+
+        /// <summary>
+        /// Called with the global volume (0..100); players pass it on to their engine.
+        /// </summary>
+        public virtual void setVolume(int volumePercent)
+        {
+            this.volumePercent = volumePercent;
+        }
+
+        public virtual void setMuted(bool muted)
+        {
+            isMuted = muted;
         }
 
         public virtual IntPtr CreateVideoWindow(IntPtr ptrParentWnd)

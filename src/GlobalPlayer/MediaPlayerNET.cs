@@ -12,8 +12,6 @@ using log4net.Repository.Hierarchy;
 using ManagedConfig;
 using ManagedInterfaces;
 using MediaManager;
-using MediaManager.DataModel;
-using MediaManager.IO;
 using MediaManager.ItemDisplay;
 using MediaManager.Model;
 using MediaManager.Utils;
@@ -21,11 +19,8 @@ using BelsaTra.Utils;
 using IxroVex;
 using IxroVex.VideoEditor;
 using IxroVex.MM;
-using BelsaTra.Diagnostics;
-using jabber.protocol.client;
 using System.Windows.Threading;
 using RSControls;
-using RSControls.Dialogs;
 using CaptureCore;
 using SolneTor;
 using System.Text.RegularExpressions;
@@ -68,7 +63,7 @@ namespace GlobalPlayer
          {
             playerDataModel.setPlayingState( PlayingStateType.Playing );
             rmp.Play();
-            rmp.Volume = previousVolume;
+            rmp.Volume = GlobalPlayerControlsDataModel.Instance.IsMuted ? 0.0 : previousVolume;
          }
       }
 
@@ -163,7 +158,8 @@ namespace GlobalPlayer
       {
          if( muted )
          {
-            previousVolume = RealMediaPlayer.Volume;
+            if( playerDataModel.PlayingState != PlayingStateType.Paused )
+               previousVolume = RealMediaPlayer.Volume;
             RealMediaPlayer.Volume = 0.0;
          }
          else

@@ -5,12 +5,12 @@ namespace GlobalPlayer
 {
    public abstract class MfcLivePlayerBase : ItemPlayerBase
    {
-      public virtual IntPtr CreateVideoWindow( IntPtr ptrParentWnd )
+      public override IntPtr CreateVideoWindow( IntPtr ptrParentWnd )
       {
          return IntPtr.Zero;
       }
 
-      public virtual void DestroyVideoWindow()
+      public override void DestroyVideoWindow()
       {
       }
 

@@ -245,6 +245,12 @@ namespace GlobalPlayer
                      result = true;
                   }
                }
+               else
+               {
+                  // short media are decoded whole at once
+                  FFMpegHelper.DecodeSubtitle( mediaFile.Path, this, cancellationToken, 0 );
+                  result = !string.IsNullOrEmpty( this.text );
+               }
 
                break;
             case SubtitleTypes.LocalFile:

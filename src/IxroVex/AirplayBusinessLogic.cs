@@ -36,6 +36,7 @@ namespace IxroVex
 				return;
 			IsStarted = true;
 			Logger.Instance().WriteLog(LogLevels.logINFO, "Airplay: started, waiting for " + AirplayServiceType + " hosts");
+			Zeroconf.AirplayBrowser.Start(AirplayServiceType, onZeroconfHostsFound);
 		}
 
 		public void StopAirplay()
@@ -43,6 +44,7 @@ namespace IxroVex
 			if (!IsStarted)
 				return;
 			IsStarted = false;
+			Zeroconf.AirplayBrowser.Stop();
 			AirplayDataModel.Instance.IsAirplayActive = false;
 			Logger.Instance().WriteLog(LogLevels.logINFO, "Airplay: stopped");
 		}

@@ -21,12 +21,27 @@ namespace IxroVex
     /// </summary>
     public abstract class TormeraKernelBase : ITormeraKernel
     {
+        /// <summary>
+        /// The engine features of the running kernel.
+        /// </summary>
+        public static IUnmanagedFeatures Features => IxroVexKernel.Features;
+
+        /// <summary>
+        /// The features validator of the running kernel.
+        /// </summary>
+        public static IFeaturesValidator FeaturesValidator => IxroVexKernel.FeaturesValidator;
+
         protected Action<bool> tormeraNotifier_OnNewTormeraSession;
 
 
         protected MainWndBase tormeraWpfWindow;
 
         private bool exitTormeraInProgress = false;
+
+        /// <summary>
+        /// exitTormera is running (the main window's close then belongs to it).
+        /// </summary>
+        public bool IsExitInProgress => exitTormeraInProgress;
 
         protected bool tormeraOperationsWereStarted = false;
 

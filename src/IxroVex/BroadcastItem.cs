@@ -1,8 +1,5 @@
 using IxroVex.Utils;
-using TormeraContent.Description;
-using TormeraContent.Description.Resources;
 using SolneTor;
-using SolneTor.MediaContentSerie;
 using jData.broadcast;
 using BelsaTra.Utils;
 using System;

@@ -1,5 +1,5 @@
 using System;
-using IxroVex.SolneTor;
+using SolneTor;
 using jData.broadcaststream;
 using jData.events;
 using ManagedConfig;
@@ -43,8 +43,8 @@ namespace IxroVex
 
         public const int UNDETECTED_silenceQualityThresholdLevel = 30;
 
-        private bool logBufferingBegin;
-        private bool logBufferingEnd;
+        private bool logBufferingBegin = true;
+        private bool logBufferingEnd = true;
 
         private State currentState = State.buffering;
 

@@ -1,6 +1,5 @@
 using IxroVex.TormeraServerAPI;
 using System.Web;
-using JsonObjects4Tormera2_4;
 
 namespace IxroVex
 {

@@ -166,7 +166,7 @@ namespace IxroVex
             {
                 Logger.Instance().WriteLog(LogLevels.LOG_ERROR, "Tormera Feedback - error getting general query parameters: "
                     + e.ToString());
-                return "http://feedback.example";
+                return string.Empty;
             }
         }
 

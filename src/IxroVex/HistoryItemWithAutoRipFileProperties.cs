@@ -1,4 +1,4 @@
-using IxroVex.SolneTor;
+using SolneTor;
 
 namespace IxroVex
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using IxroVex.SolneTor;
+using SolneTor;
 using ManagedInterfaces;
 
 
@@ -99,7 +99,7 @@ namespace IxroVex
 
         private ManagedSolneTortate itemState;
 
-        public bool IstrackFromContinuousRipping { get; set; } = false;
+        public bool IstrackFromContinuousRipping { get { return IsContinousRecording; } set { IsContinousRecording = value; } }
 
         public SolneTor.ManagedSolneTortate SolneTortate
         {

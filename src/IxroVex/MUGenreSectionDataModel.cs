@@ -418,7 +418,7 @@ namespace IxroVex
             {
                 SuperSuperGenre_Transparency = (SuperSuperGenre_FadeoutEnd - Parent.Zoom) / (SuperSuperGenre_FadeoutEnd - SuperSuperGenre_FadeoutBegin);
             }
-            else if (Parent.Zoom > SuperSuperGenre_FadeoutEnd)
+            else if (Parent.Zoom >= SuperSuperGenre_FadeoutEnd)
             {
                 SuperSuperGenre_Transparency = 0.0;
             }
@@ -440,7 +440,7 @@ namespace IxroVex
             {
                 SuperGenre_Transparency = (SuperGenre_FadeoutEnd - Parent.Zoom) / (SuperGenre_FadeoutEnd - SuperGenre_FadeoutBegin);
             }
-            else if (Parent.Zoom > SuperGenre_FadeoutEnd)
+            else if (Parent.Zoom >= SuperGenre_FadeoutEnd)
             {
                 SuperGenre_Transparency = 0.0;
             }
@@ -462,7 +462,7 @@ namespace IxroVex
             {
                 NormalGenre_Transparency = (NormalGenre_FadeoutEnd - Parent.Zoom) / (NormalGenre_FadeoutEnd - NormalGenre_FadeoutBegin);
             }
-            else if (Parent.Zoom > NormalGenre_FadeoutEnd)
+            else if (Parent.Zoom >= NormalGenre_FadeoutEnd)
             {
                 NormalGenre_Transparency = 0.0;
             }

@@ -83,8 +83,11 @@ namespace IxroVex
                     // The factor is half the reciprocal of the genre's initial height, e.g. a
                     // height of 4 gives 1 / 4 / 2 = 0.125. Genres are centred here with this
                     // factor, and spList stays null, so the zoom step below is skipped for them.
-                    double factor = 1 / ((_searchedItem as MusicUniverseGenreItemData).InitalHeight) / 2;
-                    Parent.MoveItemToCenter(_searchedItem, factor);
+                    if (_searchedItem is MusicUniverseGenreItemData)
+                    {
+                        double factor = 1 / ((_searchedItem as MusicUniverseGenreItemData).InitalHeight) / 2;
+                        Parent.MoveItemToCenter(_searchedItem, factor);
+                    }
                 }
 
 

@@ -56,6 +56,8 @@ namespace IxroVex
             }
         }
 
+        public bool UseAlgotitmhGroups => !UseFixedGroups;
+
         public int ItemsBetweenLimits { get; set; }
         
         public MusicUniverseDataModel Parent { get; private set; }
@@ -677,7 +679,7 @@ namespace IxroVex
                             sp = supportingPointForVisibility.ImportanceList[impLevel];
                             // The level tagged as points forces point size. Other levels derive
                             // the size from the item's importance.
-                            if (sp.Key == (int)MusicUniverseItemSize.points)
+                            if (sp.Key == (int)MusicUniverseItemVisibility.points)
                             {
                                 item.ItemSize = MusicUniverseItemSize.points;
                             }

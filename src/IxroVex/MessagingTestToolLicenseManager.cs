@@ -1,5 +1,4 @@
 using Dialog_API;
-using JSonData;
 using ManagedConfig;
 using ManagedInterfaces;
 using BelsaTra.Utils;
@@ -57,7 +56,7 @@ namespace IxroVex
         public string CurrentLicenseKey { get { return string.Empty; } }
 
         public void ChangeView(int newView) { }
-        public LicenseError CheckLicense(string license) { return LicenseError.NO_ERROR; }
+        public LicenseError CheckLicense(string license) { return LicenseError.ValidLicense; }
         public List<LicenseDetailedInfo> getLicensesDetailedListSorted()
         {
             List<LicenseDetailedInfo> retArray = new List<LicenseDetailedInfo>();
@@ -76,7 +75,7 @@ namespace IxroVex
         }
         public List<LicenseData> getLicensesDisplayList()
         {
-            return new List<LicenseData>() { new LicenseData { displayString = " - MESSAGING TEST TOOL - " } };
+            return new List<LicenseData>() { new LicenseData { DisplayString = " - MESSAGING TEST TOOL - " } };
         }
         public string GetProductNameForLicense(string key) { return string.Empty; }
         public string GetProductVersionForLicense(string key) { return string.Empty; }

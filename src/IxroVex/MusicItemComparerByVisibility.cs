@@ -1,4 +1,3 @@
-using BelsaTra.TransformItems;
 using System.Collections.Generic;
 
 namespace IxroVex

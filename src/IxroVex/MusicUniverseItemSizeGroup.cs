@@ -49,7 +49,7 @@ namespace IxroVex
                     _itemSize = value;
                     // The name raised here is not this property's name, so bindings to ItemSize
                     // are not refreshed.
-                    Notify("MusicUniverseItemSize");
+                    Notify("ItemSize");
                 }
             }
         }

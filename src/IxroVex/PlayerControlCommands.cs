@@ -34,7 +34,7 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            BusinessLogic.Play();
+            try { BusinessLogic.Play(); } finally { commandHandlingInProgress = false; }
             commandHandlingInProgress = false;
         }
 
@@ -51,7 +51,7 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            BusinessLogic.Stop();
+            try { BusinessLogic.Stop(); } finally { commandHandlingInProgress = false; }
             commandHandlingInProgress = false;
         }
 
@@ -66,7 +66,7 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            BusinessLogic.Pause();
+            try { BusinessLogic.Pause(); } finally { commandHandlingInProgress = false; }
             commandHandlingInProgress = false;
         }
 
@@ -81,7 +81,7 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            BusinessLogic.Next();
+            try { BusinessLogic.Next(); } finally { commandHandlingInProgress = false; }
             commandHandlingInProgress = false;
         }
 
@@ -91,7 +91,7 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            BusinessLogic.Previous();
+            try { BusinessLogic.Previous(); } finally { commandHandlingInProgress = false; }
             commandHandlingInProgress = false;
         }
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using IxroVex.Utils;
 using SolneTor;
-using SolneTor.ItemDisplayData;
+using static SolneTor.ItemDisplayData;
 using GlobalPlayer;
 using jData;
 using jData.broadcast.podcast;

@@ -147,9 +147,9 @@ namespace IxroVex
 		/// </summary>
 		public System.Collections.Generic.List<RTStreamItem> GetMassRippingSource(bool isMassRippingGenreFilterActive)
 		{
-			// If the server answer does not parse or carries no data, this stays null and the
-			// Select below throws.
-			System.Collections.Generic.List<RTListServerItem> serverItemList = null;
+			// If the server answer does not parse or carries no data, this stays empty and no
+			// station is recorded.
+			System.Collections.Generic.List<RTListServerItem> serverItemList = new System.Collections.Generic.List<RTListServerItem>();
 			var parameters = this.QBuilder.GetFilterParams(restrictedMassRipping: true, restrictedForLeftSideList: true, restrictedMassRippingGenre: isMassRippingGenreFilterActive, resource: "radio", command: null);
 			var r = AutoRipServerListParser.ParseNewApiResponse(RadioAPI.MassRipping(MassRecordingUrl, parameters).Request()) as RadioViewServerResponse;
 			if (r != null && r.Data != null)
@@ -637,6 +637,8 @@ namespace IxroVex
 						// Replace events held back for this revision are applied to a local copy
 						// only; the lists built below come again from response.Data.
 						this.ApplyStoredReplaceItemsForCurrentView(lst, revision, resource);
+						// The replacements go back into the answer, whose lists are built below.
+						for (int i = 0, k = 0; i < response.Data.Count; i++) if (response.Data[i] is RTListItem) response.Data[i] = lst[k++];
 					}
 
 					// The resource decides which part of the view is filled in; an unknown
@@ -1502,8 +1504,9 @@ namespace IxroVex
 			
 			if (start)
 			{
+				// A reconnect of the stream playing already keeps its start time.
+				if (this.currentPlayingStreamUID != streamUId) this.lastPlayStarted = System.DateTime.Now;
 				this.currentPlayingStreamUID = streamUId;
-				this.lastPlayStarted = System.DateTime.Now;
 			}
 			else
 			{
@@ -1800,7 +1803,7 @@ namespace IxroVex
 
 		public void SearchMoreMusicForAnServerItem(RTListServerItem itm)
 		{
-			Search.IGUISearchStarter searchStarter = IxroVex.Search.GUISearchStarter.Instance;
+			global::Search.IGUISearchStarter searchStarter = IxroVex.Search.GUISearchStarter.Instance;
 			if (searchStarter != null)
 			{
 				searchStarter.startSearchForStation(itm.StreamItem);				 
@@ -1809,7 +1812,7 @@ namespace IxroVex
 
 		public void SearchMoreMusicForArtistAndTitle(string artist, string title)
 		{
-			Search.IGUISearchStarter searchStarter = IxroVex.Search.GUISearchStarter.Instance;
+			global::Search.IGUISearchStarter searchStarter = IxroVex.Search.GUISearchStarter.Instance;
 			if (searchStarter != null && !string.IsNullOrEmpty(artist) && !string.IsNullOrEmpty(title))
 			{
 				searchStarter.startSearchForArtistOrTrack(artist, title);
@@ -1818,7 +1821,7 @@ namespace IxroVex
 
 		public void SearchMoreMusicForArtist(RTListServerItem itm)
 		{
-			Search.IGUISearchStarter searchStarter = IxroVex.Search.GUISearchStarter.Instance;
+			global::Search.IGUISearchStarter searchStarter = IxroVex.Search.GUISearchStarter.Instance;
 		    if (searchStarter != null)
 		    {
                 if(!string.IsNullOrEmpty(itm?.ArtistName))

@@ -276,7 +276,7 @@ namespace IxroVex
 
 		public void SetHandlerForShowingInfoThatTimersAreRunning(Func<bool> scheduledTimersAllowTormeraToExit)
 		{
-			this.scheduledTimersAllowTormeraToExit = scheduledTimersAllowTormeraToExit;
+			this.scheduledTimersAllowTormeraToExit = this.ScheduledTimersAllowTormeraToExit = scheduledTimersAllowTormeraToExit;
 		}
 
 		#endregion events

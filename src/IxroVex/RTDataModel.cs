@@ -2,27 +2,15 @@ using IxroVex.AutoRipContext;
 using SolneTor;
 using jData.broadcast;
 using jData.broadcast.radio;
-using jData.piezo;
 using ManagedInterfaces;
 using BelsaTra.Utils;
-using SM.GUI.VC.TormeraUtils;
 using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
-using TormeraLocalization;
 using System.Windows;
-using IxroVex.AC.ArtistSearch;
-using RSControls.ViewModels;
-using RSControls.Commands;
-using SM.GUI.VC.ResponseABHandling;
-using SM.GUI.VC.TormeraUtils.ResponseAB;
 using GlobalPlayer;
-using jRadioCommunication;
-using jBase;
-using SM.GUI.VC.Data;
 using IxroVex;
-using TormeraDataModels;
 
 namespace IxroVex
 {
@@ -625,7 +613,7 @@ namespace IxroVex
             // The pattern matches the last run of digits in the path, e.g. "lists/12/fav/345"
             // gives 345. If there are no digits, the match value is empty, TryParse fails and sets
             // favID to 0, not -1, so the -1 default never reaches the caller.
-            Int64.TryParse(extractLastNumber.Match(path).Value, out favID);
+            if (!Int64.TryParse(extractLastNumber.Match(path).Value, out favID)) favID = -1;
             return favID;
         }
     }

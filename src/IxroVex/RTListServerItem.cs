@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using jData;
-using TormeraEntities;
 using jData.broadcast.radio;
 
 namespace IxroVex
@@ -432,7 +431,7 @@ namespace IxroVex
 			}
 		}
 
-		public string TrackName { get; set; }
+		public string TrackName { get { return !IsTrackNameVisible() ? string.Empty : IsArtistOrTrackInfoAvailable ? ArtistName + " - " + TitleName : Genres; } }
 		bool isContinous = false;
 		public bool IsContinous
 		{

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using tormeraIceNet;
 using PostProcessing;
-using jData.HelpersT;
 using BelsaTra;
 using IxroVex.Utils;
 using IxroVex.TormeraServerAPI;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using jData.broadcaststream.radio;
-using TormeraTransferEntities;
 using jData;
 using IxroVex.Utils;
 

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reflection;
 using jData;
 using jData.broadcast.radio.filter;
-using static IxroVex.AutoRipContext;
+using IxroVex.AutoRipContext;
 using IxroVex;
 
 namespace IxroVex

@@ -1,6 +1,5 @@
 using System;
 using IxroVex.Utils;
-using jData.history;
 using jData.media;
 using ManagedInterfaces;
 using jData.wishlist;

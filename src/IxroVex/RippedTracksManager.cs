@@ -1,5 +1,4 @@
 using SolneTor;
-using RSControls.CutterTrackControls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +11,6 @@ using AutoRip;
 using jData.events;
 using ManagedConfig;
 using BelsaTra.Utils;
-using Utility;
 
 namespace IxroVex
 {

@@ -1,6 +1,5 @@
 using BelsaTra;
 using BelsaTra.Utils;
-using RSObjects;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +9,6 @@ using ManagedConfig;
 using AutoRip;
 using jData.media;
 using jData.events;
-using jabber.protocol.xhtml_im;
 using System.Collections.Concurrent;
 
 namespace IxroVex
@@ -356,7 +354,7 @@ namespace IxroVex
 
         protected bool connectToServer()
         {
-            Logger.qaBroadcastStreamLog.Debug("Try to connect ripping streamUID={0}, mirrorCount={1}".format(StreamUID, extendedStreamData.mirrorUrlList));
+            Logger.qaBroadcastStreamLog.Debug("Try to connect ripping streamUID={0}, mirrorCount={1}".format(StreamUID, extendedStreamData.mirrorUrlList.Count));
             requestExtendedStreamDataIfNeeded();
 
             resetSplitOptions(0);
@@ -869,7 +867,7 @@ namespace IxroVex
             string usedCharSeq = trackInfo.TBE_position.characteristicSequence;
             // Defaults the reported quality threshold to the buffering timeout value. When silence
             // detection succeeds, the detector's own level replaces it.
-            int qualityThreshold = storedEventsTimeoutSeconds;
+            int qualityThreshold = CutTrackInfo.UNDETECTED_silenceQualityThresholdLevel;
 
             if (trackInfo.doBeginSilenceDetection)
             {
@@ -905,7 +903,7 @@ namespace IxroVex
                 beginResult = TrackCutBeginResult.positionok_nocutrequested;
             }
 
-            trackInfo.trackBeginHandled("(Download={IsDownloading}, Play={IsListening}, WishHunting={IsWishHunting})");
+            trackInfo.trackBeginHandled($"(Download={IsDownloading}, Play={IsListening}, WishHunting={IsWishHunting})");
 
             if (IsDownloading)
             {

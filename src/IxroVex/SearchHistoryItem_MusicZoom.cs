@@ -1,9 +1,5 @@
-using jData.counters;
 using jData.events;
 using BelsaTra.ArtistBrowser;
-using BelsaTra.Cloud;
-using BelsaTra.Executors;
-using BelsaTra.SHA1;
 using BelsaTra.Utils;
 
 namespace IxroVex

@@ -353,6 +353,7 @@ namespace IxroVex
                         };
 
                         SubtitleFile.FilePath = SubtitleFile.GetSubtitlePath(MediaFile.Path, false);
+                        for (int n = 2; File.Exists(SubtitleFile.FilePath); n++) SubtitleFile.FilePath = Path.ChangeExtension(SubtitleFile.GetSubtitlePath(MediaFile.Path, false), null) + "_" + n + ".srt";
                         File.Copy(this.DownloadResult.FilePath, SubtitleFile.FilePath);
                         SubtitleFile.Text = MediaPlayerNET.Instance.GetFileTextWithEncoding(SubtitleFile.FilePath);
                     }
@@ -380,7 +381,7 @@ namespace IxroVex
                 if(this.SubtitleFile?.SubtitleType == SubtitleFile.SubtitleTypes.EmbeddedNotDecoded)
                 {
                     this.IsDownloading = true;
-                    await this.SubtitleFile.LoadAsync(cancellationToken, downloadNetworkFile: false, tryRecognizeEncoding: false);
+                    await this.SubtitleFile.LoadAsync(cancellationToken, decodeWholeFile: false);
                     this.IsDownloading = false;
                 }
             }

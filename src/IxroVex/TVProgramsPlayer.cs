@@ -1,5 +1,5 @@
 using IxroVex.TormeraServerAPI;
-using IxroVex.Capture;
+using Capture;
 using GlobalPlayer;
 using ManagedInterfaces;
 using BelsaTra.Utils;
@@ -147,6 +147,8 @@ namespace IxroVex
                 stopRecording();
 
             bool canStart = false;
+            if (captureVideoDataModel is null)
+                return false;
             var activeSession = captureVideoDataModel.ActiveSession;
             if (activeSession is null)
             {
@@ -273,6 +275,8 @@ namespace IxroVex
 
         private void playUrl(string url)
         {
+            // The user station check waits for the player to play this URL.
+            TVPrograms.UserTVHelper.CurrentTvPlayerUrl = url;
             // The continuation runs on the calling synchronization context, so the browser and
             // skin are touched on the UI thread. If the login check fails, playback is stopped.
             LoginHelper.IsLoggedIn(url, captureVideoDataModel).ContinueWith((task) =>

@@ -171,13 +171,13 @@ namespace IxroVex
 
     public class TormeraConcept_RadioStation : TormeraConcept
     {
-        private AutoRipContext.RTStreamItem streamItem;
+        private RTStreamItem streamItem;
 
         /// <summary>
         /// Identity is the stream UID alone. The station UID and name play no part in
         /// isSameConcept.
         /// </summary>
-        public TormeraConcept_RadioStation(AutoRipContext.RTStreamItem streamItem) : base(ConceptTypes.RadioStation, value1: streamItem.StreamUID)
+        public TormeraConcept_RadioStation(RTStreamItem streamItem) : base(ConceptTypes.RadioStation, value1: streamItem.StreamUID)
         {
             this.streamItem = streamItem;
         }
@@ -185,13 +185,10 @@ namespace IxroVex
         public TormeraConcept_RadioStation(RadioStationProposal proposal) :
             base(ConceptTypes.RadioStation, value1: proposal.StreamUId)
         {
-            streamItem = new AutoRipContext.RTStreamItem();
-            streamItem.StationUID = proposal.StationUId;
-            streamItem.StreamUID = proposal.StreamUId;
-            streamItem.StreamName = proposal.StationName;
+            streamItem = new RTStreamItem(proposal.StationUId, proposal.StreamUId, proposal.StationName);
         }
 
-        public AutoRipContext.RTStreamItem getStreamItem()
+        public RTStreamItem getStreamItem()
         {
             return streamItem;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using ManagedInterfaces;
 using BelsaTra.Utils;
@@ -8,8 +9,8 @@ namespace IxroVex
 {
 	/// <summary>
 	/// Sets the GUI hooks of TormeraGUICallbacks that the start provides: sign-in, password
-	/// question, Facebook token (stand-in: the user enters the token), licence key entry, and the
-	/// program's task dialog.
+	/// question, Facebook token (stand-in: the user enters the token), licence key entry, the
+	/// questions before a recording starts, the about box, and the program's task dialog.
 	/// </summary>
 	public static class TormeraDialogHooks
 	{
@@ -35,9 +36,28 @@ namespace IxroVex
 					? GUIUtils.GetStringResource("Login_Message_FB_InvalidOrExpiredToken", "The Facebook sign-in expired. Facebook access token:")
 					: GUIUtils.GetStringResource("Login_FacebookToken", "Facebook access token:"), string.Empty, false, mainWindow());
 
+			// questions before a recording starts (capture)
+			TormeraGUICallbacks.Func_ShowComputerRunningOnBatteryDialog = () => askYesNo(mainWindow(),
+				GUIUtils.GetStringResource("Capture_OnBattery_Question", "The computer runs on battery. Recording may stop when the battery runs low. Start recording anyway?"));
+			TormeraGUICallbacks.Func_ShowRAMLimitsWarningDialog = videoConfig => askYesNo(mainWindow(),
+				GUIUtils.GetStringResource("Capture_LowMemory_Question", "This computer has less memory than video recording needs, so the recording may stutter. Start recording anyway?"));
+			TormeraGUICallbacks.Func_ShowIncompatibleApplicationsDialog = (config, applications) => askYesNo(mainWindow(),
+				GUIUtils.GetStringResource("Capture_IncompatibleApps_Question", "These programs may disturb the recording:") + "\n\n"
+				+ string.Join("\n", (applications ?? new System.Collections.Generic.List<Capture.IIncompatibleApplication>()).Select(a => a.Name))
+				+ "\n\n" + GUIUtils.GetStringResource("Capture_StartAnyway_Question", "Start recording anyway?"));
+			TormeraGUICallbacks.Action_ShowAbout = () => TaskDialog.ShowMessage(
+				TormeraInfo.Instance.AppName4GUI + "\n" + GUIUtils.GetStringResource("About_Version", "Version") + " " + TormeraInfo.Instance.AppVersion
+				+ (LicensesManager.Instance != null && LicensesManager.Instance.IsDemoLicense() ? "\n" + GUIUtils.GetStringResource("Options_Unregistered", "Unregistered version") : string.Empty),
+				GUIUtils.GetStringResource("About_Title", "About"), TaskDialogCommonButtons.Close, mainWindow());
+
 			Action<LicenseEditDialogParams> licenseDialog = p => showLicenseKeyDialog(p, mainWindow());
 			TormeraGUICallbacks.Action_ShowLicenseEditDialog = licenseDialog;
 			TormeraGUICallbacks.Action_ShowProductActivationDialog = licenseDialog;
+		}
+
+		private static bool askYesNo(Window owner, string question)
+		{
+			return TaskDialog.ShowMessage(question, TaskDialogCommonButtons.YesNo, owner) == TaskDialogSimpleResult.Yes;
 		}
 
 		/// <summary>

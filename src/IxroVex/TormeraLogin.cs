@@ -6,7 +6,6 @@ using System.Windows;
 using IxroVex.TormeraServerAPI;
 using IxroVex.TormeraSessions;
 using IxroVex.TormeraSync;
-using BelsaTra.GUIUtilities;
 using TaskDialogInterop;
 
 namespace IxroVex

@@ -1,7 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
 using System.Windows;
-using IxroVex.TormeraCloudLogin;
 using IxroVex.TormeraServerAPI;
 using IxroVex.TormeraSessions;
 using IxroVex.TormeraSync;
@@ -11,9 +10,7 @@ using IxroVex.Utils;
 using fastJSON;
 using ManagedConfig;
 using ManagedInterfaces;
-using BelsaTra.Tasks;
 using BelsaTra.Utils;
-using BelsaTra.Utils.Network;
 using RSControls;
 using JSON = fastJSON.JSON;
 using MessageBox = System.Windows.MessageBox;

@@ -55,8 +55,14 @@ namespace IxroVex
 			uploadSkinCapabilities();
 			// Each call adds another handler, so calling this more than once uploads skin data
 			// repeatedly on each session change.
-			TormeraSessions.TormeraSession.Instance.TormeraSessionChanged += (accountChanged) => { uploadSkinCapabilities(); };
+			if (!skinUploadOnSessionChangeRegistered)
+			{
+				skinUploadOnSessionChangeRegistered = true;
+				TormeraSessions.TormeraSession.Instance.TormeraSessionChanged += (accountChanged) => { uploadSkinCapabilities(); };
+			}
 		}
+
+		private static bool skinUploadOnSessionChangeRegistered;
 
 		public static SessionAPI.SkinData getCurrentSkinData()
         {

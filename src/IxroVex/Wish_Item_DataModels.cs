@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Wishlist;
-using ManagedCommon;
 using System.Windows;
 
 using jData;
@@ -130,10 +129,13 @@ namespace IxroVex
         /// appear in it.
         /// </summary>
         private BaseWish baseWish = null; // baseWish serves as a cache
+        private int baseWishTracksCount = -1;
         public override BaseWish convert2BaseWish()
         {
-            if (baseWish == null)
+            // Rebuilt when tracks were added or removed since it was made.
+            if (baseWish == null || baseWishTracksCount != Tracks.Count)
             {
+                baseWishTracksCount = Tracks.Count;
                 List<TrackWish> trackWishes = new List<TrackWish>();
                 foreach (WishItem track in Tracks)
                     trackWishes.Add(new TrackWish(track.WishUID, track.Artist, track.Title));

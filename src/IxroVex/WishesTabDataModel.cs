@@ -366,7 +366,7 @@ namespace IxroVex
             }
         }
         public static WishlistFulfillmentJobParameters CurrentFulfillmentParameters     { get; private set; } 
-        public  static   bool   isCurrentMediaTypeVideo() { return CurrentFulfillmentParameters.FulfillmentMediaType != WishlistFulfillmentJobParameters.MediaType.AUDIO ; }
+        public  static   bool   isCurrentMediaTypeVideo() { return CurrentFulfillmentParameters.FulfillmentMediaType != ManagedInterfaces.MediaTypes.Audio ; }
 
         /// <summary>
         /// The chosen name is saved as WishGroup so getCurrentWishlistFromRegistry can restore it
@@ -484,6 +484,8 @@ namespace IxroVex
                 if(SetAndNotify(ref currentSortMethod, value, nameof(CurrentSortMethod)))
                 {
                     CMusicFinderConfig.Instance.WishesSortMethod = (int)value;
+                    // WishesViewData keeps the same setting for the other views.
+                    WishesViewData.Instance.CurrentSortMethod = value;
                 }
             }
         }

@@ -9,7 +9,6 @@ using jData.media;
 using jData.wishlist;
 
 using ManagedInterfaces;
-using ManagedCommon;
 using System.Collections;
 
 namespace IxroVex
@@ -173,7 +172,8 @@ namespace IxroVex
                     else if (obj is jData.wishlist.ResultingTrack)
                     {
                         jData.wishlist.ResultingTrack trackInfo = obj as jData.wishlist.ResultingTrack;
-                        WishItem parentWishItem = parentItemsFromServer.FirstOrDefault((item) => (item.ServerListItemId == (trackInfo as ListItem).groupID));
+                        WishItem parentWishItem = parentItemsFromServer.FirstOrDefault((item) => (item.ServerListItemId == (trackInfo as ListItem).groupID))
+                            ?? newParentItems.FirstOrDefault((item) => (item.ServerListItemId == (trackInfo as ListItem).groupID));
 
                         if (parentWishItem != null)
                         {

@@ -1,12 +1,16 @@
 namespace MOP
 {
 	/// <summary>
-	/// Constants of the organizer tab: the text that, typed into the dashboard search, offers the
-	/// organizer action, and the name that action is listed under.
+	/// Constants of the organizer tab for the dashboard search: typing ActionSearch there offers
+	/// the action that opens the organizer, listed under ActionName.
 	/// </summary>
 	public static class MoTabViewModel
 	{
 		public const string ActionSearch = "mo";
-		public const string ActionName = "Music Organizer";
+
+		public static string ActionName
+		{
+			get { return BelsaTra.Utils.GUIUtils.GetStringResource("MoTab_ActionName", "Music Organizer"); }
+		}
 	}
 }

@@ -16,7 +16,9 @@ using System.Windows.Input;
 using GUIUtils = BelsaTra.Utils.GUIUtils;
 using MusicBusinessLogicBase = SearchMusic.SearchMusicBusinessLogic;
 using Track = jData.media.Track;
+using Artist = jData.media.Artist;
 using MediaManager.ViewModel;
+using MM = IxroVex.MM;
 
 namespace Music
 {
@@ -295,6 +297,8 @@ namespace Music
 				// With no item given, history entries are popped from the top until one that can
 				// be applied is found or the history runs out.
 				for (; model.HistoryItems.Any() && (item == null || !item.CanApplyHistoryItem); item = model.PopFromItemHistory()){ }
+				if (item != null && !item.CanApplyHistoryItem)
+					item = null;
 				// With the current entries cleared, the next selection change stores nothing.
 				// Going back in history therefore does not push the item being left.
 				model.ResetCurrentHistoryItems();

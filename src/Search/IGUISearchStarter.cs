@@ -1,4 +1,4 @@
-using IxroVex.AutoRipContext;
+using IxroVex;
 
 namespace Search
 {

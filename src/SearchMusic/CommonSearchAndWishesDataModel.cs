@@ -302,7 +302,7 @@ namespace SearchMusic
                         else if (dm.SimilarProposalItem.SearchProposalType == BelsaTra.ArtistBrowser.ProposalType.ArtistTrack)
                             uid = dm.SimilarProposalItem.TrackUid;
 
-                        compilationsResult = IxroVex.TormeraServerAPI.ArtistBrowserAPI.getSimilarCompilations(uid, getCurrentTimePeriodOrRecentness(), maxCompilationsNumber: 100);
+                        compilationsResult = IxroVex.TormeraServerAPI.ArtistBrowserAPI.getSimilarCompilations(uid, getCurrentTimePeriodOrRecentness(), limit: 100);
                     }
                     break;
             }
@@ -311,7 +311,9 @@ namespace SearchMusic
             // binding notifications.
             BelsaTra.Utils.UIDispatcher.BeginInvoke(new Action(() =>
             {
-                updateCompilations(dm, compilationsResult);
+                // An older fetch that was replaced by a newer one does not overwrite its results.
+                if (sender == workerCompilations)
+                    updateCompilations(dm, compilationsResult);
             }));
         }
 
@@ -339,7 +341,7 @@ namespace SearchMusic
                     if (dm.SimilarProposalItem is BelsaTra.ArtistBrowser.RadioStationProposal)
                     {
                         BelsaTra.ArtistBrowser.RadioStationProposal radioStationProposal = dm.SimilarProposalItem as BelsaTra.ArtistBrowser.RadioStationProposal;
-                        listOfCompilations.Add(new CompilationGuiItemData(BelsaTra.ArtistBrowser.CompilationProposal.eSpecialItemType.special_radioHistory, radioStationProposal.StationUId, stationName: radioStationProposal.StationName));
+                        listOfCompilations.Add(new CompilationGuiItemData(BelsaTra.ArtistBrowser.CompilationProposal.eSpecialItemType.special_radioHistory, radioStationProposal.StationUId, textParam: radioStationProposal.StationName));
                     }
                     break;
             }
@@ -354,7 +356,7 @@ namespace SearchMusic
             if (listOfCompilations.Count == 0)
             {
                 foreach (var item in owners)
-                    item.clearSearchDataModel(doBusinessLogicUpdates: false);
+                    item.clearSearchDataModel(alsoClearAlbums: false);
             }
             else
                 IxroVex.SearchBusinessLogicBase.updateAddedItemsWishedState(listOfCompilations, IxroVex.WishInformation.Instance.RetrieveWishedArtists_and_Albums());

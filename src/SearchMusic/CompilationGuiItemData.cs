@@ -125,7 +125,7 @@ namespace SearchMusic
         {
             if (!string.IsNullOrEmpty(url))
             {
-                this.AlbumCover = new CachedImage(url, makeLonger: false);
+                this.AlbumCover = new CachedImage(url, also_create_16_9_ratio: false);
                 this.Notify("CompilationImage");
                 // The handler removes itself once the image loads, so CompilationImage is notified
                 // only once per cover.

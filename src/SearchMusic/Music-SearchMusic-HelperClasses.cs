@@ -20,7 +20,6 @@ using jData.events.List;
 using jData.media;
 using ManagedInterfaces;
 using BelsaTra.Utils;
-using SearchMusic.Controls;
 using Wishlist;
 using ListView = jData.ListView;
 
@@ -66,7 +65,7 @@ namespace SearchMusic
                 case SearchTrackData track:
                     // Tracks without a source URL fall back to the group id as Uid. The cover
                     // falls back to the first result's picture.
-                    Uid = track.SourceURL ?? track.GroupID.ToString();
+                    Uid = string.IsNullOrEmpty(track.SourceURL) ? track.GroupID.ToString() : track.SourceURL;
                     CoverPath = track.PrimaryPicturePath ?? track.SearchResults?.FirstOrDefault()?.PrimaryPicturePath ?? "";
                     Duration = TimeSpan.FromSeconds(track.DurationInSeconds);
                     PluginName = "";
@@ -261,7 +260,7 @@ namespace SearchMusic
             eventsManager.AddMessageListener(resource, OnHandleSearchEvent);
         }
 
-        public string Resource { get; }
+        public string Resource => resource;
         public IList<SearchMusicItemBase> SearchResults { get; set; }
 
         /// <summary>
@@ -285,6 +284,8 @@ namespace SearchMusic
                 await UIDispatcher.BeginInvoke(() =>
                 {
                     searchTracks.ForEach(r => AddTrackResult(searchResults, r));
+                    // Events that arrived before the revision was known are delivered now.
+                    eventsManager.Process(searchPageData.resource);
                     if (!ongoing)
                         searchFinishedCallback?.Invoke();
                 });
@@ -303,6 +304,7 @@ namespace SearchMusic
                 SearchResults = searchResults ?? SearchResults;
                 if (await apiOperation.RequestAsync() is not TrackSearchResults searchPageData) return;
                 eventsManager.SetRevision(searchPageData.resource, searchPageData.revision);
+                eventsManager.Process(searchPageData.resource);
             });
         }
 
@@ -397,7 +399,7 @@ namespace SearchMusic
                 }
                 else
                 {
-                    if (tormeraEvent is InsertItems insertItems)
+                    if (tormeraEvent is InsertItems insertItems && searchResults != null)
                     {
                         // Tracks in one InsertItems event are placed in order after the
                         // predecessor. The first track looks up the predecessor's position plus

@@ -168,7 +168,7 @@ namespace SearchMusic
         {
             if (!string.IsNullOrEmpty(url))
             {
-                this.AlbumCover = new CachedImage(url, makeLonger: false);
+                this.AlbumCover = new CachedImage(url, also_create_16_9_ratio: false);
             }
         }
     }

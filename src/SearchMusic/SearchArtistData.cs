@@ -12,7 +12,6 @@ namespace SearchMusic
     using NewArtistBrowser;
 
     using BelsaTra;
-    using BelsaTra.Popups;
     using BelsaTra.Utils;
 
     using Wishlist;

@@ -4,7 +4,6 @@ using SolneTor;
 using IxroVex.TormeraServerAPI;
 using GlobalPlayer;
 using jData.media;
-using jData.UserBase;
 using ManagedInterfaces;
 using BelsaTra.Utils;
 using System;
@@ -241,7 +240,7 @@ namespace SearchMusic
                     {
                         // RECORD
                         recordButtonCaption = isSaveAsVideoAllowed() && !isMusicTracks ? GUIUtils.GetStringResource(isAlbumSelection ? "RecordChoices_RecordAlbumAsVideo" : "RecordChoices_RecordVideo") : GUIUtils.GetStringResource(isAlbumSelection ? "RecordChoices_RecordAlbumAsAudio" : "RecordChoices_RecordTrackAsAudio");
-                        iconType = isMusicTracks ? RecordIconType.record_Audio : RecordIconType.record_Video;
+                        iconType = isSaveAsVideoAllowed() && !isMusicTracks ? RecordIconType.record_Video : RecordIconType.record_Audio;
                         break;
                     }
                 case RecordChoiceType.None:
@@ -279,7 +278,16 @@ namespace SearchMusic
                     thread.Start();
                    
                     // If loading threw, the exception is rethrown here and the info is not stored.
-                    var resultTask = await tcs.Task;
+                    try
+                    {
+                        var resultTask = await tcs.Task;
+                    }
+                    catch (Exception ex)
+                    {
+                        // Stored as not loaded, so the info is loaded again next time.
+                        Logger.Instance().WriteLog(LogLevels.Error, "LoadSearchResultExtraInfoAndPreview: " + ex.Message);
+                        extraInfoBuilder.Success = false;
+                    }
                     extraInfoBuilder.StoreExtraInfoIntoSearchResult();
                 }
             }

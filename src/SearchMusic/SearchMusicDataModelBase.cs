@@ -13,14 +13,11 @@ using IxroVex.TormeraServerAPI;
 
 using System.Windows;
 using BelsaTra;
-using jData.service;
 using IxroVex.Utils;
 using System.Collections;
 
-using BelsaTra.UrlResolver.offers;
 using Wishlist;
 using System.Collections.Concurrent;
-using BelsaTra.Types;
 using System.Windows.Automation;
 
 

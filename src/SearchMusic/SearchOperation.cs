@@ -137,7 +137,7 @@ namespace SearchMusic
 
                     switch (svType)
                     {
-                        case SearchViewType.BestAndAll:
+                        case SearchViewType.List:
                             setOperationFlags(true, true);
                             srData.updateDataForListViewRequest();
                             apiOperation = SearchResultsAPI.searchByArtist_getAllTracks(csp.ArtistUid, srData);
@@ -868,8 +868,9 @@ namespace SearchMusic
                 if (listItem is TrackSearchResult || listItem is LocalTrack) {
 
                     SearchMusicGroupBase grp = visibleGroupList.FirstOrDefault(itm => itm.ListItemData.itemID == listItem.groupID);
-                    // When no group matches, grp is null here.
-                    this.BuildSearchResult(listItem, grp);
+                    // When no group matches, grp is null here; such a result has no row to go to.
+                    if (grp != null)
+                        this.BuildSearchResult(listItem, grp);
                 }
             }
 
@@ -1172,6 +1173,14 @@ namespace SearchMusic
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Server events arrive on the events thread; they are handled on the GUI thread.
+        /// </summary>
+        public void HandleSearchEvent(TormeraAPIEventBase searchEvent)
+        {
+            UIDispatcher.BeginInvoke(() => HandleSearchEventFromGuiThread(searchEvent));
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace SearchMusic
             this.actionUpdateWishedState = actionUpdateWishedState;
             // Server search events for this resource ID are routed to whatever operation is
             // current.
-            TormeraEvents.TormeraEventsFacade.Instance.AddMessageListener("media", SEARCH_RESOURCE_ID, OnSearchEvent);
+            TormeraEventsFacade.Instance.AddMessageListener("media", SEARCH_RESOURCE_ID, OnSearchEvent);
         }
 
         public void RefreshSearch(bool useTimerToAvoidSuccesiveRequests = false)
@@ -141,7 +141,7 @@ namespace SearchMusic
                                             srDataModel.TracksAndSearchResults, srDataModel, businessLogic, srDataModel.CommonSW.CurrentSearchProposal,
                                             actionUpdateWishedState, OnTopHitsGroupAdded, oldSearchOperation);
             }
-            srDataModel.clearSearchDataModel(clearWishableStates:false);
+            srDataModel.clearSearchDataModel(alsoClearAlbums:false);
 
             searchData = SearchOperationFilterData.BuildSearchRequestData(srDataModel, businessLogic.PluginsStore, SEARCH_RESOURCE_ID, isNewSearch);
             bool invalidSearchProposal = !currentSearchOperation.startServerRequest(searchData, isNewSearch);

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Collections.Generic;
 using jData;
 using IxroVex;
-using BelsaTra.Types;
+using ManagedInterfaces;
 
 namespace SearchMusic
 {

@@ -160,6 +160,46 @@ namespace SearchMusic
         }
 
         /// <summary>
+        /// Request for searching the tracks of a playlist (templist) with one plugin: every track
+        /// of the list is searched, in the list's order, with the plugin as the only source. The
+        /// media type and star filter come from the search model when one is given.
+        /// </summary>
+        public static IxroVex.TormeraServerAPI.SearchRequestData BuildSearchRequestDataForPlaylist(
+                SearchResultsDataModel srDataModel, SearchPluginInfo plugin, String resourceId)
+        {
+            var rData = new IxroVex.TormeraServerAPI.SearchRequestData();
+
+            rData.resource = resourceId;
+            rData.searchKind = "templist";
+            rData.order = IxroVex.TormeraServerAPI.ArtistBrowserAPI.TracksOrderToString(TracksOrder.TrackNumber);
+            rData.limitPerSource = int.MaxValue;
+            rData.limit = int.MaxValue;
+            rData.letsearchasneeded = true;
+            rData.dosearch = true;
+            rData.targetSessionId = null;
+            rData.WithTopHits = false;
+
+            if (plugin != null && !plugin.isFakePlugin)
+            {
+                rData.searchSources.Add(plugin.NameAndVersion);
+                rData.filter.sources.Add(plugin.NameAndVersion);
+            }
+
+            if (srDataModel != null)
+            {
+                rData.setTarget(srDataModel.SearchMediaType);
+                rData.filter.minimumStarRating = srDataModel.getMinimumStarRating();
+            }
+            else
+            {
+                rData.filter.minimumStarRating = 0;
+            }
+            rData.filter.flags.localresults = false;
+
+            return rData;
+        }
+
+        /// <summary>
         /// Any proposal that matches none of the branches, null included, falls back to Importance.
         /// </summary>
         private static TracksOrder computeResultOrdering(SearchResultsDataModel srDataModel)
@@ -176,7 +216,7 @@ namespace SearchMusic
                 {
                     result = TracksOrder.TrackNumber;
                 }
-                else if (srDataModel.CurrentSearchResultsSortMethod == CSearchMusicConfig.albumOrderTypeEnum.ALBUMORDER_DATE)
+                else if ((int)srDataModel.CurrentSearchResultsSortMethod == (int)CSearchMusicConfig.albumOrderTypeEnum.ALBUMORDER_DATE)
                 {
                     result = TracksOrder.Importance;
                 }
@@ -498,7 +538,7 @@ namespace SearchMusic
                 hasChanged = true;
             }
 
-            if (!ShowTracksFromMusicCollection)
+            if (!showTracksFromMusicCollection)
             {
                 ShowTracksFromMusicCollection = ShowTracksFromMusicCollection_DEFAULTVALUE;
                 hasChanged = true;

@@ -7,6 +7,8 @@ namespace SearchMusic
 
     using IxroVex.TormeraServerAPI;
 
+    using PluginPlaylists;
+
     using jData.events.Search;
 
     using BelsaTra.Utils;

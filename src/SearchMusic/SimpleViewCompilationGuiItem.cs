@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using IxroVex;
 using IxroVex.Utils;
-using BaseServices.Tormera;
 using jData.media;
 
 namespace SearchMusic

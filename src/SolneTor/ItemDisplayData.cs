@@ -114,16 +114,14 @@ namespace SolneTor
             }
         }
 
-        // Kept as object, so the class loads where no WPF imaging is present.
-        private object primaryPicture;
+        private ImageSource primaryPicture;
 
         /// <summary>
-        /// The picture in memory (a captured video's thumbnail, a cover). Not virtual: a virtual
-        /// member with a WPF type keeps the class from loading where WPF is missing (Mono).
+        /// The picture in memory (a captured video's thumbnail, a cover); WishItem loads its cover lazily.
         /// </summary>
-        public ImageSource PrimaryPicture
+        public virtual ImageSource PrimaryPicture
         {
-            get { return primaryPicture as ImageSource; }
+            get { return primaryPicture; }
             set
             {
                 if (!ReferenceEquals(primaryPicture, value))

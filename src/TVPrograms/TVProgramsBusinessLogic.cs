@@ -67,7 +67,7 @@ namespace TVPrograms
         {
             // The result arrives off the UI thread, so the model is updated through the
             // dispatcher.
-            UIDispatcher.BeginInvoke(() => updateData(e.Result));
+            UIDispatcher.BeginInvoke(() => updateData(e.Error == null && !e.Cancelled ? e.Result : null));
         }
 
         #region SingleProgramView / SingleEpisodeView
@@ -368,8 +368,8 @@ namespace TVPrograms
             if (selectedItem != null) {
                 // The list is put in the model before the view is told to select and focus the
                 // matching episode.
-                tabView.setSelectedItem(selectedItem);
-                tabView.focus();
+                tabView?.setSelectedItem(selectedItem);
+                tabView?.focus();
             }
         }
 
@@ -575,7 +575,7 @@ namespace TVPrograms
             // Returns null, not an empty list, when either input is null; callers check for it.
             if (items != null && livingItem != null)
             {
-                linkedItems = items.OfType<TVProgramItem>().Where(item => item.BroadcastUID == livingItem.LivingItemBroadcastUID).ToList();
+                linkedItems = items.OfType<TVProgramItem>().Where(item => item.EpisodeBroadcastUID == livingItem.LivingItemBroadcastUID).ToList();
             }
             return linkedItems;
         }

@@ -7,7 +7,6 @@ using IxroVex.Utils;
 using jData.broadcast.tv;
 using System.Threading.Tasks;
 using IxroVex.TormeraServerAPI;
-using IxroVex.ConversationPlayerIcons;
 
 namespace TVPrograms
 {
@@ -31,12 +30,15 @@ namespace TVPrograms
             // initializeComponent, so getBusinessLogic returns null until the kernel has called
             // this.
             businessLogic = new TVProgramsBusinessLogic(tormeraInterfaces);
+            IxroVex.ItemDisplayAndPlayerBusinessLogic.Instance.registerItemDisplaySetter(businessLogic);
             return true;
         }
 
         public Task startUp()
         {
-            // Nothing to start; returns an already-completed task so callers can await it.
+            // The TV guide's home page is asked for at start, like the radio's.
+            if (businessLogic != null)
+                businessLogic.doServerRequest(IxroVex.ServerRequestType.home);
             return Task.Delay(0);
 
         }

@@ -157,8 +157,33 @@ namespace UnmanagedEngine
 			return true;
 		}
 
-		public void LoadACStreams() { }
-		public void SaveACStreams() { }
+		/// <summary>
+		/// Where the track positions are kept between runs.
+		/// </summary>
+		public string StreamsFile { get; set; } = Path.Combine(BelsaTra.Utils.GenUtils.LocalAppDataRoot, "AudioCutterCore", "streams.json");
+
+		public void LoadACStreams()
+		{
+			if (!File.Exists(StreamsFile))
+				return;
+			Dictionary<string, ACTrackParams> loaded = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, ACTrackParams>>(File.ReadAllText(StreamsFile));
+			if (loaded == null)
+				return;
+			lock (tracks)
+			{
+				foreach (var kv in loaded)
+					tracks[kv.Key] = kv.Value;
+			}
+		}
+
+		public void SaveACStreams()
+		{
+			string json;
+			lock (tracks)
+				json = Newtonsoft.Json.JsonConvert.SerializeObject(tracks);
+			Directory.CreateDirectory(Path.GetDirectoryName(StreamsFile));
+			File.WriteAllText(StreamsFile, json);
+		}
 
 		public bool CopyPrePostBuffers(string sourceTormeraId, string targetTormeraId)
 		{

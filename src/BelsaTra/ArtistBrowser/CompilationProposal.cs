@@ -14,7 +14,9 @@ namespace BelsaTra.ArtistBrowser
 			none,
 			special_similarTo,
 			special_genre,
-			special_radioHistory
+			special_radioHistory,
+
+			normal_album = none
 		};
 
 		private eSpecialItemType specialItemType;

@@ -14,6 +14,19 @@ namespace BelsaTra.ArtistBrowser
 		}
 
 		/// <summary>
+		/// A genre proposal that also carries the genre's picture (from the genre menus).
+		/// </summary>
+		public GenreProposal(string uid, string name, string imageUrl) : this(uid, name)
+		{
+			this.ImageUrl = imageUrl;
+		}
+
+		public string ImageUrl {
+			get;
+			private set;
+		}
+
+		/// <summary>
 		/// Matches by uid only; the display name is ignored. The other item must be a
 		/// GenreProposal, or the cast throws.
 		/// </summary>

@@ -22,7 +22,7 @@ namespace BelsaTra.ArtistBrowser
         /// <summary>
         /// Leaves StationLogoPath null, unlike the StreamListItem constructor.
         /// </summary>
-        public RadioStationProposal(AutoRipContext.RTStreamItem streamItem) : base(ProposalType.RadioStation)
+        public RadioStationProposal(RTStreamItem streamItem) : base(ProposalType.RadioStation)
 		{
 			this.StationUId = streamItem.StationUID;
 			this.StreamUId = streamItem.StreamUID;

@@ -37,6 +37,10 @@ namespace BelsaTra.ArtistBrowser
 		public string TrackUid { get; protected set; }
 		public string ArtistName { get; protected set; }
 		public string TrackTitle { get; protected set; }
+		/// <summary>
+		/// Set for default items (for example the start item of a tab) that leave no history entry.
+		/// </summary>
+		public bool DontCreateHistoryItem { get; set; }
 
 		private TormeraConcept concept = null;
 		private bool allowGenerateTormeraConcept = true;

@@ -6,6 +6,7 @@ using MediaManager;
 using MOP;
 using NewArtistBrowser;
 using BelsaTra.Utils;
+using jData.media;
 
 namespace IxroVex.MM
 {
@@ -105,7 +106,7 @@ namespace IxroVex.MM
 				return result.Concat(DistributeTracks(limit - result.Count, similarArtists, artistsTracks.Except(result).ToList())).ToList();
 			}
 
-			return result;
+			return result.Take(limit).ToList();
 		}
 
 		/// <summary>

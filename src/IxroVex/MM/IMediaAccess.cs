@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AST.Musicstore;
 using MediaManager.Model;
 using MediaManager.TabMusic;
 using MediaManager.ViewModel;

@@ -5,13 +5,13 @@ namespace IxroVex.MM
 	/// </summary>
 	public static class MMHolder
 	{
-		public static MediaManager.IMediaManager MoManager { get; set; }
-		public static MediaManager.IMusicOrganizer MusicOrganizer { get { return MoManager.MusicOrganizer; } }
-		public static MediaManager.IDataProvider DataProvider { get { return MoManager.DataProvider; } }
-		public static MediaManager.IDeviceManager DeviceManager { get { return MoManager.DeviceManager; } }
-		public static MediaManager.IMusicTabBusinessLogic MusicTabBusinessLogic { get { return MoManager.MusicTabBusinessLogic; } }
-		public static MediaManager.IMaeTabBusinessLogic MaeTabBusinessLogic { get { return MoManager.MaeTabBusinessLogic; } }
-		public static MediaManager.IFileBrowserTabBusinessLogic FileBrowserTabBusinessLogic { get { return MoManager.FileBrowserTabBusinessLogic; } }
-		public static MediaManager.IPlaylistsTabBusinessLogic PlaylistsTabBusinessLogic { get { return MoManager.PlaylistsTabBusinessLogic; } }
+		public static IMediaManager MoManager { get; set; }
+		public static IMusicOrganizer MusicOrganizer { get { return MoManager.MusicOrganizer; } }
+		public static IDataProvider DataProvider { get { return MoManager.DataProvider; } }
+		public static IDeviceManager DeviceManager { get { return MoManager.DeviceManager; } }
+		public static IMusicTabBusinessLogic MusicTabBusinessLogic { get { return MoManager.MusicTabBusinessLogic; } }
+		public static IMaeTabBusinessLogic MaeTabBusinessLogic { get { return MoManager.MaeTabBusinessLogic; } }
+		public static IFileBrowserTabBusinessLogic FileBrowserTabBusinessLogic { get { return MoManager.FileBrowserTabBusinessLogic; } }
+		public static IPlaylistsTabBusinessLogic PlaylistsTabBusinessLogic { get { return MoManager.PlaylistsTabBusinessLogic; } }
 	}
 }

@@ -3,10 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using jData.events;
 using jData.media;
-using jData.radio;
 using BelsaTra.Utils;
-using AST.Musicstore;
-using IxroVex.EventParsers;
 
 namespace IxroVex.TormeraEvents
 {
@@ -161,6 +158,8 @@ namespace IxroVex.TormeraEvents
                 {
                     events.RemoveAll(e => e.revision < CurrentRevision);
                     calledback = events.Where(e => e.revision == CurrentRevision).ToList();
+                    // delivered once: a later call at the same revision must not apply them again
+                    events.RemoveAll(e => e.revision == CurrentRevision);
                 }
                 // Callbacks run outside the lock, so a slow listener does not hold up AddEvent on
                 // other threads.

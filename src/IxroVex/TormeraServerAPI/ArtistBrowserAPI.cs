@@ -1,4 +1,3 @@
-using IxroVex.MOP;
 using jData.media;
 using BelsaTra.ArtistBrowser;
 using System;
@@ -435,7 +434,8 @@ namespace IxroVex.TormeraServerAPI {
 
 			ArtistBrowserAPI api = new ArtistBrowserAPI(POST("", BASE_PATH + "usecollection", jsonRequestMap, true));
 			// don't bother with a response
-			return api.Request() == null && api.Error == null;
+			api.Request();
+			return api.Error == null && GetCurrentSession() != null;
 		}
 
 		public static ArtistResultSet ownCollectionStartArtists(List<string> artists, string resource, int limit) {
@@ -517,6 +517,38 @@ namespace IxroVex.TormeraServerAPI {
 
 			ArtistBrowserAPI api = new ArtistBrowserAPI(GET("", BASE_PATH + "close", null, parms));
 			api.Request();
+		}
+
+		/// <summary>
+		/// Looks up the catalogue tracks of several artist/title pairs in one request; the answer
+		/// holds one entry for each pair found. Null for no pairs, without calling the server.
+		/// </summary>
+		public static TrackQueryResultSet getArtistTracks(List<MediaAPITrackQuery> artistTracks) {
+			if (artistTracks == null || artistTracks.Count == 0) {
+				return null;
+			}
+
+			Dictionary<string, object> jsonRequestMap = new Dictionary<string, object>();
+			jsonRequestMap.Add("tracks", artistTracks.Select(t => new Dictionary<string, object> { { "artist", t.artist }, { "title", t.title } }).ToList());
+
+			ArtistBrowserAPI api = new ArtistBrowserAPI(POST("", BASE_PATH + "tracksbyname", jsonRequestMap, true));
+			api.Request();
+			return api.Response as TrackQueryResultSet;
+		}
+
+		/// <summary>
+		/// Answers the server's local-tracks query: the tracks of the own collection found for it,
+		/// for the given device and time. True when the server took them.
+		/// </summary>
+		public static bool sendLocalTracks(string deviceId, DateTime timeInfo, List<Dictionary<string, object>> tracks) {
+			Dictionary<string, object> jsonRequestMap = new Dictionary<string, object>();
+			jsonRequestMap.Add("deviceId", deviceId ?? string.Empty);
+			jsonRequestMap.Add("time", timeInfo.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
+			jsonRequestMap.Add("tracks", tracks ?? new List<Dictionary<string, object>>());
+
+			ArtistBrowserAPI api = new ArtistBrowserAPI(POST("", "media/localtracks", jsonRequestMap, true));
+			api.Request();
+			return api.Error == null;
 		}
 
 		/// <summary>

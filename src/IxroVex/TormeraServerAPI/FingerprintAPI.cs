@@ -1,6 +1,3 @@
-using ADataProcessing;
-using AST;
-using IxroVex.Persistence;
 using log4net;
 using BelsaTra.Utils;
 using System;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using fastJSON;
 using IxroVex.TormeraEvents;
-using IxroVex.TormeraServerAPI.Login;
 
 namespace IxroVex.TormeraServerAPI
 {

@@ -8,23 +8,19 @@ using System.Net;
 using System.Text;
 using log4net;
 using BelsaTra.BaseServices.DebugUtils;
-using BelsaTra.BaseServices.Threading;
 using BelsaTra.Utils;
-using IxroVex.TormeraPlugin;
 using IxroVex.Utils;
-using IxroVex.Framework;
 using IxroVex.TormeraSessions;
 using fastJSON;
-using BelsaTra.GuiLibrary.XAMLControls;
 using System.Diagnostics;
 using ManagedInterfaces;
-using BelsaTra.Interfaces;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Reactive.Linq;
 using System.Threading;
 using BelsaTra.BaseServicesNet;
 using System.Web;
+using System.Threading.Tasks;
 
 namespace IxroVex.TormeraServerAPI
 {
@@ -220,8 +216,9 @@ namespace IxroVex.TormeraServerAPI
 		/// GET sets Parameters4POST to null, and POST always sets it non-null. Request uses that
 		/// distinction to choose the method.
 		/// </summary>
-		private class RequestData
+		internal class RequestData
 		{
+			public string Text4POST;
 			public string BasePath = string.Empty;
 			public string NavigationUrl = string.Empty;
 			public NameValueCollection QueryParams = new NameValueCollection();
@@ -247,13 +244,94 @@ namespace IxroVex.TormeraServerAPI
 						// whether a failure belongs to a session that has already been replaced.
 						RequestSession = CurrentSession;
 						return CurrentSession.PrepareRequest(requestData.Functionality,
-							requestData.BasePath, requestData.NavigationUrl, requestData.QueryParams).Uri;
+							requestData.BasePath, requestData.NavigationUrl, requestData.QueryParams, UseApiVersion, UseSessionId).Uri;
 					}
 				}
 			}
 		}
 
-		private readonly RequestData requestData = new RequestData();
+		internal readonly RequestData requestData = new RequestData();
+
+		/// <summary>
+		/// Whether the request carries the API version parameter; calls to other servlets turn it off.
+		/// </summary>
+		public virtual bool UseApiVersion => true;
+
+		/// <summary>
+		/// Whether the request carries the session id parameter.
+		/// </summary>
+		public virtual bool UseSessionId => true;
+
+		/// <summary>
+		/// Set by the debug window: receives an ApiCallInfo for every request and every response.
+		/// </summary>
+		public static Action<object> DebugInfoAction;
+
+		/// <summary>
+		/// What the debug window is told about one request or its response.
+		/// </summary>
+		public class ApiCallInfo
+		{
+			internal TormeraServerBaseAPI Api { get; set; }
+			public Uri Uri { get; set; }
+			public string Method { get; set; }
+			public DateTime Time { get; set; }
+			public ServerError Error { get; set; }
+			public string ResponseText { get; set; }
+			public int Size { get; set; }
+			public bool IsAsync { get; set; }
+			public string ThreadName { get; set; }
+		}
+
+		[ThreadStatic]
+		private static bool isAsyncRequest;
+
+		private void reportDebugInfo(Uri requestUrl, string method, string responseText, ServerError error, bool isResponse)
+		{
+			Action<object> action = DebugInfoAction;
+			if (action == null)
+			{
+				return;
+			}
+			try
+			{
+				action(new ApiCallInfo
+				{
+					Api = this,
+					Uri = requestUrl,
+					Method = method,
+					Time = DateTime.UtcNow,
+					Error = isResponse ? error : null,
+					ResponseText = isResponse ? (responseText ?? (error != null ? string.Empty : null)) : null,
+					Size = responseText?.Length ?? 0,
+					IsAsync = isAsyncRequest,
+					ThreadName = Thread.CurrentThread.Name ?? Thread.CurrentThread.ManagedThreadId.ToString()
+				});
+			}
+			catch (Exception ex)
+			{
+				logger.Warn("DebugInfoAction failed: " + ex.Message);
+			}
+		}
+
+		/// <summary>
+		/// Runs the request on a pool thread and hands back the response (null on error or without session).
+		/// </summary>
+		public Task<object> RequestAsync()
+		{
+			return Task.Run(() =>
+			{
+				isAsyncRequest = true;
+				try
+				{
+					return Request();
+				}
+				finally
+				{
+					isAsyncRequest = false;
+				}
+			});
+		}
 
 		//serialize Nullvalues or not
 		public bool serializeNullValues =  true;
@@ -511,6 +589,7 @@ namespace IxroVex.TormeraServerAPI
 									// The gzip body is serialized with the default options, so
 									// serializeNullValues only affects the uncompressed path.
 									string jsonString = JSON.Instance.ToJSON(requestData.Parameters4POST, false);
+									requestData.Text4POST = jsonString;
 									byte[] data = (new UTF8Encoding()).GetBytes(jsonString);
 									zipStream.Write(data, 0, data.Length);
 								}
@@ -526,6 +605,7 @@ namespace IxroVex.TormeraServerAPI
 
 									string jsonString = JSON.Instance.ToJSON(requestData.Parameters4POST,
 										false, true, true, serializeNullValues);
+									requestData.Text4POST = jsonString;
 									writer.Write(jsonString);
 								}
 							}
@@ -533,12 +613,14 @@ namespace IxroVex.TormeraServerAPI
 					}
 
 					Logger.Instance().WriteLog(LogLevels.eLogDebug, "ServerRequest# " + requestUrl.AbsoluteUri);
+					reportDebugInfo(requestUrl, request.Method, null, null, false);
 
 					using (WebResponse response = request.GetResponse())
 					{
 						using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
 						{
 							string jsonString = sr.ReadToEnd();
+							reportDebugInfo(requestUrl, request.Method, jsonString, null, true);
 							Response = ProcessJSON(jsonString);
 						}
 					}
@@ -549,6 +631,7 @@ namespace IxroVex.TormeraServerAPI
 				catch (Exception ex)
 				{
 					Error = ServerError.From(ex);
+					reportDebugInfo(requestUrl, null != requestData.Parameters4POST ? "POST" : "GET", null, Error, true);
 					logger.ErrorFormat("ServerError# for {0}: {1} - {2} (HttpStatusCode={3}, WebExceptionStatus={4}, ErrorNumber={5}, Action={6}, Description={7}, CollisionAccountUsername={8}",
 					requestUrl.AbsoluteUri, ex.GetType().Name, ex.Message, Error.HttpStatusCode, Error.WebExceptionStatus, Error.ErrorNumber, Error.Action, Error.Description, Error.CollisionAccountUsername);
 					// HandleError runs before the counter below. Rediscovery may therefore have
@@ -727,7 +810,7 @@ namespace IxroVex.TormeraServerAPI
 
 			//convert in to Dictionary<string, object> for server call using post
 			var dictionary4Post = queryParams.AllKeys.ToDictionary(key => key,
-				key => (Object)HttpUtility.UrlDecode(queryParams[key]));
+				key => (Object)queryParams[key]);
 			return POST(functionality, url, dictionary4Post, false);
 		}
 

@@ -27,7 +27,7 @@ namespace IxroVex.Utils
             Uri absoluteUri;
             // Absolute uris are used as given; others lose one leading slash and become the path
             // of the server base builder.
-            var isAbsoluteUriCreated = Uri.TryCreate(uri, UriKind.Absolute, out absoluteUri);
+            var isAbsoluteUriCreated = System.Uri.TryCreate(uri, UriKind.Absolute, out absoluteUri);
             string resultUri = null;
 
             if (isAbsoluteUriCreated)

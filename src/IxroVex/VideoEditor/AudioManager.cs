@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using VideoEditorVm;
+using static IxroVex.VideoEditor.VideoEditorVm;
 
 namespace IxroVex.VideoEditor
 {
@@ -77,7 +77,7 @@ namespace IxroVex.VideoEditor
 
             // Takes the second stream (0:1) as mono at sampleRate. "-n" never overwrites an
             // existing file, which the index avoids.
-            await FFMpegHelper.RunFFMpegAsync(string.Format("-ss {0} -t {1} -i \"{2}\" -n -threads 8 -map 0:1 -ac 1 -ar {3} -f wav \"{4}\"",
+            await FFMpegHelper.RunFFMpegAsync(string.Format("-ss {0} -t {1} -i \"{2}\" -n -threads 8 -map 0:a:0 -ac 1 -ar {3} -f wav \"{4}\"",
                 FFMpegHelper.ToString(timeInterval.Start),
                 FFMpegHelper.ToString(timeInterval.Length),
                 businessLogic.Vm.FilePath,

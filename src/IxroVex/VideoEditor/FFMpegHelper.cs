@@ -189,6 +189,7 @@ namespace IxroVex.VideoEditor
             if (index < 0)
             {
                 Logger.Error($"Cannot decode subtitle '{index}' for file '{filePath}'");
+                return;
             }
             Logger.Info($"Starting decoding subtitle '{index}' for file '{filePath}'");
 

@@ -199,7 +199,7 @@ namespace IxroVex.VideoEditor
 				string str = await FFMpegHelper.RunFFProbeAsync($"-loglevel error " +
 					$"-read_intervals {FFMpegHelper.GetTimeSpan(timeInterval.Start)}%{FFMpegHelper.GetTimeSpan(timeInterval.End)} " +
 					$"-skip_frame nokey -select_streams v:{businessLogic.Vm.MainVideoStreamIndex} " +
-					$"-show_entries frame=pkt_pts_time -of csv=print_section=0 \"{businessLogic.Vm.FilePath}\"", cancellationToken);
+					$"-show_entries frame=pts_time -of default=nw=1:nk=1 \"{businessLogic.Vm.FilePath}\"", cancellationToken);
 				Logger.Info($"Keyframes extracted in {sw.Elapsed.TotalSeconds:0.00} s");
 				// parse str
 				var k = str.Split("\n\r".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Select(s =>

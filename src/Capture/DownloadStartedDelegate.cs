@@ -1,0 +1,4 @@
+namespace Capture
+{
+    public delegate void DownloadStartedDelegate(CapturedItem item);
+}

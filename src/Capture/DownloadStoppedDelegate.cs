@@ -1,0 +1,4 @@
+namespace Capture
+{
+    public delegate void DownloadStoppedDelegate(CapturedItem item, DownloadResult result);
+}

@@ -1,0 +1,92 @@
+using System.Linq;
+using System.Threading.Tasks;
+using BelsaTra.Utils;
+using ManagedConfig;
+using ManagedInterfaces;
+
+namespace IxroVex.AutoRipContext
+{
+    /// <summary>
+    /// The radio component of the kernel: creates the radio business logic, joins it to the
+    /// player and the dashboard, loads the recording timers and the first station list, and
+    /// stops the radio at exit.
+    /// </summary>
+    public class RadioTormeraComponent : ITormeraComponent
+    {
+        private RadioBusinessLogic businessLogic;
+
+        public RadioBusinessLogic getBusinessLogic()
+        {
+            return businessLogic;
+        }
+
+        void ITormeraComponent.initializeComponent(ITormeraSettings tormeraSettings)
+        {
+        }
+
+        void ITormeraComponent.getInterfaces(InterfacesCollector collector)
+        {
+        }
+
+        bool ITormeraComponent.initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE)
+        {
+            BroadcastViewsMode.Instance.setConfig(RSConfigWrapper.Instance.getCommonConfig());
+            businessLogic = new RadioBusinessLogic();
+            businessLogic.Initialize(tormeraInterfaces);
+            ItemDisplayAndPlayerBusinessLogic.Instance.registerItemDisplaySetter(businessLogic);
+            return true;
+        }
+
+        /// <summary>
+        /// Loads the recording timers and the home list of stations.
+        /// </summary>
+        public Task startUp()
+        {
+            if (businessLogic != null)
+            {
+                businessLogic.LoadRecordingJobs(GUIUtils.GetStringResource("RecordingTimer_UnknownStation"));
+                businessLogic.DataModel.IsMainInit = true;
+                businessLogic.NewApiNavigateHome();
+            }
+            return Task.Delay(0);
+        }
+
+        void ITormeraComponent.onNotificationFromKernel(ETormeraNotifications notification)
+        {
+            if (businessLogic == null)
+            {
+                return;
+            }
+            switch (notification)
+            {
+                case ETormeraNotifications.AllComponentsInitialized:
+                    var dashboard = IxroVexKernel.Instance?.Components.OfType<Dashboard.DashboardTormeraComponent>().FirstOrDefault();
+                    dashboard?.getBusinessLogic()?.setRadioBusinessLogic(businessLogic);
+                    break;
+                case ETormeraNotifications.AllOperationsStarted:
+                    businessLogic.OnTormeraIsOperational();
+                    break;
+                case ETormeraNotifications.InternetReconnected:
+                    businessLogic.refreshCurrentView();
+                    break;
+                case ETormeraNotifications.SystemSuspending:
+                    businessLogic.StopAllRipping();
+                    break;
+            }
+        }
+
+        void ITormeraComponent.uninitializeComponent()
+        {
+            if (businessLogic != null)
+            {
+                ItemDisplayAndPlayerBusinessLogic.Instance.unregisterItemDisplaySetter(businessLogic);
+                businessLogic.OnTormeraIsClosing();
+            }
+        }
+
+        IComponentThreadSafeOperations ITormeraComponent.getComponentThreadSafeOperations()
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using BelsaTra.Utils;
+using IxroVex;
+using IxroVex.Favorites;
+using IxroVex.MM;
+using IxroVex.Wishes;
+using ManagedInterfaces;
+using MediaManager;
+using SearchPlugins;
+using Wishlist;
+
+namespace SearchMusic
+{
+    /// <summary>
+    /// The component of the music search, the wishlists and the media organizer. It creates the
+    /// media manager on the media database (MMHolder.MoManager), the search business logic with
+    /// its data model (WishesAndSearchBusinessLogicBase.Instance, joined to the Music area), the
+    /// wishes tab logic fed by the server's wishlist events, and the music organizer component
+    /// (MoTabHolder.MusicOrganizerManaged); at start it loads the wishlists, the favourite lists
+    /// and the Music Universe data.
+    /// </summary>
+    public class SearchTormeraComponent : ITormeraComponent
+    {
+        private MediaDatabase.MediaDatabase mediaDatabase;
+        private MediaManagerImplementation mediaManager;
+        private MusicOrganizerManaged musicOrganizer;
+        private WishesAndSearchBusinessLogicBase searchBusinessLogic;
+        private WishesBusinessLogic wishesBusinessLogic;
+        private readonly SearchPluginManager pluginManager;
+
+        public SearchTormeraComponent()
+            : this(SearchPluginManager.Instance, new MediaDatabase.MediaDatabase())
+        {
+        }
+
+        public SearchTormeraComponent(SearchPluginManager pluginManager, MediaDatabase.MediaDatabase mediaDatabase)
+        {
+            this.pluginManager = pluginManager;
+            this.mediaDatabase = mediaDatabase;
+        }
+
+        public WishesAndSearchBusinessLogicBase SearchBusinessLogic { get { return searchBusinessLogic; } }
+        public WishesBusinessLogic WishesBusinessLogic { get { return wishesBusinessLogic; } }
+        public MediaManagerImplementation MediaManager { get { return mediaManager; } }
+        public MusicOrganizerManaged MusicOrganizer { get { return musicOrganizer; } }
+
+        void ITormeraComponent.initializeComponent(ITormeraSettings tormeraSettings)
+        {
+            mediaManager = new MediaManagerImplementation(mediaDatabase);
+            MMHolder.MoManager = mediaManager;
+            musicOrganizer = new MusicOrganizerManaged(mediaManager);
+            wishesBusinessLogic = new WishesBusinessLogic();
+        }
+
+        void ITormeraComponent.getInterfaces(InterfacesCollector collector)
+        {
+            collector.addInterface<IMediaManager>(mediaManager);
+            collector.addInterface<IMusicOrganizerManaged>(musicOrganizer);
+            collector.addInterface<IWishlistComponent>(wishesBusinessLogic);
+        }
+
+        bool ITormeraComponent.initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE)
+        {
+            var dataModel = new SearchMusicDataModel();
+            searchBusinessLogic = new WishesAndSearchBusinessLogicBase(tormeraInterfaces, dataModel, pluginManager);
+            Music.MusicBusinessLogic.Instance.DataModel.SearchDataModel = dataModel;
+
+            wishesBusinessLogic.Initialize();
+
+            musicOrganizer.Start(tormeraInterfaces);
+
+            return true;
+        }
+
+        public async Task startUp()
+        {
+            var dataFile = searchBusinessLogic.SearchDataModel.MusicUniverseDataModel.DebugDataModel.DataFilePath;
+            if (File.Exists(dataFile))
+                searchBusinessLogic.SearchDataModel.MusicUniverseDataModel.LoadDataFile(dataFile, true);
+
+            try
+            {
+                await wishesBusinessLogic.LoadAsync();
+                await FavoritesBusinessLogic.Instance.RefreshAsync();
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance().WriteLog(LogLevels.Error, "SearchTormeraComponent.startUp: " + ex.Message);
+            }
+        }
+
+        void ITormeraComponent.onNotificationFromKernel(ETormeraNotifications notification)
+        {
+            switch (notification)
+            {
+                case ETormeraNotifications.TormeraSessionChanged:
+                case ETormeraNotifications.InternetReconnected:
+                    // A new session (or the server back) means the lists have to be read again.
+                    wishesBusinessLogic?.LoadAsync();
+                    FavoritesBusinessLogic.Instance.RefreshAsync();
+                    break;
+                case ETormeraNotifications.TormeraClosing:
+                    searchBusinessLogic?.StopSearch(false);
+                    break;
+            }
+        }
+
+        void ITormeraComponent.uninitializeComponent()
+        {
+            if (searchBusinessLogic != null)
+            {
+                searchBusinessLogic.CleanUpSearchMusicBusinessLogic();
+                searchBusinessLogic.OnStopBeforeClosing();
+            }
+            wishesBusinessLogic?.Uninitialize();
+            musicOrganizer?.Stop();
+            (mediaManager?.UsbMediaDetector as IDisposable)?.Dispose();
+        }
+
+        IComponentThreadSafeOperations ITormeraComponent.getComponentThreadSafeOperations()
+        {
+            return null;
+        }
+    }
+}
