@@ -16,9 +16,19 @@ namespace Dialog_API
         public TimeSpan IdleTime { get; set; } = TimeSpan.FromSeconds(30);
         public bool isInited { get; private set; }
 
+        public ActivityDelayHandler()
+        {
+            Init();
+        }
+
+        /// <summary>Creates the idle timer on the UI dispatcher; done by the constructor.</summary>
         public void Init()
         {
-            timer = new System.Windows.Threading.DispatcherTimer();
+            if (isInited)
+            {
+                return;
+            }
+            timer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, BelsaTra.Utils.UIDispatcher.Dispatcher);
             timer.Tick += (s, e) =>
             {
                 if (autoStop)

@@ -784,7 +784,7 @@ namespace IxroVex
 		/// </summary>
 		private void OnTormeraSessionChanged(bool accountChanged)
 		{
-			UIDispatcher.Dispatcher.BeginInvoke(new System.Action(() =>
+			UIDispatcher.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
 			{
 				this._serverRequestResurceRevisionHelper.ResetRevisions();
 				BroadcastStreamAPI.resetRequestNumberForAllStreams();
@@ -818,7 +818,7 @@ namespace IxroVex
 			// the UI thread.
 			if (updateJobData) notifyJobManager(downloadedBytes);
 
-			UIDispatcher.Dispatcher.BeginInvoke(new System.Action(() =>
+			UIDispatcher.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
 			{
 				this.RipManager.UpdateDownloadedBytes(streamUID, downloadedBytes);
 			}));
@@ -826,7 +826,7 @@ namespace IxroVex
 
 		public void UpdateJustStartedState(string streamUID, bool justStatrted)
 		{
-			UIDispatcher.Dispatcher.BeginInvoke(new System.Action(() =>
+			UIDispatcher.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
 			{
 				this.RipManager.UpdateJustStarted(streamUID, justStatrted);
 			}));

@@ -640,7 +640,7 @@ namespace IxroVex
             {
                 this.rippingStatus = status;
 
-                UIDispatcher.Dispatcher.BeginInvoke(new Action(() => { UpdateServerStatus(status); }));
+                UIDispatcher.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { UpdateServerStatus(status); }));
             }
         }
 

@@ -76,6 +76,17 @@ namespace SearchMusic
 
         public async Task startUp()
         {
+            // The media database holds the own collection: the media files of the PC's music folder.
+            string musicFolder = mediaManager.DeviceManager.PcDevice?.RootPath;
+            if (!string.IsNullOrEmpty(musicFolder) && Directory.Exists(musicFolder))
+            {
+                var scan = Task.Run(() => mediaDatabase.AddFolder(musicFolder, true)).ContinueWith(t =>
+                {
+                    if (t.IsFaulted)
+                        Logger.Instance().WriteLog(LogLevels.Error, "SearchTormeraComponent: music folder scan failed: " + t.Exception?.GetBaseException().Message);
+                });
+            }
+
             var dataFile = searchBusinessLogic.SearchDataModel.MusicUniverseDataModel.DebugDataModel.DataFilePath;
             if (File.Exists(dataFile))
                 searchBusinessLogic.SearchDataModel.MusicUniverseDataModel.LoadDataFile(dataFile, true);

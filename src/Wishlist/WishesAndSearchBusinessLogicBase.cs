@@ -80,6 +80,7 @@ namespace Wishlist
                 }
 
                 item.setProcessingState(ProcessingStateType.downloadComplete);
+                IxroVex.Wishes.ClipIdFilter.Instance.AddClipId(result.UrlOfSourcePage, asAudio, result.Artist, result.Title, "recorded from search");
                 MediaFile file = addToMediaOrganizer(result, asAudio);
                 if (file != null)
                     item.setInMO(file.TormeraId);
@@ -195,7 +196,8 @@ namespace Wishlist
 
         protected override IBackgroundSearcher BuildBackgroundSearcher()
         {
-            return new BackgroundSearcher(pluginManager);
+            // Clips downloaded once already are not offered to the server again.
+            return new IxroVex.Wishes.ClipFilteringBackgroundSearcher(new BackgroundSearcher(pluginManager), IxroVex.Wishes.ClipIdFilter.Instance);
         }
 
         /// <summary>

@@ -79,6 +79,14 @@ namespace MediaDatabase
         /// </summary>
         public MediaFile AddFile(MediaFile file)
         {
+            MediaFile added = addFile(file);
+            if (added != null)
+                raiseChanged();
+            return added;
+        }
+
+        private MediaFile addFile(MediaFile file)
+        {
             if (file == null)
                 return null;
             lock (sync)
@@ -97,7 +105,6 @@ namespace MediaDatabase
                     file.Device = file.IsSearchResult ? SearchResultsDeviceUnlocked() : PcDeviceUnlocked();
                 files[file.Id] = file;
             }
-            raiseChanged();
             return file;
         }
 
@@ -113,7 +120,7 @@ namespace MediaDatabase
             var added = new List<MediaFile>();
             if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
                 return added;
-            foreach (string path in Directory.EnumerateFiles(folder, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
+            foreach (string path in enumerateFiles(folder, recursive))
             {
                 string ext = Path.GetExtension(path).ToLowerInvariant();
                 bool isAudio = AudioExtensions.Contains(ext);
@@ -134,11 +141,40 @@ namespace MediaDatabase
                     Title = title,
                     IsVideo = isVideo,
                     FileInfo = new RealFileInfo(path),
-                    Size = new FileInfo(path).Length,
                 };
-                added.Add(AddFile(file));
+                try { file.Size = new FileInfo(path).Length; } catch (Exception) { }
+                added.Add(addFile(file));
             }
+            if (added.Count > 0)
+                raiseChanged();
             return added;
+        }
+
+        /// <summary>
+        /// Files of the folder (and subfolders); folders that cannot be read are left out.
+        /// </summary>
+        private static IEnumerable<string> enumerateFiles(string folder, bool recursive)
+        {
+            var pending = new Stack<string>();
+            pending.Push(folder);
+            while (pending.Count > 0)
+            {
+                string dir = pending.Pop();
+                string[] filesOfDir, subDirs;
+                try
+                {
+                    filesOfDir = Directory.GetFiles(dir);
+                    subDirs = recursive ? Directory.GetDirectories(dir) : new string[0];
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+                foreach (string f in filesOfDir)
+                    yield return f;
+                foreach (string d in subDirs)
+                    pending.Push(d);
+            }
         }
 
         public bool RemoveFile(string id)

@@ -29,7 +29,7 @@ namespace IxroVex.AutoRipContext
             this.cfg = cfg;
             this.rtbl = rtbl;
             RecordingTimerDataModel = new RecordingTimerDataModel();
-            checkTimer = new System.Windows.Threading.DispatcherTimer();
+            checkTimer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, UIDispatcher.Dispatcher);
             checkTimer.Interval = TimeSpan.FromSeconds(15);
             checkTimer.Tick += (s, e) => CheckJobs(DateTime.Now);
             checkTimer.Start();

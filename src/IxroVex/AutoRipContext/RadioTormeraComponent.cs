@@ -34,11 +34,36 @@ namespace IxroVex.AutoRipContext
             businessLogic = new RadioBusinessLogic();
             businessLogic.Initialize(tormeraInterfaces);
             ItemDisplayAndPlayerBusinessLogic.Instance.registerItemDisplaySetter(businessLogic);
+            // A licence change may take the recording right away: the radio then stops ripping.
+            (tormeraInterfaces.getLicenseManager() as TormeraLicenseManager)?.addListener(new LicenseListener(businessLogic));
             return true;
         }
 
         /// <summary>
-        /// Loads the recording timers and the home list of stations.
+        /// Hands licence changes to the radio; an edition change restarts the program (the kernel
+        /// does that), so it needs nothing here.
+        /// </summary>
+        private class LicenseListener : ITelveToLicenseManagerListener
+        {
+            private readonly RTBusinessLogic rtbl;
+
+            public LicenseListener(RTBusinessLogic rtbl)
+            {
+                this.rtbl = rtbl;
+            }
+
+            public void onLicenseWasChanged(TormeraViewType newView)
+            {
+                rtbl.onLicenseChanged();
+            }
+
+            public void restartTormeraOnActiveViewChanged()
+            {
+            }
+        }
+
+        /// <summary>
+        /// Loads the recording timers, the home list of stations and the favourite lists.
         /// </summary>
         public Task startUp()
         {
@@ -47,6 +72,7 @@ namespace IxroVex.AutoRipContext
                 businessLogic.LoadRecordingJobs(GUIUtils.GetStringResource("RecordingTimer_UnknownStation"));
                 businessLogic.DataModel.IsMainInit = true;
                 businessLogic.NewApiNavigateHome();
+                Favorites.FavoritesDataModel.Instance.StartListening();
             }
             return Task.Delay(0);
         }

@@ -17,6 +17,22 @@ namespace IxroVex.Favorites
         public static FavoritesDataModel Instance { get { return instance; } }
 
         private FavoriteListItem activeList;
+        private bool listening;
+
+        /// <summary>
+        /// Loads the lists now (on a worker task) and again whenever the server reports a change
+        /// of the favourite lists.
+        /// </summary>
+        public void StartListening()
+        {
+            if (!listening)
+            {
+                listening = true;
+                IxroVex.TormeraEvents.TormeraEventsFacade.Instance.AddMessageListener(FavoritesAPI.Functionality, FavoritesAPI.FavListResource,
+                    ev => System.Threading.Tasks.Task.Run(() => Refresh()));
+            }
+            System.Threading.Tasks.Task.Run(() => Refresh());
+        }
 
         public ObservableCollection<FavoriteListItem> AllFavLists { get; } = new ObservableCollection<FavoriteListItem>();
 
