@@ -52,9 +52,15 @@ namespace IxroVex
         }
 
         /// <summary>
-        /// Resource the entry was loaded for ("radio", "suggestion", "artist" ...).
+        /// Resource the entry was loaded for ("radio", "suggestion", "artist" ...); empty (never
+        /// null) for entries built outside a list answer, such as a station's detail.
         /// </summary>
-        public string ResourceName { get; set; }
+        public string ResourceName
+        {
+            get { return resourceName; }
+            set { resourceName = value ?? string.Empty; }
+        }
+        private string resourceName = string.Empty;
 
         /// <summary>
         /// Base path of the view the entry was loaded in.

@@ -19,8 +19,29 @@ namespace NewArtistBrowser
         }
 
         public ArtistData(jData.media.Artist serverData)
-            : this(serverData.artist, serverData.artistUID, serverData.coverUrl, serverData.weight)
+            : this(serverData.artist, serverData.artistUID, absoluteServerUrl(serverData.coverUrl), serverData.weight)
         {
+        }
+
+        /// <summary>
+        /// The server gives pictures as paths on the server; they are made full addresses (a path
+        /// stays as it is while no server is known).
+        /// </summary>
+        private static string absoluteServerUrl(string url)
+        {
+            Uri absolute;
+            if (string.IsNullOrEmpty(url) || Uri.TryCreate(url, UriKind.Absolute, out absolute))
+                return url;
+            try
+            {
+                var builder = IxroVex.TormeraServerAPI.TormeraServerBaseAPI.CreateHttpBuilder();
+                builder.Path = url.TrimStart('/');
+                return builder.Uri.AbsoluteUri;
+            }
+            catch (Exception)
+            {
+                return url;
+            }
         }
 
         public string ArtistName { get; private set; }

@@ -186,11 +186,12 @@ namespace NewArtistBrowser
         }
 
         /// <summary>
-        /// Only the genres, without the super genres.
+        /// Every genre that can be chosen (super genres are genres too), sorted by name.
         /// </summary>
         public static List<GenreItem> getAllGenresList()
         {
-            return getAllGenresAndSuperGenres().Where(g => !g.IsSuperGenre).ToList();
+            return getAllGenresAndSuperGenres().Where(g => !string.IsNullOrEmpty(g.GenreUID))
+                .OrderBy(g => g.GenreDisplayName, StringComparer.CurrentCultureIgnoreCase).ToList();
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace Podcast
 
         private static string defaultFilePath()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IxroVex", "PodcastRecordedEpisodes.xml");
+            return Path.Combine(BelsaTra.Utils.GenUtils.LocalAppDataRoot, "PodcastRecordedEpisodes.xml");
         }
 
         public bool IsRecorded(string podcastUID, string episodeUID)

@@ -28,8 +28,7 @@ namespace SearchMusic
 
         /// <summary>
         /// Recentness entries first, then a separator, the time header, the last years and the
-        /// decades before them. For 2026: Hot, Popular, Evergreen, -, header, 2026..2022,
-        /// 2010-2019 ... 1970-1979.
+        /// decades. For 2026: Hot, Popular, Evergreen, -, header, 2026..2022, 2020-2029 ... 1980-1989.
         /// </summary>
         private static List<RecentnessOptionMenuItem> buildRecentnessMenu(int currentYear)
         {
@@ -45,7 +44,9 @@ namespace SearchMusic
             {
                 items.Add(new RecentnessOptionMenuItem(RecentnessMenuItemType.TopCharts, year.ToString(), year.ToString(), true));
             }
-            int decade = ((currentYear - YEARS_IN_MENU) / 10) * 10;
+            // The decades start with the current one, so the years before the listed ones are in a
+            // decade too.
+            int decade = (currentYear / 10) * 10;
             for (int i = 0; i < DECADES_IN_MENU; i++, decade -= 10)
             {
                 string period = decade + "-" + (decade + 9);

@@ -22,6 +22,24 @@ namespace SearchMusic
         private ObservableCollectionWithLimit<OverviewAlbumItem> albumsOutputList;
         private ObservableCollection<object> observed;
         private bool syncPending;
+        // Tiles are kept per result, so a sync reuses them (each tile follows its result's changes).
+        private Dictionary<object, OverviewTrackItem_SearchTab> trackTiles = new Dictionary<object, OverviewTrackItem_SearchTab>(ByReference.Instance);
+        private Dictionary<object, OverviewAlbumItem_SearchTab> albumTiles = new Dictionary<object, OverviewAlbumItem_SearchTab>(ByReference.Instance);
+
+        private class ByReference : IEqualityComparer<object>
+        {
+            public static readonly ByReference Instance = new ByReference();
+
+            public new bool Equals(object x, object y)
+            {
+                return ReferenceEquals(x, y);
+            }
+
+            public int GetHashCode(object obj)
+            {
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
+            }
+        }
 
         public SearchResultsOverviewSynchronizer(SearchMusicDataModelBase dataModel)
         {
@@ -102,16 +120,32 @@ namespace SearchMusic
                 var tracks = results.OfType<SearchMusicItemBase>()
                     .Where(i => i is SearchTrackData || (i is SearchResultData && !(((SearchResultData)i).ParentGroup is SearchTrackData)))
                     .ToList();
+                var tiles = new Dictionary<object, OverviewTrackItem_SearchTab>(ByReference.Instance);
                 outputList.Clear();
                 foreach (var track in tracks)
-                    outputList.Add(new OverviewTrackItem_SearchTab(track));
+                {
+                    OverviewTrackItem_SearchTab tile;
+                    if (!trackTiles.TryGetValue(track, out tile))
+                        tile = new OverviewTrackItem_SearchTab(track);
+                    tiles[track] = tile;
+                    outputList.Add(tile);
+                }
+                trackTiles = tiles;
             }
 
             if (albumsOutputList != null)
             {
+                var tiles = new Dictionary<object, OverviewAlbumItem_SearchTab>(ByReference.Instance);
                 albumsOutputList.Clear();
                 foreach (var album in results.OfType<ListView_AlbumBase>().Where(a => a.isImageItem()))
-                    albumsOutputList.Add(new OverviewAlbumItem_SearchTab(album));
+                {
+                    OverviewAlbumItem_SearchTab tile;
+                    if (!albumTiles.TryGetValue(album, out tile))
+                        tile = new OverviewAlbumItem_SearchTab(album);
+                    tiles[album] = tile;
+                    albumsOutputList.Add(tile);
+                }
+                albumTiles = tiles;
             }
         }
     }

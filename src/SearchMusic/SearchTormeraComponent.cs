@@ -95,6 +95,12 @@ namespace SearchMusic
             {
                 await wishesBusinessLogic.LoadAsync();
                 await FavoritesBusinessLogic.Instance.RefreshAsync();
+                // The favourite lists go into the Music search box's dropdown, now and whenever they change.
+                await UIDispatcher.BeginInvoke(() =>
+                {
+                    FavoritesDataModel.Instance.AllFavLists.CollectionChanged += (s, e) => Music.MusicBusinessLogic.Instance.UpdateDropdownItems();
+                    Music.MusicBusinessLogic.Instance.UpdateDropdownItems();
+                });
             }
             catch (Exception ex)
             {

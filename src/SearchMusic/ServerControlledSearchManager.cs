@@ -18,6 +18,10 @@ namespace SearchMusic
     public sealed class ServerControlledSearchManager
     {
         public const string EVENTS_FUNCTIONALITY = "media";
+        /// <summary>
+        /// DoSearch may also come under the functionality its results go back to.
+        /// </summary>
+        public const string EVENTS_FUNCTIONALITY_SEARCH = "search";
 
         public static ServerControlledSearchManager Instance { get; } = new ServerControlledSearchManager();
 
@@ -42,6 +46,7 @@ namespace SearchMusic
             if (!isListening)
             {
                 TormeraEventsFacade.Instance.AddMessageListener(EVENTS_FUNCTIONALITY, null, onTormeraEvent);
+                TormeraEventsFacade.Instance.AddMessageListener(EVENTS_FUNCTIONALITY_SEARCH, null, onTormeraEvent);
                 isListening = true;
             }
         }
@@ -114,6 +119,7 @@ namespace SearchMusic
             if (isListening)
             {
                 TormeraEventsFacade.Instance.RemoveMessageListener(EVENTS_FUNCTIONALITY, null, onTormeraEvent);
+                TormeraEventsFacade.Instance.RemoveMessageListener(EVENTS_FUNCTIONALITY_SEARCH, null, onTormeraEvent);
                 isListening = false;
             }
             backgroundSearcherFactory = null;

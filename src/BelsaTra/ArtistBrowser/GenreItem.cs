@@ -21,8 +21,29 @@ namespace BelsaTra.ArtistBrowser
 		}
 
 		public GenreItem(jData.media.Genre serverData)
-			: this(serverData.genre, serverData.genreUID, serverData.superGenre, serverData.isSuperGenre, serverData.coverUrl)
+			: this(serverData.genre, serverData.genreUID, serverData.superGenre, serverData.isSuperGenre, absoluteServerUrl(serverData.coverUrl))
 		{
+		}
+
+		/// <summary>
+		/// The server gives pictures as paths on the server; they are made full addresses (a path
+		/// stays as it is while no server is known).
+		/// </summary>
+		private static string absoluteServerUrl(string url)
+		{
+			System.Uri absolute;
+			if (string.IsNullOrEmpty(url) || System.Uri.TryCreate(url, System.UriKind.Absolute, out absolute))
+				return url;
+			try
+			{
+				var builder = IxroVex.TormeraServerAPI.TormeraServerBaseAPI.CreateHttpBuilder();
+				builder.Path = url.TrimStart('/');
+				return builder.Uri.AbsoluteUri;
+			}
+			catch (System.Exception)
+			{
+				return url;
+			}
 		}
 
 		public string GenreDisplayName { get; private set; }

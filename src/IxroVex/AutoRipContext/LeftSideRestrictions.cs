@@ -33,6 +33,9 @@ namespace IxroVex.AutoRipContext
             }
         }
 
+        /// <summary>Raised after the user changed the type or the layout (the parts kept in the config form).</summary>
+        public event Action Changed;
+
         public eLeftSideNavigationType NavigationType { get; private set; }
         public eColumnLayoutView LayoutView { get; private set; }
         public List<int> SelectedValues { get; private set; }
@@ -89,6 +92,7 @@ namespace IxroVex.AutoRipContext
             NavigationType = newType;
             SelectedValues.Clear();
             SelectedOwnValues.Clear();
+            Changed?.Invoke();
             return true;
         }
 
@@ -98,6 +102,7 @@ namespace IxroVex.AutoRipContext
         public bool ChangeLayoutView()
         {
             LayoutView = LayoutView == eColumnLayoutView.layout_1_column ? eColumnLayoutView.layout_2_columns : eColumnLayoutView.layout_1_column;
+            Changed?.Invoke();
             return true;
         }
 

@@ -33,6 +33,8 @@ namespace IxroVex.AutoRipContext
         {
             initializeRTBusinessLogic(tormeraInterfaces);
             new RadioRippedTracksManager(this);
+            // The left side's type and layout are kept for the next start.
+            LeftSideRestrictions.Changed += () => AutoRipCfg.setRadioLeftSideRestrictionCfg(LeftSideRestrictions.ToConfigString());
             if (JobLimitBusinessLogic != null)
             {
                 JobLimitBusinessLogic.LimitReached += () => UIDispatcher.BeginInvoke(() =>

@@ -119,6 +119,13 @@ namespace IxroVex.AutoRipContext
 
         private void reportEngineEvent(jData.events.TormeraAPIEventBase ev)
         {
+            var begin = ev as jData.events.TrackBeginBase;
+            if (begin != null && begin.positionBegin != null)
+            {
+                // The stream's title changed: the engine reports the new tag and where it came.
+                string tag = begin.trackTags != null ? begin.trackTags.artist + " - " + begin.trackTags.title : string.Empty;
+                rtbl.ReportBroadcastTagChanged(StreamUID, tag, new AutoRip.Broadcast_TrackPosition(begin.positionBegin.characteristicSequence, 0, session.TotalBytes));
+            }
             UIDispatcher.BeginInvoke(() =>
             {
                 var manager = rtbl.RipManager;

@@ -71,7 +71,7 @@ namespace IxroVex.TormeraServerAPI
 		/// <summary>
 		/// Opens a session for the account on the given server. Blocking: call off the UI thread.
 		/// </summary>
-		public static InitSessionResponse initSession(string server, ITormeraLoginAccount account, string previousSessionId)
+		public static InitSessionResponse initSession(string server, ITormeraLoginAccount account, string previousSessionId, bool? keepData = null)
 		{
 			InitSessionResponse result = new InitSessionResponse();
 			if (string.IsNullOrEmpty(server))
@@ -98,6 +98,11 @@ namespace IxroVex.TormeraServerAPI
 			if (!string.IsNullOrEmpty(previousSessionId))
 			{
 				parameters["previoussession"] = previousSessionId;
+			}
+			if (keepData.HasValue)
+			{
+				// on a change of account: whether the data of the previous session moves over
+				parameters["keepdata"] = keepData.Value;
 			}
 
 			SessionAPI api = new SessionAPI(POST(Functionality, "session/new", parameters, false));

@@ -103,7 +103,7 @@ namespace IxroVex.TormeraSessions
 
 				foreach (string server in servers)
 				{
-					SessionAPI.InitSessionResponse response = SessionAPI.initSession(server, account, TormeraServerBaseAPI.GetPreviousSessionId());
+					SessionAPI.InitSessionResponse response = SessionAPI.initSession(server, account, TormeraServerBaseAPI.GetPreviousSessionId(), accountChanged ? keepData : (bool?)null);
 					result = response.type;
 					if (result == SessionAPI.InitSessionResponseType.OK)
 					{

@@ -94,7 +94,31 @@ namespace MediaManager.TabMusic
 			else if (CurrentGenre != null)
 				files = files.Where(f => string.Equals((f.Genre ?? string.Empty).Trim(), CurrentGenre, StringComparison.OrdinalIgnoreCase));
 			ShownFiles = files.ToList();
+			updateOverview();
 			SelectionChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// The overview shows the shown files as track tiles, and the albums and artists they
+		/// belong to as album and artist tiles.
+		/// </summary>
+		private void updateOverview()
+		{
+			var overview = OverviewBusinessLogic.DataModel;
+			var shown = new HashSet<MediaFile>(ShownFiles);
+			Action update = () =>
+			{
+				overview.Tracks.Clear();
+				foreach (var file in ShownFiles)
+					overview.Tracks.Add(new OverviewTrackItem_MoTab(dataProvider.GetVm(file) as MediaFileVm ?? new MediaFileVm(file)));
+				overview.Albums.Clear();
+				foreach (var album in dataProvider.Albums.Where(a => a.Files.Any(shown.Contains)))
+					overview.Albums.Add(new OverviewAlbumItem_MoTab(album));
+				overview.Artists.Clear();
+				foreach (var artist in dataProvider.Artists.Where(a => a.Files.Any(shown.Contains)))
+					overview.Artists.Add(new OverviewArtistItem_MoTab(artist));
+			};
+			UIDispatcher.BeginInvoke(update);
 		}
 
 		#region IMusicChildBusinessLogic
