@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Threading;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BelsaTra.ArtistBrowser;
+using BelsaTra.BaseServicesNet;
+using BelsaTra.Utils;
+using IxroVex.Templist;
+using IxroVex.TormeraEvents;
+using IxroVex.TormeraServerAPI;
+using IxroVex.TormeraSessions;
+using IxroVex.Wishes;
+using jData.events;
+using jData.events.Entity;
+using jData.media;
+using ManagedConfig;
+using SearchMusic;
+using SearchPlugins;
+using Xunit;
+
+namespace IxroVex.Tests
+{
+    public class SearchTests : IDisposable
+    {
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public SearchTests()
+        {
+            Directory.CreateDirectory(dataDir);
+            GenUtils.LocalAppDataRoot = dataDir;
+            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
+            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dataDir, true); } catch (IOException) { }
+        }
+
+        /// <summary>The server part of the program's start (as in ServerApiTests): settings, session, login.</summary>
+        static void StartProgram()
+        {
+            ServerFixture.PointProgramAtServer();
+            RSConfigWrapper.RegisterAllConfigValues();
+            TormeraSession.Instance.InitializeTormeraSessionInstance(RSConfigWrapper.Instance);
+            if (TormeraServerBaseAPI.GetCurrentSession() == null)
+                TormeraServerBaseAPI.InitializeServerAPI(RSConfigWrapper.Instance, null);
+            TormeraLoginManager.Instance.firstLogin();
+        }
+
+        static SearchPluginManager PluginHostWithTestTube()
+        {
+            var host = new SearchPluginManager(false);
+            host.RegisterPlugin(new SearchPluginDescription { Name = "TestTube", InfoString = "Manual:1.00;Version=7;SearchTube:1.2;", HasVideo = true });
+            host.AddMedia(new PluginMediaItem { Plugin = "TestTube", Artist = "Queen", Title = "Bohemian Rhapsody", PageUrl = "http://tube.test/v1", IsVideo = true });
+            host.AddMedia(new PluginMediaItem { Plugin = "TestTube", Artist = "Queen", Title = "Love of My Life", PageUrl = "http://tube.test/v2", IsVideo = true });
+            return host;
+        }
+
+        [Fact]
+        public void AnArtistSearchInTheListViewIsRunByTheClientsPluginsAndTheirResultsComeBackAsListEvents()
+        {
+            StartProgram();
+            // what WishesAndSearchBusinessLogicBase sets up: the plugin store and the server-controlled searches (clip filter on)
+            var host = PluginHostWithTestTube();
+            var store = new EngineSearchPluginsStore(host);
+            var clips = new ClipIdFilter();
+            clips.AddClipId("http://tube.test/v2", false, "Queen", "Love of My Life", "recorded");
+            ServerControlledSearchManager.Instance.Initialize(() => new ClipFilteringBackgroundSearcher(new BackgroundSearcher(host), clips));
+            var events = new BlockingCollection<TormeraAPIEventBase>();
+            MessageEventDelegate onEvent = events.Add;
+            var facade = TormeraEventsFacade.Instance;
+            facade.AddMessageListener("media", "tsearch-R1", onEvent);
+            int pollTimeout = facade.PollTimeoutSeconds;
+            facade.PollTimeoutSeconds = 1;
+            facade.Start();
+            try
+            {
+                store.updateSearchPluginsCollection(); // tells the server which sources the client searches
+                Assert.Equal(new[] { "TestTube:7" }, store.PluginsToSearch);
+
+                // SearchOperation's request for an artist proposal in the (default) List view
+                var request = new SearchRequestData { resource = "tsearch-R1" };
+                request.searchSources.AddRange(store.PluginsToSearch);
+                request.updateDataForListViewRequest();
+                var api = SearchResultsAPI.searchByArtist_getAllTracks("ar-queen", request);
+                api.Request();
+                var answer = Assert.IsType<TrackSearchResults>(api.Response);
+                Assert.Equal("tsearch-R1", answer.resource);
+                Assert.Contains(answer.tracks, t => ((Track)t).title == "Bohemian Rhapsody");
+                Assert.Equal("ongoing", answer.accumulationInformation.searchState);
+
+                TrackSearchResult found = null;
+                string state = null;
+                while (state != "finished" && events.TryTake(out TormeraAPIEventBase e, 15000))
+                {
+                    if (e is jData.events.List.InsertItems insert)
+                        found = insert.data.OfType<TrackSearchResult>().Single(r => r.source == "TestTube:7");
+                    if (e is ReplaceEntity replace)
+                        state = ((TrackSearchResultsAccumulationInformationEntityItem)replace.data).searchState;
+                }
+                Assert.Equal("finished", state);
+                Assert.Equal("Bohemian Rhapsody", found.title); // the clip downloaded once (v2) is not reported again
+
+                // "show all" of a group asks for more results of that track only
+                var more = SearchResultsAPI.additionalSearchResults(found.groupID, "tsearch-R1", null, null);
+                more.Request();
+                var moreResults = Assert.IsType<TrackSearchResults>(more.Response).searchresults;
+                Assert.NotEmpty(moreResults);
+                Assert.All(moreResults, r => Assert.Equal(found.groupID, r.groupID));
+            }
+            finally
+            {
+                facade.RemoveMessageListener("media", "tsearch-R1", onEvent);
+                facade.Stop();
+                facade.PollTimeoutSeconds = pollTimeout;
+                ServerControlledSearchManager.Instance.Shutdown();
+                store.CleanUpPluginsStore();
+            }
+        }
+
+        /// <summary>A plugin search that runs until it is cancelled.</summary>
+        class EndlessSearcher : IBackgroundSearcher
+        {
+            public readonly ManualResetEventSlim Started = new ManualResetEventSlim(), Cancelled = new ManualResetEventSlim(), Ended = new ManualResetEventSlim();
+            public void StartSearch(string text, IEnumerable<string> plugins, int maxSeconds, int maxPages) => Started.Set();
+            public void FetchResults(List<SearchResultToSend> results, Dictionary<string, List<string>> resolving) { }
+            public PluginPlaylists.EPluginStatus GetPluginStatus(string plugin) =>
+                Cancelled.IsSet ? PluginPlaylists.EPluginStatus.CANCELED : PluginPlaylists.EPluginStatus.RUNNING;
+            public void CancelSearchAsync() => Cancelled.Set();
+            public void CleanUpSearch() => Ended.Set();
+        }
+
+        [Fact]
+        public void AServerSearchRestartedUnderItsIdReplacesTheRunningOneAndShutdownEndsAll()
+        {
+            StartProgram();
+            var manager = ServerControlledSearchManager.Instance;
+            var doSearch = new jData.events.Search.DoSearch { searchId = "tsearch-ds", searchString = "Queen", plugins = { "TestTube:7" }, maximumSearchDuration = 20 };
+            Assert.False(manager.startSearch(doSearch)); // not initialised
+            var searchers = new List<EndlessSearcher>();
+            manager.Initialize(() => { var s = new EndlessSearcher(); searchers.Add(s); return s; });
+            try
+            {
+                Assert.False(manager.startSearch(new jData.events.Search.DoSearch { searchId = "" }));
+                Assert.True(manager.startSearch(doSearch));
+                Assert.True(searchers[0].Started.Wait(5000));
+                Assert.True(manager.startSearch(doSearch));
+                Assert.True(searchers[0].Ended.Wait(5000)); // the first one is cancelled ...
+                Thread.Sleep(200);
+                Assert.Equal(1, manager.RunningSearchesCount); // ... and its end does not unregister the new one
+                Assert.False(searchers[1].Cancelled.IsSet);
+            }
+            finally
+            {
+                manager.Shutdown();
+            }
+            Assert.True(searchers[1].Ended.Wait(5000));
+            Assert.Equal(0, manager.RunningSearchesCount);
+            Assert.False(manager.startSearch(doSearch));
+        }
+
+        [Fact]
+        public async Task ATemplistGetsMissingTrackUidsFromTheCatalogueIsUploadedAndItsTracksAreSearchedByItsUid()
+        {
+            StartProgram();
+            Assert.Null(await TemplistBusinessLogic.Instance.CreateOrUpdateAsync(new LogicalTemplist("empty")));
+            var trip = new LogicalTemplist("Road trip", new[] {
+                new TemplistTrack("Queen", "Bohemian Rhapsody"), new TemplistTrack("Nobody", "Unknown Song"),
+                new TemplistTrack("queen", "Love of My Life"), new TemplistTrack("Adele", "Rolling in the Deep", "tr-rollingdeep") });
+            string uid = await TemplistBusinessLogic.Instance.CreateOrUpdateAsync(trip);
+
+            Assert.False(string.IsNullOrEmpty(uid));
+            Assert.Equal(new[] { "tr-bohemian", null, "tr-love", "tr-rollingdeep" }, trip.Tracks.Select(t => t.TrackUID));
+            var search = SearchResultsAPI.searchByTemplist(uid, new SearchRequestData { resource = "tsearch-T", dosearch = false });
+            search.Request();
+            var found = Assert.IsType<TrackSearchResults>(search.Response);
+            Assert.Equal(new[] { "Bohemian Rhapsody", "Love of My Life", "Rolling in the Deep" }, found.tracks.Cast<Track>().Select(t => t.title).OrderBy(t => t));
+
+            // a playlist imported from a web page's text
+            string imported = await TemplistBusinessLogic.Instance.ImportAsync("Page", "1. Deep Purple - Smoke on the Water\n2. Whatever");
+            search = SearchResultsAPI.searchByTemplist(imported, new SearchRequestData { resource = "tsearch-T", dosearch = false });
+            search.Request();
+            Assert.Equal("Smoke on the Water", ((Track)Assert.IsType<TrackSearchResults>(search.Response).tracks.Single()).title);
+        }
+
+        [Fact]
+        public void ProposalsLookedUpOnTheServerShowTheirNamesCompareByUidAndBecomeWishes()
+        {
+            StartProgram();
+            ArtistTrackProposal track = SearchProposalItem.getArtistTrackProposalFromServer("Queen", "Bohemian Rhapsody");
+            Assert.Equal("Queen - Bohemian Rhapsody", track.SearchProposal_DisplayText);
+            var wish = Assert.IsType<Wishlist.TrackWish>(((Wishlist.IWishableItem)track).getWishItem());
+            Assert.Equal("tr-bohemian", wish.WishUID);
+            Assert.Equal("Queen - Bohemian Rhapsody", wish.ToString());
+            Assert.NotNull(track.getTormeraConcept());
+
+            var titleOnly = new TrackProposal(new Track { trackUID = "tr-bohemian", title = "Bohemian Rhapsody" });
+            Assert.False(track.Equals(titleOnly)); // another kind of proposal
+            Assert.True(titleOnly.Equals(new TrackProposal(new Track { trackUID = "tr-bohemian", title = "other" })));
+            Assert.Null(titleOnly.getTormeraConcept());
+
+            ArtistProposal artist = SearchProposalItem.getArtistProposalFromCacheOrServer("Queen");
+            Assert.Equal("ar-queen", artist.ArtistUid);
+            Assert.Equal("Queen", artist.SearchProposal_DisplayText);
+            Assert.IsType<Wishlist.ArtistWish>(((Wishlist.IWishableItem)artist).getWishItem());
+            Assert.Null(SearchProposalItem.getArtistProposalFromCacheOrServer("No Such Band"));
+        }
+
+        [Fact]
+        public void ThePluginStoreFollowsTheInstalledPluginsAndTheirVersions()
+        {
+            StartProgram();
+            var host = PluginHostWithTestTube();
+            host.RegisterPlugin(new SearchPluginDescription { Name = "RadioArchive", InfoString = "Manual:1.00;Version=3;", HasVideo = false });
+            var store = new EngineSearchPluginsStore(host);
+            try
+            {
+                store.updateSearchPluginsCollection();
+                Assert.Same(store.FindSearchPlugin("TestTube"), store.FindSearchPlugin("TestTube:7"));
+                Assert.Null(store.FindSearchPlugin(""));
+                Assert.Equal(new[] { "RadioArchive:3", "TestTube:7" }, store.GetPluginToFilter(true).OrderBy(n => n));
+                Assert.Equal(new[] { "TestTube:7" }, store.GetPluginToFilter(false)); // audio plugins only when the media type allows them
+                store.FindSearchPlugin("TestTube").IsShowingResults = false;
+                Assert.Equal(new[] { "RadioArchive:3" }, store.GetPluginToFilter(true));
+                Assert.Equal(2, store.PluginsToSearch.Count);
+
+                host.RegisterPlugin(new SearchPluginDescription { Name = "TestTube", InfoString = "Manual:1.00;Version=8;", HasVideo = true });
+                host.UnregisterPlugin("RadioArchive");
+                store.updateSearchPluginsCollection();
+                Assert.Null(store.FindSearchPlugin("TestTube:7"));
+                Assert.Equal("8", store.FindSearchPlugin("TestTube").Version);
+                Assert.Equal(new[] { "TestTube:8" }, store.PluginsToSearch);
+
+                host.RegisterPlugin(new SearchPluginDescription { Name = "TestTube", InfoString = "Manual:1.00;" }); // no version: kept as it was
+                store.updateSearchPluginsCollection();
+                Assert.Equal("TestTube:8", store.FindSearchPlugin("TestTube").NameAndVersion);
+            }
+            finally
+            {
+                store.CleanUpPluginsStore();
+            }
+        }
+
+        [Fact]
+        public void TheResultFilterStoresItsTextTrimmedAndLowerCaseAndResetsOnlyWhatDiffers()
+        {
+            ServerFixture.PointProgramAtServer();
+            RSConfigWrapper.RegisterAllConfigValues();
+            var filter = new SearchResultFilter();
+            int notified = 0;
+            filter.PropertyChanged += (s, e) => notified++;
+            Assert.False(filter.resetValuesToDefault());
+
+            filter.FilterText = "  Rock ";
+            filter.FilterText = "rock";
+            Assert.Equal("rock", filter.FilterText);
+            Assert.Equal(1, notified);
+            filter.ShowTracksFromMusicCollection = false;
+            filter.SearchToolbarStarsRating = CSearchMusicConfig.Instance.MinimumStarsRating + 0.7; // truncated: still the default
+            Assert.True(filter.resetValuesToDefault());
+            Assert.Equal(string.Empty, filter.FilterText);
+            Assert.True(filter.ShowTracksFromMusicCollection);
+            Assert.False(filter.resetValuesToDefault());
+            filter.FilterText = null;
+            Assert.Equal(string.Empty, filter.FilterText);
+        }
+
+        [Fact]
+        public void TheOrganizersViewStateFollowsItsTabAndKeepsFilterAndViewModePerTab()
+        {
+            var organizer = new MediaManager.MusicOrganizerManaged(new MediaManager.MediaManagerImplementation(new MediaDatabase.MediaDatabase(), false));
+            var ui = organizer.UIState;
+            var options = ui.ViewOptions;
+            var (horizontal, musicMode, filesMode) = (options.HorizontalLayout, options.FileViewsModeMusic, options.FileViewsModeFiles);
+            try
+            {
+                options.HorizontalLayout = true;
+                organizer.setTab(ManagedInterfaces.ETabButtonsSelection.BUTTON_SEARCH);
+                Assert.True(ui.IsLogicalTab && ui.HorizontalLayout);
+                ui.IsOwnVisualArtistBrowserVisible = true; // the own artist browser forces the vertical layout
+                Assert.False(ui.HorizontalLayout || ui.CanSetHorizontalLayout);
+                ui.Filters.FilterText = "queen";
+                ui.FileViewsMode = MOP.ViewDisplayType.RichList;
+
+                organizer.setTab(ManagedInterfaces.ETabButtonsSelection.BUTTON_MEDIA_FILES);
+                Assert.Equal(MOP.MoTab.TabFiles, ui.MoTab);
+                Assert.False(ui.HorizontalLayout || ui.ShowArtistsView);
+                Assert.False(ui.Filters.IsFilterActive);
+                Assert.False(ui.isValidFileViewsMode(MOP.ViewDisplayType.ImageList));
+                ui.FileViewsMode = MOP.ViewDisplayType.ColumnTable;
+                ui.FileViewsTwitterMode = true; // music only
+
+                organizer.setTab(ManagedInterfaces.ETabButtonsSelection.BUTTON_MOVIES);
+                Assert.True(ui.IsMAETab && ui.HorizontalLayout);
+                organizer.setTab(ManagedInterfaces.ETabButtonsSelection.BUTTON_SEARCH);
+                Assert.Equal("queen", ui.Filters.FilterText);
+                Assert.Equal(MOP.ViewDisplayType.RichList, ui.FileViewsMode);
+                Assert.Equal(MOP.ViewDisplayType.ColumnTable, options.FileViewsModeFiles);
+                Assert.False(ui.FileViewsTwitterMode);
+
+                ui.IsVisibleSecondDeviceOnly = true;
+                ui.IsVisibleBothDevices = false; // a radio option is only ever switched on
+                Assert.True(ui.IsVisibleSecondDevice && !ui.IsVisibleFirstDevice);
+            }
+            finally
+            {
+                (options.HorizontalLayout, options.FileViewsModeMusic, options.FileViewsModeFiles) = (horizontal, musicMode, filesMode);
+            }
+        }
+    }
+}
