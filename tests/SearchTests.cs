@@ -20,6 +20,7 @@ using ManagedConfig;
 using SearchMusic;
 using SearchPlugins;
 using Xunit;
+using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
@@ -38,17 +39,6 @@ namespace IxroVex.Tests
         public void Dispose()
         {
             try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
-        /// <summary>The server part of the program's start (as in ServerApiTests): settings, session, login.</summary>
-        static void StartProgram()
-        {
-            ServerFixture.PointProgramAtServer();
-            RSConfigWrapper.RegisterAllConfigValues();
-            TormeraSession.Instance.InitializeTormeraSessionInstance(RSConfigWrapper.Instance);
-            if (TormeraServerBaseAPI.GetCurrentSession() == null)
-                TormeraServerBaseAPI.InitializeServerAPI(RSConfigWrapper.Instance, null);
-            TormeraLoginManager.Instance.firstLogin();
         }
 
         static SearchPluginManager PluginHostWithTestTube()

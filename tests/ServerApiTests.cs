@@ -18,6 +18,7 @@ using jData.broadcast.radio;
 using jData.events;
 using jData.media;
 using Xunit;
+using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
@@ -36,18 +37,6 @@ namespace IxroVex.Tests
         public void Dispose()
         {
             try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
-        /// <summary>The server part of the start: IxroVexKernel.initializeComponentsAndInterfaces and its dofirstLogin.</summary>
-        static string StartProgram()
-        {
-            ServerFixture.PointProgramAtServer();
-            RSConfigWrapper.RegisterAllConfigValues();
-            TormeraSession.Instance.InitializeTormeraSessionInstance(RSConfigWrapper.Instance);
-            if (TormeraServerBaseAPI.GetCurrentSession() == null) // it may only run once a process
-                TormeraServerBaseAPI.InitializeServerAPI(RSConfigWrapper.Instance, null);
-            TormeraLoginManager.Instance.firstLogin();
-            return "127.0.0.1:" + ServerFixture.Port;
         }
 
         static T Answer<T>(TormeraServerBaseAPI api) where T : class
