@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using BelsaTra.BaseServicesNet;
+using BelsaTra.Utils;
+using Dialog_API;
+using ManagedConfig;
+using ManagedInterfaces;
+using Xunit;
+using static IxroVex.Tests.ProgramStart;
+
+namespace IxroVex.Tests
+{
+    public class DialogApiTests : IDisposable
+    {
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public DialogApiTests()
+        {
+            Directory.CreateDirectory(dataDir);
+            GenUtils.LocalAppDataRoot = dataDir;
+            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
+            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dataDir, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void TheClientInfoReportSetsTheUnpaidBuyNowButtonAndTheServersActionsNavigate()
+        {
+            StartProgram();
+            var licence = TormeraLicenseManager.Initialize(); // demo: every key is refused
+            // IxroVexKernel's start without a window
+            DialogAPI.Instance.InitializeDialogAPI((int)TormeraViewType.Undefined, RSConfigWrapper.Instance, licence,
+                Environment.Is64BitOperatingSystem, "1920x1080", TormeraInfo.Instance.GetUUID(), null);
+            Assert.Null(DialogAPI.Instance.GetBuyNowButtonData().caption); // nothing from the server yet
+            DialogAPI.Instance.ReportToServer(ciReason.normalStartup);
+
+            var buyNow = DialogAPI.Instance.GetBuyNowButtonData();
+            Assert.Equal("Buy now", buyNow.caption);
+            Assert.Equal("Unlock all features", buyNow.tooltip);
+            Assert.Equal(EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_CLOSE, buyNow.state); // unpaid
+            Assert.False(DialogAPI.Instance.GetUpdateButtonData().IsVisible);
+
+            // a server action of the context menu: a radio genre opens in the radio tab
+            var menu = DialogAPI.Instance.GetContextMenu();
+            Assert.Equal(new[] { "Top charts", "Rock radio" }, menu.Select(m => m.MenuText1));
+            var navigations = new System.Collections.Generic.List<Tuple<ETabButtonsSelection, object>>();
+            var navigate = DialogAPI.NavigateToItemFromOtherTab;
+            DialogAPI.NavigateToItemFromOtherTab = (tab, item, text) => navigations.Add(Tuple.Create(tab, item));
+            try
+            {
+                Assert.False(DialogAPI.Instance.GetAction(new ActionIDObject { source = "contextmenu", uid = "-1" })); // no action
+                Assert.False(DialogAPI.Instance.GetAction(menu[1].ActionID)); // (the navigation is no answer of its own)
+                Assert.True(DialogAPI.Instance.GetAction(new ActionIDObject { source = "contextmenu", uid = "nothing" }));
+            }
+            finally
+            {
+                DialogAPI.NavigateToItemFromOtherTab = navigate;
+            }
+            var radio = Assert.Single(navigations);
+            Assert.Equal(ETabButtonsSelection.btnRadio, radio.Item1);
+            Assert.Equal("/broadcast/radio/genre/g-rock", Assert.IsType<BroadcastNavigation>(radio.Item2).NavigationURL);
+        }
+
+        [Fact]
+        public void APendingNavigationIsHandedOverOnceAndKeepsItsTab()
+        {
+            Config.FilePath = Path.Combine(dataDir, "settings.json");
+            RSConfigWrapper.RegisterAllConfigValues();
+            foreach (var area in new[] { "Radio", "Podcast", "Fernsehen" })
+            {
+                var item = new BroadcastNavigation { NavigationTargetArea = area, NavigationURL = "/broadcast/x/home" };
+                Assert.True(ActionSerialization.toRegistry(item));
+                var back = Assert.IsType<BroadcastNavigation>(ActionSerialization.fromRegistry());
+                Assert.Equal(item.getTormeraTab(), back.getTormeraTab());
+                Assert.NotEqual(ETabButtonsSelection.etbsNONE, back.getTormeraTab());
+                Assert.Equal(item.NavigationURL, back.NavigationURL);
+                Assert.Null(ActionSerialization.fromRegistry()); // consumed
+            }
+
+            Assert.True(ActionSerialization.toRegistry(new MusicSearchArtistTrack
+                { OpenTab = "MusicWishesTopSongs", ArtistUID = "a-queen", ArtistName = "Queen", ArtistTrackUID = "tr-bohemian", TrackName = "Bohemian Rhapsody" }));
+            var track = Assert.IsType<MusicSearchArtistTrack>(ActionSerialization.fromRegistry());
+            Assert.Equal(new object[] { ETabButtonsSelection.btnMusicWishes, SearchMusic.SearchTabType.Charts, "tr-bohemian", "a-queen" },
+                new object[] { track.getAudialTab(), track.getSubTab(), track.ArtistTrackUID, track.ArtistUID });
+
+            Assert.False(ActionSerialization.toRegistry("unknown"));
+            Assert.Null(ActionSerialization.fromRegistry());
+        }
+    }
+}
