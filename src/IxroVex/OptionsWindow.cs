@@ -185,8 +185,8 @@ namespace IxroVex
 				if (value.Length == 0 || value == CommonConfig.Instance.TormeraServerAddress)
 					return;
 				CommonConfig.Instance.TormeraServerAddress = value;
-				// a new address takes effect with a new discovery
-				System.Threading.Tasks.Task.Run(() => TormeraServerBaseAPI.doRediscovery("server address changed"));
+				// a new address takes effect with a new discovery and a session on the server it names
+				System.Threading.Tasks.Task.Run(() => TormeraSessions.TormeraSession.Instance.createNewSession(DiscoveryAPI.DiscoverServers().FirstOrDefault()));
 			};
 			panel.Children.Add(apply);
 		}
