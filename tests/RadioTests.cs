@@ -127,6 +127,49 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void TheSingleStationsTabsAreFilledFromTheirOwnResourcesForTheStationShown()
+        {
+            // RTBusinessLogic.Request* and the LoadServerResponse branches of the station tab resources
+            StartProgram();
+            var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
+            var bl = new RadioBusinessLogic();
+            var model = new RTDataModel(cfg, bl.SongHistory);
+            var revisions = new ServerRequestResurceRevisionHelper(true);
+            var answers = new BlockingCollection<RadioViewServerResponse>();
+            var navigation = new RT_Navigation(new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()),
+                new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()), new RippingLimitDataModel(), model.RipDataContext.TilesInfo), revisions, api =>
+            {
+                var r = (RadioViewServerResponse)AutoRipServerListParser.ParseNewApiResponse(api.Response);
+                if (r.StationDetails != null) model.LoadSingleStationView(r.StationDetails, r.RadioNavType, null, false);
+                else if (r.Resource == "suggestion") model.LoadSimilarStationsOnSingleView(r.Data, false);
+                else if (r.Resource == "artist") model.LoadFrequentlyPlayingArtistsOnSingleView(r.Data);
+                else if (r.Resource == "songHistory")
+                {
+                    bl.SongHistory.SetServerHistoryList(r.Data.OfType<RTHistoryItem>().ToList());
+                    model.LoadHistorySingleView(bl.SongHistory.GetDisplayList(false, "sr-rockwave"), false);
+                }
+                revisions.UpdateRevision(r, false);
+                answers.Add(r);
+            });
+            Action<Action> request = send => { send(); Assert.True(answers.TryTake(out _, 10000)); };
+            var single = model.RipDataContext.CurrentSingleStation;
+
+            request(() => navigation.singleStation(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), null));
+            request(() => navigation.SuggestionStations("sr-rockwave"));
+            request(() => navigation.FrequentlyPlayingArtists("sr-rockwave"));
+            request(() => navigation.TrackHistory("sr-rockwave"));
+            UIDispatcher.Invoke(() =>
+            {
+                Assert.Equal(new[] { "Classic Rock Radio", "Mix Berlin" }, single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName)); // sharing its genre
+                Assert.Equal(new[] { "ar-deeppurple", "ar-ledzep", "ar-queen" }, single.Artists.OfType<RTListArtistItem>().Select(a => a.ArtistUID).OrderBy(a => a));
+                Assert.Equal(new[] { "Bohemian Rhapsody", "Smoke on the Water", "Whole Lotta Love" }, single.History.OfType<RTHistoryItem>().Select(h => h.Title).OrderBy(t => t));
+            });
+
+            request(() => navigation.SuggestionStations("sr-popnow")); // another station, another answer
+            Assert.Equal(new[] { "Mix Berlin" }, UIDispatcher.Invoke(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray()));
+        }
+
+        [Fact]
         public void RecordingTimersSurviveARestartMissedOnesFailAndScheduledOnesHoldTheExit()
         {
             var before = StartRadio();
