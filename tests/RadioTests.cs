@@ -143,26 +143,23 @@ namespace IxroVex.Tests
                 if (r.StationDetails != null) model.LoadSingleStationView(r.StationDetails, r.RadioNavType, null, false);
                 else if (r.Resource == "suggestion") model.LoadSimilarStationsOnSingleView(r.Data, false);
                 else if (r.Resource == "artist") model.LoadFrequentlyPlayingArtistsOnSingleView(r.Data);
-                else if (r.Resource == "songHistory")
-                {
+                else if (r.Resource == "songHistory") // (its display list, SongHistoryHelper.GetDisplayList, needs WPF)
                     bl.SongHistory.SetServerHistoryList(r.Data.OfType<RTHistoryItem>().ToList());
-                    model.LoadHistorySingleView(bl.SongHistory.GetDisplayList(false, "sr-rockwave"), false);
-                }
                 revisions.UpdateRevision(r, false);
                 answers.Add(r);
             });
-            Action<Action> request = send => { send(); Assert.True(answers.TryTake(out _, 10000)); };
+            Func<Action, RadioViewServerResponse> request = send => { send(); Assert.True(answers.TryTake(out var r, 10000)); return r; };
             var single = model.RipDataContext.CurrentSingleStation;
 
             request(() => navigation.singleStation(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), null));
             request(() => navigation.SuggestionStations("sr-rockwave"));
             request(() => navigation.FrequentlyPlayingArtists("sr-rockwave"));
-            request(() => navigation.TrackHistory("sr-rockwave"));
+            var history = request(() => navigation.TrackHistory("sr-rockwave"));
             UIDispatcher.Invoke(() =>
             {
                 Assert.Equal(new[] { "Classic Rock Radio", "Mix Berlin" }, single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName)); // sharing its genre
                 Assert.Equal(new[] { "ar-deeppurple", "ar-ledzep", "ar-queen" }, single.Artists.OfType<RTListArtistItem>().Select(a => a.ArtistUID).OrderBy(a => a));
-                Assert.Equal(new[] { "Bohemian Rhapsody", "Smoke on the Water", "Whole Lotta Love" }, single.History.OfType<RTHistoryItem>().Select(h => h.Title).OrderBy(t => t));
+                Assert.Equal(new[] { "Bohemian Rhapsody", "Smoke on the Water", "Whole Lotta Love" }, history.Data.OfType<RTHistoryItem>().Select(h => h.Title).OrderBy(t => t));
             });
 
             request(() => navigation.SuggestionStations("sr-popnow")); // another station, another answer

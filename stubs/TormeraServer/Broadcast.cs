@@ -15,6 +15,9 @@ namespace TormeraServer
 		/// <summary>Query parameters that belong to a view and are kept with it for refresh and back.</summary>
 		private static readonly string[] ViewParams = { "query", "genre", "filtercountry", "tvcountry", "favlist", "wishlist" };
 
+		/// <summary>The tabs of a radio station's page, resources of their own (station/{stream}), in the client's spelling.</summary>
+		private static readonly string[] StationTabs = { "suggestion", "artist", "songHistory", "showsAndPodcats" };
+
 		public static JToken Answer(Req req)
 		{
 			if (req.Seg.Length < 2)
@@ -22,7 +25,13 @@ namespace TormeraServer
 				throw new ServerException(404, 404, "no resource given");
 			}
 			string res = req.Seg[1].ToLowerInvariant();
+			res = StationTabs.FirstOrDefault(t => Catalogue.Eq(t, res)) ?? res;
 			string rest = string.Join("/", req.Seg.Skip(2));
+			if (res == "radio" && req.Seg.Length == 5 && Catalogue.Eq(req.Seg[2], "browse") && Catalogue.Eq(req.Seg[3], "HomeView"))
+			{
+				// The artist item's own path (RTBusinessLogic.navigateFromArtistItem): the artist's stations.
+				rest = "artist/" + req.Seg[4];
+			}
 
 			if (req.Method == "POST")
 			{
@@ -107,6 +116,10 @@ namespace TormeraServer
 				case "tvtab": o = TvView(req, seg); break;
 				case "wishlists": o = WishlistsView(req); break;
 				case "wishes": o = WishesView(req); break;
+				case "suggestion":
+				case "artist":
+				case "songHistory":
+				case "showsAndPodcats": o = StationTabView(req, res, seg); break;
 				default: throw new ServerException(404, 404, "unknown resource: " + res);
 			}
 			ResourceState state = req.Session.Resource(res);
@@ -251,6 +264,49 @@ namespace TormeraServer
 			}
 			RadioCommon(req, jd, view, kind, arg, stations);
 			return view;
+		}
+
+		/// <summary>
+		/// A tab of a station's page (station/{stream}) as a simple list: similar stations (sharing a genre), the artists
+		/// its rotation plays most, its song history (the one playing now first) or the podcasts of its genres.
+		/// </summary>
+		private static JObject StationTabView(Req req, string res, string[] seg)
+		{
+			if (seg.Length < 2 || !Catalogue.Eq(seg[0], "station")) throw new ServerException(404, 404, "unknown " + res + " view: " + string.Join("/", seg));
+			CatStation st = Cat.Station(seg[1]);
+			if (st == null) throw new ServerException(404, 10, "unknown station: " + seg[1]);
+			Session s = req.Session;
+			JData jd = new JData(Cat, s);
+			List<CatTrack> tracks = Cat.TracksOfStation(st).ToList();
+			IEnumerable<JToken> items;
+			switch (res)
+			{
+				case "suggestion":
+					items = Cat.stations.Where(x => x != st && !s.Banned.Contains(x.uid) && x.genres.Intersect(st.genres).Any())
+						.OrderBy(x => x.ranking).Select(x => (JToken)jd.StreamListItem(x));
+					break;
+				case "artist":
+					items = tracks.GroupBy(t => t.artist).OrderByDescending(g => g.Count()).Select(g => Cat.Artist(g.Key)).Where(a => a != null).Select(a =>
+					{
+						JObject o = jd.Label("jData.broadcast.Artist", a.uid, a.name, tracks.Count(t => t.artist == a.uid), "/broadcast/radio/artist/" + a.uid, "artist", "radio");
+						o["artistUID"] = a.uid;
+						return (JToken)o;
+					});
+					break;
+				case "songHistory":
+					int now = tracks.IndexOf(jd.NowPlaying(st));
+					items = Enumerable.Range(0, tracks.Count).Select(i => (JToken)jd.TrackHistoryItem(st, tracks[(now + i + tracks.Count) % tracks.Count], i * 4));
+					break;
+				default:
+					items = Cat.podcasts.Where(p => st.genres.Any(g => Catalogue.Eq(g, p.genre))).Select(p => (JToken)jd.PodcastListItem(p));
+					break;
+			}
+			JObject v = J.O("jData.broadcast.radio.SimpleListView");
+			v["data"] = Page(req, items);
+			v["data_dropTargetForTypes"] = new JArray();
+			v["isHome"] = false;
+			v["isPinned"] = null;
+			return v;
 		}
 
 		private static JObject FavListLabel(JData jd, CatFavlist f)

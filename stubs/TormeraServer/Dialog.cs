@@ -33,6 +33,15 @@ namespace TormeraServer
 				"Size", J.O(null, "width", 600, "height", 400), "Pos", J.O(null, "x", -1, "y", -1), "Actions", new JArray());
 		}
 
+		/// <summary>A web panel inside the program: the dialog description plus InAppPage (its height and the actions its page links to).</summary>
+		private static JObject PanelDescription(string title, string url, string source, params string[] actionUids)
+		{
+			JObject d = DialogDescription(title, url);
+			d["InAppPage"] = J.O(null, "height", 60, "Actions", J.A(actionUids.Select(uid =>
+				(JToken)J.O(null, "caption", uid, "Next_ActionID", J.O(null, "source", source, "uid", uid, "closeDlgOnClick", false)))));
+			return d;
+		}
+
 		/// <summary>The blocks for the client: no update, buy-now unpaid, context menu and web panels.</summary>
 		private static JObject UpdateBlock(Req req, string restrictedFeature)
 		{
@@ -47,9 +56,9 @@ namespace TormeraServer
 				"ContextMenu", J.A(new[] {
 					(JToken)J.O(null, "MenuText1", "Top charts", "ActionID", J.O(null, "source", "contextmenu", "uid", "charts", "closeDlgOnClick", true), "IsBold", false),
 					(JToken)J.O(null, "MenuText1", "Rock radio", "ActionID", J.O(null, "source", "contextmenu", "uid", "radio-rock", "closeDlgOnClick", true), "IsBold", true) }),
-				"FooterInfo", J.O(null, "DialogDescription", DialogDescription("Footer", baseUrl + "footer")),
+				"FooterInfo", J.O(null, "DialogDescription", PanelDescription("Footer", baseUrl + "footer", "footer", "charts", "radio-rock")),
 				"AppAdInfo", null,
-				"DashboardInfo", J.O(null, "DialogDescription", DialogDescription("Dashboard", baseUrl + "dashboard")),
+				"DashboardInfo", J.O(null, "DialogDescription", PanelDescription("Dashboard", baseUrl + "dashboard", "dashboard", "ar-queen", "radio-pop")),
 				"MusicZoomInfo", null);
 		}
 
