@@ -17,6 +17,7 @@ using ManagedConfig;
 using ManagedInterfaces;
 using MediaManager;
 using Xunit;
+using static IxroVex.Tests.ProgramStart;
 using W = jData.wishlist;
 
 namespace IxroVex.Tests
@@ -36,17 +37,6 @@ namespace IxroVex.Tests
         public void Dispose()
         {
             try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
-        /// <summary>The server part of the program's start (as in ServerApiTests): settings, a new session.</summary>
-        static void StartProgram()
-        {
-            ServerFixture.PointProgramAtServer();
-            RSConfigWrapper.RegisterAllConfigValues();
-            TormeraSession.Instance.InitializeTormeraSessionInstance(RSConfigWrapper.Instance);
-            if (TormeraServerBaseAPI.GetCurrentSession() == null)
-                TormeraServerBaseAPI.InitializeServerAPI(RSConfigWrapper.Instance, null);
-            TormeraLoginManager.Instance.firstLogin();
         }
 
         /// <summary>The kernel's interfaces as a program without sign-in service or licence manager hands them on.</summary>
