@@ -103,7 +103,7 @@ namespace IxroVex
 						connectTabNavigation();
 			TormeraSearchStarter.Register(() => mainWindow);
 			Installer.initCommunicator();
-			Installer.writeToInstaller("READY");
+			Installer.signalExitInstaller();
 		}
 
 		/// <summary>
