@@ -21,19 +21,7 @@ namespace IxroVex.TormeraServerAPI
 		/// </summary>
 		public static string getTVPlayableUrl(string episodeUID)
 		{
-			if (string.IsNullOrEmpty(episodeUID))
-				return null;
-			NameValueCollection p = HttpUtility.ParseQueryString(string.Empty);
-			p.Add("resource", getResourceString(ResourceType.TV));
-			BroadcastEpisodeAPI api = new BroadcastEpisodeAPI(GET(Functionality, "broadcastepisode/" + episodeUID + "/playableurl", p));
-			object response = api.Request();
-			if (response is string)
-				return (string)response;
-			Dictionary<string, object> dict = response as Dictionary<string, object>;
-			object url;
-			if (dict != null && (dict.TryGetValue("url", out url) || dict.TryGetValue("playableUrl", out url)))
-				return url as string;
-			return null;
+			return getPlayableUrl(episodeUID, ResourceType.TV);
 		}
 
 		/// <summary>
@@ -42,10 +30,15 @@ namespace IxroVex.TormeraServerAPI
 		/// </summary>
 		public static string getPodcastDownloadUrl(string episodeUID)
 		{
+			return getPlayableUrl(episodeUID, ResourceType.Podcast);
+		}
+
+		private static string getPlayableUrl(string episodeUID, ResourceType resource)
+		{
 			if (string.IsNullOrEmpty(episodeUID))
 				return null;
 			NameValueCollection p = HttpUtility.ParseQueryString(string.Empty);
-			p.Add("resource", getResourceString(ResourceType.Podcast));
+			p.Add("resource", getResourceString(resource));
 			BroadcastEpisodeAPI api = new BroadcastEpisodeAPI(GET(Functionality, "broadcastepisode/" + episodeUID + "/playableurl", p));
 			object response = api.Request();
 			if (response is string)
