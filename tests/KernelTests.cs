@@ -11,6 +11,7 @@ using ManagedConfig;
 using ManagedInterfaces;
 using Microsoft.Win32;
 using Xunit;
+using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
@@ -275,17 +276,6 @@ namespace IxroVex.Tests
             Assert.True(VisibleTabsConfig.Instance.GetTabHidden(ETabButtonsSelection.BUTTON_RADIO.ToString())); // not before it is saved
             snapshot.SaveToConfig();
             Assert.False(VisibleTabsConfig.Instance.GetTabHidden(ETabButtonsSelection.BUTTON_RADIO.ToString()));
-        }
-
-        /// <summary>The server part of the start (as in ServerApiTests).</summary>
-        static void StartProgram()
-        {
-            ServerFixture.PointProgramAtServer();
-            RSConfigWrapper.RegisterAllConfigValues();
-            TormeraSession.Instance.InitializeTormeraSessionInstance(RSConfigWrapper.Instance);
-            if (TormeraServerBaseAPI.GetCurrentSession() == null) // it may only run once a process
-                TormeraServerBaseAPI.InitializeServerAPI(RSConfigWrapper.Instance, null);
-            TormeraLoginManager.Instance.firstLogin();
         }
 
         [Fact]
