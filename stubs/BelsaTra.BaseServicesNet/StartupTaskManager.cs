@@ -48,12 +48,6 @@ namespace BelsaTra.BaseServicesNet
             }
         }
 
-        /// <summary>True when every registered start task has ended.</summary>
-        public bool AllCompleted
-        {
-            get { return Tasks.All(t => t.IsCompleted); }
-        }
-
         /// <summary>A task that ends when all start tasks registered so far have ended (failed ones included).</summary>
         public Task WhenAll()
         {

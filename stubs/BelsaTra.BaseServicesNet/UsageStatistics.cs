@@ -153,26 +153,5 @@ namespace BelsaTra.BaseServicesNet
                 Save();
             }
         }
-
-        /// <summary>The reported value, counter or list (joined by ", ") of the key; null when nothing was reported.</summary>
-        public static string GetReport(string key)
-        {
-            lock (sync)
-            {
-                string value;
-                if (Current.Values.TryGetValue(key, out value))
-                    return value;
-                long count;
-                if (Current.Counters.TryGetValue(key, out count))
-                    return count.ToString();
-                List<string> list;
-                if (Current.Lists.TryGetValue(key, out list))
-                    return string.Join(", ", list);
-                Aggregate agg;
-                if (Current.Aggregates.TryGetValue(key, out agg))
-                    return string.Format("count={0} sum={1} min={2} max={3}", agg.Count, agg.Sum, agg.Min, agg.Max);
-                return null;
-            }
-        }
     }
 }

@@ -46,12 +46,6 @@ namespace BelsaTra.Utils
             }
         }
 
-        /// <summary>Count of all items, including those past the limit.</summary>
-        public int TotalCount
-        {
-            get { return Count + overflow.Count; }
-        }
-
         private bool IsFull
         {
             get { return limit > 0 && Count >= limit; }

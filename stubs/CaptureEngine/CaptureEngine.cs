@@ -55,17 +55,6 @@ namespace CaptureEngine
 
         #region sessions
 
-        public bool IsSessionRunning(string sessionId)
-        {
-            lock (engineLock)
-                return sessionId != null && sessions.ContainsKey(sessionId);
-        }
-
-        public bool HasRunningSession
-        {
-            get { lock (engineLock) return sessions.Count > 0; }
-        }
-
         /// <summary>
         /// Starts a session and reports it started. Refuses an empty or already used id.
         /// </summary>
@@ -201,14 +190,6 @@ namespace CaptureEngine
         public bool StopItem(int itemId)
         {
             return endItem(itemId, CaptureEngineItemState.Stopped);
-        }
-
-        /// <summary>
-        /// The stream's source went away (player closed, page left).
-        /// </summary>
-        public bool DestroyItem(int itemId)
-        {
-            return endItem(itemId, CaptureEngineItemState.Destroyed);
         }
 
         /// <summary>

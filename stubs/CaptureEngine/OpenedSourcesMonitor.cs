@@ -56,16 +56,6 @@ namespace CaptureEngine
             report();
         }
 
-        public void SourceClosed(string sourceKey)
-        {
-            lock (monitorLock)
-            {
-                if (!openedSources.Remove(sourceKey))
-                    return;
-            }
-            report();
-        }
-
         public List<string> GetOpenedSources()
         {
             lock (monitorLock)

@@ -12,7 +12,6 @@ namespace LicenseServer
 	{
 		public bool IsValid { get; set; }
 		public string Reason { get; set; } = string.Empty;
-		public string LicenseKey { get; set; } = string.Empty;
 	}
 
 	/// <summary>
@@ -29,15 +28,7 @@ namespace LicenseServer
 		{
 			RequestCount++;
 			string reason = string.IsNullOrWhiteSpace(licenseKey) ? "empty key" : "licence not known to the server";
-			return new LicenseCheckResult { IsValid = false, Reason = reason, LicenseKey = licenseKey ?? string.Empty };
-		}
-
-		/// <summary>
-		/// Activation of a key on this computer: refused as well.
-		/// </summary>
-		public static LicenseCheckResult ActivateLicense(string licenseKey, string machineId)
-		{
-			return CheckLicense(licenseKey, null);
+			return new LicenseCheckResult { IsValid = false, Reason = reason };
 		}
 	}
 }

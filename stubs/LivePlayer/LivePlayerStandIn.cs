@@ -21,14 +21,6 @@ namespace LivePlayer
         private double playedBeforePause;
         private bool paused;
 
-        /// <summary>
-        /// What plays now (path, URL or the item's name); null when nothing plays.
-        /// </summary>
-        public string CurrentSource
-        {
-            get { lock (syncObject) return currentSource; }
-        }
-
         public int Volume { get { return volumePercent; } }
         public bool IsMuted { get { return isMuted; } }
 

@@ -292,11 +292,6 @@ namespace MediaDatabase
             lock (sync) { return sessions.Remove(sessionId); }
         }
 
-        public bool IsSessionOpen(int sessionId)
-        {
-            lock (sync) { return sessions.ContainsKey(sessionId); }
-        }
-
         public List<MediaFile> GetSessionFiles(int sessionId)
         {
             lock (sync) { return files.Values.Where(f => f.SessionId == sessionId).ToList(); }

@@ -40,14 +40,6 @@ namespace PluginHost
         }
 
         /// <summary>
-        /// The URL the stand-in gives a playlist: "plugin://name/playlist/id".
-        /// </summary>
-        public static string PlaylistUrl(string pluginName, string playlistId)
-        {
-            return "plugin://" + pluginName + "/playlist/" + playlistId;
-        }
-
-        /// <summary>
         /// Items are "artist - title" texts.
         /// </summary>
         public bool Create(string pluginName, string title, string description, List<string> items)

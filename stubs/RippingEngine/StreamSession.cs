@@ -14,8 +14,6 @@ namespace RippingEngine
 {
     public class StreamSession
     {
-        /// <summary>Bytes of a characteristic sequence.</summary>
-        public const int SequenceLength = 16;
         /// <summary>Most filler bytes a cut file gets between its begin and end sequence.</summary>
         public static int MaxFillerBytes = 64 * 1024;
         /// <summary>Pause of one read, so a ripping loop does not spin.</summary>
@@ -34,7 +32,6 @@ namespace RippingEngine
 
         public string StreamUID { get; private set; }
         public int BitrateKbps { get; private set; }
-        public string MirrorUrl { get; private set; }
         public bool IsConnected { get; private set; }
         public bool IsPaused { get; set; }
         public int Volume { get; set; } = 100;
@@ -57,7 +54,6 @@ namespace RippingEngine
             {
                 lock (sync)
                 {
-                    MirrorUrl = mirrorUrl;
                     IsConnected = true;
                     lastRead = DateTime.Now;
                 }

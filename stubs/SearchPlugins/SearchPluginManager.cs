@@ -21,7 +21,6 @@ namespace SearchPlugins
         private readonly object sync = new object();
         private readonly List<SearchPluginDescription> plugins = new List<SearchPluginDescription>();
         private readonly List<PluginMediaItem> media = new List<PluginMediaItem>();
-        private readonly List<DownloadJob> downloads = new List<DownloadJob>();
 
         public SearchPluginManager(bool readPluginsFile)
         {
@@ -161,16 +160,11 @@ namespace SearchPlugins
         #region downloads
         public class DownloadJob
         {
-            public int Id { get; set; }
-            public string Plugin { get; set; }
-            public string PageUrl { get; set; }
-            public bool AsAudio { get; set; }
-            public string FormatId { get; set; }
             public bool Succeeded { get; set; }
         }
 
         /// <summary>
-        /// Records a download of the page by the plugin and returns it. It succeeds when the
+        /// The download of the page by the plugin. It succeeds when the
         /// plugin is installed and knows the page (or the page is a file URL that exists).
         /// </summary>
         public DownloadJob Download(string pluginName, string pageUrl, bool asAudio, string formatId)
@@ -180,20 +174,7 @@ namespace SearchPlugins
             Uri uri;
             if (!known && Uri.TryCreate(pageUrl ?? "", UriKind.Absolute, out uri) && uri.IsFile)
                 known = File.Exists(uri.LocalPath);
-            lock (sync)
-            {
-                var job = new DownloadJob { Id = downloads.Count + 1, Plugin = plugin?.Name ?? pluginName, PageUrl = pageUrl, AsAudio = asAudio, FormatId = formatId, Succeeded = known };
-                downloads.Add(job);
-                return job;
-            }
-        }
-
-        public List<DownloadJob> GetDownloads()
-        {
-            lock (sync)
-            {
-                return downloads.ToList();
-            }
+            return new DownloadJob { Succeeded = known };
         }
         #endregion
     }

@@ -15,11 +15,6 @@ namespace TVBrowserPlayer
         private double playedSecondsBeforePause;
         private bool isPaused;
 
-        public string CurrentUrl
-        {
-            get { lock (syncObject) return currentUrl; }
-        }
-
         public int Volume { get; private set; } = 100;
         public bool IsMuted { get; private set; }
         public bool IsZoomedIn { get; private set; }

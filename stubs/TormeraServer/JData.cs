@@ -46,7 +46,6 @@ namespace TormeraServer
 	public class JData
 	{
 		public const string NS_RADIO = "jData.broadcast.radio.";
-		public const string NS_BROADCAST = "jData.broadcast.";
 		public const string NS_TV = "jData.broadcast.tv.";
 		public const string NS_PODCAST = "jData.broadcast.podcast.";
 		public const string NS_MEDIA = "jData.media.";

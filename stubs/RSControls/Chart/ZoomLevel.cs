@@ -25,18 +25,6 @@ namespace BelsaTra.RSControls.Chart
         /// <summary>Extent of the y range.</summary>
         public double Height { get { return YMax - YMin; } }
 
-        /// <summary>Position of x in the range, 0 at XMin and 1 at XMax.</summary>
-        public double RelativeX(double x)
-        {
-            return Width == 0 ? 0 : (x - XMin) / Width;
-        }
-
-        /// <summary>Position of y in the range, 0 at YMin and 1 at YMax.</summary>
-        public double RelativeY(double y)
-        {
-            return Height == 0 ? 0 : (y - YMin) / Height;
-        }
-
         public bool Equals(ZoomLevel other)
         {
             return XMin == other.XMin && XMax == other.XMax && YMin == other.YMin && YMax == other.YMax;
