@@ -160,11 +160,6 @@ namespace Capture
             get { return HasPlayerApp ? PlayerApps[0] : null; }
         }
 
-        public bool HasBrowsers
-        {
-            get { return Browsers != null && Browsers.Count > 0; }
-        }
-
         /// <summary>
         /// The name shown for the session: the site's name, or the method's resource text.
         /// </summary>

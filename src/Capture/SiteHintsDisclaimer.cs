@@ -17,10 +17,5 @@ namespace Capture
             LinkText = string.Empty;
             LinkUrl = string.Empty;
         }
-
-        public bool HasText
-        {
-            get { return !string.IsNullOrEmpty(Text); }
-        }
     }
 }

@@ -55,11 +55,6 @@ namespace IxroVex
             }
         }
 
-        public int PendingCount
-        {
-            get { lock (sync) { return queue.Count; } }
-        }
-
         private void threadFunc()
         {
             while (true)

@@ -69,8 +69,6 @@ namespace IxroVex
 
 		public InterfacesCollector InterfacesCollector => componentsHost.InterfacesCollector;
 
-		public bool OperationsWereStarted => tormeraOperationsWereStarted;
-
 		#region start
 
 		/// <summary>

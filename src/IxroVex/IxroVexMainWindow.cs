@@ -51,7 +51,6 @@ namespace IxroVex
 
 		public IReadOnlyList<object> DataModels => dataModels;
 		public IReadOnlyList<object> BusinessLogics => businessLogics;
-		public ETabButtonsSelection ActiveTab => activeTab;
 		public bool IsThreadMonitorRunning => threadMonitorRunning;
 
 		public override void ApplyNullChrome() { WindowStyle = WindowStyle.None; }

@@ -34,11 +34,6 @@ namespace IxroVex
             return items;
         }
 
-        public int ItemsCount
-        {
-            get { return itemsByEvent.Values.Sum(l => l.Count); }
-        }
-
         /// <summary>
         /// Sends every collected track once (the same file found for two queries is sent once).
         /// An answer without tracks is sent too, so the server knows nothing was found.

@@ -22,10 +22,5 @@ namespace ManagedInterfaces
         public string FilePath { get; set; }
 
         public List<string> DuplicatePaths { get; private set; }
-
-        public bool HasDuplicates
-        {
-            get { return DuplicatePaths.Count > 0; }
-        }
     }
 }

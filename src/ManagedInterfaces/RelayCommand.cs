@@ -41,17 +41,5 @@ namespace ManagedInterfaces
                 execute();
             }
         }
-
-        /// <summary>
-        /// Tells bound controls to query CanExecute again.
-        /// </summary>
-        public void RaiseCanExecuteChanged()
-        {
-            EventHandler handler = CanExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
     }
 }

@@ -46,14 +46,5 @@ namespace ManagedInterfaces
                 execute(Cast(parameter));
             }
         }
-
-        public void RaiseCanExecuteChanged()
-        {
-            EventHandler handler = CanExecuteChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
     }
 }

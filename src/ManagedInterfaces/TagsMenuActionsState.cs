@@ -25,10 +25,5 @@ namespace ManagedInterfaces
                 enabled.Remove(action);
             }
         }
-
-        public bool IsAnyEnabled
-        {
-            get { return enabled.Count > 0; }
-        }
     }
 }

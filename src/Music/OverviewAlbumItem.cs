@@ -15,10 +15,5 @@ namespace Music
         /// 0 when the year is unknown.
         /// </summary>
         public int Year { get; set; }
-
-        public string YearText
-        {
-            get { return Year > 0 ? Year.ToString() : string.Empty; }
-        }
     }
 }

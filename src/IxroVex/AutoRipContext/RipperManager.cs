@@ -45,8 +45,6 @@ namespace IxroVex.AutoRipContext
         public int RunningServers { get { return all().Count; } }
         public int RecordingStationsCount { get { return all().Count(t => t.IsDownloading); } }
         public int AutomaticRunningServers { get { return all().Count(t => t.IsAutomatic && t.IsDownloading); } }
-        public bool IsAutomaticRunning { get { return isAutomaticRunning; } }
-        public bool IsSoftStop { get { return isSoftStop; } }
 
         public RippingThread GetRippingThread(string streamUID)
         {

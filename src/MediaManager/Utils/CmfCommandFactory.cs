@@ -31,11 +31,6 @@ namespace MediaManager.Utils
 
 			public event EventHandler CanExecuteChanged;
 
-			public void RaiseCanExecuteChanged()
-			{
-				CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-			}
-
 			private static List<T> items(object parameter)
 			{
 				if (parameter is T)
