@@ -246,6 +246,24 @@ namespace IxroVex.Tests
             Assert.All(WishlistAPI.getWishlists().data, w => Assert.IsType<jData.wishlist.Wishlist>(w));
         }
 
+        [Fact]
+        public void TvBackLeavesAProgrammeViewAndItsRefreshShowsTheFavouriteState()
+        {
+            StartProgram();
+            var data = new TVProgramsAPI_ParametersData();
+            Answer<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.navigateHome(data));
+            var program = Answer<jData.broadcast.tv.SingleProgramView>(TVProgramsAPI.navigate("/broadcast/tvtab/program/pr-tagesschau", data));
+            // TVProgramsBusinessLogic.updateData asks for the episodes after each programme view, refresh included
+            Assert.Equal(2, Answer<jData.broadcast.tv.EpisodeListView>(TVProgramsAPI.programEpisodeList("pr-tagesschau", data)).data.Count);
+            foreach (int favourite in new[] { 1, 0 })
+            {
+                Assert.True(BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.TV, new List<int> { program.data.itemID }, favourite == 1));
+                Assert.Equal(favourite, Answer<jData.broadcast.tv.SingleProgramView>(TVProgramsAPI.refresh(data)).data.isFavorite);
+                Answer<jData.broadcast.tv.EpisodeListView>(TVProgramsAPI.programEpisodeList("pr-tagesschau", data));
+            }
+            Assert.NotEmpty(Answer<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.navigateBack(data)).data);
+        }
+
         class JsonReader : TormeraServerBaseAPI
         {
             public JsonReader() : base(GET("test", "test")) { }

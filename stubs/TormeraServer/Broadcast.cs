@@ -47,6 +47,11 @@ namespace TormeraServer
 				// A view of the stations to record at once; it does not change what the radio view shows.
 				return View(req, res, "massripping" + KeptQuery(req), false);
 			}
+			if (res == "tvtab" && Catalogue.Eq(req.Seg.ElementAtOrDefault(4), "episodes"))
+			{
+				// A programme's episode list, asked for after each programme or episode view: it does not navigate.
+				return View(req, res, rest + KeptQuery(req), false);
+			}
 
 			ResourceState state = req.Session.Resource(res);
 			string view;
