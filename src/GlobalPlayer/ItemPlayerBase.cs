@@ -10,7 +10,7 @@ namespace GlobalPlayer
     /// Base for item players. Subclasses override startActualPlayer, stopActualPlayer and seekTo.
     /// The defaults do nothing and report failure.
     /// </summary>
-    public class ItemPlayerBase 
+    public class ItemPlayerBase : IVolumeControlListener
     {
         protected PlayerDataModel playerDataModel;
 

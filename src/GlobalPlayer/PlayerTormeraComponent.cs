@@ -104,6 +104,9 @@ namespace GlobalPlayer
                 if (MediaPlayerNET.Instance.RealMediaPlayer == null)
                     MediaPlayerNET.Instance.RealMediaPlayer = new WpfMediaPlayer();
                 GlobalPlayerControlsDataModel.Instance.startUpdateTimer();
+                // Volume and mute reach the players as they change (nothing plays yet: the live player is the one made above).
+                foreach (ItemPlayerBase player in new[] { MediaPlayerNET.Instance, TVProgramsPlayer.Instance, PlayList.LivePlayerInstance })
+                    GlobalPlayerControlsDataModel.Instance.addVolumeControlListener(player);
             });
         }
 
