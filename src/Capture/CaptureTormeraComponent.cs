@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Threading.Tasks;
 using BelsaTra.Utils;
 using ManagedInterfaces;
@@ -135,7 +134,7 @@ namespace Capture
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void joinOtherAreas()
         {
-            var dashboard = IxroVex.IxroVexKernel.Instance?.Components.OfType<Dashboard.DashboardTormeraComponent>().FirstOrDefault();
+            var dashboard = IxroVex.IxroVexKernel.Instance?.ComponentsHost.getComponent<Dashboard.DashboardTormeraComponent>();
             dashboard?.getBusinessLogic()?.setCaptureInterface(dataModel);
             IxroVex.TVProgramsPlayer.Instance.setCaptureVideoDataModel(dataModel.VideoDataModel);
         }

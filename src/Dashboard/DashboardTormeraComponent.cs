@@ -1,5 +1,4 @@
 using ManagedInterfaces;
-using System.Linq;
 using System.Threading.Tasks;
 
 
@@ -48,15 +47,13 @@ namespace Dashboard
         {
             if (businessLogic == null || notification != ETormeraNotifications.AllComponentsInitialized)
                 return;
-            var components = IxroVex.IxroVexKernel.Instance?.Components ?? new System.Collections.Generic.List<ITormeraComponent>();
-            businessLogic.setPodcastBusinessLogic(components.OfType<Podcast.PodcastTormeraComponent>().FirstOrDefault()?.getBusinessLogic());
-            businessLogic.setTVProgramsBusinessLogic(components.OfType<TVPrograms.TVProgramsTormeraComponent>().FirstOrDefault()?.getBusinessLogic());
+            var components = IxroVex.IxroVexKernel.Instance?.ComponentsHost;
+            businessLogic.setPodcastBusinessLogic(components?.getComponent<Podcast.PodcastTormeraComponent>()?.getBusinessLogic());
+            businessLogic.setTVProgramsBusinessLogic(components?.getComponent<TVPrograms.TVProgramsTormeraComponent>()?.getBusinessLogic());
             // The dashboard's tiles are the list "next" and "previous" go through.
             var playlist = new GlobalPlayer.PlayList { Items = businessLogic.DataModel.Items };
             businessLogic.DataModel.PropertyChanged += (s, e) => { if (e.PropertyName == "Items") playlist.Items = businessLogic.DataModel.Items; };
             businessLogic.setPlaylist(playlist);
-            if (businessLogic.DataModel.ProposalsWebCtrlDataModel == null)
-                businessLogic.DataModel.ProposalsWebCtrlDataModel = new Dialog_API.DashboardProposalsWebCtrlDataModel();
         }
 
         void ITormeraComponent.uninitializeComponent()

@@ -142,20 +142,15 @@ namespace GlobalPlayer
             get { return false; }
         }
 
-        protected int volumePercent = 50;
-        protected bool isMuted;
-
         /// <summary>
         /// Called with the global volume (0..100); players pass it on to their engine.
         /// </summary>
         public virtual void setVolume(int volumePercent)
         {
-            this.volumePercent = volumePercent;
         }
 
         public virtual void setMuted(bool muted)
         {
-            isMuted = muted;
         }
 
         public virtual IntPtr CreateVideoWindow(IntPtr ptrParentWnd)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Zeroconf;
 using BelsaTra.Utils;
 
@@ -17,18 +16,11 @@ namespace IxroVex
 
 		public static AirplayBusinessLogic Instance { get; } = new AirplayBusinessLogic();
 
-		private int flushCount;
-
 		private AirplayBusinessLogic()
 		{
 		}
 
 		public bool IsStarted { get; private set; }
-
-		/// <summary>
-		/// How often the queued audio was dropped.
-		/// </summary>
-		public int FlushCount => flushCount;
 
 		public void StartAirplay()
 		{
@@ -70,7 +62,6 @@ namespace IxroVex
 		{
 			if (!IsStarted || !AirplayDataModel.Instance.IsAirplayActive)
 				return;
-			Interlocked.Increment(ref flushCount);
 			Logger.Instance().WriteLog(LogLevels.logDEBUG, "Airplay: buffers cleared for " + AirplayDataModel.Instance.CurrentAirplayDevice);
 		}
 	}

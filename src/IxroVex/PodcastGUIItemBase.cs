@@ -143,6 +143,43 @@ namespace IxroVex
 			livingItemDisplayData.setAttachedTabPlayingItem(this);
 		}
 
+		/// <summary>
+		/// The display data is built once and cached; episode texts, author, publish date and
+		/// podcast type stay as they were on first call. Playing state, path and navigation url are
+		/// refreshed on every call.
+		/// </summary>
+		public override ItemDisplayData getDisplayItem()
+		{
+			if (livingItemDisplayData == null)
+			{
+				// EpisodeUID fills both the first and third arguments.
+				livingItemDisplayData = new Podcast_LivingItemDisplayData(this.EpisodeUID, this.PodcastUID, this.EpisodeUID, this.OriginResource, this.BasePath, this.NavigationUrl);
+				livingItemDisplayData.Artist = this.PodcastAuthor;
+				livingItemDisplayData.Title = this.episode.episodeName;
+				livingItemDisplayData.PlayerDisplayName = this.episode.episodeName;
+				livingItemDisplayData.Headline = this.episode.episodeName;
+				livingItemDisplayData.Lyrics = this.episode.episodeDescription;
+				livingItemDisplayData.PodcastEpisodePublishDate = this.episode.displayPubDate;
+				// Recorded only if the episode was recorded at least once; otherwise it counts as
+				// streamed.
+				if (this.WasRecordedOnce)
+				{
+					livingItemDisplayData.PodcastType = ItemDisplayData.ePodcastType.recorded;
+				}
+				else
+				{
+					livingItemDisplayData.PodcastType = ItemDisplayData.ePodcastType.streamed;
+				}
+				livingItemDisplayData.IsVideo = this.IsVideo;
+				// Ties the cached display data back to this item.
+				livingItemDisplayData.setAttachedTabPlayingItem(this);
+			}
+			livingItemDisplayData.IsPlaying = this.IsPlaying;
+			livingItemDisplayData.Path = this.BasePath;
+			livingItemDisplayData.LivingItemNavigationUrl = this.NavigationUrl;
+			return livingItemDisplayData;
+		}
+
 		private bool isDownloading = false;
 		public bool IsDownloading
 		{

@@ -63,7 +63,6 @@ namespace Podcast
 					return null;
 				var podcastItem = new PodcastItem(podcastListItem, false, podcastListItem.podcast.podcastUID, PodcastItemLocation.Dashboard);
 				podcastItem.updateFromServer(podcastListItem.podcast, podcastListItem.latestEpisode, podcastListItem);
-				podcastItem.NavigationUrl = podcastListItem.navigationURL;
 				item = podcastItem;
 			}
 			else if (episodeListItem != null)

@@ -1,5 +1,4 @@
 using jData.broadcast.podcast;
-using SolneTor;
 using IxroVex;
 
 namespace Podcast
@@ -32,34 +31,6 @@ namespace Podcast
 			this.podcast = podcast;
 			updateGUIItemData(podcast, latestEpisode, listItem);
 			Notify("PodcastName");
-		}
-
-		/// <summary>
-		/// The display data of the latest episode; built once, play state and paths refreshed on
-		/// every call.
-		/// </summary>
-		public override ItemDisplayData getDisplayItem()
-		{
-			if (episode == null)
-				return null;
-			if (livingItemDisplayData == null)
-			{
-				livingItemDisplayData = new Podcast_LivingItemDisplayData(this.EpisodeUID, this.PodcastUID, this.EpisodeUID, this.OriginResource, this.BasePath, this.NavigationUrl);
-				livingItemDisplayData.Artist = this.PodcastAuthor;
-				livingItemDisplayData.Album = this.PodcastName;
-				livingItemDisplayData.Title = episode.episodeName;
-				livingItemDisplayData.PlayerDisplayName = episode.episodeName;
-				livingItemDisplayData.Headline = episode.episodeName;
-				livingItemDisplayData.Lyrics = episode.episodeDescription;
-				livingItemDisplayData.PodcastEpisodePublishDate = episode.displayPubDate;
-				livingItemDisplayData.PodcastType = this.WasRecordedOnce ? ItemDisplayData.ePodcastType.recorded : ItemDisplayData.ePodcastType.streamed;
-				livingItemDisplayData.IsVideo = this.IsVideo;
-				livingItemDisplayData.setAttachedTabPlayingItem(this);
-			}
-			livingItemDisplayData.IsPlaying = this.IsPlaying;
-			livingItemDisplayData.Path = this.BasePath;
-			livingItemDisplayData.LivingItemNavigationUrl = this.NavigationUrl;
-			return livingItemDisplayData;
 		}
 	}
 }

@@ -21,9 +21,6 @@ namespace LivePlayer
         private double playedBeforePause;
         private bool paused;
 
-        public int Volume { get { return volumePercent; } }
-        public bool IsMuted { get { return isMuted; } }
-
         protected override bool startActualPlayer(ICustomLivePlayer customLivePlayer, PlayableItem item)
         {
             if (customLivePlayer != null)

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Threading.Tasks;
 using BelsaTra.Utils;
 using ManagedConfig;
@@ -86,7 +85,7 @@ namespace IxroVex.AutoRipContext
             switch (notification)
             {
                 case ETormeraNotifications.AllComponentsInitialized:
-                    var dashboard = IxroVexKernel.Instance?.Components.OfType<Dashboard.DashboardTormeraComponent>().FirstOrDefault();
+                    var dashboard = IxroVexKernel.Instance?.ComponentsHost.getComponent<Dashboard.DashboardTormeraComponent>();
                     dashboard?.getBusinessLogic()?.setRadioBusinessLogic(businessLogic);
                     break;
                 case ETormeraNotifications.AllOperationsStarted:
