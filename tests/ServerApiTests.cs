@@ -254,7 +254,7 @@ namespace IxroVex.Tests
             Answer<jData.broadcast.tv.BrowseListView>(TVProgramsAPI.navigateHome(data));
             var program = Answer<jData.broadcast.tv.SingleProgramView>(TVProgramsAPI.navigate("/broadcast/tvtab/program/pr-tagesschau", data));
             // TVProgramsBusinessLogic.updateData asks for the episodes after each programme view, refresh included
-            Assert.Equal(2, Answer<jData.broadcast.tv.EpisodeListView>(TVProgramsAPI.programEpisodeList("pr-tagesschau", data)).data.Count);
+            Assert.Equal(2, Answer<jData.broadcast.tv.EpisodeListView>(TVProgramsAPI.programEpisodeList("pr-tagesschau", data)).data.OfType<jData.broadcast.tv.EpisodeDetailListItem>().Count()); // the rows updateEpisodeListView keeps
             foreach (int favourite in new[] { 1, 0 })
             {
                 Assert.True(BroadcastAPI.setFavoriteStatus(TormeraServerBaseAPI.ResourceType.TV, new List<int> { program.data.itemID }, favourite == 1));

@@ -426,7 +426,7 @@ namespace TormeraServer
 				if (seg.Length > 2 && Catalogue.Eq(seg[2], "episodes"))
 				{
 					JObject el = J.O("jData.broadcast.tv.EpisodeListView");
-					el["data"] = Page(req, p.episodes.Select(e => (JToken)jd.TvEpisodeItem(p, e)));
+					el["data"] = Page(req, p.episodes.Select(e => (JToken)jd.TvEpisodeItem(p, e, "EpisodeDetailListItem")));
 					el["breadcrumbs"] = crumbs;
 					return el;
 				}
