@@ -205,22 +205,7 @@ namespace IxroVex
                 return null;
             Proposals types = requiredSearchProposalsTypes | Proposals.Artists | Proposals.Tracks | Proposals.TracksForAnyArtist
                 | Proposals.Compilations | Proposals.RadioStations | Proposals.Genres;
-            SearchProposalResults results = ArtistBrowserAPI.getProposalsByName(text, limit, types, true);
-            if (results != null)
-                ensureLists(results);
-            return results;
-        }
-
-        private static void ensureLists(SearchProposalResults results)
-        {
-            if (results.artists == null) results.artists = new List<Artist>();
-            if (results.tracks == null) results.tracks = new List<Track>();
-            if (results.tracksForAnyArtist == null) results.tracksForAnyArtist = new List<Track>();
-            if (results.albums == null) results.albums = new List<Album>();
-            if (results.genres == null) results.genres = new List<Genre>();
-            if (results.compilations == null) results.compilations = new List<Compilation>();
-            if (results.stations == null) results.stations = new List<jData.broadcast.radio.StreamListItem>();
-            if (results.styles == null) results.styles = new List<jData.favorites.Favlist>();
+            return ArtistBrowserAPI.getProposalsByName(text, limit, types, true);
         }
 
         /// <summary>

@@ -226,15 +226,15 @@ namespace jData.media
 
 	public class SearchProposalResults
 	{
-		public List<Artist> artists;
-		public List<Compilation> compilations;
-		public List<Track> tracks;
-		public List<Track> tracksForAnyArtist;
-		public List<Album> albums;
-		public List<jData.broadcast.radio.StreamListItem> stations;
-		public List<Genre> genres;
+		public List<Artist> artists = new List<Artist>();
+		public List<Compilation> compilations = new List<Compilation>();
+		public List<Track> tracks = new List<Track>();
+		public List<Track> tracksForAnyArtist = new List<Track>();
+		public List<Album> albums = new List<Album>();
+		public List<jData.broadcast.radio.StreamListItem> stations = new List<jData.broadcast.radio.StreamListItem>();
+		public List<Genre> genres = new List<Genre>();
 		/// <summary>Styles to choose from; the user's matching favourite lists are added to them.</summary>
-		public List<jData.favorites.Favlist> styles;
+		public List<jData.favorites.Favlist> styles = new List<jData.favorites.Favlist>();
 		/// <summary>True when the typed text matches the "my music" entry.</summary>
 		public bool hasMyMusic;
 		/// <summary>True when the typed text matches the "top charts" entry.</summary>

@@ -142,17 +142,7 @@ namespace MediaManager.TabMusic
 		/// </summary>
 		public SearchProposalResults GetCustomSearchProposalResults(string text, int limit)
 		{
-			var result = new SearchProposalResults
-			{
-				artists = new List<Artist>(),
-				tracks = new List<Track>(),
-				tracksForAnyArtist = new List<Track>(),
-				albums = new List<Album>(),
-				genres = new List<Genre>(),
-				compilations = new List<Compilation>(),
-				stations = new List<jData.broadcast.radio.StreamListItem>(),
-				styles = new List<jData.favorites.Favlist>(),
-			};
+			var result = new SearchProposalResults();
 			string prefix = (text ?? string.Empty).Trim();
 			if (prefix.Length == 0)
 				return result;
