@@ -47,7 +47,7 @@ namespace IxroVex.Wishes
 
         public static string ClipIdFilterFolder
         {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IxroVex", "Wishes"); }
+            get { return Path.Combine(GenUtils.LocalAppDataRoot, "Wishes"); }
         }
 
         #region start
