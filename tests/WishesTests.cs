@@ -255,10 +255,6 @@ namespace IxroVex.Tests
             Assert.True(await FavoritesBusinessLogic.Instance.SetFavoriteAsync(lists.Single(l => l.Name == "Pop")));
             await UIDispatcher.BeginInvoke(() => { });
             Assert.Equal("Pop", FavoritesDataModel.Instance.ActiveList.Name);
-            Assert.True(await FavoritesBusinessLogic.Instance.CreateListAsync("  Road trip ", 2));
-            await UIDispatcher.BeginInvoke(() => { });
-            Assert.Contains(lists, l => l.Name == "Road trip");
-            Assert.False(await FavoritesBusinessLogic.Instance.CreateListAsync(" ", 2)); // nothing sent
             Assert.False(await FavoritesBusinessLogic.Instance.SetFavoriteAsync(null));
         }
 
@@ -307,25 +303,6 @@ namespace IxroVex.Tests
             Assert.False(loaded.allFormatsAreDisabled());
             loaded.EnableMP3WishHunting = loaded.EnableWMAWishHunting = false;
             Assert.True(loaded.allFormatsAreDisabled());
-        }
-
-        [Fact]
-        public void AnExportedWishlistFileGivesBackItsNameAndWishes()
-        {
-            string file = Path.Combine(dataDir, "jazz" + WishlistFile.Extension);
-            var wishes = new Wishlist.BaseWish[] { new Wishlist.ArtistWish("ar-davis", "Miles Davis"), new Wishlist.TrackWish(null, "Dave Brubeck", "Take Five"),
-                new Wishlist.ArtistAlbumWish("al-kind", "Miles Davis", "Kind of Blue"), new Wishlist.CompilationWish("co-jazz", "Jazz Hits") };
-            WishlistFile.Save(file, "Jazz to get", wishes);
-
-            Assert.Equal("Jazz to get", WishlistFile.ReadName(file));
-            var read = WishlistFile.ReadWishes(file);
-            Assert.Equal(4, read.Count);
-            Assert.All(wishes.Zip(read, (a, b) => a.isSameWish(b)), Assert.True);
-            Assert.False(read[1].HasValidUID);
-            Assert.True(read[1].isSameWish(new Wishlist.TrackWish("tr-takefive", " dave brubeck", "TAKE FIVE"))); // no uid: by names
-            Assert.False(read[0].isSameWish(new Wishlist.TrackWish("ar-davis", "Miles Davis", ""))); // another kind
-            Assert.Null(WishlistFile.ReadName(Path.Combine(dataDir, "missing.a1wish")));
-            Assert.Empty(WishlistFile.ReadWishes(Path.Combine(dataDir, "missing.a1wish")));
         }
 
         [Fact]

@@ -58,7 +58,6 @@ namespace SearchMusic
         {
             collector.addInterface<IMediaManager>(mediaManager);
             collector.addInterface<IMusicOrganizerManaged>(musicOrganizer);
-            collector.addInterface<IWishlistComponent>(wishesBusinessLogic);
         }
 
         bool ITormeraComponent.initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE)

@@ -1,5 +1,5 @@
 // Part of the Tormera server stand-in (see Program.cs): the user's wish lists (wishlist/...): create, rename,
-// delete, add and remove wishes, community upload, and starting/stopping a client's fulfilment job. Changes
+// delete, add and remove wishes, and starting/stopping a client's fulfilment job. Changes
 // reach the client as list events of the resources "wishlists" and "wishes".
 using System;
 using System.Collections.Generic;
@@ -132,13 +132,6 @@ namespace TormeraServer
 					"predecessorItemID", s.Wishlists.Count > 1 ? Cat.Id(s.Wishlists[s.Wishlists.Count - 2].uid) : (int?)null);
 				return WishlistItem(s, wl);
 			}
-			if (Catalogue.Eq(a, "community") && Catalogue.Eq(req.Seg.ElementAtOrDefault(2), "upload"))
-			{
-				var wishes = (req.Body?["wishes"] as JArray ?? new JArray()).OfType<JObject>().Select(ToWish).ToList();
-				if (wishes.Count == 0) throw new ServerException(400, 32, "nothing to upload");
-				return J.O(null, "ok", true, "name", req.P("name"), "uploaded", wishes.Count, "known", wishes.Count(w => !string.IsNullOrEmpty(w.uid)));
-			}
-
 			CatWishlist list = s.Wishlists.FirstOrDefault(w => Catalogue.Eq(w.uid, a));
 			if (list == null) throw new ServerException(404, 33, "unknown wish list: " + a);
 			string call = string.Join("/", req.Seg.Skip(2)).ToLowerInvariant();

@@ -53,61 +53,6 @@ namespace IxroVex.Favorites
             });
         }
 
-        public Task<bool> CreateListAsync(string name, int colorIndex)
-        {
-            if (string.IsNullOrWhiteSpace(name))
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.New(name.Trim(), colorIndex), "CreateListAsync");
-        }
-
-        public Task<bool> DeleteListAsync(FavoriteListItem favList)
-        {
-            if (favList == null || string.IsNullOrEmpty(favList.Uid))
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.Delete(favList.Uid), "DeleteListAsync");
-        }
-
-        public Task<bool> RenameListAsync(FavoriteListItem favList, string newName)
-        {
-            if (favList == null || string.IsNullOrEmpty(favList.Uid) || string.IsNullOrWhiteSpace(newName))
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.Rename(favList.Uid, newName.Trim()), "RenameListAsync");
-        }
-
-        public Task<bool> SetColorAsync(FavoriteListItem favList, int colorIndex)
-        {
-            if (favList == null || string.IsNullOrEmpty(favList.Uid))
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.SetColor(favList.Uid, colorIndex), "SetColorAsync");
-        }
-
-        /// <summary>
-        /// Puts the items (their uids) on the list.
-        /// </summary>
-        public Task<bool> AddToListAsync(FavoriteListItem favList, params string[] favoriteUids)
-        {
-            if (favList == null || string.IsNullOrEmpty(favList.Uid) || favoriteUids == null || favoriteUids.Length == 0)
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.Add(favList.Uid, favoriteUids), "AddToListAsync");
-        }
-
-        public Task<bool> RemoveFromListAsync(FavoriteListItem favList, params string[] favoriteUids)
-        {
-            if (favList == null || string.IsNullOrEmpty(favList.Uid) || favoriteUids == null || favoriteUids.Length == 0)
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.Remove(favList.Uid, FavoritesAPI.TargetModifiers.specified, false, favoriteUids), "RemoveFromListAsync");
-        }
-
-        /// <summary>
-        /// Moves the items (list item ids of one concept class) behind the predecessor.
-        /// </summary>
-        public Task<bool> MoveAfterAsync(FavoriteListItem favList, string conceptClass, int predecessorItemId, int[] itemIds)
-        {
-            if (favList == null || string.IsNullOrEmpty(favList.Uid) || itemIds == null || itemIds.Length == 0)
-                return Task.FromResult(false);
-            return changeAsync(() => FavoritesAPI.MoveAfter(favList.Uid, conceptClass, predecessorItemId, itemIds), "MoveAfterAsync");
-        }
-
         /// <summary>
         /// Loads the lists from the server (off the calling thread).
         /// </summary>

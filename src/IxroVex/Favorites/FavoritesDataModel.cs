@@ -54,7 +54,7 @@ namespace IxroVex.Favorites
             var view = FavoritesAPI.GetFavLists().Request() as jData.ListView;
             if (view == null || view.data == null)
             {
-                Logger.Instance().WriteLog(LogLevels.qaRadio, "FavoritesDataModel: no favourite lists from server");
+                Logger.Instance().WriteLog(LogLevels.Error, "FavoritesDataModel: no favourite lists from server");
                 return false;
             }
             var lists = view.data.OfType<jData.favorites.Favlist>().ToList();

@@ -66,13 +66,6 @@ namespace IxroVex.TormeraServerAPI
 			return request(POST(Functionality, "wishlist/wishlists/create", new Dictionary<string, object> { { "name", name } }, false), out ok) as jData.wishlist.Wishlist;
 		}
 
-		public static bool renameWishlist(string wishlistUID, string newName)
-		{
-			bool ok;
-			request(POST(Functionality, "wishlist/" + wishlistUID + "/rename", new Dictionary<string, object> { { "name", newName } }, false), out ok);
-			return ok;
-		}
-
 		public static bool deleteWishlist(string wishlistUID)
 		{
 			bool ok;
@@ -98,16 +91,6 @@ namespace IxroVex.TormeraServerAPI
 		{
 			bool ok;
 			request(POST(Functionality, "wishlist/" + wishlistUID + "/wishes/remove", new Dictionary<string, object> { { "itemIDs", itemIDs.ToList() } }, false), out ok);
-			return ok;
-		}
-
-		/// <summary>
-		/// Shares a wishlist (name and wishes) with the wishlist community.
-		/// </summary>
-		public static bool uploadToCommunity(string name, IEnumerable<Dictionary<string, object>> wishes)
-		{
-			bool ok;
-			request(POST(Functionality, "wishlist/community/upload", new Dictionary<string, object> { { "name", name }, { "wishes", wishes.ToList() } }, false), out ok);
 			return ok;
 		}
 

@@ -19,10 +19,10 @@ namespace IxroVex.Wishes
     /// tree, WishInformation and the listeners of CurrentWishlistChangesNotifier in step with the
     /// server's wishlists. The lists are read once (load), then followed through the server's list
     /// events of functionality "wishlist" (resources WishlistsResource and WishesResource). It also
-    /// sends wish, unwish and start/stop requests and loads the clip-id filter.
+    /// sends the wish and unwish requests of other parts and loads the clip-id filter.
     /// Server events arrive on the events thread and are handled on the GUI thread.
     /// </summary>
-    public class WishesBusinessLogic : IWishlistComponent
+    public class WishesBusinessLogic
     {
         public static WishesBusinessLogic Instance { get; private set; }
 
@@ -217,119 +217,6 @@ namespace IxroVex.Wishes
             onFulfillingStateMayHaveChanged(changed);
         }
 
-        public void openNextWishlist()
-        {
-            openWishlist(DataModel.getWishlistAfterTheCurrentWishlist());
-        }
-
-        /// <summary>
-        /// Creates a wishlist under a name not used yet (the given one, or "name 1", "name 2" ...).
-        /// </summary>
-        public WishlistItem createWishlist(string proposedName)
-        {
-            string name = DataModel.getNextAvailableWishlistName(string.IsNullOrWhiteSpace(proposedName) ? GUIUtils.GetStringResource("Wishes_NewWishlistName", "Wishlist") : proposedName.Trim());
-            jData.wishlist.Wishlist created = WishlistAPI.createWishlist(name);
-            if (created == null)
-                return null;
-
-            var item = DataModel.getWishlistByItemId(created.itemID);
-            if (item == null)
-            {
-                item = new WishlistItem(created, ClientUID);
-                if (!DataModel.addWishlistItem(item))
-                    return null;
-            }
-            openWishlist(item);
-            return item;
-        }
-
-        public bool deleteWishlist(WishlistItem wishlist)
-        {
-            if (wishlist == null || wishlist.isButton() || !WishlistAPI.deleteWishlist(wishlist.WishlistUID))
-                return false;
-            bool wasCurrent = DataModel.CurrentWishlistItem == wishlist;
-            DataModel.removeWishlistItem(wishlist);
-            if (wasCurrent)
-                openWishlist(DataModel.getCurrentWishlistFromRegistry());
-            return true;
-        }
-
-        /// <summary>
-        /// Starts the fulfillment of the wishlist on this computer with its job parameters, or
-        /// stops it when it runs. Requests are not sent while an earlier one waits for its answer.
-        /// </summary>
-        public bool startStopFulfilling(WishlistItem wishlist, bool finishRecordingsFirst)
-        {
-            if (wishlist == null || wishlist.isButton() || !wishlist.AreServerRequestsAllowed)
-                return false;
-
-            bool ok = wishlist.IsFulfilling
-                ? WishlistAPI.stopFulfillment(wishlist.WishlistUID, ClientUID, finishRecordingsFirst)
-                : WishlistAPI.startFulfillment(wishlist.WishlistUID, ClientUID, buildFulfillmentJob(wishlist));
-            if (ok)
-                wishlist.onStartStopFulfillingRequest(finishRecordingsFirst);
-            return ok;
-        }
-
-        /// <summary>
-        /// The job in the server's form, from the wishlist's job parameters and the radio quality
-        /// settings for wish hunting.
-        /// </summary>
-        public Dictionary<string, object> buildFulfillmentJob(WishlistItem wishlist)
-        {
-            WishlistFulfillmentJobParameters p = wishlist.CurrentFulfillmentJob;
-            var job = new Dictionary<string, object>();
-            job["av"] = WishlistAPI.getTextFromMediaType(p.FulfillmentMediaType);
-
-            if (p.UseRadioSource && !StationsQualityInfos.allFormatsAreDisabled())
-            {
-                var formats = StationsQualityInfos.formatForFulfillmentJob();
-                job["recordRadio"] = new Dictionary<string, object>
-                {
-                    { "formatToMinumumBitrate", new Dictionary<string, object> { { "mp3", formats.mp3 }, { "aac", formats.aac }, { "wma", formats.wma } } }
-                };
-            }
-            else
-                job["recordRadio"] = null;
-
-            job["downloadPortal"] = p.UseSearchMusicSource ? new Dictionary<string, object>() : null;
-            job["keepRunningEvenIfAllWishesAreFulfilled"] = !p.AutoStopIfFulfilled;
-
-            string strategy;
-            switch (p.ArtistWishesSelection)
-            {
-                case ArtistWishesSelectionType.TopHitsOnly: strategy = "tophits"; break;
-                case ArtistWishesSelectionType.WellKnownTracks: strategy = "wellknown"; break;
-                case ArtistWishesSelectionType.CompleteOfficialDiscography: strategy = "discography"; break;
-                default: strategy = "everything"; break;
-            }
-            job["perWishedConceptTargetLimits"] = new Dictionary<string, object>
-            {
-                { "maxVersionsPerTrack", p.MaxVersionsPerTrack ?? string.Empty },
-                { "maxTracksPerArtist", p.MaxTracksPerArtist ?? string.Empty },
-                { "limitTargetType", p.CountingMusicCollection ? "collectionCounts" : string.Empty },
-                { "strategyArtistWishes", strategy },
-            };
-
-            var limits = new Dictionary<string, object>();
-            switch (wishlist.JobLimitType)
-            {
-                case FulfillingJobType.DataAmount:
-                    limits["limitType"] = "sizeOfFilesAdded";
-                    limits["sizeOfFilesAdded"] = (double)wishlist.MaxMegabytesOrMinutes;
-                    break;
-                case FulfillingJobType.EndTime:
-                    limits["limitType"] = "endTime";
-                    limits["time"] = DateTime.Now.AddMinutes(wishlist.MaxMegabytesOrMinutes).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    break;
-                default:
-                    limits["limitType"] = "unlimited";
-                    break;
-            }
-            job["perFulfillmentSessionLimits"] = limits;
-            return job;
-        }
-
         private void onWishlistFulfilled(string wishlistName, WishlistFulfillmentReason reason)
         {
             Logger.Instance().WriteLog(LogLevels.Info, string.Format("Wishlist \"{0}\" finished: {1}", wishlistName, reason));
@@ -346,69 +233,6 @@ namespace IxroVex.Wishes
         #endregion
 
         #region wishes
-        /// <summary>
-        /// Puts the items' wishes on the current wishlist (nothing happens without one). Items
-        /// already wished are left out. True when the server took the request; the new wishes
-        /// then arrive as list events.
-        /// </summary>
-        public bool wishItems(IEnumerable<IWishableItem> items)
-        {
-            var wishlist = DataModel.CurrentWishlistItem;
-            if (wishlist == null || items == null)
-                return false;
-
-            var wishes = items.Where(i => i != null && !i.isWished()).Select(i => i.getWishItem()).Where(w => w != null).ToList();
-            if (wishes.Count == 0)
-                return false;
-
-            bool ok = WishlistAPI.addWishes(wishlist.WishlistUID, wishes.Select(toServerWish));
-            if (ok)
-            {
-                foreach (var item in items)
-                    item.setWished(true);
-            }
-            return ok;
-        }
-
-        /// <summary>
-        /// Removes the wishes of the items from the current wishlist (the wishes found in the tree
-        /// by kind and name or uid).
-        /// </summary>
-        public bool unwishItems(IEnumerable<IWishableItem> items)
-        {
-            var wishlist = DataModel.CurrentWishlistItem;
-            if (wishlist == null || items == null)
-                return false;
-
-            var itemList = items.Where(i => i != null).ToList();
-            var wishes = itemList.Select(i => i.getWishItem()).Where(w => w != null).ToList();
-            var ids = DataModel.WishesTree.getAllWishes()
-                .Where(w => wishes.Any(b => b.isSameWish(w.convert2BaseWish())))
-                .Select(w => w.ServerListItemId).ToList();
-            if (ids.Count == 0)
-                return false;
-
-            bool ok = WishlistAPI.removeWishes(wishlist.WishlistUID, ids);
-            if (ok)
-            {
-                foreach (var item in itemList)
-                    item.setWished(false);
-            }
-            return ok;
-        }
-
-        /// <summary>
-        /// Removes the selected wishes of the tree from the current wishlist.
-        /// </summary>
-        public bool removeSelectedWishes()
-        {
-            var wishlist = DataModel.CurrentWishlistItem;
-            var ids = DataModel.getSelectedWishes().Select(w => w.ServerListItemId).ToList();
-            if (wishlist == null || ids.Count == 0)
-                return false;
-            return WishlistAPI.removeWishes(wishlist.WishlistUID, ids);
-        }
-
         public static Dictionary<string, object> toServerWish(BaseWish wish)
         {
             string kind = wish is ArtistWish ? "artist" : wish is CompilationWish ? "compilation" : wish is ArtistAlbumWish ? "album" : "track";
@@ -428,13 +252,6 @@ namespace IxroVex.Wishes
             CurrentWishlistChangesNotifier.Instance.notifyWishesAdded(added.Where(w => !w.isChildItem()));
         }
 
-        private void removeWishes(List<int> itemIds)
-        {
-            var removed = DataModel.WishesTree.removeWishItemsByListItemId(itemIds).ToList();
-            publishWishes();
-            CurrentWishlistChangesNotifier.Instance.notifyWishesRemoved(removed.Where(w => !w.isChildItem()));
-        }
-
         /// <summary>
         /// Hands the current wishes to WishInformation, so the searches can mark wished items, and
         /// refreshes the wished marks of the search screen.
@@ -443,58 +260,6 @@ namespace IxroVex.Wishes
         {
             WishInformation.Instance.updateAllWishes(DataModel.WishesTree.getAllWishes());
             WishesAndSearchBusinessLogicBase.Instance?.updateAllShownItemsWishedState();
-        }
-        #endregion
-
-        #region IWishlistComponent (.a1wish files, community)
-        public string getWishlistNameFromA1wishFile(string filePath)
-        {
-            return WishlistFile.ReadName(filePath);
-        }
-
-        public void openCommunityUrl(string wishCommunityUrl)
-        {
-            if (!string.IsNullOrEmpty(wishCommunityUrl))
-                BrowserHelper.OpenUrl(wishCommunityUrl);
-        }
-
-        /// <summary>
-        /// Shares the wishlist file with the community (server); false when the file cannot be
-        /// read or the server refuses it.
-        /// </summary>
-        public bool uploadWishesFileToCommunity(string filePath)
-        {
-            string name = WishlistFile.ReadName(filePath);
-            if (name == null)
-                return false;
-            var wishes = WishlistFile.ReadWishes(filePath);
-            return WishlistAPI.uploadToCommunity(name, wishes.Select(toServerWish));
-        }
-
-        /// <summary>
-        /// Writes the current wishlist to a .a1wish file.
-        /// </summary>
-        public bool exportCurrentWishlist(string filePath)
-        {
-            var wishlist = DataModel.CurrentWishlistItem;
-            if (wishlist == null || string.IsNullOrEmpty(filePath))
-                return false;
-            WishlistFile.Save(filePath, wishlist.WishlistName, DataModel.WishesTree.getAllWishes().Select(w => w.convert2BaseWish()));
-            return true;
-        }
-
-        /// <summary>
-        /// Creates a wishlist from a .a1wish file (under a free name) and puts its wishes on it.
-        /// </summary>
-        public WishlistItem importWishlistFile(string filePath)
-        {
-            string name = WishlistFile.ReadName(filePath);
-            if (name == null)
-                return null;
-            var item = createWishlist(name);
-            if (item != null)
-                WishlistAPI.addWishes(item.WishlistUID, WishlistFile.ReadWishes(filePath).Select(toServerWish));
-            return item;
         }
         #endregion
 
