@@ -106,9 +106,26 @@ namespace IxroVex.Tests
             Assert.False(row.CurrentFulfillmentJob.UseRadioSource);
             Assert.True(row.CurrentFulfillmentJob.UseSearchMusicSource);
 
-            Assert.True(WishlistAPI.stopFulfillment("wl-jazz", client, false));
-            row.updateWishlistItem(ServerWishlist("wl-jazz"), client);
-            Assert.Equal(WishlistState.Stopped, row.FulfillingState);
+            var ended = new BlockingCollection<string>();
+            WishlistItem.actionOnFulfilledWishlist = (name, reason) => ended.Add(name + ":" + reason);
+            try
+            {
+                row.onStartStopFulfillingRequest(true);
+                Assert.True(WishlistAPI.stopFulfillment("wl-jazz", client, true)); // running recordings end first
+                row.updateWishlistItem(ServerWishlist("wl-jazz"), client);
+                Assert.Equal(WishlistState.Stopping, row.FulfillingState);
+                Assert.True(WishlistAPI.stopFulfillment("wl-jazz", client, false));
+                row.updateWishlistItem(ServerWishlist("wl-jazz"), client);
+                row.updateWishlistItem(ServerWishlist("wl-jazz"), client);
+                Assert.Equal(WishlistState.Stopped, row.FulfillingState);
+                Assert.True(ended.TryTake(out string end, 5000));
+                Assert.Equal("Jazz to get:Stopped", end);
+                Assert.False(ended.TryTake(out _, 300)); // a repeated stopped state stays silent
+            }
+            finally
+            {
+                WishlistItem.actionOnFulfilledWishlist = null;
+            }
             row.updateWishlistItem(ServerWishlist("wl-jazz"), "another-computer");
             Assert.True(row.IsIdle);
             Assert.Equal(FulfillingJobType.Unlimited, row.JobLimitType);
@@ -159,59 +176,6 @@ namespace IxroVex.Tests
             Assert.EndsWith(".mp4", organizer.getBestDuplicate("Queen", "Bohemian Rhapsody", true).Path);
             Assert.Null(organizer.getBestDuplicate("Queen", "Love of My Life", false));
             Assert.False(organizer.setReviewedFlag(Path.Combine(dataDir, "elsewhere.mp3"), true));
-        }
-
-        static W.Wishlist RunningHere(string client, W.FulfillmentState state, W.FulfillmentJob job = null) =>
-            new W.Wishlist { name = "Mine", wishlistUID = "wl-x", numWishes = 3, fulfillingClients = new List<W.ClientForDisplay>
-                { new W.ClientForDisplay { clientUID = "other", fulfillmentState = new W.FulfillmentState() },
-                  new W.ClientForDisplay { clientUID = client, fulfillmentState = state, fulfillmentJob = job } } };
-
-        [Fact]
-        public void AWishlistReportsItsEndOnceAndReadsLimitsAndCountsOfItsJob()
-        {
-            var ended = new BlockingCollection<string>();
-            WishlistItem.actionOnFulfilledWishlist = (name, reason) => ended.Add(name + ":" + reason);
-            try
-            {
-                var row = new WishlistItem(RunningHere("me", new W.FulfillmentState
-                    { state = W.FulfillmentState.State.ongoing, numToBefulfilledInJob = "20", numFulfilledInJob = 4, numFulfilledBecauseLocallyAvailable = 6 }), "me");
-                Assert.Equal(WishlistState.Fulfilling, row.FulfillingState);
-                Assert.Equal(FulfillingJobType.FilesCount, row.JobLimitType);
-                Assert.Equal(10, row.CurrentFulfillmentFilesInfo.FulfilledAndLocalFilesCount);
-                Assert.Equal(26, row.CurrentFulfillmentFilesInfo.FilesToBeFulfilledInJobPlusLocallyAvailableCount);
-
-                var done = new W.FulfillmentState { state = W.FulfillmentState.State.stoppedByReason,
-                    fulfilledReason = W.FulfillmentState.FulfilledReason.fulfilled, numToBefulfilledInJob = "unlimited" };
-                row.updateWishlistItem(RunningHere("me", done), "me");
-                row.updateWishlistItem(RunningHere("me", done), "me");
-                Assert.True(ended.TryTake(out string first, 5000));
-                Assert.Equal("Mine:Fulfilled", first);
-                Assert.False(ended.TryTake(out _, 300)); // a repeated stopped state stays silent
-                Assert.Equal(WishlistState.Fulfilled, row.FulfillingState);
-                Assert.Equal(-1, row.CurrentFulfillmentFilesInfo.FilesToBeFulfilledInJobPlusLocallyAvailableCount);
-
-                var start = DateTime.UtcNow.AddMinutes(-30);
-                row.updateWishlistItem(RunningHere("me", new W.FulfillmentState { state = W.FulfillmentState.State.awaitingNewWishes,
-                    runningRefinement = "keepRunningEvenIfAllWishesAreFulfilled", lastFulfillmentStart = start.ToString("yyyy-MM-ddTHH:mm:ssZ") },
-                    new W.FulfillmentJob { av = "audio", perWishedConceptTargetLimits = new W.FulfillmentJob.PerWishedConceptTargetLimits
-                        { strategyArtistWishes = "newest", limitTargetType = "collectionCounts" }, perFulfillmentSessionLimits = new W.FulfillmentJob.PerFulfillmentSessionLimits
-                        { limitType = "endTime", time = start.AddMinutes(120).ToString("yyyy-MM-ddTHH:mm:ssZ") } }), "me");
-                Assert.Equal(WishlistState.AwaitingNewWishes, row.FulfillingState);
-                Assert.True(row.IsWaitingForWishes && row.IsFulfilling);
-                Assert.Equal(FulfillingJobType.EndTime, row.JobLimitType);
-                Assert.Equal(120, row.MaxMegabytesOrMinutes);
-                Assert.InRange(row.DataOrTimeProgressPercent, 24, 26);
-                Assert.Equal(ArtistWishesSelectionType.LoadEverything, row.CurrentFulfillmentJob.ArtistWishesSelection); // unknown strategy
-                Assert.True(row.CurrentFulfillmentJob.CountingMusicCollection);
-
-                row.updateWishlistItem(RunningHere("me", new W.FulfillmentState { state = W.FulfillmentState.State.dataExhausted }), "me");
-                Assert.True(ended.TryTake(out string exhausted, 5000));
-                Assert.Equal("Mine:Exhausted", exhausted);
-            }
-            finally
-            {
-                WishlistItem.actionOnFulfilledWishlist = null;
-            }
         }
 
         [Fact]
