@@ -59,6 +59,11 @@ namespace Capture
 
         bool ITormeraComponent.initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE)
         {
+            if (dataModel != null)
+            {
+                dataModel.PostProcessing = tormeraInterfaces.getPostProcessing();
+            }
+
             return dataModel != null;
         }
 
