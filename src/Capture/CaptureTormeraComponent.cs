@@ -30,11 +30,6 @@ namespace Capture
         }
 
         /// <summary>
-        /// Address of the report-a-problem page; set before the business logic starts.
-        /// </summary>
-        public string ReportProblemBaseUrl { get; set; }
-
-        /// <summary>
         /// Null until initializeComponent ran.
         /// </summary>
         public CaptureDataModel DataModel
@@ -46,7 +41,8 @@ namespace Capture
         {
             var outputFolder = GenUtils.GetLocalAppDataFolder("Capture");
             dataModel = new CaptureDataModel(audioConfig, videoConfig, outputFolder);
-            dataModel.ReportProblemBaseUrl = ReportProblemBaseUrl ?? string.Empty;
+            // the settings are registered by now (the components are created before)
+            dataModel.ReportProblemBaseUrl = ManagedConfig.FeedbackConfig.Instance.Url_UserFeedback;
         }
 
         void ITormeraComponent.getInterfaces(InterfacesCollector collector)
