@@ -251,7 +251,7 @@ namespace Capture
                     videoCaptureStatus.allVideoBuffers,
                     videoCaptureStatus.videoBufferOverflowCount,
                     videoCaptureStatus.droppedVideoFrames_byVideoBufferOverflow,
-                    videoCaptureStatus.droppedAudioDurationSec_byAudioBufferOverflow));
+                    videoCaptureStatus.droppedAudioDurationSec_byVideoBufferOverflow));
 
             debugInfo.Add("VideoCapture.AudioBuffering", string.Format(
                     "freeBuffers:{0}/{1}, overflowCount:{2}, audioDroppedByOverflow:{3:F2}s",

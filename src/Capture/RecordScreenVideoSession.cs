@@ -183,6 +183,7 @@ namespace Capture
             if (Item == null)
             {
                 Item = item;
+                PerformanceInfo = item.CoreItem;
             }
         }
 

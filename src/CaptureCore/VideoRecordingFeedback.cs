@@ -72,9 +72,9 @@ namespace CaptureCore
         public bool VideoBuffer_HasIssues { get; set; }
         public int VideoBuffer_FreeBuffersPercent { get { return videoBuffer_FreeBuffersPercent; } set { if (videoBuffer_FreeBuffersPercent != value) { videoBuffer_FreeBuffersPercent = value; Notify("VideoBuffer_FreeBuffersPercent"); } } }
         /// <summary>
-        /// Raises the notification for IntervalWithErrorsSec, the sum that this value feeds into.
+        /// Also raises the notification for IntervalWithErrorsSec, the sum that this value feeds into.
         /// </summary>
-        public int VideoBuffer_DroppedVideoDurationSec { get { return videoBuffer_DroppedVideoDurationSec; } set { if (videoBuffer_DroppedVideoDurationSec != value) { videoBuffer_DroppedVideoDurationSec = value; Notify("IntervalWithErrorsSec"); } } }
+        public int VideoBuffer_DroppedVideoDurationSec { get { return videoBuffer_DroppedVideoDurationSec; } set { if (videoBuffer_DroppedVideoDurationSec != value) { videoBuffer_DroppedVideoDurationSec = value; Notify("VideoBuffer_DroppedVideoDurationSec"); Notify("IntervalWithErrorsSec"); } } }
         public int VideoBuffer_IssueCount { get; set; }
         public bool Encoder_HasIssues { get; set; }
         public double Encoder_OverallDroppedAndInsertedVideoFrameSec { get; set; }
@@ -113,7 +113,7 @@ namespace CaptureCore
         public int IntervalWithFramesErrorsSec
         {
             get { return intervalWithFramesErrorsSec; }
-            set { if (intervalWithFramesErrorsSec != value) { intervalWithFramesErrorsSec = value; Notify("IntervalWithErrorsSec"); } }
+            set { if (intervalWithFramesErrorsSec != value) { intervalWithFramesErrorsSec = value; Notify("IntervalWithFramesErrorsSec"); Notify("IntervalWithErrorsSec"); } }
         }
         /// <summary>
         /// Computed value, for example 4 s of dropped buffer video plus 3 s of frame errors gives
