@@ -37,6 +37,7 @@ namespace CaptureEngine
             OpenedSourcesMonitor = new OpenedSourcesMonitor();
             SpeedFactor = 1.0;
             AutoAdvance = true;
+            LinkDurationSec = 60;
         }
 
         public string OutputFolder { get; set; }
@@ -52,6 +53,12 @@ namespace CaptureEngine
         /// When true a clock advances running items twice a second; when false only Advance does.
         /// </summary>
         public bool AutoAdvance { get; set; }
+
+        /// <summary>
+        /// Recorded seconds of the video behind a link that is given without a duration (a queued
+        /// link): its recording ends by itself then, as the video's playback would.
+        /// </summary>
+        public double LinkDurationSec { get; set; }
 
         #region sessions
 
@@ -133,6 +140,9 @@ namespace CaptureEngine
                 EngineSession session;
                 if (sessionId == null || !sessions.TryGetValue(sessionId, out session))
                     return null;
+
+                if (request.DurationSec <= 0 && !string.IsNullOrEmpty(request.Url))
+                    request.DurationSec = LinkDurationSec;
 
                 int id = nextItemId++;
                 string name = string.IsNullOrEmpty(request.Name) ? ("Capture " + id) : request.Name;

@@ -24,7 +24,7 @@ namespace CaptureEngine
     }
 
     /// <summary>
-    /// What the engine is asked to record. DurationSec 0 records until stopped.
+    /// What the engine is asked to record. DurationSec 0 records until stopped (a link: the engine's LinkDurationSec).
     /// </summary>
     public class CaptureEngineRecordRequest
     {
