@@ -45,6 +45,9 @@ namespace IxroVex
 				GUIUtils.GetStringResource("Capture_IncompatibleApps_Question", "These programs may disturb the recording:") + "\n\n"
 				+ string.Join("\n", (applications ?? new System.Collections.Generic.List<Capture.IIncompatibleApplication>()).Select(a => a.Name))
 				+ "\n\n" + GUIUtils.GetStringResource("Capture_StartAnyway_Question", "Start recording anyway?"));
+			// the site login check before a TV programme plays: is the user logged in to the site?
+			Capture.CaptureUICallbacks.Func_ShowCheckLoginDialogAsync = (url, script) => System.Threading.Tasks.Task.FromResult(askYesNo(mainWindow(),
+				string.Format(GUIUtils.GetStringResource("Capture_CheckLogin_Question", "This programme plays only when you are logged in to its site:\n{0}\n\nAre you logged in there?"), url)));
 			TormeraGUICallbacks.Action_ShowAbout = () => TaskDialog.ShowMessage(
 				TormeraInfo.Instance.AppName4GUI + "\n" + GUIUtils.GetStringResource("About_Version", "Version") + " " + TormeraInfo.Instance.AppVersion
 				+ (LicensesManager.Instance != null && LicensesManager.Instance.IsDemoLicense() ? "\n" + GUIUtils.GetStringResource("Options_Unregistered", "Unregistered version") : string.Empty),
