@@ -59,12 +59,7 @@ namespace Capture
         public bool IsStarted
         {
             get { return isStarted; }
-            private set { SetAndNotify(ref isStarted, value, "IsStarted", "IsSessionStarted"); }
-        }
-
-        public bool IsSessionStarted
-        {
-            get { return IsStarted; }
+            private set { SetAndNotify(ref isStarted, value, "IsStarted"); }
         }
 
         /// <summary>

@@ -44,11 +44,6 @@ namespace Capture
             return info;
         }
 
-        public static CaptureSessionInfo GetMethodSessionInfo(CaptureSessionMethod method, bool createCopy, bool forQueueMode)
-        {
-            return getMethodSessionInfo(method, createCopy, forQueueMode);
-        }
-
         /// <summary>
         /// The special source key that stands for a method in the site lists.
         /// </summary>

@@ -155,7 +155,7 @@ namespace IxroVex
                 if (captureVideoDataModel.CanStartRecording())
                     canStart = true;
             }
-            else if (activeSession is not null &&  activeSession.IsSessionStarted)
+            else if (activeSession is not null &&  activeSession.IsStarted)
             {
                 if (activeSession.Type != CaptureSessionMethod.SaveAll)
                     activeSession.stopCaptureSession();
@@ -164,7 +164,7 @@ namespace IxroVex
 
             if (canStart)
             {
-                var sessionInfo = CaptureSessionInfo.GetMethodSessionInfo(CaptureSessionMethod.SaveAll, true, false);
+                var sessionInfo = CaptureSessionInfo.getMethodSessionInfo(CaptureSessionMethod.SaveAll, true, false);
                 sessionInfo.ProgramName = item.ChannelName;
 
                 var tags = new TvSessionTags();
@@ -199,7 +199,7 @@ namespace IxroVex
 
             var activeSession = captureVideoDataModel?.ActiveSession;
 
-            if (activeSession?.IsSessionStarted == true)
+            if (activeSession?.IsStarted == true)
             {
                 activeSession.stopCaptureSession();
             }
