@@ -15,15 +15,12 @@ namespace Capture
     public class AudioDataModel : ICaptureAudioDataModel
     {
         private readonly CaptureDataModel owner;
-        private readonly CapturedItemsList items = new CapturedItemsList();
-        private readonly CaptureStatusDataModel status = new CaptureStatusDataModel();
 
         public AudioDataModel(CaptureDataModel captureDataModel, ICaptureAudioConfig config)
             : base(captureDataModel)
         {
             owner = captureDataModel;
             Config = config;
-            StatusDataModel = status;
             SoundRecording = new SoundRecording(captureDataModel, captureDataModel.Engine.SoundCard);
             // The tagging session is held in the base's field and property; both are set here.
             this.SoundRecordingWithTaggingAudioSession = _soundRecordingWithTaggingAudioSession = new SoundRecordingWithTaggingSession(captureDataModel);
@@ -32,60 +29,18 @@ namespace Capture
 
         #region items
 
-        public List<CapturedItem> AllItems
-        {
-            get { return items.All; }
-        }
-
         /// <summary>
-        /// Called by the capture manager for each item an audio session records.
+        /// Session tags fill in what the item has no own tag for.
         /// </summary>
-        public void AddItem(CapturedItem item)
+        public override void AddItem(CapturedItem item)
         {
-            items.Add(item);
-
-            // Session tags fill in what the item has no own tag for.
             var tags = CurrentSessionTags;
             if (IsSessionTagsActive && tags != null && !tags.IsEmpty)
             {
                 applySessionTags(item.CoreItem, tags);
             }
 
-            ApplyCurrentFilters();
-        }
-
-        public void RemoveItem(CapturedItem item)
-        {
-            items.Remove(item);
-            ApplyCurrentFilters();
-        }
-
-        public void FilterItem(CapturedItem item)
-        {
-            items.FilterAway(item);
-            ApplyCurrentFilters();
-        }
-
-        public override void ApplyCurrentFilters()
-        {
-            UIDispatcher.BeginInvoke(() =>
-            {
-                var visible = items.Visible;
-                FilteredItems.Clear();
-                foreach (var item in visible)
-                {
-                    FilteredItems.Add(item);
-                }
-
-                HasVisibleItems = FilteredItems.Count > 0;
-                status.Update(items.All);
-            });
-        }
-
-        public override void SetFilterText(string filterText)
-        {
-            items.FilterText = filterText;
-            ApplyCurrentFilters();
+            base.AddItem(item);
         }
 
         private static void applySessionTags(ICaptureCoreItem coreItem, SessionTags tags)

@@ -29,6 +29,7 @@ namespace Capture
             this.WhatWasSelectedLast = LastSelected.None;
 
             this.IsRunningInParallels = BelsaTra.Utils.MachineConfiguration.isRunningInParallels();
+            this.StatusDataModel = this.status;
         }
 
         /// <summary>
@@ -88,6 +89,58 @@ namespace Capture
                 // Does nothing when no session is active.
                 ActiveSession.stopCaptureSession();
             }
+        }
+
+        #endregion
+
+        #region Items
+
+        public List<CapturedItem> AllItems
+        {
+            get { return this.items.All; }
+        }
+
+        /// <summary>
+        /// Called by the capture manager for each item a session of this model records.
+        /// </summary>
+        public virtual void AddItem(CapturedItem item)
+        {
+            this.items.Add(item);
+            ApplyCurrentFilters();
+        }
+
+        public void RemoveItem(CapturedItem item)
+        {
+            this.items.Remove(item);
+            ApplyCurrentFilters();
+        }
+
+        public void FilterItem(CapturedItem item)
+        {
+            this.items.FilterAway(item);
+            ApplyCurrentFilters();
+        }
+
+        public void ApplyCurrentFilters()
+        {
+            UIDispatcher.BeginInvoke(() =>
+            {
+                var visible = this.items.Visible;
+                FilteredItems.Clear();
+                foreach (var item in visible)
+                {
+                    FilteredItems.Add(item);
+                }
+
+                HasVisibleItems = FilteredItems.Count > 0;
+                this.status.Update(this.items.All);
+            });
+        }
+
+        public void SetFilterText(string filterText)
+        {
+            this.items.FilterText = filterText;
+            ApplyCurrentFilters();
         }
 
         #endregion
@@ -348,9 +401,6 @@ namespace Capture
         public abstract void StopAll();
         public abstract CaptureSession GetCaptureSession(CaptureSessionMethod method);
 
-        public abstract void ApplyCurrentFilters();
-
-        public abstract void SetFilterText(string filterText);
         public abstract string getReportProblemUrl();
 
         #endregion
@@ -358,6 +408,8 @@ namespace Capture
         #region Privates
 
         protected ICaptureDataModel captureDataModel;
+        protected readonly CapturedItemsList items = new CapturedItemsList();
+        private readonly CaptureStatusDataModel status = new CaptureStatusDataModel();
         private CaptureSession activeSession;
         private ObservableCollection<CapturedItem> filteredItems = new ObservableCollection<CapturedItem>();
         private bool isNormalView;

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using BelsaTra.Utils;
 using ManagedInterfaces;
 
 namespace Capture
@@ -17,8 +15,6 @@ namespace Capture
         public const long MinRAMLimitInBytes = 2L * 1024 * 1024 * 1024;
 
         private readonly CaptureDataModel owner;
-        private readonly CapturedItemsList items = new CapturedItemsList();
-        private readonly CaptureStatusDataModel status = new CaptureStatusDataModel();
         private string tvBrowserScripts = string.Empty;
         private string checkVideoPageScripts = string.Empty;
 
@@ -27,7 +23,6 @@ namespace Capture
         {
             owner = captureDataModel;
             Config = config;
-            StatusDataModel = status;
             VideoRecording = new VideoRecordingBase();
             SiteHints = new SiteHintHelper(this);
             QueuedMode = new QueuedRecordingMode(SiteHints, queued => owner.RecordQueuedItem(queued));
@@ -35,55 +30,6 @@ namespace Capture
         }
 
         public SiteHintHelper SiteHints { get; private set; }
-
-        #region items
-
-        public List<CapturedItem> AllItems
-        {
-            get { return items.All; }
-        }
-
-        public void AddItem(CapturedItem item)
-        {
-            items.Add(item);
-            ApplyCurrentFilters();
-        }
-
-        public void RemoveItem(CapturedItem item)
-        {
-            items.Remove(item);
-            ApplyCurrentFilters();
-        }
-
-        public void FilterItem(CapturedItem item)
-        {
-            items.FilterAway(item);
-            ApplyCurrentFilters();
-        }
-
-        public override void ApplyCurrentFilters()
-        {
-            UIDispatcher.BeginInvoke(() =>
-            {
-                var visible = items.Visible;
-                FilteredItems.Clear();
-                foreach (var item in visible)
-                {
-                    FilteredItems.Add(item);
-                }
-
-                HasVisibleItems = FilteredItems.Count > 0;
-                status.Update(items.All);
-            });
-        }
-
-        public override void SetFilterText(string filterText)
-        {
-            items.FilterText = filterText;
-            ApplyCurrentFilters();
-        }
-
-        #endregion
 
         #region scripts and checks
 
