@@ -16,7 +16,7 @@ namespace IxroVex.Tests
         [Fact]
         public void ServerCaptureSessionDataGivesMethodsSitesAndDisclaimer()
         {
-            ServerFixture.PointProgramAtServer();
+            ProgramStart.StartProgram();
             var data = SiteHintHelper.ParseCaptureSessionsData(CaptureSessionsDataDownloader.Download());
             Assert.Equal("Recording for private use", data.Server_Disclaimer.Title);
             Assert.Equal(new[] { CaptureSessionMethod.InternetRecordingAudio, CaptureSessionMethod.SaveAll, CaptureSessionMethod.RecordScreenVideo_Auto },
