@@ -10,7 +10,8 @@ namespace IxroVex.Tests
 {
     // Under Mono no CaptureDataModel can be made (its item lists hold CapturedItem, an ItemDisplayData with an ImageSource
     // field), so neither a capture session nor the screen-recording licence cap (RecordScreenVideoSession holds a
-    // CapturedItem) runs here; these are the rules beneath them.
+    // CapturedItem) runs here, nor the data models' method texts, the download queue (QueuedRecordingMode) or the
+    // report-a-problem address; these are the rules beneath them.
     public class CaptureTests
     {
         [Fact]
@@ -26,19 +27,6 @@ namespace IxroVex.Tests
             Assert.True(tube.IsVideo);
             Assert.Equal(1080, tube.MaxVideoHeight);
             Assert.True(sites.Single(s => s.SiteSourceKey == "musicstream").IsAudio);
-        }
-
-        [Fact]
-        public void UnreadableOrIncompleteSessionDataIsLeftOut()
-        {
-            Assert.Empty(SiteHintHelper.ParseCaptureSessionsData(null).Server_Sites);
-            Assert.Empty(SiteHintHelper.ParseCaptureSessionsData("{not json").Server_Methods);
-            var data = SiteHintHelper.ParseCaptureSessionsData(@"{""sites"":[
-                {""name"":""A"",""url"":""http://a.test"",""method"":""SaveAll""},
-                {""name"":""B"",""url"":""http://b.test"",""method"":""NoSuchMethod"",""sourceKey"":""b""},
-                {""name"":""C"",""url"":""http://c.test"",""method"":""PickVideo"",""sourceKey"":""c""}]}");
-            Assert.Equal("c", data.Server_Sites.Single().SourceKey);
-            Assert.Equal(720, data.Server_Sites.Single().MaxVideoHeight); // default height
         }
 
         [Fact]
