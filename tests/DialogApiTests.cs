@@ -43,7 +43,9 @@ namespace IxroVex.Tests
             Assert.Equal("Buy now", buyNow.caption);
             Assert.Equal("Unlock all features", buyNow.tooltip);
             Assert.Equal(EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_CLOSE, buyNow.state); // unpaid
-            Assert.False(DialogAPI.Instance.GetUpdateButtonData().IsVisible);
+            var update = DialogAPI.Instance.GetUpdateButtonData(); // the catalogue holds a newer version than the client's
+            Assert.True(update.IsVisible);
+            Assert.Equal("Update to 1.1.0.0", update.Caption);
 
             // a server action of the context menu: a radio genre opens in the radio tab
             var menu = DialogAPI.Instance.GetContextMenu();

@@ -80,6 +80,9 @@ namespace TormeraServer
 		public List<CatEpisode> episodes = new List<CatEpisode>();
 	}
 
+	/// <summary>The newest client version and the update state (eUpdateAvailableResults) an older client is told.</summary>
+	public class CatUpdate { public string version; public int state; }
+
 	public class CatChannel { public string uid; public string name; public string country; }
 
 	public class CatProgram
@@ -152,6 +155,7 @@ namespace TormeraServer
 		public CatTv tv = new CatTv();
 		public List<CatWishlist> wishlists = new List<CatWishlist>();
 		public List<CatFavlist> favlists = new List<CatFavlist>();
+		public CatUpdate update = new CatUpdate();
 		/// <summary>The capture sites and methods (served as they are written, JSON for capture/sessions).</summary>
 		public Newtonsoft.Json.Linq.JObject capture = new Newtonsoft.Json.Linq.JObject();
 

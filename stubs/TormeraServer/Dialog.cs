@@ -1,6 +1,7 @@
 // Part of the Tormera server stand-in (see Program.cs): the Dialog API server ({version}/{session}/dialog/
-// clientinfo | getaction | restrictedfeature). It answers with its update/buy-now/dialog blocks. It never reports
-// a purchase: the buy-now button stays in the unpaid state (buy to unlock), whatever the client sends.
+// clientinfo | getaction | restrictedfeature). It answers with its update/buy-now/dialog blocks: an update when the
+// posted client version is below the catalogue's. It never reports a purchase: the buy-now button stays in the
+// unpaid state (buy to unlock), whatever the client sends.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -42,16 +43,20 @@ namespace TormeraServer
 			return d;
 		}
 
-		/// <summary>The blocks for the client: no update, buy-now unpaid, context menu and web panels.</summary>
+		/// <summary>The blocks for the client: the catalogue's update if the client is older, buy-now unpaid, context menu and web panels.</summary>
 		private static JObject UpdateBlock(Req req, string restrictedFeature)
 		{
 			string baseUrl = "http://" + Program.OwnAddress + "/web/";
 			string tooltip = restrictedFeature == null ? "Unlock all features" : "The feature \"" + restrictedFeature + "\" needs the full version";
+			CatUpdate update = Program.Cat.update;
+			Version posted;
+			bool older = Version.TryParse(req.P("clientVersion") ?? (string)req.Body?["ClientInfo"]?["clientVersion"], out posted) && posted < Version.Parse(update.version);
 			return J.O(null,
-				"Update", J.O(null, "UpdateButtonState", 0, "UpdateButtonText", "", "UpdateButtonTooltip", "", "DialogDescription", null),
+				"Update", J.O(null, "UpdateButtonState", older ? update.state : 0, "UpdateButtonText", older ? "Update to " + update.version : "", "UpdateButtonTooltip", "",
+					"DialogDescription", older ? DialogDescription("Update", baseUrl + "update?version=" + update.version) : null),
 				"Buynow", J.O(null, "BuynowButtonState", BuyNowUnpaid, "BuynowAtStartup", 0, "BuynowAtEnd", 0,
 					"BuynowButtonText", "Buy now", "BuynowButtonTooltip", tooltip,
-					"DialogDescription", restrictedFeature == null ? null : DialogDescription("Full version", baseUrl + "buynow?feature=" + Uri.EscapeDataString(restrictedFeature))),
+					"DialogDescription", DialogDescription("Full version", baseUrl + "buynow" + (restrictedFeature == null ? "" : "?feature=" + Uri.EscapeDataString(restrictedFeature)))),
 				"AdditionalDlg", J.O(null, "AdditionalDlg", 0, "DialogDescription", null),
 				"ContextMenu", J.A(new[] {
 					(JToken)J.O(null, "MenuText1", "Top charts", "ActionID", J.O(null, "source", "contextmenu", "uid", "charts", "closeDlgOnClick", true), "IsBold", false),
