@@ -36,7 +36,9 @@ namespace IxroVex.Tests
             // IxroVexKernel's start without a window
             DialogAPI.Instance.InitializeDialogAPI((int)TormeraViewType.Undefined, RSConfigWrapper.Instance, licence,
                 Environment.Is64BitOperatingSystem, "1920x1080", TormeraInfo.Instance.GetUUID(), null);
-            Assert.Null(DialogAPI.Instance.GetBuyNowButtonData().caption); // nothing from the server yet
+            var early = DialogAPI.Instance.GetBuyNowButtonData(); // nothing from the server yet: the licence decides
+            Assert.Null(early.caption);
+            Assert.Equal(EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_CLOSE, early.state); // the demo keeps its button
             DialogAPI.Instance.ReportToServer(ciReason.normalStartup);
 
             var buyNow = DialogAPI.Instance.GetBuyNowButtonData();

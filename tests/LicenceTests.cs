@@ -53,7 +53,7 @@ namespace IxroVex.Tests
             Assert.False(manager.IsGenericPlatinumLicense());
             Assert.False(manager.IsGenericPremiumLicense());
 
-            Assert.Equal(EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_NONE, manager.AdjustBuyNowStateByLicense(EnumBuyNowButtonStateType.eNever));
+            Assert.Equal(EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_CLOSE, manager.AdjustBuyNowStateByLicense(EnumBuyNowButtonStateType.eNever)); // no server state: the licence decides
             var limits = FeatureLimitations.Instance;
             try
             {

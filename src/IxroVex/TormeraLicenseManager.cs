@@ -195,13 +195,11 @@ namespace IxroVex
 		}
 
 		/// <summary>
-		/// The buy-now button the licences allow: none when the server asks for none or the button
-		/// set is hidden, "close" (buy) for the demo, "upgrade" below the full licence.
+		/// The buy-now button the licences allow: none when the button set is hidden, "close" (buy)
+		/// for the demo, "upgrade" below the full licence.
 		/// </summary>
 		public EnumBuyNowButtonStateType AdjustBuyNowStateByLicense(EnumBuyNowButtonStateType currentState)
 		{
-			if (currentState == EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_NONE)
-				return EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_NONE;
 			if (FeatureLimitations.Instance.getCurrentFeatureLimitation(EnumTormeraFeatures.FEATURE_BTNSET) == FeatureLimitationType.Invisible)
 				return EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_NONE;
 			if (IsDemoLicense())
