@@ -3,9 +3,8 @@ using System;
 namespace Dialog_API
 {
     /// <summary>
-    /// Runs an action once the user has been idle for IdleTime after activity: NotifyAfterActivity
-    /// arms it, OnActivity (called on user input) restarts the wait, autoStop disarms it after
-    /// the first run.
+    /// Runs an action once IdleTime has passed: NotifyAfterActivity arms it, autoStop disarms it
+    /// after the first run.
     /// </summary>
     public class ActivityDelayHandler
     {
@@ -13,21 +12,12 @@ namespace Dialog_API
         private Action action;
         private bool autoStop;
 
-        public TimeSpan IdleTime { get; set; } = TimeSpan.FromSeconds(30);
+        public TimeSpan IdleTime { get; } = TimeSpan.FromSeconds(30);
         public bool isInited { get; private set; }
 
+        /// <summary>Creates the idle timer on the UI dispatcher.</summary>
         public ActivityDelayHandler()
         {
-            Init();
-        }
-
-        /// <summary>Creates the idle timer on the UI dispatcher; done by the constructor.</summary>
-        public void Init()
-        {
-            if (isInited)
-            {
-                return;
-            }
             timer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal, BelsaTra.Utils.UIDispatcher.Dispatcher);
             timer.Tick += (s, e) =>
             {
@@ -47,15 +37,6 @@ namespace Dialog_API
             timer.Interval = IdleTime;
             timer.Stop();
             timer.Start();
-        }
-
-        public void OnActivity()
-        {
-            if (isInited && timer.IsEnabled)
-            {
-                timer.Stop();
-                timer.Start();
-            }
         }
 
         public void StopNotifyingAfterActivity()

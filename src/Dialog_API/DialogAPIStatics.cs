@@ -11,25 +11,14 @@ namespace Dialog_API
         public static TormeraViewType ActiveTormeraView { get; set; } = TormeraViewType.Undefined;
         public static TormeraViewType PreferredTormeraView { get; set; } = TormeraViewType.Undefined;
 
-        private static string dialogServerUrl;
-        private static string dialogServerUrlStash;
-
         /// <summary>
-        /// Base URL of the dialog server. Unless set, it is the base (scheme, host, port) of the
-        /// program's server setting; empty when that cannot be built.
+        /// Base URL of the dialog server: the base (scheme, host, port) of the program's server
+        /// setting; empty when that cannot be built.
         /// </summary>
-        public static string DialogServerUrl
-        {
-            get { return !string.IsNullOrEmpty(dialogServerUrl) ? dialogServerUrl : programServerBase(); }
-            set { dialogServerUrl = value; }
-        }
+        public static string DialogServerUrl => programServerBase();
 
-        /// <summary>Dialog server of Stash PCs; unless set, the same as DialogServerUrl.</summary>
-        public static string DialogServerUrlStash
-        {
-            get { return !string.IsNullOrEmpty(dialogServerUrlStash) ? dialogServerUrlStash : DialogServerUrl; }
-            set { dialogServerUrlStash = value; }
-        }
+        /// <summary>Dialog server of Stash PCs: the same as DialogServerUrl.</summary>
+        public static string DialogServerUrlStash => DialogServerUrl;
 
         private static string programServerBase()
         {

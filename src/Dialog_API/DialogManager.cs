@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using BelsaTra.Utils;
@@ -80,14 +79,11 @@ namespace Dialog_API
         public ActionIDObject GetActionObjectByID(string actionID)
         {
             var d = currentDescription;
-            if (d == null || actionID == null)
+            if (d == null)
             {
                 return null;
             }
-            var actions = (d.Actions ?? Enumerable.Empty<DialogAction>())
-                .Concat(d.InAppPage != null && d.InAppPage.Actions != null ? d.InAppPage.Actions : Enumerable.Empty<DialogAction>());
-            var action = actions.FirstOrDefault(a => a != null && a.Next_ActionID != null && string.Equals(a.Next_ActionID.uid, actionID, StringComparison.OrdinalIgnoreCase));
-            return action != null ? action.Next_ActionID : null;
+            return WebCtrlDataModel.getActionIDObject(d.Actions, actionID) ?? (d.InAppPage != null ? WebCtrlDataModel.getActionIDObject(d.InAppPage.Actions, actionID) : null);
         }
 
         public void SizeAndPositionWindow(Window wnd, DialogSize size, DialogPos pos, bool isFrameless)

@@ -113,7 +113,14 @@ namespace Dialog_API
             if (!HasData)
                 return null;
 
-            List<DialogAction> actions = data.DialogDescription.InAppPage.Actions;
+            return getActionIDObject(data.DialogDescription.InAppPage.Actions, actionID);
+        }
+
+        /// <summary>
+        /// The same search in a list of actions (a dialog's too); a null list gives null.
+        /// </summary>
+        public static ActionIDObject getActionIDObject(List<DialogAction> actions, string actionID)
+        {
             if (actions == null)
                 return null;
 
