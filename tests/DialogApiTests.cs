@@ -28,14 +28,24 @@ namespace IxroVex.Tests
             try { Directory.Delete(dataDir, true); } catch (IOException) { }
         }
 
+        /// <summary>IxroVexKernel.initializeDialogAPI without a window, up to its client-info report; the licence is the demo (every key is refused).</summary>
+        static void InitializeDialogApi()
+        {
+            StartProgram();
+            DialogAPI.Instance.InitializeDialogAPI((int)TormeraViewType.Undefined, RSConfigWrapper.Instance, TormeraLicenseManager.Initialize(),
+                Environment.Is64BitOperatingSystem, "1920x1080", TormeraInfo.Instance.GetUUID(), null);
+        }
+
+        static string ReadLog()
+        {
+            using (var log = new StreamReader(new FileStream(Logger.LogFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return log.ReadToEnd();
+        }
+
         [Fact]
         public void TheClientInfoReportSetsTheUnpaidBuyNowButtonAndTheServersActionsNavigate()
         {
-            StartProgram();
-            var licence = TormeraLicenseManager.Initialize(); // demo: every key is refused
-            // IxroVexKernel's start without a window
-            DialogAPI.Instance.InitializeDialogAPI((int)TormeraViewType.Undefined, RSConfigWrapper.Instance, licence,
-                Environment.Is64BitOperatingSystem, "1920x1080", TormeraInfo.Instance.GetUUID(), null);
+            InitializeDialogApi();
             var early = DialogAPI.Instance.GetBuyNowButtonData(); // nothing from the server yet: the licence decides
             Assert.Null(early.caption);
             Assert.Equal(EnumBuyNowButtonStateType.BUY_BUTTON_TYPE_CLOSE, early.state); // the demo keeps its button
@@ -48,6 +58,8 @@ namespace IxroVex.Tests
             var update = DialogAPI.Instance.GetUpdateButtonData(); // the catalogue holds a newer version than the client's
             Assert.True(update.IsVisible);
             Assert.Equal("Update to 1.1.0.0", update.Caption);
+            // the buy-now button (and the start, exit and features validator's dialogs) opens the server's page in a window (WPF: not under Mono)
+            Assert.Throws<FileNotFoundException>(() => DialogAPI.Instance.ShowBuyNowDialog(EnumTormeraFeatures.BuyNow));
 
             // a server action of the context menu: a radio genre opens in the radio tab
             var menu = DialogAPI.Instance.GetContextMenu();
@@ -68,6 +80,39 @@ namespace IxroVex.Tests
             var radio = Assert.Single(navigations);
             Assert.Equal(ETabButtonsSelection.btnRadio, radio.Item1);
             Assert.Equal("/broadcast/radio/genre/g-rock", Assert.IsType<BroadcastNavigation>(radio.Item2).NavigationURL);
+        }
+
+        [Fact]
+        public void ARefusedFeatureShowsTheServersBuyNowPageForThatFeature()
+        {
+            InitializeDialogApi();
+            DialogAPI.Instance.featureUnavailable(EnumTormeraFeatures.Wishlist_ImportTunegenie); // invisible in the demo
+            string log = ReadLog();
+            Assert.Contains("FeatureUnavailable shows a BuyNow.", log);
+            Assert.Contains("PresentationFramework", log); // its page's window (WPF: not under Mono)
+        }
+
+        [Fact]
+        public void TheReportFillsTheFooterAndDashboardPanelsAndTheFooterHidesWhenTheMarketingSettingIsOff()
+        {
+            InitializeDialogApi();
+            DialogAPI.Instance.ReportToServer(ciReason.normalStartup);
+            var footer = DialogAPI.Instance.mainWndFooterWebCtrlDataModel;
+            var dashboard = DialogAPI.Instance.dashboardProposalsWebCtrlDataModel;
+            Assert.EndsWith("/web/footer", footer.AddressUrl);
+            Assert.EndsWith("/web/dashboard", dashboard.AddressUrl);
+            Assert.True(footer.IsVisible && dashboard.IsVisible);
+            Assert.Equal(60, footer.Height);
+            string actionID;
+            Assert.True(DialogAPI.parseActionUrl("action:Radio-Rock", out actionID)); // a link of the footer's page
+            Assert.Equal("footer", footer.getActionIDObject(actionID).source);
+            Assert.Null(dashboard.getActionIDObject(actionID));
+
+            CommonConfig.Instance.MarketingTormeraFooter = false;
+            footer.onCfgChanged(); // as the kernel's onMarketingSettingsChanged
+            Assert.False(footer.IsVisible);
+            Assert.Equal(0, footer.Height);
+            Assert.True(dashboard.IsVisible);
         }
 
         [Fact]
