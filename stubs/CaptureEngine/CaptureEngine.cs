@@ -195,11 +195,15 @@ namespace CaptureEngine
         }
 
         /// <summary>
-        /// Stops a running item; what was recorded so far stays. False when it was not running.
+        /// Stops a running item; what was recorded so far stays: a sound-card or screen recording ends
+        /// complete with it (finished), another stream is cut short (stopped). False when it was not running.
         /// </summary>
         public bool StopItem(int itemId)
         {
-            return endItem(itemId, CaptureEngineItemState.Stopped);
+            var item = GetItem(itemId);
+            bool complete = item != null && item.RecordedSec > 0
+                && (item.Request.Kind == CaptureEngineSourceKind.SoundCard || item.Request.Kind == CaptureEngineSourceKind.Screen);
+            return endItem(itemId, complete ? CaptureEngineItemState.Finished : CaptureEngineItemState.Stopped);
         }
 
         /// <summary>
