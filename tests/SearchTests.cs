@@ -96,9 +96,11 @@ namespace IxroVex.Tests
                 Assert.Equal("Bohemian Rhapsody", found.title); // the clip downloaded once (v2) is not reported again
 
                 // "show all" of a group asks for more results of that track only
-                var more = SearchResultsAPI.additionalSearchResults(found.groupID, "tsearch-R1", null, null);
-                more.Request();
-                var moreResults = Assert.IsType<TrackSearchResults>(more.Response).searchresults;
+                // (SearchOperation takes its rows from the resource's InsertItems events, not from the answer)
+                SearchResultsAPI.additionalSearchResults(found.groupID, "tsearch-R1", null, null).Request();
+                List<jData.ListItem> moreResults = null;
+                while (moreResults == null && events.TryTake(out TormeraAPIEventBase e, 15000))
+                    moreResults = (e as jData.events.List.InsertItems)?.data;
                 Assert.NotEmpty(moreResults);
                 Assert.All(moreResults, r => Assert.Equal(found.groupID, r.groupID));
             }

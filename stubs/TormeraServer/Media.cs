@@ -381,6 +381,10 @@ namespace TormeraServer
 				"albums", J.A(albums.Select(a => (JToken)jd.Album(a))),
 				"searchresults", J.A(results),
 				"accumulationInformation", accumulation);
+			// "show all": the extra results reach the list as InsertItems events, as a search's plugin results do
+			if (kind == "more" && results.Count > 0)
+				s.Queue(J.O("jData.events.List.InsertItems", "functionality", "media", "resource", resource, "revision", revision,
+					"data", J.A(results), "predecessorItemID", null));
 			// The search is complete at once; the client learns that by the accumulation event too.
 			s.Queue(J.O("jData.events.Entity.ReplaceEntity", "functionality", "media", "resource", resource, "revision", revision,
 				"livingobject", "accumulationInformation", "data", accumulation.DeepClone()));
