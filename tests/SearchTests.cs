@@ -238,6 +238,32 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void TheChartsAreRequestedForTheRecentnessOrPeriodChosenInTheMenu()
+        {
+            StartProgram();
+            RecentnessOptionMenuItem chosen = null;
+            var options = new MusicTasteOptionAndRecentnessOptionDataModel(item => chosen = item);
+            Assert.Equal("Popular", options.CurrentRecentnessDisplayText);
+            options.chooseRecentnessOption(options.RecentnessMenuItems.Single(i => i.ItemType == RecentnessMenuItemType.TimeHeader));
+            Assert.Null(chosen); // layout entries are not chosen
+            options.chooseRecentnessOption(options.RecentnessMenuItems.Single(i => i.RequestParam == "2020-2029"));
+            Assert.True(options.UpdateRecentnessOption(chosen));
+            Assert.False(options.UpdateRecentnessOption(chosen));
+            Assert.Equal("2020-2029", options.CurrentRecentnessDisplayText);
+
+            // what CommonSW's charts worker asks for (its getCurrentTimePeriodOrRecentness)
+            Func<CompilationResultSet, IEnumerable<string>> names = set => set.data.Select(c => c.compilation).OrderBy(n => n);
+            var decade = new TimePeriodOrRecentness(chosen.IsTimeperiod, chosen.RequestParam);
+            Assert.Equal(new[] { "All Time Top 5", "Pop Top Hits" }, names(ArtistBrowserAPI.getTopChartsCompilations(decade)));
+            Assert.Equal(new[] { "Pop Top Hits" }, names(ArtistBrowserAPI.getTopChartsCompilations(new TimePeriodOrRecentness(true, "2024"))));
+            Assert.Empty(names(ArtistBrowserAPI.getTopChartsCompilations(new TimePeriodOrRecentness(true, "1980-1989"))));
+            Assert.Equal(2, names(ArtistBrowserAPI.getTopChartsCompilations(new TimePeriodOrRecentness(false, "popular"))).Count()); // a recentness: all years
+            Assert.Equal(new[] { "Rock Classics" }, names(ArtistBrowserAPI.getGenreCompilations("g-rock", decade)));
+            Assert.Empty(names(ArtistBrowserAPI.getGenreCompilations("g-rock", new TimePeriodOrRecentness(true, "2010-2019"))));
+            Assert.Contains("Rock Classics", names(ArtistBrowserAPI.getSimilarCompilations("ar-queen", decade)));
+        }
+
+        [Fact]
         public void TheResultFilterStoresItsTextTrimmedAndLowerCaseAndResetsOnlyWhatDiffers()
         {
             ServerFixture.PointProgramAtServer();

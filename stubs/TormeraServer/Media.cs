@@ -25,15 +25,20 @@ namespace TormeraServer
 		}
 
 		/// <summary>Tracks of a time period: "year_all" all, "year_now" this year, "1970" one year, "1970-1979" a range.</summary>
-		private static IEnumerable<CatTrack> InPeriod(IEnumerable<CatTrack> tracks, string period)
+		private static IEnumerable<CatTrack> InPeriod(IEnumerable<CatTrack> tracks, string period) => InPeriod(tracks, period, t => t.year);
+
+		private static IEnumerable<CatCompilation> InPeriod(IEnumerable<CatCompilation> comps, string period) =>
+			InPeriod(comps, period, c => int.TryParse(c.year, out int y) ? y : 0);
+
+		private static IEnumerable<T> InPeriod<T>(IEnumerable<T> items, string period, Func<T, int> year)
 		{
-			if (Catalogue.IsAll(period)) return tracks;
-			if (Catalogue.Eq(period, "year_now")) return tracks.Where(t => t.year == DateTime.UtcNow.Year);
+			if (Catalogue.IsAll(period)) return items;
+			if (Catalogue.Eq(period, "year_now")) return items.Where(t => year(t) == DateTime.UtcNow.Year);
 			Match m = Regex.Match(period ?? string.Empty, @"(\d{4})(?:\D+(\d{4}))?");
-			if (!m.Success) return tracks;
+			if (!m.Success) return items;
 			int from = int.Parse(m.Groups[1].Value);
 			int to = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : from;
-			return tracks.Where(t => t.year >= from && t.year <= to);
+			return items.Where(t => year(t) >= from && year(t) <= to);
 		}
 
 		private static IEnumerable<CatTrack> Ordered(IEnumerable<CatTrack> tracks, string order)
@@ -158,7 +163,7 @@ namespace TormeraServer
 					}
 					case "charts":
 					{
-						var charts = Cat.compilations.Where(c => c.chart && (Catalogue.IsAll(x) || Catalogue.Eq(x, "year_now") || c.year == x || c.year.StartsWith(x)));
+						var charts = InPeriod(Cat.compilations.Where(c => c.chart), x);
 						return ResultSet("CompilationResultSet", charts.Select(c => (JToken)jd.Compilation(c)));
 					}
 				}
@@ -187,8 +192,8 @@ namespace TormeraServer
 						return ResultSet("TrackResultSet", tracks.Select(t => (JToken)jd.Track(t)));
 					}
 					case "compilations":
-						return ResultSet("CompilationResultSet", Cat.compilations.Where(c => (Catalogue.IsAll(genre) || Catalogue.Eq(c.genre, genre))
-							&& (Catalogue.IsAll(second) || c.year == second)).Take(Limit(req)).Select(c => (JToken)jd.Compilation(c)));
+						return ResultSet("CompilationResultSet", InPeriod(Cat.compilations.Where(c => Catalogue.IsAll(genre) || Catalogue.Eq(c.genre, genre)),
+							second).Take(Limit(req)).Select(c => (JToken)jd.Compilation(c)));
 				}
 			}
 			if (s.Length == 4 && last == "tracks")
