@@ -277,7 +277,7 @@ namespace SearchMusic
                     thread.IsBackground = true;
                     thread.Start();
                    
-                    // If loading threw, the exception is rethrown here and the info is not stored.
+                    // If loading threw, the exception is logged here and the info is stored as not loaded.
                     try
                     {
                         var resultTask = await tcs.Task;
