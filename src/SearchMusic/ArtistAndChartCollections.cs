@@ -12,13 +12,7 @@ namespace SearchMusic
     {
         public ArtistAndChartCollections(bool withDataSetter)
         {
-            IsDataHolder = withDataSetter;
         }
-
-        /// <summary>
-        /// True for the collections that hold the full data fetched from the server.
-        /// </summary>
-        public bool IsDataHolder { get; private set; }
 
         private List<SearchArtistGUIData> topArtists = new List<SearchArtistGUIData>();
         public List<SearchArtistGUIData> Top_Artists

@@ -41,8 +41,6 @@ namespace SearchMusic
             this.mediaDatabase = mediaDatabase;
         }
 
-        public WishesAndSearchBusinessLogicBase SearchBusinessLogic { get { return searchBusinessLogic; } }
-        public WishesBusinessLogic WishesBusinessLogic { get { return wishesBusinessLogic; } }
         public MediaManagerImplementation MediaManager { get { return mediaManager; } }
         public MusicOrganizerManaged MusicOrganizer { get { return musicOrganizer; } }
 

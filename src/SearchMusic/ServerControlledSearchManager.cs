@@ -90,17 +90,6 @@ namespace SearchMusic
             return true;
         }
 
-        public void cancelSearch(string searchId)
-        {
-            ServerControlledSearchOperation operation;
-            lock (runningSearches)
-            {
-                if (!runningSearches.TryGetValue(searchId, out operation))
-                    return;
-            }
-            operation.CancelSearchAsync(stopSendingReports: false);
-        }
-
         /// <summary>
         /// Only the operation registered under the id is removed, not a newer one that replaced it.
         /// </summary>

@@ -123,50 +123,6 @@ namespace Wishlist
         }
         #endregion
 
-        #region templists
-        /// <summary>
-        /// Rows of the last imported playlist (templist) as the plugin found them.
-        /// </summary>
-        public System.Collections.ObjectModel.ObservableCollection<SearchMusicItemBase> TemplistResults { get; } = new System.Collections.ObjectModel.ObservableCollection<SearchMusicItemBase>();
-
-        /// <summary>
-        /// Saves the results as a templist (temporary playlist) on the server, each tied to the
-        /// plugin and page it was found on. Returns the templist's uid, null when nothing was saved.
-        /// </summary>
-        public System.Threading.Tasks.Task<string> SaveAsTemplistAsync(string name, IList<SearchResultData> searchResults)
-        {
-            var templist = new IxroVex.Templist.LogicalTemplist(name);
-            foreach (SearchResultData result in searchResults ?? new List<SearchResultData>())
-            {
-                templist.Tracks.Add(new IxroVex.Templist.PhysicalTrack(result.Artist, result.Title,
-                    (result.ParentGroup?.ListItemData as jData.media.Track)?.trackUID,
-                    PluginsStore.FindSearchPlugin(result.Plugin),
-                    (result.ListItemData as jData.media.TrackSearchResult)?.resolvingInformation,
-                    result.IsVideo, TimeSpan.FromSeconds(result.DurationInSeconds)));
-            }
-            return IxroVex.Templist.TemplistBusinessLogic.Instance.CreateOrUpdateAsync(templist);
-        }
-
-        /// <summary>
-        /// Imports a playlist (the text of a playlist file or the address of a playlist page) as
-        /// a templist and lets the plugin search its tracks into TemplistResults. Returns the
-        /// templist's uid, null when the server did not take it.
-        /// </summary>
-        public async System.Threading.Tasks.Task<string> ImportPlaylistAsync(string name, string content, SearchPluginInfo plugin)
-        {
-            string uid = await IxroVex.Templist.TemplistBusinessLogic.Instance.ImportAsync(name, content);
-            if (!string.IsNullOrEmpty(uid))
-            {
-                await UIDispatcher.BeginInvoke(() =>
-                {
-                    TemplistResults.Clear();
-                    IxroVex.Templist.TemplistBusinessLogic.Instance.StartSearchOperation(plugin, uid, TemplistResults);
-                });
-            }
-            return uid;
-        }
-        #endregion
-
         #region extra info, quality, play
         /// <summary>
         /// The plugin that found the result is asked for what it knows about the page: album,
