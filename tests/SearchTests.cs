@@ -264,6 +264,70 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void AnArtistsNewsLinksComeFromTheServerAndAreEmptyWithoutAnArtist()
+        {
+            StartProgram();
+            Assert.Equal(new KeyValuePair<string, string>("QueenWillRock", "Queen"), StaticInfoAPI.GetArtistTwitterAndFacebook("ar-queen"));
+            var none = new KeyValuePair<string, string>(string.Empty, string.Empty);
+            Assert.Equal(none, StaticInfoAPI.GetArtistTwitterAndFacebook("ar-ledzep")); // an artist without links
+            Assert.Equal(none, StaticInfoAPI.GetArtistTwitterAndFacebook("ar-nobody")); // unknown to the server
+            Assert.Equal(none, StaticInfoAPI.GetArtistTwitterAndFacebook(null));
+        }
+
+        [Fact]
+        public void TheMusicTabShowsTheMainItemsOwnFilesAsTilesAndItsHistoryRestoresItemAndView()
+        {
+            StartProgram();
+            var (manager, mainTab) = (IxroVex.MM.MMHolder.MoManager, MainWndStatus.Instance.CurrentTabSelection);
+            var media = new MediaManager.MediaManagerImplementation(new MediaDatabase.MediaDatabase(), false);
+            IxroVex.MM.MMHolder.MoManager = media; // as SearchTormeraComponent joins it: the Music area's organizer child
+            MainWndStatus.Instance.CurrentTabSelection = ManagedInterfaces.TormeraTabViews.MOTab;
+            try
+            {
+                foreach (var (artist, title, album, genre, age) in new[] { ("Queen", "Bohemian Rhapsody", "A Night at the Opera", "Rock", 2),
+                    ("Queen", "Love of My Life", "A Night at the Opera", "Rock", 1), ("Adele", "Hello", "25", "Pop", 0) })
+                    media.Database.AddFile(new MediaManager.Model.MediaFile { Artist = artist, Title = title, Album = album, Genre = genre, DateAdded = DateTime.Now.AddDays(-age) });
+                var child = IxroVex.MM.MMHolder.MusicTabBusinessLogic;
+                var tab = (MediaManager.TabMusic.MusicTabBusinessLogic)child;
+                ArtistProposal queen = SearchProposalItem.getArtistProposalFromCacheOrServer("Queen");
+
+                // the main item: checked, applied, or reported invalid
+                Assert.True(child.IsMainItemValid(queen, out string message) && message == null);
+                Assert.False(child.IsMainItemValid(SearchProposalItem.getArtistProposalFromCacheOrServer("Led Zeppelin"), out message));
+                Assert.Equal("Led Zeppelin is not in your music collection", message);
+                child.OnSelectionDoneInSearchProposals(queen, false);
+                Assert.Equal(new[] { "Bohemian Rhapsody", "Love of My Life" }, tab.ShownFiles.Select(f => f.Title).OrderBy(t => t));
+                Assert.Equal(Music.MainItemButtonStates.CanPlay, child.MainItemButtonState);
+                UIDispatcher.BeginInvoke(() => { }).Wait(); // the overview tiles are built on the UI thread
+                var overview = tab.OverviewBusinessLogic.DataModel;
+                Assert.Equal(2, overview.Tracks.Count);
+                Assert.Equal("A Night at the Opera", overview.Albums.Cast<Music.OverviewAlbumItem>().Single().Title);
+                Assert.Equal("Queen", overview.Artists.Cast<Music.OverviewArtistItem>().Single().Name);
+                child.OnInvalidMainItem();
+                Assert.Empty(tab.ShownFiles);
+
+                // history: the Music data model keeps the organizer's entry (item and view) when the main item changes
+                var music = new Music.MusicDataModel();
+                child.ChangeView(MediaManager.TabMusic.ViewDisplayTypes.NEWS);
+                music.ChangeMainItemSelection(queen);
+                child.ChangeView(MediaManager.TabMusic.ViewDisplayTypes.RICHLIST);
+                music.ChangeMainItemSelection(new GenreProposal("g-pop", "Pop"));
+                child.OnSelectionDoneInSearchProposals(music.MainItemSelection, false);
+                Assert.Equal("Hello", tab.ShownFiles.Single().Title);
+                var entry = Assert.IsType<MediaManager.TabMusic.MoHistoryItem>(music.PopFromItemHistory());
+                child.SearchByItemFromHistory(entry);
+                Assert.Equal(MediaManager.TabMusic.ViewDisplayTypes.NEWS, tab.CurrentView);
+                child.RefreshNews(); // the news view: newest first
+                Assert.Equal(new[] { "Love of My Life", "Bohemian Rhapsody" }, tab.ShownFiles.Select(f => f.Title));
+            }
+            finally
+            {
+                IxroVex.MM.MMHolder.MoManager = manager;
+                MainWndStatus.Instance.CurrentTabSelection = mainTab;
+            }
+        }
+
+        [Fact]
         public void TheResultFilterStoresItsTextTrimmedAndLowerCaseAndResetsOnlyWhatDiffers()
         {
             ServerFixture.PointProgramAtServer();
