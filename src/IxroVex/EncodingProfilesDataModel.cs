@@ -83,8 +83,8 @@ namespace IxroVex
         }
 
         /// <summary>
-        /// Per format: a keep-original profile (re-encodes only what is not already in the
-        /// format) and read-only profiles per bit rate (lossy) or sample rate (lossless).
+        /// Per format: a keep-original profile (keeps the source's format, no re-encoding)
+        /// and read-only profiles per bit rate (lossy) or sample rate (lossless).
         /// Example names: "MP3_KEEP", "MP3_320", "FLAC_96000".
         /// </summary>
         private static List<Profile> createAudioProfiles()

@@ -8,8 +8,9 @@ using EncodingProfiles;
 namespace PostProcessing
 {
     /// <summary>
-    /// Converts one file with ffmpeg into the format of an encoding profile. The result is
-    /// written next to the source (name.ext of the profile, "name (2).ext" when that exists).
+    /// Converts one file with ffmpeg into the format of an encoding profile (keep-original keeps
+    /// the source's format). The result is written next to the source (name.ext of the profile,
+    /// "name (2).ext" when that exists).
     /// Progress comes from the time ffmpeg reports against the source's length.
     /// </summary>
     public class ConvertJob : PPQJob
@@ -58,7 +59,7 @@ namespace PostProcessing
         {
             string folder = Path.GetDirectoryName(sourcePath) ?? string.Empty;
             string name = Path.GetFileNameWithoutExtension(sourcePath);
-            string ext = extensionOf(profile);
+            string ext = profile.EncodingProfileSettings.IsKeepOriginal ? Path.GetExtension(sourcePath) : extensionOf(profile);
             string target = Path.Combine(folder, name + ext);
             for (int i = 2; File.Exists(target) || string.Equals(target, sourcePath, StringComparison.OrdinalIgnoreCase); i++)
                 target = Path.Combine(folder, string.Format("{0} ({1}){2}", name, i, ext));
@@ -72,27 +73,18 @@ namespace PostProcessing
         public string BuildArguments()
         {
             var s = profile.EncodingProfileSettings;
-            // Keep original copies a stream that is already in the profile's format and encodes
-            // only the others (in the best quality of the format).
-            bool copy = s.IsKeepOriginal && string.Equals(Path.GetExtension(sourcePath), extensionOf(profile), StringComparison.OrdinalIgnoreCase);
             string codecs;
             if (profile.IsAudio)
             {
-                codecs = "-vn -c:a " + (copy ? "copy" : s.Codec);
-                if (s.IsKeepOriginal && !copy && !s.IsLossless)
-                    codecs += " -b:a 320k";
+                codecs = "-vn -c:a " + (s.IsKeepOriginal ? "copy" : s.Codec);
                 if (!s.IsKeepOriginal && !s.IsLossless && s.EncodingProfileBitRate > 0)
                     codecs += " -b:a " + s.EncodingProfileBitRate + "k";
                 if (!s.IsKeepOriginal && s.IsLossless && s.EncodingProfileSampleRate > 0)
                     codecs += " -ar " + s.EncodingProfileSampleRate;
             }
-            else if (copy)
-            {
-                codecs = "-c copy";
-            }
             else if (s.IsKeepOriginal)
             {
-                codecs = "-c:v libx264 -crf 18 -c:a aac";
+                codecs = "-c copy";
             }
             else
             {
