@@ -9,13 +9,11 @@ namespace EncodingProfiles
     public class ProfileGroup
     {
         private readonly System.Func<string> readSelectedName;
-        private readonly System.Action<string> writeSelectedName;
 
-        public ProfileGroup(List<Profile> profiles, System.Func<string> readSelectedName, System.Action<string> writeSelectedName)
+        public ProfileGroup(List<Profile> profiles, System.Func<string> readSelectedName)
         {
             Profiles = profiles;
             this.readSelectedName = readSelectedName;
-            this.writeSelectedName = writeSelectedName;
         }
 
         public List<Profile> Profiles { get; private set; }
@@ -29,11 +27,6 @@ namespace EncodingProfiles
             {
                 string name = readSelectedName != null ? readSelectedName() : null;
                 return Profiles.FirstOrDefault(p => p.Name == name) ?? Profiles.FirstOrDefault();
-            }
-            set
-            {
-                if (value != null && writeSelectedName != null)
-                    writeSelectedName(value.Name);
             }
         }
     }

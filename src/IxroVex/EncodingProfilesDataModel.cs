@@ -32,11 +32,11 @@ namespace IxroVex
             videoProfiles = createVideoProfiles();
 
             Audio = new ProfileGroup(audioProfiles.Where(p => !p.EncodingProfileSettings.IsLossless).ToList(),
-                () => EncodingProfilesConfig.Instance.AudioProfile, name => EncodingProfilesConfig.Instance.AudioProfile = name);
+                () => EncodingProfilesConfig.Instance.AudioProfile);
             AudioHq = new ProfileGroup(audioProfiles.Where(p => p.EncodingProfileSettings.IsLossless || p.EncodingProfileSettings.IsKeepOriginal).ToList(),
-                () => EncodingProfilesConfig.Instance.AudioHqProfile, name => EncodingProfilesConfig.Instance.AudioHqProfile = name);
+                () => EncodingProfilesConfig.Instance.AudioHqProfile);
             Video = new ProfileGroup(videoProfiles,
-                () => EncodingProfilesConfig.Instance.VideoProfile, name => EncodingProfilesConfig.Instance.VideoProfile = name);
+                () => EncodingProfilesConfig.Instance.VideoProfile);
         }
 
         /// <summary>
