@@ -65,7 +65,7 @@ namespace IxroVex
 
         private static readonly string[] lossyAudioFormats = { "MP3", "AAC", "M4A", "OGG", "WMA" };
         private static readonly string[] losslessAudioFormats = { "FLAC", "WAV" };
-        private static readonly int[] bitRates = { 128, 160, 192, 256, 320 };
+        private static readonly int[] bitRates = { 96, 128, 160, 192, 256, 320 };
         private static readonly int[] sampleRates = { 44100, 96000, 192000 };
 
         private static string audioCodec(string format)
