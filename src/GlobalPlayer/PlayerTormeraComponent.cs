@@ -41,7 +41,7 @@ namespace GlobalPlayer
                 queue.PodcastDownloadUrlResolver = IxroVex.TormeraServerAPI.BroadcastEpisodeAPI.getPodcastDownloadUrl;
 
             if (EqualizerDataModel.Instance.EqualizerBusinessLogic == null)
-                new EqualizerBusinessLogic(EqualizerDataModel.Instance, null);
+                new EqualizerBusinessLogic(EqualizerDataModel.Instance, LivePlayer.LivePlayerStandIn.setEqualizerGains);
 
             // The engine's live player plays library files, podcast episodes and the items of tabs
             // that play them themselves.

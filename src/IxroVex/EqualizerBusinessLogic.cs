@@ -25,11 +25,6 @@ namespace IxroVex
             apply();
         }
 
-        /// <summary>
-        /// The gains last handed to the engine.
-        /// </summary>
-        public double[] AppliedGains { get; private set; } = new double[EqualizerDataModel.FrequencyBandsCount];
-
         public bool isEqualizerUsedByCurrentPlayingItem()
         {
             var controls = GlobalPlayerControlsDataModel.Instance;
@@ -55,7 +50,6 @@ namespace IxroVex
             var gains = new double[EqualizerDataModel.FrequencyBandsCount];
             if (dataModel.IsEqualizerActive)
                 Array.Copy(dataModel.VolumeValues, gains, gains.Length);
-            AppliedGains = gains;
             logger.Debug("equalizer " + (dataModel.IsEqualizerActive ? "on: " + dataModel.ValuesAsString : "off"));
             if (applyGains != null)
                 applyGains(gains);

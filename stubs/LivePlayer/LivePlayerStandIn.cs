@@ -154,5 +154,16 @@ namespace LivePlayer
                     ItemDisplayAndPlayerBusinessLogic.trackEnded(this, SolneTor.TrackEndState.FinishedOk);
             }
         }
+
+        /// <summary>
+        /// The engine applies the equalizer to all it plays: it keeps the gains (dB per band)
+        /// handed on last.
+        /// </summary>
+        public static double[] EqualizerGains { get; private set; }
+
+        public static void setEqualizerGains(double[] gains)
+        {
+            EqualizerGains = gains;
+        }
     }
 }
