@@ -43,11 +43,11 @@ namespace IxroVex.Tests
             try { Directory.Delete(dir, true); } catch (IOException) { }
         }
 
-        string MakeVideo(int seconds)
+        string MakeVideo(int seconds, int keyFrameDistance = 50)
         {
             string file = Path.Combine(dir, "clip.mp4");
             var p = Process.Start(new ProcessStartInfo("ffmpeg",
-                $"-v error -f lavfi -i testsrc=size=320x240:rate=25:duration={seconds} -c:v mpeg4 -g 50 -y \"{file}\"") { UseShellExecute = false });
+                $"-v error -f lavfi -i testsrc=size=320x240:rate=25:duration={seconds} -c:v mpeg4 -g {keyFrameDistance} -y \"{file}\"") { UseShellExecute = false });
             p.WaitForExit();
             Assert.True(File.Exists(file));
             return file;
@@ -195,6 +195,28 @@ namespace IxroVex.Tests
             var both = FFMpegHelper.GetVideoInfo(host.ResultPath);
             Assert.Equal(new[] { 320, 136 }, new[] { both.Width, both.Height });
             Assert.Equal(3, both.Duration, 0);
+        }
+
+        [Fact]
+        public async Task KeyFrameMarksOfARangeWhoseProbeAFastScrollCancelledComeWithTheNextViewOfIt()
+        {
+            var editor = new VideoEditorBusinessLogic(MakeVideo(125, 1), null); // every frame a key frame: a probe takes a while
+            await editor.InitializeAsync();
+            var vm = editor.Vm;
+            int marksChanged = 0;
+            vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.AllKeyFramePositions)) marksChanged++; };
+            Func<double, double, bool> marked = (from, to) => vm.AllKeyFramePositions?.Any(t => t > from && t < to) == true;
+
+            vm.CurrentInterval = new TimeInterval(10, 20); // key frames of 5..25 are probed
+            Until(() => marked(20, 25));
+            int before = marksChanged;
+            vm.CurrentInterval = new TimeInterval(30, 70); // 25..90 is probed, next to 5..25
+            Until(() => marksChanged > before);
+            vm.CurrentInterval = new TimeInterval(110, 120); // scrolled on before that probe ended
+            Until(() => marked(110, 120));
+            Assert.False(marked(45, 55));
+            vm.CurrentInterval = new TimeInterval(30, 70);
+            Until(() => marked(45, 55));
         }
 
         [Fact]

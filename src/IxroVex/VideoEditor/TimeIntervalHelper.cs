@@ -128,11 +128,11 @@ namespace IxroVex.VideoEditor
                     {
                         var newItem = MergeItems(lastItem.Value, pair.Value);
                         tempDictionary.Remove(lastItem.Key);
-                        // The key is removed before its End is changed and then re-added, because
-                        // a sorted dictionary must not hold a key whose ordering changed while
-                        // stored.
-                        lastItem.Key.End = pair.Key.End;
-                        tempDictionary[lastItem.Key] = newItem;
+                        // The merged range goes into a copy of the key: the snapshot taken before
+                        // this call shares the keys, and a cancel restores it.
+                        var mergedKey = lastItem.Key.Clone;
+                        mergedKey.End = pair.Key.End;
+                        tempDictionary[mergedKey] = newItem;
                         reencoded = true;
                     }
                     else
