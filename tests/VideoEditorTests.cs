@@ -53,34 +53,39 @@ namespace IxroVex.Tests
             return file;
         }
 
+        /// <summary>Saves as the editor's view does, which takes the output while the session holds it.</summary>
+        static async Task<FFMpegHelper.VideoFileInfo> Save(VideoEditorBusinessLogic editor)
+        {
+            FFMpegHelper.VideoFileInfo output = null;
+            editor.Saved += (s, e) => output = FFMpegHelper.GetVideoInfo(editor.OutputPath);
+            Assert.True(await editor.SaveAsync(null));
+            Assert.False(Directory.Exists(editor.CurrentSessionFolder)); // the session is deleted
+            return output;
+        }
+
         [Fact]
-        public async Task EditorOpensARealVideoAndSavesACutBesideItWithItsAdsShifted()
+        public async Task EditorOpensARealVideoAndSavesACutWithItsAdsShifted()
         {
             string file = MakeVideo(20);
             var ads = new List<FragmentToSkip> { new FragmentToSkip { startTime = 12, endTime = 14, title = "Ad" } };
-            var host = new VideoEditorHost(file, ads);
-            await host.InitializeAsync();
-            var vm = host.Vm;
+            var editor = new VideoEditorBusinessLogic(file, ads);
+            await editor.InitializeAsync();
+            var vm = editor.Vm;
             Assert.Equal(320, vm.Cropper.OriginalSize.Width);
             Assert.Equal(240, vm.Cropper.OriginalSize.Height);
             Assert.Equal(25, vm.Framerate);
             Assert.Equal(20, vm.TotalTime, 1);
             Assert.Equal(12, vm.VideoIntervals.Single().Start);
             // key frames every 2 s (-g 50), as ffprobe reports them
-            Assert.Equal(6, await host.BusinessLogic.FramesManager.GetNextKeyFrame(5.2), 2);
-            Assert.Equal(8, await host.BusinessLogic.FramesManager.GetPrevKeyFrame(9.1), 2);
+            Assert.Equal(6, await editor.FramesManager.GetNextKeyFrame(5.2), 2);
+            Assert.Equal(8, await editor.FramesManager.GetPrevKeyFrame(9.1), 2);
 
             vm.AllIntervals = new List<TimeInterval> { new TimeInterval(0, 5.2), new TimeInterval(5.2, 9.2) { IsIncluded = false }, new TimeInterval(9.2, 20) };
-            Assert.True(await host.SaveAsync(VideoEditorBusinessLogic.Results.KeepBoth));
-
-            Assert.Equal(Path.Combine(dir, "clip (edited).mp4"), host.ResultPath);
-            Assert.Equal(16, FFMpegHelper.GetVideoInfo(host.ResultPath).Duration, 0);
-            Assert.Equal(20, FFMpegHelper.GetVideoInfo(file).Duration, 0); // KeepBoth leaves the source
-            var ad = host.ResultFragments.Single();
-            Assert.Equal(8, ad.startTime, 3);
-            Assert.Equal(10, ad.endTime, 3);
-            Assert.Equal(VideoEditorBusinessLogic.Results.KeepBoth, await host.BusinessLogic.WaitForFinishAsync());
-            Assert.False(Directory.Exists(host.BusinessLogic.CurrentSessionFolder)); // the session is deleted
+            Assert.Equal(16, (await Save(editor)).Duration, 0);
+            Assert.Equal(20, FFMpegHelper.GetVideoInfo(file).Duration, 0); // the source stays
+            var ad = editor.CutVideoIntervals().Single();
+            Assert.Equal(8, ad.Start, 3);
+            Assert.Equal(10, ad.End, 3);
         }
 
         [Fact]
@@ -88,12 +93,11 @@ namespace IxroVex.Tests
         {
             string file = Path.Combine(dir, "broken.mp4");
             File.WriteAllText(file, "not a video");
-            var host = new VideoEditorHost(file, null);
-            await host.InitializeAsync();
-            Assert.False(host.Vm.IsLoading);
-            Assert.Equal(0, host.Vm.TotalTime);
-            Assert.False(await host.SaveAsync(VideoEditorBusinessLogic.Results.Overwrite));
-            Assert.Null(host.ResultPath);
+            var editor = new VideoEditorBusinessLogic(file, null);
+            await editor.InitializeAsync();
+            Assert.False(editor.Vm.IsLoading);
+            Assert.Equal(0, editor.Vm.TotalTime);
+            Assert.False(await editor.SaveAsync(null));
             Assert.Equal("not a video", File.ReadAllText(file));
         }
 
@@ -176,23 +180,20 @@ namespace IxroVex.Tests
         public async Task ACropPresetIsSavedAloneOrWithACut()
         {
             string file = MakeVideo(4);
-            var host = new VideoEditorHost(file, null);
-            await host.InitializeAsync();
-            var cropper = host.Vm.Cropper;
+            var editor = new VideoEditorBusinessLogic(file, null);
+            await editor.InitializeAsync();
+            var cropper = editor.Vm.Cropper;
             cropper.MainAspectRatios.Single(a => a.Size == new System.Windows.Size(16, 9)).SelectCommand.Execute(null);
             Assert.Equal(new System.Windows.Rect(0, 30, 320, 180), cropper.CropRect);
-            Assert.True(await host.SaveAsync(VideoEditorBusinessLogic.Results.KeepBoth)); // crop only
-            var cropped = FFMpegHelper.GetVideoInfo(host.ResultPath);
+            var cropped = await Save(editor); // crop only
             Assert.Equal(new[] { 320, 180 }, new[] { cropped.Width, cropped.Height });
             Assert.Equal(4, cropped.Duration, 0);
 
-            host = new VideoEditorHost(file, null);
-            await host.InitializeAsync();
-            host.Vm.Cropper.SelectedAspectRatio = host.Vm.Cropper.MainAspectRatios.Single(a => a.Size == new System.Windows.Size(21, 9));
-            host.Vm.AllIntervals = new List<TimeInterval> { new TimeInterval(0, 1), new TimeInterval(1, 2) { IsIncluded = false }, new TimeInterval(2, 4) };
-            Assert.True(await host.SaveAsync(VideoEditorBusinessLogic.Results.KeepBoth)); // cut and crop
-            Assert.EndsWith("clip (edited 2).mp4", host.ResultPath);
-            var both = FFMpegHelper.GetVideoInfo(host.ResultPath);
+            editor = new VideoEditorBusinessLogic(file, null);
+            await editor.InitializeAsync();
+            editor.Vm.Cropper.SelectedAspectRatio = editor.Vm.Cropper.MainAspectRatios.Single(a => a.Size == new System.Windows.Size(21, 9));
+            editor.Vm.AllIntervals = new List<TimeInterval> { new TimeInterval(0, 1), new TimeInterval(1, 2) { IsIncluded = false }, new TimeInterval(2, 4) };
+            var both = await Save(editor); // cut and crop
             Assert.Equal(new[] { 320, 136 }, new[] { both.Width, both.Height });
             Assert.Equal(3, both.Duration, 0);
         }
