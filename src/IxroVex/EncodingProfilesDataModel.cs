@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using EncodingProfiles;
+using IxroVex.VideoEditor;
 using ManagedConfig;
 
 namespace IxroVex
@@ -233,31 +234,14 @@ namespace IxroVex
 
         /// <summary>
         /// Encodes a tenth of a second of a black picture with the encoder; the encoder works when
-        /// ffmpeg ends without error.
+        /// ffmpeg ends without error within 15 s.
         /// </summary>
         private static bool testEncoder(string encoder)
         {
             try
             {
-                var startInfo = new ProcessStartInfo("ffmpeg" + (Environment.Is64BitOperatingSystem ? "_x64" : "_32"))
-                {
-                    Arguments = "-hide_banner -v error -f lavfi -i color=c=black:s=256x144:d=0.1 -c:v " + encoder + " -f null - RS 65535",
-                    CreateNoWindow = true,
-                    UseShellExecute = false,
-                    RedirectStandardError = true,
-                    RedirectStandardOutput = true,
-                };
-                using (var process = Process.Start(startInfo))
-                {
-                    process.StandardOutput.ReadToEnd();
-                    process.StandardError.ReadToEnd();
-                    if (!process.WaitForExit(15000))
-                    {
-                        process.Kill();
-                        return false;
-                    }
-                    return process.ExitCode == 0;
-                }
+                return FFMpegHelper.RunFFMpegAsync("-hide_banner -v error -f lavfi -i color=c=black:s=256x144:d=0.1 -c:v " + encoder + " -f null -",
+                    line => { }, new CancellationTokenSource(15000).Token).Result;
             }
             catch (Exception e)
             {

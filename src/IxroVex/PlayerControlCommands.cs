@@ -34,8 +34,14 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            try { BusinessLogic.Play(); } finally { commandHandlingInProgress = false; }
-            commandHandlingInProgress = false;
+            try
+            {
+                BusinessLogic.Play();
+            }
+            finally
+            {
+                commandHandlingInProgress = false;
+            }
         }
 
         public static bool CanExecutePlay()
@@ -51,8 +57,14 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            try { BusinessLogic.Stop(); } finally { commandHandlingInProgress = false; }
-            commandHandlingInProgress = false;
+            try
+            {
+                BusinessLogic.Stop();
+            }
+            finally
+            {
+                commandHandlingInProgress = false;
+            }
         }
 
         public static bool CanExecuteStop()
@@ -66,8 +78,14 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            try { BusinessLogic.Pause(); } finally { commandHandlingInProgress = false; }
-            commandHandlingInProgress = false;
+            try
+            {
+                BusinessLogic.Pause();
+            }
+            finally
+            {
+                commandHandlingInProgress = false;
+            }
         }
 
         public static bool CanExecutePause()
@@ -81,8 +99,14 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            try { BusinessLogic.Next(); } finally { commandHandlingInProgress = false; }
-            commandHandlingInProgress = false;
+            try
+            {
+                BusinessLogic.Next();
+            }
+            finally
+            {
+                commandHandlingInProgress = false;
+            }
         }
 
         public static void Previous()
@@ -91,8 +115,14 @@ namespace IxroVex
             if (commandHandlingInProgress) return;
 
             commandHandlingInProgress = true;
-            try { BusinessLogic.Previous(); } finally { commandHandlingInProgress = false; }
-            commandHandlingInProgress = false;
+            try
+            {
+                BusinessLogic.Previous();
+            }
+            finally
+            {
+                commandHandlingInProgress = false;
+            }
         }
 
         /// <summary>

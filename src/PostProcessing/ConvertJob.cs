@@ -1,9 +1,11 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using EncodingProfiles;
+using IxroVex.VideoEditor;
 
 namespace PostProcessing
 {
@@ -23,12 +25,11 @@ namespace PostProcessing
         private readonly Profile profile;
         private readonly string videoEncoder;
         private readonly object syncObject = new object();
+        private readonly CancellationTokenSource stopSource = new CancellationTokenSource();
 
-        private Process process;
         private JobStateType state = JobStateType.JobStateQueued;
         private double durationSeconds;
         private int progress;
-        private bool stopRequested;
 
         /// <param name="videoEncoder">The video encoder to use (a GPU encoder when one is on);
         /// null takes the profile's codec.</param>
@@ -106,32 +107,9 @@ namespace PostProcessing
                 setState(JobStateType.JobStateFinishedUnsuccessful);
                 return false;
             }
-            try
-            {
-                var startInfo = new ProcessStartInfo("ffmpeg" + (Environment.Is64BitOperatingSystem ? "_x64" : "_32"))
-                {
-                    Arguments = BuildArguments() + " RS 65535",
-                    CreateNoWindow = true,
-                    UseShellExecute = false,
-                    RedirectStandardError = true,
-                    RedirectStandardOutput = true,
-                };
-                process = new Process { StartInfo = startInfo, EnableRaisingEvents = true };
-                process.ErrorDataReceived += (s, e) => parseProgress(e.Data);
-                process.OutputDataReceived += (s, e) => { };
-                process.Exited += onExited;
-                setState(JobStateType.JobStateActive);
-                process.Start();
-                process.BeginErrorReadLine();
-                process.BeginOutputReadLine();
-                return true;
-            }
-            catch (Exception e)
-            {
-                logger.Warn("conversion of " + sourcePath + " not started: " + e.Message);
-                setState(JobStateType.JobStateFinishedUnsuccessful);
-                return false;
-            }
+            setState(JobStateType.JobStateActive);
+            FFMpegHelper.RunFFMpegAsync(BuildArguments(), parseProgress, stopSource.Token).ContinueWith(onExited);
+            return true;
         }
 
         private void parseProgress(string line)
@@ -155,13 +133,13 @@ namespace PostProcessing
                 + double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
         }
 
-        private void onExited(object sender, EventArgs e)
+        private void onExited(Task<bool> run)
         {
-            int exitCode = -1;
-            try { exitCode = process.ExitCode; } catch (InvalidOperationException) { }
-            if (stopRequested)
+            if (run.IsFaulted)
+                logger.Warn("conversion of " + sourcePath + " not run: " + run.Exception.InnerException.Message);
+            if (stopSource.IsCancellationRequested)
                 setState(JobStateType.JobStateCancelled);
-            else if (exitCode == 0 && File.Exists(TargetPath))
+            else if (run.Status == TaskStatus.RanToCompletion && run.Result && File.Exists(TargetPath))
                 setState(JobStateType.JobStateFinishedSuccessful);
             else
                 setState(JobStateType.JobStateFinishedUnsuccessful);
@@ -169,26 +147,14 @@ namespace PostProcessing
 
         public override bool stopJob()
         {
-            stopRequested = true;
-            try
-            {
-                if (process != null && !process.HasExited)
-                    process.Kill();
-                else
-                    setState(JobStateType.JobStateCancelled);
-            }
-            catch (InvalidOperationException)
-            {
+            stopSource.Cancel();
+            if (getState() != JobStateType.JobStateActive)
                 setState(JobStateType.JobStateCancelled);
-            }
             return true;
         }
 
         public override void releaseJob()
         {
-            if (process != null)
-                process.Dispose();
-            process = null;
             if (getState() != JobStateType.JobStateFinishedSuccessful && File.Exists(TargetPath))
             {
                 try { File.Delete(TargetPath); } catch (IOException) { }

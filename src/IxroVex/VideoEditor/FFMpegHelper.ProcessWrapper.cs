@@ -1,10 +1,21 @@
+using System;
 using System.Threading;
+using System.Threading.Tasks;
 using ManagedInterfaces;
 
 namespace IxroVex.VideoEditor
 {
     public static partial class FFMpegHelper
     {
+        /// <summary>
+        /// Runs ffmpeg until it ends or the token kills it, handing each line it reports to
+        /// onReport; true when it ended without error.
+        /// </summary>
+        public static Task<bool> RunFFMpegAsync(string argumets, Action<string> onReport, CancellationToken cancellationToken)
+        {
+            return Task.Run(() => new ProcessWrapper(false, argumets, cancellationToken).StartAndWait(onReport), cancellationToken);
+        }
+
         private partial class ProcessWrapper
         {
             /// <summary>
@@ -16,6 +27,13 @@ namespace IxroVex.VideoEditor
             {
                 this.progress = progress;
                 this.timeInterval = timeInterval;
+            }
+
+            public bool StartAndWait(Action<string> onReport)
+            {
+                process.ErrorDataReceived += (s, e) => onReport(e.Data);
+                StartAndWait();
+                return process.ExitCode == 0;
             }
         }
     }
