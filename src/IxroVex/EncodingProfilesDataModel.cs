@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using EncodingProfiles;
+using IxroVex.VideoEditor;
 using ManagedConfig;
 
 namespace IxroVex
@@ -32,11 +33,11 @@ namespace IxroVex
             videoProfiles = createVideoProfiles();
 
             Audio = new ProfileGroup(audioProfiles.Where(p => !p.EncodingProfileSettings.IsLossless).ToList(),
-                () => EncodingProfilesConfig.Instance.AudioProfile, name => EncodingProfilesConfig.Instance.AudioProfile = name);
+                () => EncodingProfilesConfig.Instance.AudioProfile);
             AudioHq = new ProfileGroup(audioProfiles.Where(p => p.EncodingProfileSettings.IsLossless || p.EncodingProfileSettings.IsKeepOriginal).ToList(),
-                () => EncodingProfilesConfig.Instance.AudioHqProfile, name => EncodingProfilesConfig.Instance.AudioHqProfile = name);
+                () => EncodingProfilesConfig.Instance.AudioHqProfile);
             Video = new ProfileGroup(videoProfiles,
-                () => EncodingProfilesConfig.Instance.VideoProfile, name => EncodingProfilesConfig.Instance.VideoProfile = name);
+                () => EncodingProfilesConfig.Instance.VideoProfile);
         }
 
         /// <summary>
@@ -65,7 +66,7 @@ namespace IxroVex
 
         private static readonly string[] lossyAudioFormats = { "MP3", "AAC", "M4A", "OGG", "WMA" };
         private static readonly string[] losslessAudioFormats = { "FLAC", "WAV" };
-        private static readonly int[] bitRates = { 128, 160, 192, 256, 320 };
+        private static readonly int[] bitRates = { 96, 128, 160, 192, 256, 320 };
         private static readonly int[] sampleRates = { 44100, 96000, 192000 };
 
         private static string audioCodec(string format)
@@ -83,8 +84,8 @@ namespace IxroVex
         }
 
         /// <summary>
-        /// Per format: a keep-original profile (re-encodes only what is not already in the
-        /// format) and read-only profiles per bit rate (lossy) or sample rate (lossless).
+        /// Per format: a keep-original profile (keeps the source's format, no re-encoding)
+        /// and read-only profiles per bit rate (lossy) or sample rate (lossless).
         /// Example names: "MP3_KEEP", "MP3_320", "FLAC_96000".
         /// </summary>
         private static List<Profile> createAudioProfiles()
@@ -233,31 +234,14 @@ namespace IxroVex
 
         /// <summary>
         /// Encodes a tenth of a second of a black picture with the encoder; the encoder works when
-        /// ffmpeg ends without error.
+        /// ffmpeg ends without error within 15 s.
         /// </summary>
         private static bool testEncoder(string encoder)
         {
             try
             {
-                var startInfo = new ProcessStartInfo("ffmpeg" + (Environment.Is64BitOperatingSystem ? "_x64" : "_32"))
-                {
-                    Arguments = "-hide_banner -v error -f lavfi -i color=c=black:s=256x144:d=0.1 -c:v " + encoder + " -f null - RS 65535",
-                    CreateNoWindow = true,
-                    UseShellExecute = false,
-                    RedirectStandardError = true,
-                    RedirectStandardOutput = true,
-                };
-                using (var process = Process.Start(startInfo))
-                {
-                    process.StandardOutput.ReadToEnd();
-                    process.StandardError.ReadToEnd();
-                    if (!process.WaitForExit(15000))
-                    {
-                        process.Kill();
-                        return false;
-                    }
-                    return process.ExitCode == 0;
-                }
+                return FFMpegHelper.RunFFMpegAsync("-hide_banner -v error -f lavfi -i color=c=black:s=256x144:d=0.1 -c:v " + encoder + " -f null -",
+                    line => { }, new CancellationTokenSource(15000).Token).Result;
             }
             catch (Exception e)
             {

@@ -1,15 +1,18 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using EncodingProfiles;
+using IxroVex.VideoEditor;
 
 namespace PostProcessing
 {
     /// <summary>
-    /// Converts one file with ffmpeg into the format of an encoding profile. The result is
-    /// written next to the source (name.ext of the profile, "name (2).ext" when that exists).
+    /// Converts one file with ffmpeg into the format of an encoding profile (keep-original keeps
+    /// the source's format). The result is written next to the source (name.ext of the profile,
+    /// "name (2).ext" when that exists).
     /// Progress comes from the time ffmpeg reports against the source's length.
     /// </summary>
     public class ConvertJob : PPQJob
@@ -22,12 +25,11 @@ namespace PostProcessing
         private readonly Profile profile;
         private readonly string videoEncoder;
         private readonly object syncObject = new object();
+        private readonly CancellationTokenSource stopSource = new CancellationTokenSource();
 
-        private Process process;
         private JobStateType state = JobStateType.JobStateQueued;
         private double durationSeconds;
         private int progress;
-        private bool stopRequested;
 
         /// <param name="videoEncoder">The video encoder to use (a GPU encoder when one is on);
         /// null takes the profile's codec.</param>
@@ -58,7 +60,7 @@ namespace PostProcessing
         {
             string folder = Path.GetDirectoryName(sourcePath) ?? string.Empty;
             string name = Path.GetFileNameWithoutExtension(sourcePath);
-            string ext = extensionOf(profile);
+            string ext = profile.EncodingProfileSettings.IsKeepOriginal ? Path.GetExtension(sourcePath) : extensionOf(profile);
             string target = Path.Combine(folder, name + ext);
             for (int i = 2; File.Exists(target) || string.Equals(target, sourcePath, StringComparison.OrdinalIgnoreCase); i++)
                 target = Path.Combine(folder, string.Format("{0} ({1}){2}", name, i, ext));
@@ -72,27 +74,18 @@ namespace PostProcessing
         public string BuildArguments()
         {
             var s = profile.EncodingProfileSettings;
-            // Keep original copies a stream that is already in the profile's format and encodes
-            // only the others (in the best quality of the format).
-            bool copy = s.IsKeepOriginal && string.Equals(Path.GetExtension(sourcePath), extensionOf(profile), StringComparison.OrdinalIgnoreCase);
             string codecs;
             if (profile.IsAudio)
             {
-                codecs = "-vn -c:a " + (copy ? "copy" : s.Codec);
-                if (s.IsKeepOriginal && !copy && !s.IsLossless)
-                    codecs += " -b:a 320k";
+                codecs = "-vn -c:a " + (s.IsKeepOriginal ? "copy" : s.Codec);
                 if (!s.IsKeepOriginal && !s.IsLossless && s.EncodingProfileBitRate > 0)
                     codecs += " -b:a " + s.EncodingProfileBitRate + "k";
                 if (!s.IsKeepOriginal && s.IsLossless && s.EncodingProfileSampleRate > 0)
                     codecs += " -ar " + s.EncodingProfileSampleRate;
             }
-            else if (copy)
-            {
-                codecs = "-c copy";
-            }
             else if (s.IsKeepOriginal)
             {
-                codecs = "-c:v libx264 -crf 18 -c:a aac";
+                codecs = "-c copy";
             }
             else
             {
@@ -114,32 +107,9 @@ namespace PostProcessing
                 setState(JobStateType.JobStateFinishedUnsuccessful);
                 return false;
             }
-            try
-            {
-                var startInfo = new ProcessStartInfo("ffmpeg" + (Environment.Is64BitOperatingSystem ? "_x64" : "_32"))
-                {
-                    Arguments = BuildArguments() + " RS 65535",
-                    CreateNoWindow = true,
-                    UseShellExecute = false,
-                    RedirectStandardError = true,
-                    RedirectStandardOutput = true,
-                };
-                process = new Process { StartInfo = startInfo, EnableRaisingEvents = true };
-                process.ErrorDataReceived += (s, e) => parseProgress(e.Data);
-                process.OutputDataReceived += (s, e) => { };
-                process.Exited += onExited;
-                setState(JobStateType.JobStateActive);
-                process.Start();
-                process.BeginErrorReadLine();
-                process.BeginOutputReadLine();
-                return true;
-            }
-            catch (Exception e)
-            {
-                logger.Warn("conversion of " + sourcePath + " not started: " + e.Message);
-                setState(JobStateType.JobStateFinishedUnsuccessful);
-                return false;
-            }
+            setState(JobStateType.JobStateActive);
+            FFMpegHelper.RunFFMpegAsync(BuildArguments(), parseProgress, stopSource.Token).ContinueWith(onExited);
+            return true;
         }
 
         private void parseProgress(string line)
@@ -163,13 +133,13 @@ namespace PostProcessing
                 + double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
         }
 
-        private void onExited(object sender, EventArgs e)
+        private void onExited(Task<bool> run)
         {
-            int exitCode = -1;
-            try { exitCode = process.ExitCode; } catch (InvalidOperationException) { }
-            if (stopRequested)
+            if (run.IsFaulted)
+                logger.Warn("conversion of " + sourcePath + " not run: " + run.Exception.InnerException.Message);
+            if (stopSource.IsCancellationRequested)
                 setState(JobStateType.JobStateCancelled);
-            else if (exitCode == 0 && File.Exists(TargetPath))
+            else if (run.Status == TaskStatus.RanToCompletion && run.Result && File.Exists(TargetPath))
                 setState(JobStateType.JobStateFinishedSuccessful);
             else
                 setState(JobStateType.JobStateFinishedUnsuccessful);
@@ -177,26 +147,14 @@ namespace PostProcessing
 
         public override bool stopJob()
         {
-            stopRequested = true;
-            try
-            {
-                if (process != null && !process.HasExited)
-                    process.Kill();
-                else
-                    setState(JobStateType.JobStateCancelled);
-            }
-            catch (InvalidOperationException)
-            {
+            stopSource.Cancel();
+            if (getState() != JobStateType.JobStateActive)
                 setState(JobStateType.JobStateCancelled);
-            }
             return true;
         }
 
         public override void releaseJob()
         {
-            if (process != null)
-                process.Dispose();
-            process = null;
             if (getState() != JobStateType.JobStateFinishedSuccessful && File.Exists(TargetPath))
             {
                 try { File.Delete(TargetPath); } catch (IOException) { }
