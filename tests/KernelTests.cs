@@ -55,7 +55,7 @@ namespace IxroVex.Tests
                     var interfaces = new TormeraInterfaces(RSConfigWrapper.Instance, null, TormeraLicenseManager.Initialize(), null, queue);
                     host.initializeAll(new TormeraSettings(RSConfigWrapper.Instance, false), interfaces, false);
                     host.notifyAll(ETormeraNotifications.AllComponentsInitialized);
-                    host.startAll(TimeSpan.FromSeconds(20));
+                    host.startAll();
 
                     Assert.Equal(new[] { "RadioTormeraComponent", "SearchTormeraComponent", "PlayerTormeraComponent", "TVProgramsTormeraComponent",
                         "PodcastTormeraComponent", "DVDRipTormeraComponent", "CaptureTormeraComponent", "DashboardTormeraComponent" },
@@ -74,6 +74,30 @@ namespace IxroVex.Tests
                     EqualizerDataModel.Instance.EqualizerBusinessLogic = equalizer;
                 }
             }
+        }
+
+        /// <summary>A component whose start task goes on on the UI thread, as the search component's does.</summary>
+        class StartsOnTheUIThread : ITormeraComponent
+        {
+            public System.Threading.Tasks.Task Started;
+            public void initializeComponent(ITormeraSettings settings) { }
+            public void getInterfaces(InterfacesCollector collector) { }
+            public bool initializeBussinessLogic(ITormeraInterfaces interfaces, bool appWasStartedByICE) => true;
+            public System.Threading.Tasks.Task startUp() => Started = UIDispatcher.BeginInvoke(() => { });
+            public void onNotificationFromKernel(ETormeraNotifications notification) { }
+            public void uninitializeComponent() { }
+            public IComponentThreadSafeOperations getComponentThreadSafeOperations() => null;
+        }
+
+        [Fact]
+        public void TheStartOnTheUIThreadReturnsAtOnceAlthoughAComponentsStartTaskNeedsThatThread()
+        {
+            var component = new StartsOnTheUIThread();
+            var host = new TormeraComponentsHost(new ITormeraComponent[] { component });
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            UIDispatcher.Invoke(host.startAll); // App.OnStartup runs the start on the UI thread
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5));
+            Assert.True(component.Started.Wait(5000)); // and the task ends once the thread is free
         }
 
         /// <summary>

@@ -244,7 +244,7 @@ namespace IxroVex
 
 		private void startComponents()
 		{
-			componentsHost.startAll(TimeSpan.FromSeconds(60));
+			componentsHost.startAll();
 		}
 
 		private void notifyComponents(ETormeraNotifications notification)

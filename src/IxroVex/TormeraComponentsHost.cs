@@ -101,31 +101,22 @@ namespace IxroVex
 		}
 
 		/// <summary>
-		/// startUp of every component; waits (at most the given time) until all have started.
+		/// startUp of every component. Their tasks are not waited for (a start task may need the
+		/// calling UI thread); a failure is logged when its task ends.
 		/// </summary>
-		public void startAll(TimeSpan timeout)
+		public void startAll()
 		{
-			List<Task> tasks = new List<Task>();
 			foreach (ITormeraComponent c in components)
 			{
 				try
 				{
-					Task t = c.startUp();
-					if (t != null)
-						tasks.Add(t);
+					c.startUp()?.ContinueWith(t => Logger.Instance().WriteLog(LogLevels.logERROR, "startUp of " + c.GetType().Name + " failed: " + t.Exception.GetBaseException()),
+						TaskContinuationOptions.OnlyOnFaulted);
 				}
 				catch (Exception ex)
 				{
 					Logger.Instance().WriteLog(LogLevels.logERROR, "startUp of " + c.GetType().Name + " failed: " + ex);
 				}
-			}
-			try
-			{
-				Task.WaitAll(tasks.ToArray(), timeout);
-			}
-			catch (AggregateException ex)
-			{
-				Logger.Instance().WriteLog(LogLevels.logERROR, "startUp of a component failed: " + ex.InnerException?.Message);
 			}
 		}
 
