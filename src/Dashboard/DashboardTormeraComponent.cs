@@ -30,13 +30,18 @@ namespace Dashboard
         }
 
         /// <summary>
-        /// Nothing to start, so an already completed task is returned.
+        /// Shows the home page, which is reloaded after a session change and when the internet is
+        /// back; an already completed task is returned.
         /// </summary>
         public Task startUp()
         {
             // The home page is asked for once the other tabs' logics are joined (see below).
             if (businessLogic != null)
+            {
                 businessLogic.navigateHome();
+                businessLogic.IsViewInitialized = true;
+                IxroVex.InternetStatus.Instance.addInternetReconnectedAction(businessLogic.onInternetReconnected);
+            }
             return Task.Delay(0);
         }
 

@@ -226,6 +226,7 @@ namespace IxroVex
 
 			startComponents();
 			startAllOperations();
+			InternetStatus.Instance.addInternetReconnectedAction(() => notifyComponents(ETormeraNotifications.InternetReconnected));
 			TormeraEventsFacade.Instance.Start();
 			notifyComponents(ETormeraNotifications.AllOperationsStarted);
 			return true;
