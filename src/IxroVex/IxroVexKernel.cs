@@ -462,7 +462,6 @@ namespace IxroVex
 		protected override void StopAllComponents(bool isWeakStopAll)
 		{
 			notifyComponents(isWeakStopAll ? ETormeraNotifications.SystemSuspending : ETormeraNotifications.TormeraClosing);
-			AllActionsActivityStatesHandler.Instance.IsStopAllEnabled = false;
 		}
 
 		/// <summary>

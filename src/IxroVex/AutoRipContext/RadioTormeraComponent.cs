@@ -96,6 +96,7 @@ namespace IxroVex.AutoRipContext
                     businessLogic.refreshCurrentView();
                     break;
                 case ETormeraNotifications.SystemSuspending:
+                case ETormeraNotifications.TormeraClosing: // stop-all and exit
                     businessLogic.StopAllRipping();
                     break;
             }
