@@ -201,16 +201,12 @@ namespace IxroVex.Tests
                 }
                 using (var player = Registry.CurrentUser.CreateSubKey(sub + @"\old\Player")) player.SetValue("Volume", 80, RegistryValueKind.DWord);
 
-                // the start's -importregistryfrom:<old root> (IxroVexKernel.importFromOlderVersion)
-                ImportFromOlderVersion.importRegistryValues(root + @"\old", root + @"\new");
-                using (var common = Registry.CurrentUser.OpenSubKey(sub + @"\new\Common"))
-                {
-                    Assert.Equal("de", common.GetValue("Language"));
-                    Assert.Null(common.GetValue("CurrentSkinName"));
-                    Assert.Equal(12, common.OpenSubKey("Window").GetValue("Left"));
-                }
-                Assert.Equal(80, Registry.CurrentUser.OpenSubKey(sub + @"\new\Player").GetValue("Volume"));
-                Assert.Null(Registry.CurrentUser.OpenSubKey(sub + @"\new\TVPrograms")); // absent in the old one: nothing made up
+                // the start's -importregistryfrom:<old root> (IxroVexKernel.importFromOlderVersion): into the settings
+                ImportFromOlderVersion.importRegistryValues(root + @"\old", "USER");
+                Assert.Equal("de", CommonConfig.Instance.Language);
+                Assert.NotEqual("OldSkin", CommonConfig.Instance.CurrentSkinName); // belongs to the new installation
+                Assert.Equal(12, Config.Instance.GetInt("USER.Common.Window.Left"));
+                Assert.Equal(80, Config.Instance.GetInt("USER.Player.Volume"));
             }
             finally
             {

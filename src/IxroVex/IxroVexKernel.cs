@@ -105,20 +105,16 @@ namespace IxroVex
 		public bool IsUpdateOfOlderVersion => !string.IsNullOrEmpty(importFromLocalDataFolder) || !string.IsNullOrEmpty(importFromRegistryPath);
 
 		/// <summary>
-		/// The registry root of this program's settings.
-		/// </summary>
-		public const string RegistryRoot = @"HKEY_CURRENT_USER\Software\BelsaTra\Tormera";
-
-		/// <summary>
 		/// Takes over the settings and user data of an older installation (the installer starts the
 		/// program with -importfrom:&lt;old local data folder&gt; and -importregistryfrom:&lt;old registry
-		/// root&gt;). Runs before the components (the radio reads the old ripping buffers folder).
+		/// root&gt;): the old root's keys (Common ...) become the settings USER.Common... Runs before
+		/// the components (the radio reads the old ripping buffers folder).
 		/// </summary>
 		private void importFromOlderVersion()
 		{
 			if (!string.IsNullOrEmpty(importFromRegistryPath))
 			{
-				ImportFromOlderVersion.importRegistryValues(importFromRegistryPath, RegistryRoot);
+				ImportFromOlderVersion.importRegistryValues(importFromRegistryPath, "USER");
 			}
 			if (!string.IsNullOrEmpty(importFromLocalDataFolder))
 			{

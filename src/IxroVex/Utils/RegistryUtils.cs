@@ -1,19 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using BelsaTra.BaseServicesNet;
 using Microsoft.Win32;
 
 namespace IxroVex.Utils
 {
 	/// <summary>
-	/// Registry helpers for importing the settings of an older installation.
+	/// Registry helpers for importing the settings of an older installation into the settings store.
 	/// </summary>
 	public static class RegistryUtils
 	{
 		/// <summary>
-		/// Copies a key with its values and sub keys (a missing source copies nothing). Paths start
-		/// with the hive (HKEY_CURRENT_USER\..., HKCU\..., HKEY_LOCAL_MACHINE\..., HKLM\...); without
-		/// one HKEY_CURRENT_USER is meant. The value names in excludedValueNames (separated by
+		/// Copies a key's values and sub keys (a missing source copies nothing) into the program's
+		/// settings store (Config): the target is the key's path there, e.g. USER\Common, where
+		/// the value Language becomes USER.Common.Language. Source paths start with the hive
+		/// (HKEY_CURRENT_USER\..., HKCU\..., HKEY_LOCAL_MACHINE\..., HKLM\...); without one
+		/// HKEY_CURRENT_USER is meant. The value names in excludedValueNames (separated by
 		/// commas, spaces allowed) are not copied: they belong to the installation.
 		/// </summary>
 		public static void CopyKey(string sourcePath, string targetPath, string excludedValueNames = null)
@@ -22,36 +26,30 @@ namespace IxroVex.Utils
 				(excludedValueNames ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(n => n.Trim()).Where(n => n.Length > 0),
 				StringComparer.OrdinalIgnoreCase);
 
-			string sourceSub, targetSub;
+			string sourceSub;
 			RegistryKey sourceHive = hiveOf(sourcePath, out sourceSub);
-			RegistryKey targetHive = hiveOf(targetPath, out targetSub);
 
 			using (RegistryKey source = sourceHive.OpenSubKey(sourceSub, false))
 			{
-				if (source == null)
-					return;
-				using (RegistryKey target = targetHive.CreateSubKey(targetSub))
-				{
-					copy(source, target, excluded);
-				}
+				if (source != null)
+					copy(source, targetPath.Replace('\\', '.'), excluded);
 			}
 		}
 
-		private static void copy(RegistryKey source, RegistryKey target, HashSet<string> excluded)
+		private static void copy(RegistryKey source, string target, HashSet<string> excluded)
 		{
 			foreach (string name in source.GetValueNames())
 			{
-				if (excluded.Contains(name))
-					continue;
-				target.SetValue(name, source.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames), source.GetValueKind(name));
+				object value = source.GetValue(name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+				if (!excluded.Contains(name) && !(value is Array))
+					Config.Instance.Set(target + "." + name, Convert.ToString(value, CultureInfo.InvariantCulture));
 			}
 			foreach (string subName in source.GetSubKeyNames())
 			{
 				using (RegistryKey sourceSub = source.OpenSubKey(subName, false))
-				using (RegistryKey targetSub = target.CreateSubKey(subName))
 				{
-					if (sourceSub != null && targetSub != null)
-						copy(sourceSub, targetSub, excluded);
+					if (sourceSub != null)
+						copy(sourceSub, target + "." + subName, excluded);
 				}
 			}
 		}
