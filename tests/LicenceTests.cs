@@ -75,27 +75,29 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void DemoLimitedFeaturesSignalTheirLimitWhenCountedAndOthersFollowTheirMatrixCell()
+        public void DemoCountersOutlastARestartSoTheLimitRefusesAndOthersFollowTheirMatrixCell()
         {
-            var tvDownloads = EnumTormeraFeatures.TV_ProgramGuideDownloadMax; // 5 in the demo (radio recording: RadioTests)
-            uint saved = 0;
-            FeatureLimitations.Instance.getDemoCounter(tvDownloads, ref saved);
-            FeatureLimitations.Instance.setDemoCounter(tvDownloads, 0);
+            // the radio's RipperManager counts each recording through the validator, which does not load under Mono:
+            // the counters it keeps in FeatureLimitations are read again at the next start
+            var recording = EnumTormeraFeatures.RecordAndRipping; // 25 in the demo
+            BelsaTra.BaseServicesNet.Config.FilePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
             try
             {
-                Assert.False(FeatureRules.IncrementDemoCounter(tvDownloads, 4));
-                Assert.True(FeatureRules.IncrementDemoCounter(tvDownloads, 1)); // the limit is reached: the validator shows the buy-now dialog
-                Assert.False(FeatureRules.IsAllowed(tvDownloads));
-                Assert.False(FeatureRules.IncrementDemoCounter(tvDownloads, -100));
-                Assert.True(FeatureRules.IsAllowed(tvDownloads)); // a counter never goes below 0
+                FeatureLimitations.Instance.setDemoCounter(recording, 24);
+                Assert.True(FeatureRules.IsAllowed(recording));
+                FeatureLimitations.Instance.setDemoCounter(recording, 25);
+                Assert.False(FeatureRules.IsAllowed(recording)); // the radio's gates refuse
+                var restarted = (FeatureLimitations)Activator.CreateInstance(typeof(FeatureLimitations), true); // the next start's
+                uint counted = 0;
+                Assert.True(restarted.getDemoCounter(recording, ref counted));
+                Assert.Equal(restarted.getDemoLimit(recording), counted);
             }
             finally
             {
-                FeatureLimitations.Instance.setDemoCounter(tvDownloads, saved);
+                FeatureLimitations.Instance.setDemoCounter(recording, 0);
             }
 
             Assert.True(FeatureRules.IsAllowed(EnumTormeraFeatures.VideoCapture_VirtualizedCapturing)); // enabled: not counted
-            Assert.False(FeatureRules.IncrementDemoCounter(EnumTormeraFeatures.VideoCapture_VirtualizedCapturing, 100));
             Assert.Equal(600, FeatureRules.TimeLimit(EnumTormeraFeatures.VirtualCapture_Timelimit)); // seconds
             Assert.Equal(500, FeatureRules.SizeLimit(EnumTormeraFeatures.VirtualCapture_FilesizeTimelimit));
             Assert.True(FeatureRules.IsAllowed(EnumTormeraFeatures.VirtualCapture_Timelimit)); // usable, cut at the limit

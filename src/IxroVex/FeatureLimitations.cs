@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ManagedInterfaces;
 using BelsaTra.Utils;
+using BelsaTra.BaseServicesNet;
 
 namespace IxroVex
 {
@@ -422,9 +423,15 @@ namespace IxroVex
             return 0;
         }
 
+        /// <summary>
+        /// The counters are kept in the settings too, so a restart does not reset a demo limit.
+        /// </summary>
+        private const string key_DemoCounter = "MACHINE.Common.DemoCounter_";
+
         public void setDemoCounter(EnumTormeraFeatures feature, UInt32 counter)
         {
             demoCounters[feature] = counter;
+            Config.Instance.Set(key_DemoCounter + (int)feature, (long)counter);
         }
 
         /// <summary>
@@ -432,6 +439,8 @@ namespace IxroVex
         /// </summary>
         public bool getDemoCounter(EnumTormeraFeatures feature, ref UInt32 counter)
         {
+            if (!demoCounters.ContainsKey(feature) && Config.Instance.GetString(key_DemoCounter + (int)feature).Length > 0)
+                demoCounters[feature] = (UInt32)Config.Instance.GetLong(key_DemoCounter + (int)feature);
             if (demoCounters.ContainsKey(feature))
             {
                 counter = demoCounters[feature];

@@ -134,8 +134,9 @@ namespace IxroVex.AutoRipContext
             }
             else
             {
-                start(item, continous ? RippingMode.manual_countinous : RippingMode.manual, false, null);
+                thread = start(item, continous ? RippingMode.manual_countinous : RippingMode.manual, false, null);
             }
+            countRecording(thread);
         }
 
         public void StartRecTimerItem(RecordingTimerJob job)
@@ -147,10 +148,21 @@ namespace IxroVex.AutoRipContext
                 dataModel.UpdateRunningItem(thread);
                 job.RecordingStatus = eRecordingTimerStatus.running;
             }
-            else if (start(job.StreamItem, RippingMode.recording_job, false, job.Comment) == null)
+            else if ((thread = start(job.StreamItem, RippingMode.recording_job, false, job.Comment)) == null)
             {
                 job.RecordingStatus = eRecordingTimerStatus.failed;
             }
+            countRecording(thread);
+        }
+
+        /// <summary>
+        /// Each recording that a gate of RTBusinessLogic let start counts toward the demo limit of
+        /// RecordAndRipping; the validator shows the buy-now dialog when it is reached.
+        /// </summary>
+        private static void countRecording(RippingThread thread)
+        {
+            if (thread != null)
+                TormeraKernelBase.FeaturesValidator.incrementDemoCounter(EnumTormeraFeatures.RecordAndRipping, 1, true);
         }
 
         /// <summary>
@@ -297,7 +309,7 @@ namespace IxroVex.AutoRipContext
             }
             var item = new RTStreamItem();
             item.initFromExtendedStreamBase(streamData);
-            start(item, RippingMode.wishunting, false, null);
+            countRecording(start(item, RippingMode.wishunting, false, null));
         }
 
         public void StopListenEventHandler(string streamUID)
