@@ -153,6 +153,7 @@ namespace IxroVex
 			if (view == TormeraViewType.Undefined || TormeraView.Instance == null)
 				return;
 			TormeraView.Instance.InstalledTormeraView = view;
+			BelsaTra.BaseServicesNet.Config.Instance.Set(IxroVexView.key_InstalledTormeraView, (int)view); // read by the next start
 			List<ITelveToLicenseManagerListener> copy;
 			lock (listeners)
 				copy = new List<ITelveToLicenseManagerListener>(listeners);
