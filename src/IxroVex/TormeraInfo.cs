@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Reflection;
 using ManagedInterfaces;
@@ -31,14 +30,9 @@ namespace IxroVex
 		public string AppName4GUI { get; set; } = "Tormera";
 
 		/// <summary>
-		/// Language of the user interface (two letters).
+		/// Language of the user interface (two letters): the one the program runs in.
 		/// </summary>
-		public string Language
-		{
-			get { return string.IsNullOrEmpty(language) ? CultureInfo.CurrentUICulture.TwoLetterISOLanguageName : language; }
-			set { language = value; }
-		}
-		private string language;
+		public string Language => LanguageSupport.CurrentLanguage;
 
 		/// <summary>
 		/// The release channel feedback is filed under (release, beta ...).
