@@ -34,8 +34,7 @@ namespace IxroVex
 			kernel.applyCommandLine(e.Args);
 			kernel.prepare();
 
-			// GUI hooks: the program's own task dialog (the old TaskDialogInterop one stays
-			// available), sign-in, password, Facebook token and licence key forms.
+			// GUI hooks: sign-in, password, Facebook token and licence key forms.
 			TormeraDialogHooks.Register(() => mainWindow);
 			OptionsWindow.Register(() => kernel.GetTormeraInterfaces().getTormeraLogin(), () => mainWindow);
 

@@ -10,15 +10,12 @@ namespace IxroVex
 	/// <summary>
 	/// Sets the GUI hooks of TormeraGUICallbacks that the start provides: sign-in, password
 	/// question, Facebook token (stand-in: the user enters the token), licence key entry, the
-	/// questions before a recording starts, the about box, and the program's task dialog.
+	/// questions before a recording starts and the about box.
 	/// </summary>
 	public static class TormeraDialogHooks
 	{
 		public static void Register(Func<Window> mainWindow)
 		{
-			TaskDialog.NewTaskDialogImpl = new NewTaskDialogImpl();
-			TaskDialog.UseNewImplementation = true;
-
 			TormeraGUICallbacks.Action_OpenLoginDialog = login => SignInWindow.Show(login, null, mainWindow());
 			TormeraGUICallbacks.Action_ShowLoginDialogWithAboKey = (login, userName, aboKey) =>
 			{
