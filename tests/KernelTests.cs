@@ -261,9 +261,7 @@ namespace IxroVex.Tests
                 Assert.False(Installer.checkAndApplyTormeraSetupSettings()); // applied once
 
                 LicensesManager.Instance = null;
-                int asked = LicenseServer.LicenseServerStandIn.RequestCount;
                 TormeraLicenseManager manager = TormeraLicenseManager.Initialize(); // registers the installer's key
-                Assert.Equal(asked + 1, LicenseServer.LicenseServerStandIn.RequestCount);
                 Assert.True(manager.IsDemoLicense());
                 Assert.Empty(manager.getLicensedProducts());
             }

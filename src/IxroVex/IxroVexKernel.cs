@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using System.Windows;
 using ManagedConfig;
 using ManagedInterfaces;
@@ -47,11 +44,6 @@ namespace IxroVex
 		private bool appWasStartedByICE;
 		private DateTime startTime = DateTime.Now;
 
-		/// <summary>
-		/// Downloads the global downloader may run at once (USER.PostProcessing_Settings.MaxDownloadLimit).
-		/// </summary>
-		public int MaxDownloadsLimit { get; private set; } = 3;
-
 		public IxroVexKernel() : this(IxroVexComponents.CreateAll())
 		{
 		}
@@ -66,8 +58,6 @@ namespace IxroVex
 		public IReadOnlyList<ITormeraComponent> Components => componentsHost.Components;
 
 		public TormeraComponentsHost ComponentsHost => componentsHost;
-
-		public InterfacesCollector InterfacesCollector => componentsHost.InterfacesCollector;
 
 		#region start
 
@@ -123,37 +113,12 @@ namespace IxroVex
 		}
 
 		/// <summary>
-		/// Registers the defaults of every settings class (each ManagedConfig class with a static
-		/// Instance and a RegisterConfigValues method).
-		/// </summary>
-		public static void RegisterAllConfigDefaults()
-		{
-			foreach (Type t in typeof(CommonConfig).Assembly.GetTypes().Where(t => t.Namespace == "ManagedConfig" && t.IsClass && !t.IsAbstract))
-			{
-				MethodInfo register = t.GetMethod("RegisterConfigValues", BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
-				PropertyInfo instance = t.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static);
-				if (register == null || instance == null)
-					continue;
-				try
-				{
-					object config = instance.GetValue(null);
-					if (config != null)
-						register.Invoke(config, null);
-				}
-				catch (Exception ex)
-				{
-					Logger.Instance().WriteLog(LogLevels.logERROR, "RegisterConfigValues of " + t.Name + " failed: " + (ex.InnerException ?? ex).Message);
-				}
-			}
-		}
-
-		/// <summary>
 		/// Everything the start does before the window: settings, installer hand-over, licence,
 		/// edition view, login, post-processing.
 		/// </summary>
 		public void prepare()
 		{
-			RegisterAllConfigDefaults();
+			RSConfigWrapper.RegisterAllConfigValues();
 			Config.Instance.Register(key_AppGuiState, (int)EGuiState.Normal);
 			Config.Instance.Register(key_AppZoomPercent, 100);
 			importFromOlderVersion();
@@ -226,17 +191,6 @@ namespace IxroVex
 			TormeraEventsFacade.Instance.Start();
 			notifyComponents(ETormeraNotifications.AllOperationsStarted);
 			return true;
-		}
-
-		/// <summary>
-		/// Starts the kernel as the application does, without a window. For tests and tools.
-		/// </summary>
-		public static IxroVexKernel StartHeadless(string[] args = null, List<ITormeraComponent> components = null)
-		{
-			IxroVexKernel kernel = components == null ? new IxroVexKernel() : new IxroVexKernel(components);
-			kernel.applyCommandLine(args);
-			kernel.Start(null);
-			return kernel;
 		}
 
 		private void startComponents()
@@ -347,18 +301,11 @@ namespace IxroVex
 			return componentsHost.initializeAll(settings, tormeraInterfaces, appWasStartedByICE);
 		}
 
+		/// <summary>
+		/// This program has no global downloader to limit.
+		/// </summary>
 		protected override void setMaxDownloadsLimitInGlobalDownloader()
 		{
-			try
-			{
-				int limit = Config.Instance.GetInt("USER.PostProcessing_Settings.MaxDownloadLimit");
-				if (limit > 0)
-					MaxDownloadsLimit = limit;
-			}
-			catch (Exception)
-			{
-				// key not registered: keep the default
-			}
 		}
 
 		protected override bool CanExitApp()

@@ -49,10 +49,6 @@ namespace IxroVex
 			Loaded += (s, e) => OnMainWndLoaded();
 		}
 
-		public IReadOnlyList<object> DataModels => dataModels;
-		public IReadOnlyList<object> BusinessLogics => businessLogics;
-		public bool IsThreadMonitorRunning => threadMonitorRunning;
-
 		public override void ApplyNullChrome() { WindowStyle = WindowStyle.None; }
 
 		public override void ApplyChrome() { WindowStyle = WindowStyle.SingleBorderWindow; }

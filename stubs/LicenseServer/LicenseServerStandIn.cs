@@ -19,14 +19,8 @@ namespace LicenseServer
 	/// </summary>
 	public static class LicenseServerStandIn
 	{
-		/// <summary>
-		/// How many checks were asked for (for tests).
-		/// </summary>
-		public static int RequestCount { get; private set; }
-
 		public static LicenseCheckResult CheckLicense(string licenseKey, string productVersion)
 		{
-			RequestCount++;
 			string reason = string.IsNullOrWhiteSpace(licenseKey) ? "empty key" : "licence not known to the server";
 			return new LicenseCheckResult { IsValid = false, Reason = reason };
 		}

@@ -211,9 +211,8 @@ namespace UnmanagedEngine
 
 	public class FingerPrintManagerStandIn : IFingerPrintManager
 	{
-		public int LicenseChangedCount { get; private set; }
 		public bool Released { get; private set; }
-		public void onLicenseChanged() { LicenseChangedCount++; }
+		public void onLicenseChanged() { }
 		public void releaseFingerprintManager() { Released = true; }
 	}
 
