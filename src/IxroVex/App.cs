@@ -99,7 +99,7 @@ namespace IxroVex
 			ManagedInterfaces.ETabButtonsSelection lastTab = (ManagedInterfaces.ETabButtonsSelection)ManagedConfig.CommonConfig.Instance.AppGuiTab;
 			if (!kernel.isValidComponent(lastTab) || !mainWindow.SelectTab(lastTab, false))
 				mainWindow.SelectTab(ManagedInterfaces.ETabButtonsSelection.BUTTON_DASHBOARD, true);
-						connectTabNavigation();
+			connectTabNavigation();
 			TormeraSearchStarter.Register(() => mainWindow);
 			Installer.initCommunicator();
 			Installer.signalExitInstaller();

@@ -226,9 +226,8 @@ namespace IxroVex
 					tormeraWpfWindow.updateBuyNowButtonState();
 					tormeraWpfWindow.updateDemoLinkState_OnLicenseChanged();
 				});
-			}
-			if (tormeraWpfWindow != null)
 				TormeraNotifier.Instance.OnLicenseChanged();
+			}
 			Features?.getFingerPrintManager()?.onLicenseChanged();
 		}
 

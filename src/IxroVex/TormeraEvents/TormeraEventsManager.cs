@@ -148,8 +148,8 @@ namespace IxroVex.TormeraEvents
 
             /// <summary>
             /// First drops buffered events below CurrentRevision, then invokes those equal to it on
-            /// the calling thread. Invoked events stay buffered until the revision moves past them,
-            /// so a repeat call at the same revision invokes them again.
+            /// the calling thread. Invoked events leave the buffer, so a repeat call at the same
+            /// revision does not invoke them again.
             /// </summary>
             public void ProcessEvents()
             {
