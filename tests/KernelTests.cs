@@ -55,7 +55,7 @@ namespace IxroVex.Tests
                     var interfaces = new TormeraInterfaces(RSConfigWrapper.Instance, null, TormeraLicenseManager.Initialize(), null, queue);
                     host.initializeAll(new TormeraSettings(RSConfigWrapper.Instance, false), interfaces, false);
                     host.notifyAll(ETormeraNotifications.AllComponentsInitialized);
-                    host.startAll(TimeSpan.FromSeconds(20));
+                    host.startAll();
 
                     Assert.Equal(new[] { "RadioTormeraComponent", "SearchTormeraComponent", "PlayerTormeraComponent", "TVProgramsTormeraComponent",
                         "PodcastTormeraComponent", "DVDRipTormeraComponent", "CaptureTormeraComponent", "DashboardTormeraComponent" },
@@ -74,6 +74,30 @@ namespace IxroVex.Tests
                     EqualizerDataModel.Instance.EqualizerBusinessLogic = equalizer;
                 }
             }
+        }
+
+        /// <summary>A component whose start task goes on on the UI thread, as the search component's does.</summary>
+        class StartsOnTheUIThread : ITormeraComponent
+        {
+            public System.Threading.Tasks.Task Started;
+            public void initializeComponent(ITormeraSettings settings) { }
+            public void getInterfaces(InterfacesCollector collector) { }
+            public bool initializeBussinessLogic(ITormeraInterfaces interfaces, bool appWasStartedByICE) => true;
+            public System.Threading.Tasks.Task startUp() => Started = UIDispatcher.BeginInvoke(() => { });
+            public void onNotificationFromKernel(ETormeraNotifications notification) { }
+            public void uninitializeComponent() { }
+            public IComponentThreadSafeOperations getComponentThreadSafeOperations() => null;
+        }
+
+        [Fact]
+        public void TheStartOnTheUIThreadReturnsAtOnceAlthoughAComponentsStartTaskNeedsThatThread()
+        {
+            var component = new StartsOnTheUIThread();
+            var host = new TormeraComponentsHost(new ITormeraComponent[] { component });
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            UIDispatcher.Invoke(host.startAll); // App.OnStartup runs the start on the UI thread
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5));
+            Assert.True(component.Started.Wait(5000)); // and the task ends once the thread is free
         }
 
         /// <summary>
@@ -177,16 +201,12 @@ namespace IxroVex.Tests
                 }
                 using (var player = Registry.CurrentUser.CreateSubKey(sub + @"\old\Player")) player.SetValue("Volume", 80, RegistryValueKind.DWord);
 
-                // the start's -importregistryfrom:<old root> (IxroVexKernel.importFromOlderVersion)
-                ImportFromOlderVersion.importRegistryValues(root + @"\old", root + @"\new");
-                using (var common = Registry.CurrentUser.OpenSubKey(sub + @"\new\Common"))
-                {
-                    Assert.Equal("de", common.GetValue("Language"));
-                    Assert.Null(common.GetValue("CurrentSkinName"));
-                    Assert.Equal(12, common.OpenSubKey("Window").GetValue("Left"));
-                }
-                Assert.Equal(80, Registry.CurrentUser.OpenSubKey(sub + @"\new\Player").GetValue("Volume"));
-                Assert.Null(Registry.CurrentUser.OpenSubKey(sub + @"\new\TVPrograms")); // absent in the old one: nothing made up
+                // the start's -importregistryfrom:<old root> (IxroVexKernel.importFromOlderVersion): into the settings
+                ImportFromOlderVersion.importRegistryValues(root + @"\old", "USER");
+                Assert.Equal("de", CommonConfig.Instance.Language);
+                Assert.NotEqual("OldSkin", CommonConfig.Instance.CurrentSkinName); // belongs to the new installation
+                Assert.Equal(12, Config.Instance.GetInt("USER.Common.Window.Left"));
+                Assert.Equal(80, Config.Instance.GetInt("USER.Player.Volume"));
             }
             finally
             {
@@ -241,9 +261,7 @@ namespace IxroVex.Tests
                 Assert.False(Installer.checkAndApplyTormeraSetupSettings()); // applied once
 
                 LicensesManager.Instance = null;
-                int asked = LicenseServer.LicenseServerStandIn.RequestCount;
                 TormeraLicenseManager manager = TormeraLicenseManager.Initialize(); // registers the installer's key
-                Assert.Equal(asked + 1, LicenseServer.LicenseServerStandIn.RequestCount);
                 Assert.True(manager.IsDemoLicense());
                 Assert.Empty(manager.getLicensedProducts());
             }

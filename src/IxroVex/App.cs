@@ -34,8 +34,7 @@ namespace IxroVex
 			kernel.applyCommandLine(e.Args);
 			kernel.prepare();
 
-			// GUI hooks: the program's own task dialog (the old TaskDialogInterop one stays
-			// available), sign-in, password, Facebook token and licence key forms.
+			// GUI hooks: sign-in, password, Facebook token and licence key forms.
 			TormeraDialogHooks.Register(() => mainWindow);
 			OptionsWindow.Register(() => kernel.GetTormeraInterfaces().getTormeraLogin(), () => mainWindow);
 
@@ -100,7 +99,7 @@ namespace IxroVex
 			ManagedInterfaces.ETabButtonsSelection lastTab = (ManagedInterfaces.ETabButtonsSelection)ManagedConfig.CommonConfig.Instance.AppGuiTab;
 			if (!kernel.isValidComponent(lastTab) || !mainWindow.SelectTab(lastTab, false))
 				mainWindow.SelectTab(ManagedInterfaces.ETabButtonsSelection.BUTTON_DASHBOARD, true);
-						connectTabNavigation();
+			connectTabNavigation();
 			TormeraSearchStarter.Register(() => mainWindow);
 			Installer.initCommunicator();
 			Installer.signalExitInstaller();
