@@ -291,6 +291,11 @@ namespace IxroVex.Tests
                 var tab = (MediaManager.TabMusic.MusicTabBusinessLogic)child;
                 ArtistProposal queen = SearchProposalItem.getArtistProposalFromCacheOrServer("Queen");
 
+                // the proposals the search box offers from the own music
+                var proposals = tab.GetCustomSearchProposalResults("qu", 5);
+                Assert.Equal(new[] { "Queen" }, proposals.artists.Select(a => a.artist));
+                Assert.Empty(proposals.genres);
+
                 // the main item: checked, applied, or reported invalid
                 Assert.True(child.IsMainItemValid(queen, out string message) && message == null);
                 Assert.False(child.IsMainItemValid(SearchProposalItem.getArtistProposalFromCacheOrServer("Led Zeppelin"), out message));
