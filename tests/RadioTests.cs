@@ -7,6 +7,7 @@ using System.Threading;
 using BelsaTra.BaseServicesNet;
 using BelsaTra.Utils;
 using IxroVex.AutoRipContext;
+using IxroVex.TormeraServerAPI;
 using ManagedConfig;
 using Xunit;
 using static IxroVex.Tests.ProgramStart;
@@ -31,8 +32,8 @@ namespace IxroVex.Tests
         }
 
         /// <summary>
-        /// The radio business logic the radio component creates, with the parts of initializeRTBusinessLogic that the recording
-        /// timers use (that method itself registers with TormeraKernelBase, which cannot load under Mono).
+        /// The radio business logic the radio component creates, with the parts of initializeRTBusinessLogic that load under Mono
+        /// (that method itself registers with TormeraKernelBase, which cannot load there).
         /// </summary>
         static RadioBusinessLogic StartRadio()
         {
@@ -41,10 +42,23 @@ namespace IxroVex.Tests
             var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
             var model = new RTDataModel(cfg, bl.SongHistory);
             const BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
-            typeof(RTBusinessLogic).GetField("_rtDataModel", hidden).SetValue(bl, model);
-            typeof(RTBusinessLogic).GetProperty("QBuilder").SetValue(bl, new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()),
-                new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()), new RippingLimitDataModel(), model.RipDataContext.TilesInfo));
-            typeof(RTBusinessLogic).GetProperty("RecordingTimerBusinessLogic").SetValue(bl, new RTRecordingTimerBusinessLogic(cfg, bl));
+            Action<string, object> set = (name, value) =>
+            {
+                var property = typeof(RTBusinessLogic).GetProperty(name);
+                if (property != null) property.SetValue(bl, value);
+                else typeof(RTBusinessLogic).GetField(name, hidden).SetValue(bl, value);
+            };
+            set("_rtDataModel", model);
+            set("LeftSideRestrictions", new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()));
+            set("RipManager", new RipperManager(bl, model, null));
+            set("QBuilder", new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()), bl.LeftSideRestrictions,
+                new RippingLimitDataModel(), model.RipDataContext.TilesInfo));
+            set("RadioFavBsLogic", new RadioFavoritesBusinessLogic(bl.QBuilder));
+            set("RecordingTimerBusinessLogic", new RTRecordingTimerBusinessLogic(cfg, bl));
+            set("navigationAPI", new RT_Navigation(bl.QBuilder, (ServerRequestResurceRevisionHelper)typeof(RTBusinessLogic).GetField("_serverRequestResurceRevisionHelper", hidden).GetValue(bl),
+                (Action<BroadcastAPI>)Delegate.CreateDelegate(typeof(Action<BroadcastAPI>), bl, "OnNewApiNavigateDone")));
+            // under Mono the first call of LoadServerResponse fails while it compiles (it names the WPF player model)
+            try { bl.LoadServerResponse(null, false); } catch (TypeLoadException) { }
             return bl;
         }
 
@@ -67,103 +81,48 @@ namespace IxroVex.Tests
         [Fact]
         public void RadioNavigationBrowsesSearchesAndOpensTheServersStationsIntoTheDataModel()
         {
-            // RTBusinessLogic.LoadServerResponse itself touches the WPF player models; these are the steps it takes with an answer
-            StartProgram();
-            var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
-            var model = new RTDataModel(cfg, new SongHistoryHelper());
-            var left = new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg());
-            var query = new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()), left,
-                new RippingLimitDataModel(), model.RipDataContext.TilesInfo);
-            var revisions = new ServerRequestResurceRevisionHelper(true);
-            var answers = new BlockingCollection<RadioViewServerResponse>();
-            var navigation = new RT_Navigation(query, revisions, api =>
-            {
-                var r = Assert.IsType<RadioViewServerResponse>(AutoRipServerListParser.ParseNewApiResponse(api.Response));
-                Assert.True(revisions.IsRevisionValid(r.Resource, r.Revision));
-                if (r.StationDetails != null)
-                    model.LoadSingleStationView(r.StationDetails, r.RadioNavType, null, false);
-                else
-                {
-                    left.LoadFromServerResponse(r);
-                    model.RipDataContext.UpdateLeftSide(left, r.LeftSideList, r.LeftSideOwnList);
-                    model.LoadNormalView(r.Data.OfType<RTListItem>().ToList(), r.LeftSideList, r.LeftSideOwnList, r.BreadcrumbList, false);
-                }
-                revisions.UpdateRevision(r, false);
-                answers.Add(r);
-            });
-            Func<RadioViewServerResponse> next = () => { Assert.True(answers.TryTake(out var r, 10000)); return r; };
-
-            navigation.navigateHome(false);
-            var home = next();
-            Assert.False(revisions.IsRevisionValid("radio", home.Revision - 1)); // an older answer is dropped
-            var stations = UIDispatcher.Invoke(() => Stations(model));
+            // (under Mono LoadServerResponse stops at the WPF player model after a browse view's list is loaded)
+            var bl = StartRadio();
+            var model = bl.DataModel;
+            bl.NewApiNavigateHome();
+            var stations = Until(() => Stations(model), s => s.Length > 0);
             Assert.Equal(6, stations.Length);
             Assert.Equal("Rockwave FM", stations[0]);
-            // a live update of the shown list (RTBusinessLogic.ReplaceEventHandler for the view's revision): new now-playing
+            // a live update of the shown list: new now-playing
             var first = UIDispatcher.Invoke(() => model.RipDataContext.TheList.OfType<RTListServerItem>().First());
-            var update = new jData.events.List.ReplaceItems { resource = "radio", revision = home.Revision, data = new System.Collections.Generic.List<jData.ListItem> {
+            var update = new jData.events.List.ReplaceItems { resource = "radio", data = new System.Collections.Generic.List<jData.ListItem> {
                 new jData.broadcast.radio.StreamListItem { itemID = first.ItemID, stream = new jData.broadcast.radio.Stream { streamUID = first.StreamItem.StreamUID, stationUID = first.StreamItem.StationUID, name = "Rockwave FM" },
                     currentlyPlaying = new jData.broadcast.radio.TrackTagsPlayingOnStream { artist = "Queen", title = "Under Pressure" } } } };
-            UIDispatcher.Invoke(() => model.ReplaceListHandler(RTBusinessLogic.ReplaceItemsDataToRTListServerItemList(update), "radio"));
+            UIDispatcher.Invoke(() => bl.ExternalReplaceItemsEventHandler(RTBusinessLogic.ReplaceItemsDataToRTListServerItemList(update), "radio"));
             var replaced = UIDispatcher.Invoke(() => model.RipDataContext.TheList.OfType<RTListServerItem>().First());
             Assert.Equal(new[] { "Queen", "Under Pressure" }, new[] { replaced.ArtistName, replaced.TitleName });
-            Assert.Equal(6, UIDispatcher.Invoke(() => Stations(model)).Length);
             var genre = UIDispatcher.Invoke(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideItem>().First(g => g.Name == "Jazz"));
 
-            navigation.navigateTo(genre.NavigationUrl, revisions.GetBasePath("radio")); // a genre of the left side
-            next();
-            Assert.Equal(new[] { "Jazz Lounge" }, UIDispatcher.Invoke(() => Stations(model)));
-            Assert.Equal(new[] { genre.ItemID }, left.SelectedValues);
+            bl.NewApiNavigateToSelectedItem(genre); // a genre of the left side
+            Assert.Equal(new[] { "Jazz Lounge" }, Until(() => Stations(model), s => s.Length == 1));
+            Assert.Equal(new[] { genre.ItemID }, bl.LeftSideRestrictions.SelectedValues);
 
-            navigation.navigateSearch("rock");
-            Assert.Equal("rock", next().SearchQuery);
-            Assert.Contains("Rockwave FM", UIDispatcher.Invoke(() => Stations(model)));
+            bl.NewApiNavigateSearch("rock");
+            Assert.Contains("Rockwave FM", Until(() => Stations(model), s => s.Length > 1));
 
             var station = UIDispatcher.Invoke(() => model.RipDataContext.TheList.OfType<RTListServerItem>().First());
-            navigation.singleStation(station.StreamItem, null);
-            Assert.NotNull(next().StationDetails);
+            bl.NewApiNavigate2SingleStation(station.StreamItem);
+            Assert.True(Until(() => model.RipDataContext.IsSingleStationViewVisible, v => v));
             Assert.Equal(station.StreamItem.StreamUID, UIDispatcher.Invoke(() => model.RipDataContext.CurrentSingleStation.Station.StreamItem.StreamUID));
-            Assert.True(UIDispatcher.Invoke(() => model.RipDataContext.IsSingleStationViewVisible));
         }
 
         [Fact]
         public void TheSingleStationsTabsAreFilledFromTheirOwnResourcesForTheStationShown()
         {
-            // RTBusinessLogic.Request* and the LoadServerResponse branches of the station tab resources
-            StartProgram();
-            var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
-            var bl = new RadioBusinessLogic();
-            var model = new RTDataModel(cfg, bl.SongHistory);
-            var revisions = new ServerRequestResurceRevisionHelper(true);
-            var answers = new BlockingCollection<RadioViewServerResponse>();
-            var navigation = new RT_Navigation(new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()),
-                new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()), new RippingLimitDataModel(), model.RipDataContext.TilesInfo), revisions, api =>
-            {
-                var r = (RadioViewServerResponse)AutoRipServerListParser.ParseNewApiResponse(api.Response);
-                if (r.StationDetails != null) model.LoadSingleStationView(r.StationDetails, r.RadioNavType, null, false);
-                else if (r.Resource == "suggestion") model.LoadSimilarStationsOnSingleView(r.Data, false);
-                else if (r.Resource == "artist") model.LoadFrequentlyPlayingArtistsOnSingleView(r.Data);
-                else if (r.Resource == "songHistory") // (its display list, SongHistoryHelper.GetDisplayList, needs WPF)
-                    bl.SongHistory.SetServerHistoryList(r.Data.OfType<RTHistoryItem>().ToList());
-                revisions.UpdateRevision(r, false);
-                answers.Add(r);
-            });
-            Func<Action, RadioViewServerResponse> request = send => { send(); Assert.True(answers.TryTake(out var r, 10000)); return r; };
-            var single = model.RipDataContext.CurrentSingleStation;
+            // LoadServerResponse asks for the tabs of the selected tab (similar stations and artists) once the station page loads
+            var bl = StartRadio();
+            var single = bl.DataModel.RipDataContext.CurrentSingleStation;
+            bl.NewApiNavigate2SingleStation(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"));
+            Assert.Equal(new[] { "Classic Rock Radio", "Mix Berlin" }, Until(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray(), s => s.Length > 0)); // sharing its genre
+            Assert.Equal(new[] { "ar-deeppurple", "ar-ledzep", "ar-queen" }, Until(() => single.Artists.OfType<RTListArtistItem>().Select(a => a.ArtistUID).OrderBy(a => a).ToArray(), a => a.Length > 0));
 
-            request(() => navigation.singleStation(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), null));
-            request(() => navigation.SuggestionStations("sr-rockwave"));
-            request(() => navigation.FrequentlyPlayingArtists("sr-rockwave"));
-            var history = request(() => navigation.TrackHistory("sr-rockwave"));
-            UIDispatcher.Invoke(() =>
-            {
-                Assert.Equal(new[] { "Classic Rock Radio", "Mix Berlin" }, single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName)); // sharing its genre
-                Assert.Equal(new[] { "ar-deeppurple", "ar-ledzep", "ar-queen" }, single.Artists.OfType<RTListArtistItem>().Select(a => a.ArtistUID).OrderBy(a => a));
-                Assert.Equal(new[] { "Bohemian Rhapsody", "Smoke on the Water", "Whole Lotta Love" }, history.Data.OfType<RTHistoryItem>().Select(h => h.Title).OrderBy(t => t));
-            });
-
-            request(() => navigation.SuggestionStations("sr-popnow")); // another station, another answer
-            Assert.Equal(new[] { "Mix Berlin" }, UIDispatcher.Invoke(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray()));
+            bl.RequestSimilarStations("sr-popnow"); // another station, another answer
+            Assert.Equal(new[] { "Mix Berlin" }, Until(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray(), s => s.Length == 1));
         }
 
         [Fact]

@@ -217,6 +217,7 @@ namespace TormeraServer
 				v["isDeleteFavListEnabled"] = false;
 				v["activeFavList"] = s.Favlists.FirstOrDefault(f => f.active)?.uid;
 				v["favListName"] = null;
+				v["data_dropTargetForTypes"] = new JArray();
 				v["breadcrumbs"] = Crumbs(jd, Tuple.Create("home", "Radio", "/broadcast/radio/home"), Tuple.Create(st.uid, st.name, "/broadcast/radio/station/" + st.stream));
 				return v;
 			}
