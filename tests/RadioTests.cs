@@ -126,6 +126,21 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void AStationAddedByHandJoinsTheActiveFavouriteListAndMovesInIt()
+        {
+            var bl = StartRadio();
+            var model = bl.DataModel;
+            bl.NewApiNavigateHome();
+            var favourites = Until(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideOwnItem>().FirstOrDefault(f => f.Name == "Favourites"), f => f != null);
+            bl.AddManualFavoriteStation("Own Radio", "http://127.0.0.1/streams/own", "DE", 192, eRadioStreamType.ICY_AAC);
+            Func<Func<string[], bool>, string[]> shown = ok => Until(() => { bl.NewApiNavigateToSelectedItem(favourites); Thread.Sleep(200); return Stations(model); }, ok);
+            Assert.Equal(new[] { "Rockwave FM", "Jazz Lounge", "Own Radio" }, shown(s => s.Length == 3));
+
+            UIDispatcher.Invoke(() => bl.MoveFavoriteStation(2, 1)); // up one place
+            Assert.Equal(new[] { "Rockwave FM", "Own Radio", "Jazz Lounge" }, shown(s => s[1] == "Own Radio"));
+        }
+
+        [Fact]
         public void RecordingTimersSurviveARestartMissedOnesFailAndScheduledOnesHoldTheExit()
         {
             var before = StartRadio();

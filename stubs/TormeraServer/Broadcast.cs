@@ -151,7 +151,7 @@ namespace TormeraServer
 		/// <summary>Stations of a radio view, filtered by the view and its parameters, sorted by "sort".</summary>
 		public static List<CatStation> Filter(Session s, string kind, Req req, string arg = null)
 		{
-			IEnumerable<CatStation> list = Cat.stations;
+			IEnumerable<CatStation> list = Cat.stations.Where(x => x.owner == null || x.owner == s.Id);
 			string genre = kind == "genre" ? arg : req.Query["genre"];
 			// ("country" is the listener's own country the client always sends, not a filter)
 			string country = kind == "country" ? arg : req.Query["filtercountry"];
@@ -589,9 +589,17 @@ namespace TormeraServer
 				case "favorites/addmanual":
 				{
 					CatStation st = Cat.Station(req.P("stream") ?? req.P("station") ?? req.P("streamUID") ?? string.Empty)
-						?? Cat.stations.FirstOrDefault(x => Catalogue.Eq(x.name, req.P("name")));
+						?? Cat.stations.FirstOrDefault(x => Catalogue.Eq(x.name, req.P("name")) && (x.owner == null || x.owner == s.Id));
 					CatFavlist active = s.Favlists.FirstOrDefault(f => f.active) ?? s.Favlists.FirstOrDefault();
-					if (st == null || active == null) throw new ServerException(400, 21, "no station to add");
+					if (active == null || (st == null && string.IsNullOrEmpty(req.P("url")))) throw new ServerException(400, 21, "no station to add");
+					if (st == null)
+					{
+						// A new station built from the request (the catalogue list is replaced, not changed, while others read it).
+						string n = Guid.NewGuid().ToString("N").Substring(0, 8);
+						st = new CatStation { uid = "st-own" + n, stream = "sr-own" + n, name = req.P("name") ?? req.P("url"), country = req.P("country"), bitrate = req.I("bitrate", 0),
+							format = req.I("streamType", 1) == 2 ? "AAC" : "MP3", ranking = int.MaxValue, url = req.P("url"), owner = s.Id };
+						Cat.stations = new List<CatStation>(Cat.stations) { st };
+					}
 					if (!active.stations.Contains(st.uid)) active.stations.Add(st.uid);
 					s.Favorites.Add(st.uid);
 					Refresh(s, res);

@@ -22,6 +22,8 @@ namespace TormeraServer
 		public int ranking;
 		public int cutQuality;
 		public List<string> nowPlaying = new List<string>();
+		/// <summary>A station added by hand: its stream address, and the session that added it (it lists it alone).</summary>
+		public string url, owner;
 	}
 
 	public class CatArtist

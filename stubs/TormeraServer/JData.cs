@@ -137,7 +137,7 @@ namespace TormeraServer
 		{
 			return J.O("jData.broadcaststream.radio.ExtendedStreambase",
 				"streamUID", s.stream, "name", s.name, "bitrate", s.bitrate, "streamType", Catalogue.Eq(s.format, "AAC") ? 2 : 1,
-				"mirrors", J.A(new[] { "http://127.0.0.1/streams/" + s.stream, "http://127.0.0.1/streams/" + s.stream + "-mirror" }),
+				"mirrors", J.A(s.url != null ? new[] { s.url } : new[] { "http://127.0.0.1/streams/" + s.stream, "http://127.0.0.1/streams/" + s.stream + "-mirror" }),
 				"silenceLength", 300, "offsetFromTagChange", 2000, "preSearchWindowSize", 15000, "postSearchWindowSize", 15000,
 				"prePad", 1000, "postPad", 1000);
 		}
