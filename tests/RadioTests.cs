@@ -49,6 +49,7 @@ namespace IxroVex.Tests
                 else typeof(RTBusinessLogic).GetField(name, hidden).SetValue(bl, value);
             };
             set("_rtDataModel", model);
+            set("_autoCfg", cfg);
             set("LeftSideRestrictions", new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()));
             set("RipManager", new RipperManager(bl, model, null));
             set("QBuilder", new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()), bl.LeftSideRestrictions,
@@ -138,6 +139,38 @@ namespace IxroVex.Tests
 
             UIDispatcher.Invoke(() => bl.MoveFavoriteStation(2, 1)); // up one place
             Assert.Equal(new[] { "Rockwave FM", "Own Radio", "Jazz Lounge" }, shown(s => s[1] == "Own Radio"));
+        }
+
+        [Fact]
+        public void TheViewShownIsPinnedToHomeAndTheLeftSideAndSortingAskedForStay()
+        {
+            var bl = StartRadio();
+            var model = bl.DataModel;
+            bl.NewApiNavigateHome();
+            bl.NewApiNavigateToSelectedItem(Until(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideItem>().FirstOrDefault(g => g.Name == "Jazz"), g => g != null));
+            Until(() => Stations(model), s => s.Length == 1);
+            bl.PinCurrentView();
+            bl.NewApiNavigateHome();
+            var pinned = Until(() => model.RipDataContext.TheList.OfType<RTListPinbarItem>().ToArray(), p => p.Length > 0);
+            Assert.Equal(new[] { "Jazz" }, pinned.Select(p => p.Name));
+            bl.UnPinLabel(pinned[0]);
+            bl.NewApiNavigateHome();
+            Assert.Empty(Until(() => model.RipDataContext.TheList.OfType<RTListPinbarItem>().ToArray(), p => p.Length == 0));
+
+            bl.ChangeLeftSideNavigationType(eLeftSideNavigationType.country);
+            Assert.Equal(new[] { "Germany", "United Kingdom", "United States" },
+                Until(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideItem>().Where(i => !(i is RTListLeftSideOwnItem)).Select(i => i.Name).ToArray(), n => n.Contains("Germany")));
+            Assert.Equal(eLeftSideNavigationType.country, bl.LeftSideRestrictions.NavigationType);
+            try
+            {
+                bl.ChangeStationsSorting(eStationsSortType.name);
+                var byName = Until(() => Stations(model), s => s[0] != "Rockwave FM");
+                Assert.Equal(byName.OrderBy(n => n, StringComparer.Ordinal), byName);
+            }
+            finally
+            {
+                QueryBuilder.SortType = eStationsSortType.ranking;
+            }
         }
 
         [Fact]

@@ -332,10 +332,12 @@ namespace TormeraServer
 		private static void RadioCommon(Req req, JData jd, JObject v, string kind, string arg, List<CatStation> stations)
 		{
 			Session s = req.Session;
-			v["leftSideMode"] = kind == "country" ? "country" : "genre";
-			v["leftSideItems"] = J.A(Cat.genres.Select(g => (JToken)jd.Label("jData.broadcast.Genre", g.uid, g.name,
+			// The left side lists the kind the client asks for (genres, countries; the catalogue has no languages).
+			string mode = req.Query["leftSideMode"] ?? (kind == "country" ? "country" : "genre");
+			v["leftSideMode"] = mode;
+			v["leftSideItems"] = J.A(Cat.genres.Where(g => mode == "genre").Select(g => (JToken)jd.Label("jData.broadcast.Genre", g.uid, g.name,
 					Cat.stations.Count(x => x.genres.Contains(g.uid)), "/broadcast/radio/genre/" + g.uid, "genre", "radio"))
-				.Concat(Cat.countries.Select(c => (JToken)jd.Label("jData.broadcast.Country", c.uid, c.name,
+				.Concat(Cat.countries.Where(c => mode == "country").Select(c => (JToken)jd.Label("jData.broadcast.Country", c.uid, c.name,
 					Cat.stations.Count(x => x.country == c.uid), "/broadcast/radio/country/" + c.uid, "country", "radio"))));
 			v["leftSideOwnItems"] = J.A(s.Favlists.Select(f => (JToken)FavListLabel(jd, f)));
 			v["leftSideSelectedItems"] = J.A(arg != null && (kind == "genre" || kind == "country") ? new[] { (JToken)Cat.Id(arg) } : new JToken[0]);
@@ -556,7 +558,9 @@ namespace TormeraServer
 				case "pin":
 				case "unpin":
 				{
-					string uid = Cat.Uid(req.P("item") ?? string.Empty);
+					// With no item, the view shown now is pinned: its genre, country or station.
+					string[] current = (s.Resource(res).Current ?? string.Empty).Split('?')[0].Split('/');
+					string uid = req.P("item") != null ? Cat.Uid(req.P("item")) : current.Length > 1 ? Cat.Station(current[1])?.uid ?? current[1] : null;
 					if (uid == null) throw new ServerException(400, 20, "unknown item: " + req.P("item"));
 					if (rest == "pin") s.Pinned.Add(uid); else s.Pinned.Remove(uid);
 					Refresh(s, res);
