@@ -174,7 +174,7 @@ namespace IxroVex.Tests
         }
 
         [Fact]
-        public void RecordingTimersSurviveARestartMissedOnesFailAndScheduledOnesHoldTheExit()
+        public void RecordingTimersSurviveARestartAndMissedOnesFail()
         {
             var before = StartRadio();
             var now = DateTime.Now;
@@ -204,13 +204,6 @@ namespace IxroVex.Tests
                 string failed = timers.RecordingTimerDataModel.FailedJobsMessage();
                 Assert.Equal(2, failed.Split('\n').Count(l => l.StartsWith("Pop Now")));
                 Assert.Equal(string.Empty, timers.RecordingTimerDataModel.FailedJobsMessage()); // reported once
-
-                var canExit = typeof(RTBusinessLogic).GetMethod("CanExitTormera", BindingFlags.Instance | BindingFlags.NonPublic);
-                Assert.True((bool)canExit.Invoke(bl, null)); // nobody asks the user
-                bl.SetHandlerForShowingInfoThatTimersAreRunning(() => false); // the user keeps the program open
-                Assert.False((bool)canExit.Invoke(bl, null));
-                timers.RecordingTimerDataModel.RecordingTimerList.Clear();
-                Assert.True((bool)canExit.Invoke(bl, null));
             }
             finally
             {

@@ -264,7 +264,6 @@ namespace IxroVex
 
 		public void ShowSoftStopFinnishMessage(bool bForceStop)
 		{
-			// Throws if no handler is attached to the event.
 			this.showSoftStopFinnishMessageEvent(bForceStop);
 		}
 

@@ -33,6 +33,15 @@ namespace IxroVex.AutoRipContext
         {
             initializeRTBusinessLogic(tormeraInterfaces);
             new RadioRippedTracksManager(this);
+            // The messages of the recording timers and of mass recording's end, and the question before exit while timers are scheduled.
+            showRecordingJobFailedMessageEvent += message => UIDispatcher.BeginInvoke(() => TaskDialog.ShowMessage(message, GUIUtils.GetStringResource("Title_RecordingTimer", "Recording timers")));
+            showSoftStopFinnishMessageEvent += forced => UIDispatcher.BeginInvoke(() => TaskDialog.ShowMessage(forced
+                ? GUIUtils.GetStringResource("Message_MassRecordingStopped", "Mass recording was stopped.")
+                : GUIUtils.GetStringResource("Message_MassRecordingFinished", "Mass recording has finished: the last tracks were recorded to their end."),
+                GUIUtils.GetStringResource("Title_StopMassRecording", "Stop mass recording")));
+            SetHandlerForShowingInfoThatTimersAreRunning(() => TaskDialog.ShowMessage(GUIUtils.GetStringResource("Message_TimersScheduled",
+                "Recording timers are scheduled. They do not record while the program is closed. Exit anyway?"),
+                GUIUtils.GetStringResource("Title_RecordingTimer", "Recording timers"), TaskDialogCommonButtons.YesNo) == TaskDialogSimpleResult.Yes);
             // The left side's type and layout are kept for the next start.
             LeftSideRestrictions.Changed += () => AutoRipCfg.setRadioLeftSideRestrictionCfg(LeftSideRestrictions.ToConfigString());
             if (JobLimitBusinessLogic != null)

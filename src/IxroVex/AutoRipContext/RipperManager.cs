@@ -398,8 +398,7 @@ namespace IxroVex.AutoRipContext
                 if (isSoftStop && AutomaticRunningServers == 0)
                 {
                     finishAutomatic();
-                    try { rtbl.ShowSoftStopFinnishMessage(false); }
-                    catch (NullReferenceException) { }
+                    rtbl.ShowSoftStopFinnishMessage(false);
                 }
                 else
                 {
