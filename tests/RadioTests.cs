@@ -203,6 +203,7 @@ namespace IxroVex.Tests
 
                 string failed = timers.RecordingTimerDataModel.FailedJobsMessage();
                 Assert.Equal(2, failed.Split('\n').Count(l => l.StartsWith("Pop Now")));
+                Assert.DoesNotContain("Message_RecordingJobFailed", failed); // a text, not the key
                 Assert.Equal(string.Empty, timers.RecordingTimerDataModel.FailedJobsMessage()); // reported once
             }
             finally

@@ -83,8 +83,9 @@ namespace IxroVex.AutoRipContext
         /// <summary>Yes: record and cut, No: record continuously, Cancel: do not start.</summary>
         protected override eCutWarningReturnType ShowCutWarningDlg()
         {
-            var result = TaskDialog.ShowMessage(GUIUtils.GetStringResource("Message_CutQualityWarning"),
-                GUIUtils.GetStringResource("Title_CutQualityWarning"), TaskDialogCommonButtons.YesNoCancel);
+            var result = TaskDialog.ShowMessage(GUIUtils.GetStringResource("Message_CutQualityWarning",
+                "Some of these stations cannot be cut into single tracks reliably. Yes: record and cut anyway, No: record continuously, Cancel: do not record."),
+                GUIUtils.GetStringResource("Title_CutQualityWarning", "Cut quality"), TaskDialogCommonButtons.YesNoCancel);
             switch (result)
             {
                 case TaskDialogSimpleResult.Yes: return eCutWarningReturnType.rip_and_cut;
@@ -96,8 +97,9 @@ namespace IxroVex.AutoRipContext
         /// <summary>Yes: finish the current tracks, No: stop now, Cancel: go on recording.</summary>
         protected override eStopAutomaticDialogReturnCode ShowStopAllDialog(int runningServers)
         {
-            var result = TaskDialog.ShowMessage(string.Format(GUIUtils.GetStringResource("Message_StopMassRecording"), runningServers),
-                GUIUtils.GetStringResource("Title_StopMassRecording"), TaskDialogCommonButtons.YesNoCancel);
+            var result = TaskDialog.ShowMessage(string.Format(GUIUtils.GetStringResource("Message_StopMassRecording",
+                "{0} stations are recording. Yes: finish the current tracks, No: stop now, Cancel: go on recording."), runningServers),
+                GUIUtils.GetStringResource("Title_StopMassRecording", "Stop mass recording"), TaskDialogCommonButtons.YesNoCancel);
             switch (result)
             {
                 case TaskDialogSimpleResult.Yes: return eStopAutomaticDialogReturnCode.finish_and_stop;

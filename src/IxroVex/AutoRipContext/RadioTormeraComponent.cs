@@ -69,7 +69,7 @@ namespace IxroVex.AutoRipContext
         {
             if (businessLogic != null)
             {
-                businessLogic.LoadRecordingJobs(GUIUtils.GetStringResource("RecordingTimer_UnknownStation"));
+                businessLogic.LoadRecordingJobs(GUIUtils.GetStringResource("RecordingTimer_UnknownStation", "Unknown station"));
                 businessLogic.DataModel.IsMainInit = true;
                 businessLogic.NewApiNavigateHome();
                 Favorites.FavoritesDataModel.Instance.StartListening();

@@ -24,7 +24,7 @@ namespace IxroVex.AutoRipContext
                 return string.Empty;
             }
             failed.ForEach(j => j.FailureReported = true);
-            return GUIUtils.GetStringResource("Message_RecordingJobFailed") + "\n" + string.Join("\n", failed.Select(j => j.ToString()));
+            return GUIUtils.GetStringResource("Message_RecordingJobFailed", "These recording timers could not record:") + "\n" + string.Join("\n", failed.Select(j => j.ToString()));
         }
     }
 }
