@@ -399,7 +399,7 @@ namespace IxroVex
 			if (item is RTListServerItem)
 			{
 				var svItm = item as RTListServerItem;
-				this.navigationAPI.singleStation(svItm.StreamItem, basePath, item.ResourceName);
+				this.navigationAPI.singleStation(svItm.StreamItem, basePath);
 				return;
 			}
 

@@ -117,10 +117,8 @@ namespace IxroVex
 		private System.Collections.Generic.HashSet<string> reportedTCRs = new System.Collections.Generic.HashSet<string>();
 
 		/// <summary>
-		/// Set through SetHandlerForShowingInfoThatTimersAreRunning. The exit check reads the
-		/// public field below instead, so this one has no effect on exit.
+		/// Set through SetHandlerForShowingInfoThatTimersAreRunning; the exit check asks it.
 		/// </summary>
-		private Func<bool> scheduledTimersAllowTormeraToExit;
 		public Func<bool> ScheduledTimersAllowTormeraToExit;
 
 		/// <summary>
@@ -276,7 +274,7 @@ namespace IxroVex
 
 		public void SetHandlerForShowingInfoThatTimersAreRunning(Func<bool> scheduledTimersAllowTormeraToExit)
 		{
-			this.scheduledTimersAllowTormeraToExit = this.ScheduledTimersAllowTormeraToExit = scheduledTimersAllowTormeraToExit;
+			this.ScheduledTimersAllowTormeraToExit = scheduledTimersAllowTormeraToExit;
 		}
 
 		#endregion events

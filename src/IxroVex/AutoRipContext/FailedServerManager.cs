@@ -48,14 +48,6 @@ namespace IxroVex.AutoRipContext
             }
         }
 
-        public void RemoveFailedServer(string streamUID)
-        {
-            lock (failedServers)
-            {
-                failedServers.Remove(streamUID);
-            }
-        }
-
         public void Clear()
         {
             lock (failedServers)

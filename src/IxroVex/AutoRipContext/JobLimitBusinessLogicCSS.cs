@@ -20,13 +20,6 @@ namespace IxroVex.AutoRipContext
 
         public JobLimitDataModel DataModel { get { return dataModel; } }
 
-        public void SetLimit(JobLimitDataModel.eJobLimitType type, int value)
-        {
-            dataModel.LimitType = type;
-            dataModel.LimitValue = value;
-            limitReported = false;
-        }
-
         public void AddDownloadedBytes(long bytes)
         {
             if (!dataModel.IsJobRunning)

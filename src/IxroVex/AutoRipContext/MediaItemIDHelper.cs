@@ -39,14 +39,6 @@ namespace IxroVex.AutoRipContext
             MedialoadItemsManager.Instance.getMedialoadItem(medialoadItemID, true);
         }
 
-        public List<PendingItem> GetPendingItems(string streamUID)
-        {
-            lock (pending)
-            {
-                return pending.Where(p => p.StreamUID == streamUID).ToList();
-            }
-        }
-
         public void ItemSentToPPQ(string streamUID, string songId, string medialoadItemID, string wishlistUID)
         {
             lock (pending)

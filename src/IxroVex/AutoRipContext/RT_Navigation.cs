@@ -79,7 +79,7 @@ namespace IxroVex.AutoRipContext
         /// Opens a station. Without a stream item the second argument is the station view's
         /// navigation URL (or the base path of the station open before, for a reload).
         /// </summary>
-        public void singleStation(RTStreamItem streamItem, string basePathOrUrl, string resource = Resource)
+        public void singleStation(RTStreamItem streamItem, string basePathOrUrl)
         {
             if (streamItem != null && !string.IsNullOrEmpty(streamItem.StreamUID))
             {

@@ -19,9 +19,6 @@ namespace IxroVex.AutoRipContext
         private int volumePercent = 100;
         private bool muted;
 
-        /// <summary>Buffers handed to the player (the engine plays none; they are counted).</summary>
-        public long PlayedBufferCount { get; private set; }
-
         /// <summary>Artists whose tracks are not kept (compared without regard to case).</summary>
         public HashSet<string> AvoidedArtists { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -66,12 +63,9 @@ namespace IxroVex.AutoRipContext
             return thread;
         }
 
+        /// <summary>The ripping engine stand-in plays nothing: there are no buffers to play.</summary>
         public override void PlayMp3Buffer(IntPtr mp3Buffer)
         {
-            if (mp3Buffer != IntPtr.Zero)
-            {
-                PlayedBufferCount++;
-            }
         }
 
         /// <summary>The ripper dialogs are task dialogs here; there is no unmanaged wrapper.</summary>

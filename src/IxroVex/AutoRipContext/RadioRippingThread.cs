@@ -48,8 +48,7 @@ namespace IxroVex.AutoRipContext
 
         public override void destroyRippingItem()
         {
-            announcer?.Stop();
-            session.Disconnect();
+            stopStreamConnection();
         }
 
         protected override ReadDataResult readData()
@@ -69,8 +68,7 @@ namespace IxroVex.AutoRipContext
 
         protected override void onRippingThreadClosed()
         {
-            announcer?.Stop();
-            session.Disconnect();
+            stopStreamConnection();
         }
 
         protected override bool isStreamConnected()
@@ -191,8 +189,7 @@ namespace IxroVex.AutoRipContext
 
         protected override void destroyRipStreamAndCloseConnection()
         {
-            announcer?.Stop();
-            session.Disconnect();
+            stopStreamConnection();
         }
 
         /// <summary>

@@ -20,19 +20,11 @@ namespace IxroVex.AutoRipContext
             this.cfg = cfg;
             this.ripperManager = ripperManager;
             LimitationDataModel_AutoRip = new RippingLimitDataModel();
-            ReloadLimit();
-        }
-
-        public RippingLimitDataModel LimitationDataModel_AutoRip { get; private set; }
-
-        /// <summary>
-        /// Reads the limit again from the radio settings.
-        /// </summary>
-        public void ReloadLimit()
-        {
             LimitationDataModel_AutoRip.MaxParallelStations = RadioConfig.Instance != null && RadioConfig.Instance.AutoRipNoLimitServers
                 ? 0 : DefaultMaxParallelStations;
         }
+
+        public RippingLimitDataModel LimitationDataModel_AutoRip { get; private set; }
 
         /// <summary>
         /// True while another automatic station may start.
