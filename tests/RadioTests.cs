@@ -213,6 +213,31 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void ADoneTrackGoesToTheStationsHistoryAndARecordedOneOnToThePostProcessingQueue()
+        {
+            var bl = StartRadio();
+            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
+            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            {
+                bl.postProcessing = queue;
+                Func<string, bool, RippedFileData> done = (title, listenedOnly) =>
+                {
+                    var file = new RippedFileData { streamUId = "sr-rockwave", songId = title, stationName = "Rockwave FM", rippedFileArtist = "Queen", rippedFileTitle = title,
+                        rippedFilePath = Path.Combine(dataDir, title + ".mp3"), songLengthInSeconds = 180 };
+                    bl.onTrackDone("sr-rockwave", file, listenedOnly); // (RippedTracksManager, once the final cut is done)
+                    return file;
+                };
+                var recorded = done("Bohemian Rhapsody", false);
+                Assert.True(taken.TryTake(out var item, 10000));
+                Assert.Equal(recorded.rippedFilePath, item.currentFilePath);
+                done("Under Pressure", true); // only listened to: history, no post-processing
+                Assert.Equal(new[] { "Bohemian Rhapsody", "Under Pressure" },
+                    Until(() => bl.SongHistory.getLocalList("sr-rockwave", false).Select(h => h.Title).OrderBy(t => t).ToArray(), h => h.Length == 2));
+                Assert.False(taken.TryTake(out item, 1000));
+            }
+        }
+
+        [Fact]
         public void TheRealignedCutQualityDecidesTheFadingAndWhetherTheTrackIsKept()
         {
             Config.FilePath = Path.Combine(dataDir, "settings.json");
