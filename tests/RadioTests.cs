@@ -238,6 +238,44 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void ARawCutIsRealignedToTheServersPositionsCutFinallyAndHandedOn()
+        {
+            var bl = StartRadio();
+            var manager = new RadioRippedTracksManager(bl); // (RadioBusinessLogic.Initialize)
+            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
+            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            {
+                bl.postProcessing = queue;
+                var ripper = new RadioRippingThread(bl, new RTStreamItem(new jData.broadcast.radio.Stream
+                    { streamUID = "sr-rockwave", stationUID = "st-rockwave", name = "Rockwave FM", bitrate = 128, streamType = 1 }), RippingMode.manual, false, null);
+                var engine = ripper.Session;
+                Assert.True(engine.Connect("http://127.0.0.1/streams/sr-rockwave", out _, out _));
+                engine.Read();
+                string begin = engine.MarkSequence(); // the track's begin and end as the server names them
+                engine.Read();
+                string end = engine.MarkSequence();
+                engine.Read();
+                string file = Path.Combine(dataDir, "raw.mp3");
+                Assert.NotNull(engine.CutTrack(engine.FindSequence(begin) - 10, engine.FindSequence(end) + 10, file)); // the raw cut, wider than the track
+                long raw = new FileInfo(file).Length;
+                var info = new CutTrackInfo(ripper, new jData.events.TrackBeginFingerprint { songID = "s1", silenceDetection = 1,
+                    trackTags = new jData.media.TrackTags { artist = "Queen", title = "Bohemian Rhapsody" } }, "t1");
+                info.Data.rippedFilePath = file;
+                info.Data.songLengthInSeconds = 180;
+
+                manager.trackRawCutEnded(info);
+                manager.addNewTCREvent(new jData.events.TrackFingerprintRealignment { songID = "s1", streamUID = "sr-rockwave", keep = 1, cutQuality = "good",
+                    positionBegin = new jData.broadcaststream.StreamPosition { characteristicSequence = begin },
+                    positionEnd = new jData.broadcaststream.StreamPosition { characteristicSequence = end } }, true);
+                Assert.True(taken.TryTake(out var item, 20000));
+                Assert.Equal(file, item.currentFilePath);
+                Assert.True(new FileInfo(file).Length < raw); // cut down to the realigned positions
+                Assert.Equal(Convert.FromBase64String(begin), File.ReadAllBytes(file).Take(16));
+                manager.Stop();
+            }
+        }
+
+        [Fact]
         public void TheRealignedCutQualityDecidesTheFadingAndWhetherTheTrackIsKept()
         {
             Config.FilePath = Path.Combine(dataDir, "settings.json");
