@@ -9,6 +9,7 @@ using BelsaTra.Utils;
 using IxroVex.AutoRipContext;
 using IxroVex.TormeraServerAPI;
 using ManagedConfig;
+using RippingEngine;
 using Xunit;
 using static IxroVex.Tests.ProgramStart;
 
@@ -209,6 +210,49 @@ namespace IxroVex.Tests
             finally
             {
                 timers.RecordingTimerDataModel.RecordingTimerList.Clear(); // (its timer checks the jobs every 15 s)
+            }
+        }
+
+        [Fact]
+        public void ListeningConnectsToTheStationsMirrorReportsItAsRecentlyHeardAndStoppingEndsIt()
+        {
+            var bl = StartRadio();
+            Assert.True(UIDispatcher.Invoke(() => bl.StartRTItemPlay(new RTStreamItem("st-jazzlounge", "sr-jazzlounge", "Jazz Lounge"))));
+            var ripper = bl.RipManager.GetRippingThread("sr-jazzlounge");
+            Assert.True(ripper.IsListening && !ripper.IsDownloading);
+            Assert.True(Until(() => ((RadioRippingThread)ripper).Session.TotalBytes, n => n > 0) > 0); // connected to a mirror the server named
+            var home = BroadcastAPI.navigateHome("radio", null);
+            home.Request();
+            Assert.Equal("Jazz Lounge", ((jData.broadcast.radio.HomeListView)home.Response).data.OfType<jData.broadcast.radio.StreamListItem>().First().stream.name); // recently heard first
+            UIDispatcher.Invoke(() => bl.StopRTItemPlay());
+            Assert.False(Until(() => ((RadioRippingThread)ripper).Session.IsConnected, c => !c));
+        }
+
+        [Fact]
+        public void AManualRecordingCutsEachAnnouncedTrackOfTheStreamAndHandsItToPostProcessing()
+        {
+            var bl = StartRadio();
+            new RadioRippedTracksManager(bl); // (RadioBusinessLogic.Initialize)
+            PostProcessingConfig.Instance.SaveJingles = true; // the tracks announced here last seconds
+            PostProcessingConfig.Instance.DontSaveUnknownTracks = false;
+            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
+            TrackAnnouncer.TrackSeconds = 2; TrackAnnouncer.MinFirstTrackDelaySeconds = TrackAnnouncer.RealignmentDelaySeconds = 1;
+            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            try
+            {
+                bl.postProcessing = queue;
+                UIDispatcher.Invoke(() => bl.RipManager.StartItemManual(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), false)); // (below the licence check)
+                var ripper = (RadioRippingThread)bl.RipManager.GetRippingThread("sr-rockwave");
+                Assert.True(ripper.IsManual && ripper.IsDownloading);
+                Assert.True(taken.TryTake(out var track, 20000)); // begin, end, raw cut, realignment, final cut
+                Assert.True(File.Exists(track.currentFilePath));
+                Assert.Contains(bl.SongHistory.getLocalList("sr-rockwave", false), h => h.FilePath == track.currentFilePath);
+                UIDispatcher.Invoke(() => bl.RipManager.StopManual());
+                Assert.False(Until(() => ripper.Session.IsConnected, c => !c));
+            }
+            finally
+            {
+                TrackAnnouncer.TrackSeconds = 180; TrackAnnouncer.MinFirstTrackDelaySeconds = 3; TrackAnnouncer.RealignmentDelaySeconds = 3;
             }
         }
 

@@ -166,7 +166,12 @@ namespace BelsaTra.Utils
                 {
                     result = Dispatcher.CurrentDispatcher;
                     ready.Set();
-                    Dispatcher.Run();
+                    // An action that throws is logged and the thread goes on (Mono has no UnhandledException event).
+                    for (bool done = false; !done; )
+                    {
+                        try { Dispatcher.PushFrame(new DispatcherFrame()); done = true; }
+                        catch (Exception ex) { Logger.Instance().WriteLog(LogLevels.logERROR, "UIDispatcher: action failed: " + ex); }
+                    }
                 });
                 thread.Name = "UIDispatcher";
                 thread.IsBackground = true;
