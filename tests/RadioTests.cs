@@ -59,8 +59,8 @@ namespace IxroVex.Tests
             set("RecordingTimerBusinessLogic", new RTRecordingTimerBusinessLogic(cfg, bl));
             set("navigationAPI", new RT_Navigation(bl.QBuilder, (ServerRequestResurceRevisionHelper)typeof(RTBusinessLogic).GetField("_serverRequestResurceRevisionHelper", hidden).GetValue(bl),
                 (Action<BroadcastAPI>)Delegate.CreateDelegate(typeof(Action<BroadcastAPI>), bl, "OnNewApiNavigateDone")));
-            // under Mono the first call of LoadServerResponse fails while it compiles (it names the WPF player model)
-            try { bl.LoadServerResponse(null, false); } catch (TypeLoadException) { }
+            // under Mono LoadServerResponse fails to compile once for each WPF model it names (player, item display)
+            for (int i = 0; i < 5; i++) try { bl.LoadServerResponse(null, false); break; } catch (TypeLoadException) { }
             return bl;
         }
 
@@ -233,8 +233,10 @@ namespace IxroVex.Tests
         {
             var bl = StartRadio();
             new RadioRippedTracksManager(bl); // (RadioBusinessLogic.Initialize)
-            PostProcessingConfig.Instance.SaveJingles = true; // the tracks announced here last seconds
-            PostProcessingConfig.Instance.DontSaveUnknownTracks = false;
+            var pp = PostProcessingConfig.Instance;
+            bool jingles = pp.SaveJingles, unknown = pp.DontSaveUnknownTracks;
+            pp.SaveJingles = true; // the tracks announced here last seconds and have no tags (no station rows under Mono)
+            pp.DontSaveUnknownTracks = false;
             var taken = new BlockingCollection<SolneTor.TormeraItemData>();
             TrackAnnouncer.TrackSeconds = 2; TrackAnnouncer.MinFirstTrackDelaySeconds = TrackAnnouncer.RealignmentDelaySeconds = 1;
             using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
@@ -253,6 +255,7 @@ namespace IxroVex.Tests
             finally
             {
                 TrackAnnouncer.TrackSeconds = 180; TrackAnnouncer.MinFirstTrackDelaySeconds = 3; TrackAnnouncer.RealignmentDelaySeconds = 3;
+                pp.SaveJingles = jingles; pp.DontSaveUnknownTracks = unknown;
             }
         }
 

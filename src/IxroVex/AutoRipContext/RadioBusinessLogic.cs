@@ -63,7 +63,7 @@ namespace IxroVex.AutoRipContext
             return thread;
         }
 
-        /// <summary>The ripping engine stand-in plays nothing: there are no buffers to play.</summary>
+        /// <summary>The ripping engine's stream session plays the stream itself; no buffer comes here.</summary>
         public override void PlayMp3Buffer(IntPtr mp3Buffer)
         {
         }
