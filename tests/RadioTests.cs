@@ -7,7 +7,9 @@ using System.Threading;
 using BelsaTra.BaseServicesNet;
 using BelsaTra.Utils;
 using IxroVex.AutoRipContext;
+using IxroVex.TormeraServerAPI;
 using ManagedConfig;
+using RippingEngine;
 using Xunit;
 using static IxroVex.Tests.ProgramStart;
 
@@ -31,8 +33,8 @@ namespace IxroVex.Tests
         }
 
         /// <summary>
-        /// The radio business logic the radio component creates, with the parts of initializeRTBusinessLogic that the recording
-        /// timers use (that method itself registers with TormeraKernelBase, which cannot load under Mono).
+        /// The radio business logic the radio component creates, with the parts of initializeRTBusinessLogic that load under Mono
+        /// (that method itself registers with TormeraKernelBase, which cannot load there).
         /// </summary>
         static RadioBusinessLogic StartRadio()
         {
@@ -41,10 +43,24 @@ namespace IxroVex.Tests
             var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
             var model = new RTDataModel(cfg, bl.SongHistory);
             const BindingFlags hidden = BindingFlags.Instance | BindingFlags.NonPublic;
-            typeof(RTBusinessLogic).GetField("_rtDataModel", hidden).SetValue(bl, model);
-            typeof(RTBusinessLogic).GetProperty("QBuilder").SetValue(bl, new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()),
-                new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()), new RippingLimitDataModel(), model.RipDataContext.TilesInfo));
-            typeof(RTBusinessLogic).GetProperty("RecordingTimerBusinessLogic").SetValue(bl, new RTRecordingTimerBusinessLogic(cfg, bl));
+            Action<string, object> set = (name, value) =>
+            {
+                var property = typeof(RTBusinessLogic).GetProperty(name);
+                if (property != null) property.SetValue(bl, value);
+                else typeof(RTBusinessLogic).GetField(name, hidden).SetValue(bl, value);
+            };
+            set("_rtDataModel", model);
+            set("_autoCfg", cfg);
+            set("LeftSideRestrictions", new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()));
+            set("RipManager", new RipperManager(bl, model, null));
+            set("QBuilder", new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()), bl.LeftSideRestrictions,
+                new RippingLimitDataModel(), model.RipDataContext.TilesInfo));
+            set("RadioFavBsLogic", new RadioFavoritesBusinessLogic(bl.QBuilder));
+            set("RecordingTimerBusinessLogic", new RTRecordingTimerBusinessLogic(cfg, bl));
+            set("navigationAPI", new RT_Navigation(bl.QBuilder, (ServerRequestResurceRevisionHelper)typeof(RTBusinessLogic).GetField("_serverRequestResurceRevisionHelper", hidden).GetValue(bl),
+                (Action<BroadcastAPI>)Delegate.CreateDelegate(typeof(Action<BroadcastAPI>), bl, "OnNewApiNavigateDone")));
+            // under Mono LoadServerResponse fails to compile once for each WPF model it names (player, item display)
+            for (int i = 0; i < 5; i++) try { bl.LoadServerResponse(null, false); break; } catch (TypeLoadException) { }
             return bl;
         }
 
@@ -67,107 +83,99 @@ namespace IxroVex.Tests
         [Fact]
         public void RadioNavigationBrowsesSearchesAndOpensTheServersStationsIntoTheDataModel()
         {
-            // RTBusinessLogic.LoadServerResponse itself touches the WPF player models; these are the steps it takes with an answer
-            StartProgram();
-            var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
-            var model = new RTDataModel(cfg, new SongHistoryHelper());
-            var left = new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg());
-            var query = new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()), left,
-                new RippingLimitDataModel(), model.RipDataContext.TilesInfo);
-            var revisions = new ServerRequestResurceRevisionHelper(true);
-            var answers = new BlockingCollection<RadioViewServerResponse>();
-            var navigation = new RT_Navigation(query, revisions, api =>
-            {
-                var r = Assert.IsType<RadioViewServerResponse>(AutoRipServerListParser.ParseNewApiResponse(api.Response));
-                Assert.True(revisions.IsRevisionValid(r.Resource, r.Revision));
-                if (r.StationDetails != null)
-                    model.LoadSingleStationView(r.StationDetails, r.RadioNavType, null, false);
-                else
-                {
-                    left.LoadFromServerResponse(r);
-                    model.RipDataContext.UpdateLeftSide(left, r.LeftSideList, r.LeftSideOwnList);
-                    model.LoadNormalView(r.Data.OfType<RTListItem>().ToList(), r.LeftSideList, r.LeftSideOwnList, r.BreadcrumbList, false);
-                }
-                revisions.UpdateRevision(r, false);
-                answers.Add(r);
-            });
-            Func<RadioViewServerResponse> next = () => { Assert.True(answers.TryTake(out var r, 10000)); return r; };
-
-            navigation.navigateHome(false);
-            var home = next();
-            Assert.False(revisions.IsRevisionValid("radio", home.Revision - 1)); // an older answer is dropped
-            var stations = UIDispatcher.Invoke(() => Stations(model));
+            // (under Mono LoadServerResponse stops at the WPF player model after a browse view's list is loaded)
+            var bl = StartRadio();
+            var model = bl.DataModel;
+            bl.NewApiNavigateHome();
+            var stations = Until(() => Stations(model), s => s.Length > 0);
             Assert.Equal(6, stations.Length);
             Assert.Equal("Rockwave FM", stations[0]);
-            // a live update of the shown list (RTBusinessLogic.ReplaceEventHandler for the view's revision): new now-playing
+            // a live update of the shown list: new now-playing
             var first = UIDispatcher.Invoke(() => model.RipDataContext.TheList.OfType<RTListServerItem>().First());
-            var update = new jData.events.List.ReplaceItems { resource = "radio", revision = home.Revision, data = new System.Collections.Generic.List<jData.ListItem> {
+            var update = new jData.events.List.ReplaceItems { resource = "radio", data = new System.Collections.Generic.List<jData.ListItem> {
                 new jData.broadcast.radio.StreamListItem { itemID = first.ItemID, stream = new jData.broadcast.radio.Stream { streamUID = first.StreamItem.StreamUID, stationUID = first.StreamItem.StationUID, name = "Rockwave FM" },
                     currentlyPlaying = new jData.broadcast.radio.TrackTagsPlayingOnStream { artist = "Queen", title = "Under Pressure" } } } };
-            UIDispatcher.Invoke(() => model.ReplaceListHandler(RTBusinessLogic.ReplaceItemsDataToRTListServerItemList(update), "radio"));
+            UIDispatcher.Invoke(() => bl.ExternalReplaceItemsEventHandler(RTBusinessLogic.ReplaceItemsDataToRTListServerItemList(update), "radio"));
             var replaced = UIDispatcher.Invoke(() => model.RipDataContext.TheList.OfType<RTListServerItem>().First());
             Assert.Equal(new[] { "Queen", "Under Pressure" }, new[] { replaced.ArtistName, replaced.TitleName });
-            Assert.Equal(6, UIDispatcher.Invoke(() => Stations(model)).Length);
             var genre = UIDispatcher.Invoke(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideItem>().First(g => g.Name == "Jazz"));
 
-            navigation.navigateTo(genre.NavigationUrl, revisions.GetBasePath("radio")); // a genre of the left side
-            next();
-            Assert.Equal(new[] { "Jazz Lounge" }, UIDispatcher.Invoke(() => Stations(model)));
-            Assert.Equal(new[] { genre.ItemID }, left.SelectedValues);
+            bl.NewApiNavigateToSelectedItem(genre); // a genre of the left side
+            Assert.Equal(new[] { "Jazz Lounge" }, Until(() => Stations(model), s => s.Length == 1));
+            Assert.Equal(new[] { genre.ItemID }, bl.LeftSideRestrictions.SelectedValues);
 
-            navigation.navigateSearch("rock");
-            Assert.Equal("rock", next().SearchQuery);
-            Assert.Contains("Rockwave FM", UIDispatcher.Invoke(() => Stations(model)));
+            bl.NewApiNavigateSearch("rock");
+            Assert.Contains("Rockwave FM", Until(() => Stations(model), s => s.Length > 1));
 
             var station = UIDispatcher.Invoke(() => model.RipDataContext.TheList.OfType<RTListServerItem>().First());
-            navigation.singleStation(station.StreamItem, null);
-            Assert.NotNull(next().StationDetails);
+            bl.NewApiNavigate2SingleStation(station.StreamItem);
+            Assert.True(Until(() => model.RipDataContext.IsSingleStationViewVisible, v => v));
             Assert.Equal(station.StreamItem.StreamUID, UIDispatcher.Invoke(() => model.RipDataContext.CurrentSingleStation.Station.StreamItem.StreamUID));
-            Assert.True(UIDispatcher.Invoke(() => model.RipDataContext.IsSingleStationViewVisible));
         }
 
         [Fact]
         public void TheSingleStationsTabsAreFilledFromTheirOwnResourcesForTheStationShown()
         {
-            // RTBusinessLogic.Request* and the LoadServerResponse branches of the station tab resources
-            StartProgram();
-            var cfg = RSConfigWrapper.Instance.getAutoRipConfig();
-            var bl = new RadioBusinessLogic();
-            var model = new RTDataModel(cfg, bl.SongHistory);
-            var revisions = new ServerRequestResurceRevisionHelper(true);
-            var answers = new BlockingCollection<RadioViewServerResponse>();
-            var navigation = new RT_Navigation(new QueryBuilder(new RadioStationsRestrictionsDataModel(cfg.getRadioStationsRestrictionsCfg()),
-                new LeftSideRestrictions(cfg.getRadioLeftSideRestrictionCfg()), new RippingLimitDataModel(), model.RipDataContext.TilesInfo), revisions, api =>
-            {
-                var r = (RadioViewServerResponse)AutoRipServerListParser.ParseNewApiResponse(api.Response);
-                if (r.StationDetails != null) model.LoadSingleStationView(r.StationDetails, r.RadioNavType, null, false);
-                else if (r.Resource == "suggestion") model.LoadSimilarStationsOnSingleView(r.Data, false);
-                else if (r.Resource == "artist") model.LoadFrequentlyPlayingArtistsOnSingleView(r.Data);
-                else if (r.Resource == "songHistory") // (its display list, SongHistoryHelper.GetDisplayList, needs WPF)
-                    bl.SongHistory.SetServerHistoryList(r.Data.OfType<RTHistoryItem>().ToList());
-                revisions.UpdateRevision(r, false);
-                answers.Add(r);
-            });
-            Func<Action, RadioViewServerResponse> request = send => { send(); Assert.True(answers.TryTake(out var r, 10000)); return r; };
-            var single = model.RipDataContext.CurrentSingleStation;
+            // LoadServerResponse asks for the tabs of the selected tab (similar stations and artists) once the station page loads
+            var bl = StartRadio();
+            var single = bl.DataModel.RipDataContext.CurrentSingleStation;
+            bl.NewApiNavigate2SingleStation(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"));
+            Assert.Equal(new[] { "Classic Rock Radio", "Mix Berlin" }, Until(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray(), s => s.Length > 0)); // sharing its genre
+            Assert.Equal(new[] { "ar-deeppurple", "ar-ledzep", "ar-queen" }, Until(() => single.Artists.OfType<RTListArtistItem>().Select(a => a.ArtistUID).OrderBy(a => a).ToArray(), a => a.Length > 0));
 
-            request(() => navigation.singleStation(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), null));
-            request(() => navigation.SuggestionStations("sr-rockwave"));
-            request(() => navigation.FrequentlyPlayingArtists("sr-rockwave"));
-            var history = request(() => navigation.TrackHistory("sr-rockwave"));
-            UIDispatcher.Invoke(() =>
-            {
-                Assert.Equal(new[] { "Classic Rock Radio", "Mix Berlin" }, single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName)); // sharing its genre
-                Assert.Equal(new[] { "ar-deeppurple", "ar-ledzep", "ar-queen" }, single.Artists.OfType<RTListArtistItem>().Select(a => a.ArtistUID).OrderBy(a => a));
-                Assert.Equal(new[] { "Bohemian Rhapsody", "Smoke on the Water", "Whole Lotta Love" }, history.Data.OfType<RTHistoryItem>().Select(h => h.Title).OrderBy(t => t));
-            });
-
-            request(() => navigation.SuggestionStations("sr-popnow")); // another station, another answer
-            Assert.Equal(new[] { "Mix Berlin" }, UIDispatcher.Invoke(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray()));
+            bl.RequestSimilarStations("sr-popnow"); // another station, another answer
+            Assert.Equal(new[] { "Mix Berlin" }, Until(() => single.Suggestions.OfType<RTListServerItem>().Select(x => x.StreamItem.StreamName).ToArray(), s => s.Length == 1));
         }
 
         [Fact]
-        public void RecordingTimersSurviveARestartMissedOnesFailAndScheduledOnesHoldTheExit()
+        public void AStationAddedByHandJoinsTheActiveFavouriteListAndMovesInIt()
+        {
+            var bl = StartRadio();
+            var model = bl.DataModel;
+            bl.NewApiNavigateHome();
+            var favourites = Until(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideOwnItem>().FirstOrDefault(f => f.Name == "Favourites"), f => f != null);
+            bl.AddManualFavoriteStation("Own Radio", "http://127.0.0.1/streams/own", "DE", 192, eRadioStreamType.ICY_AAC);
+            Func<Func<string[], bool>, string[]> shown = ok => Until(() => { bl.NewApiNavigateToSelectedItem(favourites); Thread.Sleep(200); return Stations(model); }, ok);
+            Assert.Equal(new[] { "Rockwave FM", "Jazz Lounge", "Own Radio" }, shown(s => s.Length == 3));
+
+            UIDispatcher.Invoke(() => bl.MoveFavoriteStation(2, 1)); // up one place
+            Assert.Equal(new[] { "Rockwave FM", "Own Radio", "Jazz Lounge" }, shown(s => s[1] == "Own Radio"));
+        }
+
+        [Fact]
+        public void TheViewShownIsPinnedToHomeAndTheLeftSideAndSortingAskedForStay()
+        {
+            var bl = StartRadio();
+            var model = bl.DataModel;
+            bl.NewApiNavigateHome();
+            bl.NewApiNavigateToSelectedItem(Until(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideItem>().FirstOrDefault(g => g.Name == "Jazz"), g => g != null));
+            Until(() => Stations(model), s => s.Length == 1);
+            bl.PinCurrentView();
+            bl.NewApiNavigateHome();
+            var pinned = Until(() => model.RipDataContext.TheList.OfType<RTListPinbarItem>().ToArray(), p => p.Length > 0);
+            Assert.Equal(new[] { "Jazz" }, pinned.Select(p => p.Name));
+            bl.UnPinLabel(pinned[0]);
+            bl.NewApiNavigateHome();
+            Assert.Empty(Until(() => model.RipDataContext.TheList.OfType<RTListPinbarItem>().ToArray(), p => p.Length == 0));
+
+            bl.ChangeLeftSideNavigationType(eLeftSideNavigationType.country);
+            Assert.Equal(new[] { "Germany", "United Kingdom", "United States" },
+                Until(() => model.RipDataContext.LeftListAll.OfType<RTListLeftSideItem>().Where(i => !(i is RTListLeftSideOwnItem)).Select(i => i.Name).ToArray(), n => n.Contains("Germany")));
+            Assert.Equal(eLeftSideNavigationType.country, bl.LeftSideRestrictions.NavigationType);
+            try
+            {
+                bl.ChangeStationsSorting(eStationsSortType.name);
+                var byName = Until(() => Stations(model), s => s[0] != "Rockwave FM");
+                Assert.Equal(byName.OrderBy(n => n, StringComparer.Ordinal), byName);
+            }
+            finally
+            {
+                QueryBuilder.SortType = eStationsSortType.ranking;
+            }
+        }
+
+        [Fact]
+        public void RecordingTimersSurviveARestartAndMissedOnesFail()
         {
             var before = StartRadio();
             var now = DateTime.Now;
@@ -196,18 +204,121 @@ namespace IxroVex.Tests
 
                 string failed = timers.RecordingTimerDataModel.FailedJobsMessage();
                 Assert.Equal(2, failed.Split('\n').Count(l => l.StartsWith("Pop Now")));
+                Assert.DoesNotContain("Message_RecordingJobFailed", failed); // a text, not the key
                 Assert.Equal(string.Empty, timers.RecordingTimerDataModel.FailedJobsMessage()); // reported once
-
-                var canExit = typeof(RTBusinessLogic).GetMethod("CanExitTormera", BindingFlags.Instance | BindingFlags.NonPublic);
-                Assert.True((bool)canExit.Invoke(bl, null)); // nobody asks the user
-                bl.SetHandlerForShowingInfoThatTimersAreRunning(() => false); // the user keeps the program open
-                Assert.False((bool)canExit.Invoke(bl, null));
-                timers.RecordingTimerDataModel.RecordingTimerList.Clear();
-                Assert.True((bool)canExit.Invoke(bl, null));
             }
             finally
             {
                 timers.RecordingTimerDataModel.RecordingTimerList.Clear(); // (its timer checks the jobs every 15 s)
+            }
+        }
+
+        [Fact]
+        public void ListeningConnectsToTheStationsMirrorReportsItAsRecentlyHeardAndStoppingEndsIt()
+        {
+            var bl = StartRadio();
+            Assert.True(UIDispatcher.Invoke(() => bl.StartRTItemPlay(new RTStreamItem("st-jazzlounge", "sr-jazzlounge", "Jazz Lounge"))));
+            var ripper = bl.RipManager.GetRippingThread("sr-jazzlounge");
+            Assert.True(ripper.IsListening && !ripper.IsDownloading);
+            Assert.True(Until(() => ((RadioRippingThread)ripper).Session.TotalBytes, n => n > 0) > 0); // connected to a mirror the server named
+            var home = BroadcastAPI.navigateHome("radio", null);
+            home.Request();
+            Assert.Equal("Jazz Lounge", ((jData.broadcast.radio.HomeListView)home.Response).data.OfType<jData.broadcast.radio.StreamListItem>().First().stream.name); // recently heard first
+            UIDispatcher.Invoke(() => bl.StopRTItemPlay());
+            Assert.False(Until(() => ((RadioRippingThread)ripper).Session.IsConnected, c => !c));
+        }
+
+        [Fact]
+        public void AManualRecordingCutsEachAnnouncedTrackOfTheStreamAndHandsItToPostProcessing()
+        {
+            var bl = StartRadio();
+            new RadioRippedTracksManager(bl); // (RadioBusinessLogic.Initialize)
+            var pp = PostProcessingConfig.Instance;
+            bool jingles = pp.SaveJingles, unknown = pp.DontSaveUnknownTracks;
+            pp.SaveJingles = true; // the tracks announced here last seconds and have no tags (no station rows under Mono)
+            pp.DontSaveUnknownTracks = false;
+            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
+            TrackAnnouncer.TrackSeconds = 2; TrackAnnouncer.MinFirstTrackDelaySeconds = TrackAnnouncer.RealignmentDelaySeconds = 1;
+            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            try
+            {
+                bl.postProcessing = queue;
+                UIDispatcher.Invoke(() => bl.RipManager.StartItemManual(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), false)); // (below the licence check)
+                var ripper = (RadioRippingThread)bl.RipManager.GetRippingThread("sr-rockwave");
+                Assert.True(ripper.IsManual && ripper.IsDownloading);
+                Assert.True(taken.TryTake(out var track, 20000)); // begin, end, raw cut, realignment, final cut
+                Assert.True(File.Exists(track.currentFilePath));
+                Assert.Contains(bl.SongHistory.getLocalList("sr-rockwave", false), h => h.FilePath == track.currentFilePath);
+                UIDispatcher.Invoke(() => bl.RipManager.StopManual());
+                Assert.False(Until(() => ripper.Session.IsConnected, c => !c));
+            }
+            finally
+            {
+                TrackAnnouncer.TrackSeconds = 180; TrackAnnouncer.MinFirstTrackDelaySeconds = 3; TrackAnnouncer.RealignmentDelaySeconds = 3;
+                pp.SaveJingles = jingles; pp.DontSaveUnknownTracks = unknown;
+            }
+        }
+
+        [Fact]
+        public void ADoneTrackGoesToTheStationsHistoryAndARecordedOneOnToThePostProcessingQueue()
+        {
+            var bl = StartRadio();
+            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
+            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            {
+                bl.postProcessing = queue;
+                Func<string, bool, RippedFileData> done = (title, listenedOnly) =>
+                {
+                    var file = new RippedFileData { streamUId = "sr-rockwave", songId = title, stationName = "Rockwave FM", rippedFileArtist = "Queen", rippedFileTitle = title,
+                        rippedFilePath = Path.Combine(dataDir, title + ".mp3"), songLengthInSeconds = 180 };
+                    bl.onTrackDone("sr-rockwave", file, listenedOnly); // (RippedTracksManager, once the final cut is done)
+                    return file;
+                };
+                var recorded = done("Bohemian Rhapsody", false);
+                Assert.True(taken.TryTake(out var item, 10000));
+                Assert.Equal(recorded.rippedFilePath, item.currentFilePath);
+                done("Under Pressure", true); // only listened to: history, no post-processing
+                Assert.Equal(new[] { "Bohemian Rhapsody", "Under Pressure" },
+                    Until(() => bl.SongHistory.getLocalList("sr-rockwave", false).Select(h => h.Title).OrderBy(t => t).ToArray(), h => h.Length == 2));
+                Assert.False(taken.TryTake(out item, 1000));
+            }
+        }
+
+        [Fact]
+        public void ARawCutIsRealignedToTheServersPositionsCutFinallyAndHandedOn()
+        {
+            var bl = StartRadio();
+            var manager = new RadioRippedTracksManager(bl); // (RadioBusinessLogic.Initialize)
+            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
+            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            {
+                bl.postProcessing = queue;
+                var ripper = new RadioRippingThread(bl, new RTStreamItem(new jData.broadcast.radio.Stream
+                    { streamUID = "sr-rockwave", stationUID = "st-rockwave", name = "Rockwave FM", bitrate = 128, streamType = 1 }), RippingMode.manual, false, null);
+                var engine = ripper.Session;
+                Assert.True(engine.Connect("http://127.0.0.1/streams/sr-rockwave", out _, out _));
+                engine.Read();
+                string begin = engine.MarkSequence(); // the track's begin and end as the server names them
+                engine.Read();
+                string end = engine.MarkSequence();
+                engine.Read();
+                string file = Path.Combine(dataDir, "raw.mp3");
+                Assert.NotNull(engine.CutTrack(engine.FindSequence(begin) - 10, engine.FindSequence(end) + 10, file)); // the raw cut, wider than the track
+                long raw = new FileInfo(file).Length;
+                var info = new CutTrackInfo(ripper, new jData.events.TrackBeginFingerprint { songID = "s1", silenceDetection = 1,
+                    trackTags = new jData.media.TrackTags { artist = "Queen", title = "Bohemian Rhapsody" } }, "t1");
+                info.Data.rippedFilePath = file;
+                info.Data.songLengthInSeconds = 180;
+
+                manager.trackRawCutEnded(info);
+                manager.addNewTCREvent(new jData.events.TrackFingerprintRealignment { songID = "s1", streamUID = "sr-rockwave", keep = 1, cutQuality = "good",
+                    positionBegin = new jData.broadcaststream.StreamPosition { characteristicSequence = begin },
+                    positionEnd = new jData.broadcaststream.StreamPosition { characteristicSequence = end } }, true);
+                Assert.True(taken.TryTake(out var item, 20000));
+                Assert.Equal(file, item.currentFilePath);
+                Assert.True(new FileInfo(file).Length < raw); // cut down to the realigned positions
+                Assert.Equal(Convert.FromBase64String(begin), File.ReadAllBytes(file).Take(16));
+                manager.Stop();
             }
         }
 

@@ -264,7 +264,6 @@ namespace IxroVex
 
 		public void ShowSoftStopFinnishMessage(bool bForceStop)
 		{
-			// Throws if no handler is attached to the event.
 			this.showSoftStopFinnishMessageEvent(bForceStop);
 		}
 
@@ -400,7 +399,7 @@ namespace IxroVex
 			if (item is RTListServerItem)
 			{
 				var svItm = item as RTListServerItem;
-				this.navigationAPI.singleStation(svItm.StreamItem, basePath, item.ResourceName);
+				this.navigationAPI.singleStation(svItm.StreamItem, basePath);
 				return;
 			}
 

@@ -156,7 +156,7 @@ namespace TormeraServer
 		/// <summary>Stations of a radio view, filtered by the view and its parameters, sorted by "sort".</summary>
 		public static List<CatStation> Filter(Session s, string kind, Req req, string arg = null)
 		{
-			IEnumerable<CatStation> list = Cat.stations;
+			IEnumerable<CatStation> list = Cat.stations.Where(x => x.owner == null || x.owner == s.Id);
 			string genre = kind == "genre" ? arg : req.Query["genre"];
 			// ("country" is the listener's own country the client always sends, not a filter)
 			string country = kind == "country" ? arg : req.Query["filtercountry"];
@@ -222,6 +222,7 @@ namespace TormeraServer
 				v["isDeleteFavListEnabled"] = false;
 				v["activeFavList"] = s.Favlists.FirstOrDefault(f => f.active)?.uid;
 				v["favListName"] = null;
+				v["data_dropTargetForTypes"] = new JArray();
 				v["breadcrumbs"] = Crumbs(jd, Tuple.Create("home", "Radio", "/broadcast/radio/home"), Tuple.Create(st.uid, st.name, "/broadcast/radio/station/" + st.stream));
 				return v;
 			}
@@ -336,10 +337,12 @@ namespace TormeraServer
 		private static void RadioCommon(Req req, JData jd, JObject v, string kind, string arg, List<CatStation> stations)
 		{
 			Session s = req.Session;
-			v["leftSideMode"] = kind == "country" ? "country" : "genre";
-			v["leftSideItems"] = J.A(Cat.genres.Select(g => (JToken)jd.Label("jData.broadcast.Genre", g.uid, g.name,
+			// The left side lists the kind the client asks for (genres, countries; the catalogue has no languages).
+			string mode = req.Query["leftSideMode"] ?? (kind == "country" ? "country" : "genre");
+			v["leftSideMode"] = mode;
+			v["leftSideItems"] = J.A(Cat.genres.Where(g => mode == "genre").Select(g => (JToken)jd.Label("jData.broadcast.Genre", g.uid, g.name,
 					Cat.stations.Count(x => x.genres.Contains(g.uid)), "/broadcast/radio/genre/" + g.uid, "genre", "radio"))
-				.Concat(Cat.countries.Select(c => (JToken)jd.Label("jData.broadcast.Country", c.uid, c.name,
+				.Concat(Cat.countries.Where(c => mode == "country").Select(c => (JToken)jd.Label("jData.broadcast.Country", c.uid, c.name,
 					Cat.stations.Count(x => x.country == c.uid), "/broadcast/radio/country/" + c.uid, "country", "radio"))));
 			v["leftSideOwnItems"] = J.A(s.Favlists.Select(f => (JToken)FavListLabel(jd, f)));
 			v["leftSideSelectedItems"] = J.A(arg != null && (kind == "genre" || kind == "country") ? new[] { (JToken)Cat.Id(arg) } : new JToken[0]);
@@ -560,7 +563,9 @@ namespace TormeraServer
 				case "pin":
 				case "unpin":
 				{
-					string uid = Cat.Uid(req.P("item") ?? string.Empty);
+					// With no item, the view shown now is pinned: its genre, country or station.
+					string[] current = (s.Resource(res).Current ?? string.Empty).Split('?')[0].Split('/');
+					string uid = req.P("item") != null ? Cat.Uid(req.P("item")) : current.Length > 1 ? Cat.Station(current[1])?.uid ?? current[1] : null;
 					if (uid == null) throw new ServerException(400, 20, "unknown item: " + req.P("item"));
 					if (rest == "pin") s.Pinned.Add(uid); else s.Pinned.Remove(uid);
 					Refresh(s, res);
@@ -593,9 +598,17 @@ namespace TormeraServer
 				case "favorites/addmanual":
 				{
 					CatStation st = Cat.Station(req.P("stream") ?? req.P("station") ?? req.P("streamUID") ?? string.Empty)
-						?? Cat.stations.FirstOrDefault(x => Catalogue.Eq(x.name, req.P("name")));
+						?? Cat.stations.FirstOrDefault(x => Catalogue.Eq(x.name, req.P("name")) && (x.owner == null || x.owner == s.Id));
 					CatFavlist active = s.Favlists.FirstOrDefault(f => f.active) ?? s.Favlists.FirstOrDefault();
-					if (st == null || active == null) throw new ServerException(400, 21, "no station to add");
+					if (active == null || (st == null && string.IsNullOrEmpty(req.P("url")))) throw new ServerException(400, 21, "no station to add");
+					if (st == null)
+					{
+						// A new station built from the request (the catalogue list is replaced, not changed, while others read it).
+						string n = Guid.NewGuid().ToString("N").Substring(0, 8);
+						st = new CatStation { uid = "st-own" + n, stream = "sr-own" + n, name = req.P("name") ?? req.P("url"), country = req.P("country"), bitrate = req.I("bitrate", 0),
+							format = req.I("streamType", 1) == 2 ? "AAC" : "MP3", ranking = int.MaxValue, url = req.P("url"), owner = s.Id };
+						Cat.stations = new List<CatStation>(Cat.stations) { st };
+					}
 					if (!active.stations.Contains(st.uid)) active.stations.Add(st.uid);
 					s.Favorites.Add(st.uid);
 					Refresh(s, res);

@@ -19,9 +19,6 @@ namespace IxroVex.AutoRipContext
         private int volumePercent = 100;
         private bool muted;
 
-        /// <summary>Buffers handed to the player (the engine plays none; they are counted).</summary>
-        public long PlayedBufferCount { get; private set; }
-
         /// <summary>Artists whose tracks are not kept (compared without regard to case).</summary>
         public HashSet<string> AvoidedArtists { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
@@ -33,6 +30,15 @@ namespace IxroVex.AutoRipContext
         {
             initializeRTBusinessLogic(tormeraInterfaces);
             new RadioRippedTracksManager(this);
+            // The messages of the recording timers and of mass recording's end, and the question before exit while timers are scheduled.
+            showRecordingJobFailedMessageEvent += message => UIDispatcher.BeginInvoke(() => TaskDialog.ShowMessage(message, GUIUtils.GetStringResource("Title_RecordingTimer", "Recording timers")));
+            showSoftStopFinnishMessageEvent += forced => UIDispatcher.BeginInvoke(() => TaskDialog.ShowMessage(forced
+                ? GUIUtils.GetStringResource("Message_MassRecordingStopped", "Mass recording was stopped.")
+                : GUIUtils.GetStringResource("Message_MassRecordingFinished", "Mass recording has finished: the last tracks were recorded to their end."),
+                GUIUtils.GetStringResource("Title_StopMassRecording", "Stop mass recording")));
+            SetHandlerForShowingInfoThatTimersAreRunning(() => TaskDialog.ShowMessage(GUIUtils.GetStringResource("Message_TimersScheduled",
+                "Recording timers are scheduled. They do not record while the program is closed. Exit anyway?"),
+                GUIUtils.GetStringResource("Title_RecordingTimer", "Recording timers"), TaskDialogCommonButtons.YesNo) == TaskDialogSimpleResult.Yes);
             // The left side's type and layout are kept for the next start.
             LeftSideRestrictions.Changed += () => AutoRipCfg.setRadioLeftSideRestrictionCfg(LeftSideRestrictions.ToConfigString());
             if (JobLimitBusinessLogic != null)
@@ -57,12 +63,9 @@ namespace IxroVex.AutoRipContext
             return thread;
         }
 
+        /// <summary>The ripping engine's stream session plays the stream itself; no buffer comes here.</summary>
         public override void PlayMp3Buffer(IntPtr mp3Buffer)
         {
-            if (mp3Buffer != IntPtr.Zero)
-            {
-                PlayedBufferCount++;
-            }
         }
 
         /// <summary>The ripper dialogs are task dialogs here; there is no unmanaged wrapper.</summary>
@@ -74,8 +77,9 @@ namespace IxroVex.AutoRipContext
         /// <summary>Yes: record and cut, No: record continuously, Cancel: do not start.</summary>
         protected override eCutWarningReturnType ShowCutWarningDlg()
         {
-            var result = TaskDialog.ShowMessage(GUIUtils.GetStringResource("Message_CutQualityWarning"),
-                GUIUtils.GetStringResource("Title_CutQualityWarning"), TaskDialogCommonButtons.YesNoCancel);
+            var result = TaskDialog.ShowMessage(GUIUtils.GetStringResource("Message_CutQualityWarning",
+                "Some of these stations cannot be cut into single tracks reliably. Yes: record and cut anyway, No: record continuously, Cancel: do not record."),
+                GUIUtils.GetStringResource("Title_CutQualityWarning", "Cut quality"), TaskDialogCommonButtons.YesNoCancel);
             switch (result)
             {
                 case TaskDialogSimpleResult.Yes: return eCutWarningReturnType.rip_and_cut;
@@ -87,8 +91,9 @@ namespace IxroVex.AutoRipContext
         /// <summary>Yes: finish the current tracks, No: stop now, Cancel: go on recording.</summary>
         protected override eStopAutomaticDialogReturnCode ShowStopAllDialog(int runningServers)
         {
-            var result = TaskDialog.ShowMessage(string.Format(GUIUtils.GetStringResource("Message_StopMassRecording"), runningServers),
-                GUIUtils.GetStringResource("Title_StopMassRecording"), TaskDialogCommonButtons.YesNoCancel);
+            var result = TaskDialog.ShowMessage(string.Format(GUIUtils.GetStringResource("Message_StopMassRecording",
+                "{0} stations are recording. Yes: finish the current tracks, No: stop now, Cancel: go on recording."), runningServers),
+                GUIUtils.GetStringResource("Title_StopMassRecording", "Stop mass recording"), TaskDialogCommonButtons.YesNoCancel);
             switch (result)
             {
                 case TaskDialogSimpleResult.Yes: return eStopAutomaticDialogReturnCode.finish_and_stop;
