@@ -157,12 +157,13 @@ namespace IxroVex.AutoRipContext
 
         /// <summary>
         /// Each recording that a gate of RTBusinessLogic let start counts toward the demo limit of
-        /// RecordAndRipping; the validator shows the buy-now dialog when it is reached.
+        /// RecordAndRipping, through the kernel's features validator that the interfaces hand on; it shows
+        /// the buy-now dialog when the limit is reached.
         /// </summary>
-        private static void countRecording(RippingThread thread)
+        private void countRecording(RippingThread thread)
         {
             if (thread != null)
-                TormeraKernelBase.FeaturesValidator.incrementDemoCounter(EnumTormeraFeatures.RecordAndRipping, 1, true);
+                tormeraInterfaces?.getFeaturesValidator()?.incrementDemoCounter(EnumTormeraFeatures.RecordAndRipping, 1, true);
         }
 
         /// <summary>
