@@ -251,7 +251,8 @@ namespace IxroVex.Tests
             Assert.False(options.UpdateRecentnessOption(chosen));
             Assert.Equal("2020-2029", options.CurrentRecentnessDisplayText);
 
-            // what CommonSW's charts worker asks for (its getCurrentTimePeriodOrRecentness)
+            // what CommonSW's charts worker asks for: CommonSearchAndWishesDataModel.getCurrentTimePeriodOrRecentness
+            // gives the chosen entry's period (that model holds WPF pictures and does not load under Mono)
             Func<CompilationResultSet, IEnumerable<string>> names = set => set.data.Select(c => c.compilation).OrderBy(n => n);
             var decade = new TimePeriodOrRecentness(chosen.IsTimeperiod, chosen.RequestParam);
             Assert.Equal(new[] { "All Time Top 5", "Pop Top Hits" }, names(ArtistBrowserAPI.getTopChartsCompilations(decade)));

@@ -40,7 +40,7 @@ namespace Capture
         {
             var outputFolder = GenUtils.GetLocalAppDataFolder("Capture");
             dataModel = new CaptureDataModel(audioConfig, videoConfig, outputFolder);
-            // the settings are registered by now (the components are created before)
+            // the settings are registered by now: the kernel's prepare registers them before the components initialise
             dataModel.ReportProblemBaseUrl = ManagedConfig.FeedbackConfig.Instance.Url_UserFeedback;
         }
 

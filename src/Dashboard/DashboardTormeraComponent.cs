@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 namespace Dashboard
 {
     /// <summary>
-    /// Component hook whose only work is creating the business logic; the other interface members
-    /// are no-ops.
+    /// Component hook: creates the business logic, starts the dashboard and joins it to the other
+    /// tabs; the other interface members are no-ops.
     /// </summary>
     public class DashboardTormeraComponent : ITormeraComponent
     {

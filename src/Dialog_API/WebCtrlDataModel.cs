@@ -126,7 +126,7 @@ namespace Dialog_API
 
             foreach (var action in actions)
             {
-                if (action != null && action.Next_ActionID != null && string.Equals(action.Next_ActionID.uid, actionID, System.StringComparison.OrdinalIgnoreCase))
+                if (action != null && action.Next_ActionID != null && action.Next_ActionID.uid.Equals(actionID))
                 {
                     return action.Next_ActionID;
                 }

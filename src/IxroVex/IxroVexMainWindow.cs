@@ -9,20 +9,16 @@ using BelsaTra.Utils;
 namespace IxroVex
 {
 	/// <summary>
-	/// The program's main window: holds the tab buttons of the edition, the business logics and
-	/// data models the components add, and does the window work the kernel asks for (zoom,
-	/// position, minimize/restore, close).
+	/// The program's main window: holds the tab buttons of the edition and does the window work
+	/// the kernel asks for (zoom, position, minimize/restore, close).
 	/// </summary>
 	public class IxroVexMainWindow : MainWndBase
 	{
-		private readonly List<object> dataModels = new List<object>();
-		private readonly List<object> businessLogics = new List<object>();
 		private TabButtonSelectionModel tabSelectionModel;
 		private readonly StackPanel tabButtonsPanel = new StackPanel { Orientation = Orientation.Vertical };
 		private readonly Button buyNowButton = new Button { Margin = new Thickness(2), Visibility = Visibility.Collapsed };
 		private readonly Button updateButton = new Button { Margin = new Thickness(2), Visibility = Visibility.Collapsed };
 		private double zoomFactor = 1.0;
-		private bool threadMonitorRunning;
 		private int rotatingBackgroundsPauseCount;
 
 		public IxroVexMainWindow(TormeraKernelBase kernel)
@@ -53,9 +49,10 @@ namespace IxroVex
 
 		public override void ApplyChrome() { WindowStyle = WindowStyle.SingleBorderWindow; }
 
-		public override void StartThreadMonitor() { threadMonitorRunning = true; }
+		/// <summary>This window has no thread monitor, and keeps no list of the components' data models and business logics.</summary>
+		public override void StartThreadMonitor() { }
 
-		public override void StopThreadMonitor() { threadMonitorRunning = false; }
+		public override void StopThreadMonitor() { }
 
 		public override void afterGuiIsDisplayed()
 		{
@@ -68,17 +65,9 @@ namespace IxroVex
 			UpdateLayout();
 		}
 
-		public override void AddDataModel(object dataModel)
-		{
-			if (dataModel != null && !dataModels.Contains(dataModel))
-				dataModels.Add(dataModel);
-		}
+		public override void AddDataModel(object dataModel) { }
 
-		public override void AddBusinessLogic(object bussinessLogic)
-		{
-			if (bussinessLogic != null && !businessLogics.Contains(bussinessLogic))
-				businessLogics.Add(bussinessLogic);
-		}
+		public override void AddBusinessLogic(object bussinessLogic) { }
 
 		public override void MinimizeOrRestoreMainWndAsync(bool bMinimize)
 		{

@@ -1,6 +1,5 @@
-// Part of the Tormera server stand-in (see Program.cs): the user's wish lists (wishlist/...): create, rename,
-// delete, add and remove wishes, and starting/stopping a client's fulfilment job. Changes
-// reach the client as list events of the resources "wishlists" and "wishes".
+// Part of the Tormera server stand-in (see Program.cs): the user's wish lists (wishlist/...): add and remove
+// wishes, and starting/stopping a client's fulfilment job. Changes reach the client as list events of the resources "wishlists" and "wishes".
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -121,35 +120,11 @@ namespace TormeraServer
 		{
 			Session s = req.Session;
 			string a = req.Seg.ElementAtOrDefault(1) ?? string.Empty;
-			if (Catalogue.Eq(a, "wishlists") && Catalogue.Eq(req.Seg.ElementAtOrDefault(2), "create"))
-			{
-				string name = (req.P("name") ?? string.Empty).Trim();
-				if (name.Length == 0) throw new ServerException(400, 30, "a wish list needs a name");
-				if (s.Wishlists.Any(w => Catalogue.Eq(w.name, name))) throw new ServerException(400, 31, "a wish list of that name exists");
-				CatWishlist wl = new CatWishlist { uid = "wl-" + Guid.NewGuid().ToString("N").Substring(0, 8), name = name };
-				s.Wishlists.Add(wl);
-				Event(s, "InsertItems", "wishlists", "data", J.A(new[] { (JToken)WishlistItem(s, wl) }),
-					"predecessorItemID", s.Wishlists.Count > 1 ? Cat.Id(s.Wishlists[s.Wishlists.Count - 2].uid) : (int?)null);
-				return WishlistItem(s, wl);
-			}
 			CatWishlist list = s.Wishlists.FirstOrDefault(w => Catalogue.Eq(w.uid, a));
 			if (list == null) throw new ServerException(404, 33, "unknown wish list: " + a);
 			string call = string.Join("/", req.Seg.Skip(2)).ToLowerInvariant();
 			switch (call)
 			{
-				case "rename":
-				{
-					string name = (req.P("name") ?? string.Empty).Trim();
-					if (name.Length == 0) throw new ServerException(400, 30, "a wish list needs a name");
-					list.name = name;
-					Event(s, "ReplaceItems", "wishlists", "data", J.A(new[] { (JToken)WishlistItem(s, list) }));
-					return WishlistItem(s, list);
-				}
-				case "delete":
-					s.Wishlists.Remove(list);
-					s.Fulfillments.Remove(list.uid);
-					Event(s, "RefreshList", "wishlists");
-					return J.O(null, "ok", true, "deleted", list.uid);
 				case "wishes/add":
 				{
 					var added = (req.Body?["wishes"] as JArray ?? new JArray()).OfType<JObject>().Select(ToWish)

@@ -60,19 +60,6 @@ namespace IxroVex.TormeraServerAPI
 			return request(GET(ViewsFunctionality, "broadcast/" + WishesResource + "/home", query), out ok) as jData.ListView;
 		}
 
-		public static jData.wishlist.Wishlist createWishlist(string name)
-		{
-			bool ok;
-			return request(POST(Functionality, "wishlist/wishlists/create", new Dictionary<string, object> { { "name", name } }, false), out ok) as jData.wishlist.Wishlist;
-		}
-
-		public static bool deleteWishlist(string wishlistUID)
-		{
-			bool ok;
-			request(POST(Functionality, "wishlist/" + wishlistUID + "/delete", null, false), out ok);
-			return ok;
-		}
-
 		/// <summary>
 		/// Adds wishes, each given by kind ("artist", "album", "compilation", "track"), uid (empty when
 		/// unknown), artist and title.
