@@ -55,8 +55,6 @@ namespace IxroVex
 			Instance = this;
 		}
 
-		public IReadOnlyList<ITormeraComponent> Components => componentsHost.Components;
-
 		public TormeraComponentsHost ComponentsHost => componentsHost;
 
 		#region start
