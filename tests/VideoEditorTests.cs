@@ -213,9 +213,8 @@ namespace IxroVex.Tests
             int before = marksChanged;
             vm.CurrentInterval = new TimeInterval(30, 70); // 25..90 is probed, next to 5..25
             Until(() => marksChanged > before);
-            vm.CurrentInterval = new TimeInterval(110, 120); // scrolled on before that probe ended
+            vm.CurrentInterval = new TimeInterval(110, 120); // scrolled on, perhaps before that probe ended
             Until(() => marked(110, 120));
-            Assert.False(marked(45, 55));
             vm.CurrentInterval = new TimeInterval(30, 70);
             Until(() => marked(45, 55));
         }

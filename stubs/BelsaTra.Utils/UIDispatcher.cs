@@ -165,6 +165,7 @@ namespace BelsaTra.Utils
                 var thread = new Thread(() =>
                 {
                     result = Dispatcher.CurrentDispatcher;
+                    SynchronizationContext.SetSynchronizationContext(new OwnThreadContext(result));
                     ready.Set();
                     // An action that throws is logged and the thread goes on (Mono has no UnhandledException event).
                     for (bool done = false; !done; )
@@ -180,6 +181,30 @@ namespace BelsaTra.Utils
                 ready.WaitOne();
             }
             return result;
+        }
+
+        /// <summary>
+        /// Brings the continuations of async code started on the own dispatcher thread back to it, as WPF's dispatcher
+        /// context does on the UI thread (Mono's WindowsBase does not implement DispatcherSynchronizationContext).
+        /// </summary>
+        private class OwnThreadContext : SynchronizationContext
+        {
+            private readonly Dispatcher dispatcher;
+
+            public OwnThreadContext(Dispatcher dispatcher)
+            {
+                this.dispatcher = dispatcher;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
+            }
         }
     }
 }
