@@ -262,6 +262,7 @@ namespace IxroVex.Tests
             Assert.Equal(new[] { "Rock Classics" }, names(ArtistBrowserAPI.getGenreCompilations("g-rock", decade)));
             Assert.Empty(names(ArtistBrowserAPI.getGenreCompilations("g-rock", new TimePeriodOrRecentness(true, "2010-2019"))));
             Assert.Contains("Rock Classics", names(ArtistBrowserAPI.getSimilarCompilations("ar-queen", decade)));
+            Assert.Empty(names(ArtistBrowserAPI.getSimilarCompilations("ar-queen", new TimePeriodOrRecentness(true, "1980-1989"))));
         }
 
         [Fact]

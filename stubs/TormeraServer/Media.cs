@@ -158,7 +158,7 @@ namespace TormeraServer
 					{
 						List<string> trackUids = Cat.Artist(x) != null ? Cat.TracksOfArtist(x).Select(t => t.uid).ToList() : new List<string> { x };
 						string genre = Cat.Artist(x)?.genre ?? Cat.Artist(Cat.Track(x)?.artist)?.genre;
-						var comps = Cat.compilations.Where(c => c.tracks.Intersect(trackUids).Any() || Catalogue.Eq(c.genre, genre));
+						var comps = InPeriod(Cat.compilations.Where(c => c.tracks.Intersect(trackUids).Any() || Catalogue.Eq(c.genre, genre)), req.P("timeperiod"));
 						return ResultSet("CompilationResultSet", comps.Take(Limit(req)).Select(c => (JToken)jd.Compilation(c)));
 					}
 					case "charts":
