@@ -3,11 +3,12 @@
 // given (RegisterPlugin, or the file "SearchPlugins.txt" next to the program: one plugin a line,
 // "name;infoString;hasVideo;hasDownloadEx[;imagePath]") and the media each plugin can find
 // (AddMedia), and a search reports the known media of the plugin that match the search text.
-// Downloads are recorded as jobs and reported finished.
+// A download succeeds when the plugin is installed and the page it is given is there.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 
 namespace SearchPlugins
 {
@@ -164,17 +165,23 @@ namespace SearchPlugins
         }
 
         /// <summary>
-        /// The download of the page by the plugin. It succeeds when the
-        /// plugin is installed and knows the page (or the page is a file URL that exists).
+        /// The download of the page by the plugin. It succeeds when the plugin is installed and
+        /// the page is there: its address answers (a web page) or the file exists (a file URL).
         /// </summary>
         public DownloadJob Download(string pluginName, string pageUrl, bool asAudio, string formatId)
         {
-            var plugin = FindPlugin(pluginName);
-            bool known = plugin != null && GetMediaByPageUrl(pluginName, pageUrl) != null;
-            Uri uri;
-            if (!known && Uri.TryCreate(pageUrl ?? "", UriKind.Absolute, out uri) && uri.IsFile)
-                known = File.Exists(uri.LocalPath);
-            return new DownloadJob { Succeeded = known };
+            if (FindPlugin(pluginName) == null)
+                return new DownloadJob { Succeeded = false };
+            try
+            {
+                using (WebRequest.Create(pageUrl).GetResponse())
+                    return new DownloadJob { Succeeded = true };
+            }
+            catch (Exception)
+            {
+                // no address, or one that does not answer: the page is not there
+                return new DownloadJob { Succeeded = false };
+            }
         }
         #endregion
     }

@@ -1,6 +1,6 @@
 // Part of the Tormera server stand-in (see Program.cs): the music catalogue (media/kind/music/...), the track
-// search (media/tracksearch/...), the dashboard, favourite lists, static artist info, templists, the client's
-// plugin search reports and fingerprint uploads.
+// search (media/tracksearch/...) and its results' pages (pages/...), the dashboard, favourite lists, static
+// artist info, templists, the client's plugin search reports and fingerprint uploads.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -394,6 +394,14 @@ namespace TormeraServer
 			s.Queue(J.O("jData.events.Entity.ReplaceEntity", "functionality", "media", "resource", resource, "revision", revision,
 				"livingobject", "accumulationInformation", "data", accumulation.DeepClone()));
 			return answer;
+		}
+
+		/// <summary>pages/{source}/{track uid}: the page a search result names, which its plugin opens to record it; only the catalogue's tracks have one.</summary>
+		public static JToken Page(Req req)
+		{
+			CatTrack t = req.Seg.Length == 3 ? Cat.Track(req.Seg[2]) : null;
+			if (t == null) throw new ServerException(404, 404, "no such page: /" + req.Path);
+			return J.O(null, "source", req.Seg[1], "artist", Cat.Artist(t.artist)?.name, "title", t.title, "duration", t.duration);
 		}
 
 		/// <summary>media/localtracks: the client's answer to a GetMultipleLocalTracks event (tracks of the own collection).</summary>

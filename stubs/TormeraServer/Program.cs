@@ -220,6 +220,10 @@ namespace TormeraServer
 			{
 				return CaptureSessions(req);
 			}
+			if (first == "pages")
+			{
+				return Media.Page(req);
+			}
 			if (req.Path.Equals("TormeraShare/DistributionServlet", StringComparison.OrdinalIgnoreCase))
 			{
 				return ShareIds(req);
