@@ -95,14 +95,26 @@ namespace IxroVex.Tests
                 Assert.Equal("finished", state);
                 Assert.Equal("Bohemian Rhapsody", found.title); // the clip downloaded once (v2) is not reported again
 
-                // "show all" of a group asks for more results of that track only
-                // (SearchOperation takes its rows from the resource's InsertItems events, not from the answer)
-                SearchResultsAPI.additionalSearchResults(found.groupID, "tsearch-R1", null, null).Request();
-                List<jData.ListItem> moreResults = null;
-                while (moreResults == null && events.TryTake(out TormeraAPIEventBase e, 15000))
-                    moreResults = (e as jData.events.List.InsertItems)?.data;
-                Assert.NotEmpty(moreResults);
-                Assert.All(moreResults, r => Assert.Equal(found.groupID, r.groupID));
+                // best-only (one result a group, no plugins): a group holding more offers "show all"; asked for more
+                // it comes back expanded, then its other results follow the row shown for it (as SearchOperation places them)
+                var best = SearchResultsAPI.searchByArtist("ar-queen", null, new SearchRequestData { resource = "tsearch-R1", dosearch = false, limit = 1 });
+                best.Request();
+                var shown = Assert.IsType<TrackSearchResults>(best.Response);
+                var group = shown.groups.Cast<Track>().First(t => t.moreAvailable);
+                SearchResultsAPI.additionalSearchResults(group.itemID, "tsearch-R1", null, null).Request();
+                jData.events.List.ReplaceItems expanded = null;
+                jData.events.List.InsertItems more = null;
+                while (more == null && events.TryTake(out TormeraAPIEventBase e, 15000))
+                {
+                    if (expanded == null)
+                        expanded = e as jData.events.List.ReplaceItems;
+                    else
+                        more = e as jData.events.List.InsertItems;
+                }
+                Assert.True(((Track)expanded.data.Single()).wasExpanded);
+                Assert.Equal(shown.searchresults.Single(r => r.groupID == group.itemID).itemID, more.predecessorItemID);
+                Assert.NotEmpty(more.data);
+                Assert.All(more.data, r => Assert.Equal(group.itemID, r.groupID));
             }
             finally
             {

@@ -203,7 +203,7 @@ namespace TormeraServer
 			return o;
 		}
 
-		public JObject Track(CatTrack t, string type = NS_MEDIA + "Track")
+		public JObject Track(CatTrack t, string type = NS_MEDIA + "Track", bool moreAvailable = false)
 		{
 			CatArtist a = cat.Artist(t.artist);
 			CatAlbum al = cat.Album(t.album);
@@ -221,7 +221,7 @@ namespace TormeraServer
 			o["trackNr"] = t.nr;
 			o["year"] = t.year;
 			o["importance"] = t.importance;
-			o["moreAvailable"] = false;
+			o["moreAvailable"] = moreAvailable;
 			o["wasExpanded"] = false;
 			if (al != null) o["groupID"] = cat.Id(al.uid);
 			return o;

@@ -269,6 +269,7 @@ namespace TormeraServer
 				return J.O(null, "ok", true, "resource", resource);
 			}
 
+			ResourceState state = s.Resource(resource);
 			List<CatTrack> tracks;
 			List<CatAlbum> albums = new List<CatAlbum>();
 			switch (kind)
@@ -311,9 +312,20 @@ namespace TormeraServer
 				}
 				case "more":
 				{
-					string groupUid = Cat.Uid(req.P("groupItemID") ?? string.Empty);
-					tracks = new[] { Cat.Track(groupUid) }.Where(t => t != null).ToList();
-					break;
+					// "show all": the group comes back expanded (the client puts its header back), then the results
+					// its search held back follow the group's shown row
+					int groupId = req.I("groupItemID", 0);
+					CatTrack group = Cat.Track(Cat.Uid(groupId.ToString()));
+					List<JToken> held;
+					if (group == null || !state.HeldBack.TryGetValue(groupId, out held)) throw new ServerException(404, 404, "no more results of group " + groupId);
+					List<JToken> more = held.Skip(1).Take(req.I("limit", int.MaxValue)).ToList();
+					held.RemoveRange(1, more.Count);
+					JObject expanded = jd.Track(group, moreAvailable: held.Count > 1);
+					expanded["wasExpanded"] = true;
+					s.Queue(J.O("jData.events.List.ReplaceItems", "functionality", "media", "resource", resource, "revision", state.Revision, "data", J.A(new JToken[] { expanded })));
+					s.Queue(J.O("jData.events.List.InsertItems", "functionality", "media", "resource", resource, "revision", state.Revision,
+						"data", J.A(more), "predecessorItemID", held[0]["itemID"]));
+					return J.O(null, "ok", true, "resource", resource, "revision", state.Revision);
 				}
 				default:
 					throw new ServerException(404, 404, "unknown track search: " + kind);
@@ -324,22 +336,25 @@ namespace TormeraServer
 			string text = (string)filter?["text"];
 			int minStars = (int?)filter?["minimumStarRating"] ?? 0;
 			tracks = tracks.Where(t => Catalogue.Matches(text, t.title, Cat.Artist(t.artist)?.name, Cat.Album(t.album)?.name)).ToList();
-			tracks = Ordered(tracks, req.P("order")).Take(req.I("limit", int.MaxValue)).ToList();
+			tracks = Ordered(tracks, req.P("order")).ToList();
 
 			List<string> sources = req.L("searchSources");
 			if (sources.Count == 0) sources = new List<string> { "TormeraCloud", "WebRadioArchive" };
 			int perSource = Math.Max(1, req.I("limitPerSource", 4));
 			string av = req.P("target") ?? "audio";
+			int limit = req.I("limit", int.MaxValue);
+			state.HeldBack.Clear();
 			List<JToken> results = new List<JToken>();
 			foreach (CatTrack t in tracks)
 			{
 				int rating = (int)Math.Round(t.importance * 100);
+				List<JToken> found = new List<JToken>();
 				foreach (string source in sources.Take(perSource))
 				{
 					int stars = Math.Max(1, Math.Min(5, (int)Math.Round(t.importance * 5) - sources.IndexOf(source)));
 					if (stars < minStars) continue;
 					JObject r = J.O("jData.media.TrackSearchResult");
-					jd.Item(r, t.uid + "@" + source + (kind == "more" ? "+more" : ""), null, null, null);
+					jd.Item(r, t.uid + "@" + source, null, null, null);
 					r["groupID"] = Cat.Id(t.uid);
 					r["title"] = t.title;
 					r["artist"] = Cat.Artist(t.artist)?.name;
@@ -349,11 +364,13 @@ namespace TormeraServer
 					r["starRating"] = stars;
 					r["source"] = source;
 					r["resolvingInformation"] = J.O("jData.media.ResolvingInformation", "urlOfSourcePage", "http://" + Program.OwnAddress + "/pages/" + source + "/" + t.uid);
-					results.Add(r);
+					found.Add(r);
 				}
+				// a group sends at most limit results; the rest wait for "show all"
+				results.AddRange(found.Take(limit));
+				if (found.Count > limit) state.HeldBack[Cat.Id(t.uid)] = found.Take(1).Concat(found.Skip(limit)).ToList();
 			}
 
-			ResourceState state = s.Resource(resource);
 			int revision;
 			lock (state)
 			{
@@ -362,7 +379,7 @@ namespace TormeraServer
 			}
 			// A client that can search with its plugins is asked to (DoSearch); its results come back
 			// through search/{id}/results and reach the list as InsertItems events.
-			bool clientSearch = kind != "more" && req.B("dosearch", false) && s.CanSearch && s.SearchSources.Count > 0 && tracks.Count > 0;
+			bool clientSearch = req.B("dosearch", false) && s.CanSearch && s.SearchSources.Count > 0 && tracks.Count > 0;
 			if (clientSearch)
 			{
 				string searchId = "ds-" + s.Id + "-" + revision;
@@ -376,20 +393,16 @@ namespace TormeraServer
 					"plugins", J.A(plugins), "maximumSearchDuration", 20, "maximumNumberOfResultPagesToVisit", 2));
 			}
 			JObject accumulation = J.O("jData.events.Entity.TrackSearchResultsAccumulationInformationEntityItem",
-				"resultsAvailable", results.Count, "resultsDisplayed", results.Count, "searchState", clientSearch ? "ongoing" : "finished");
-			JArray groups = J.A(tracks.Select(t => (JToken)jd.Track(t)));
+				"resultsAvailable", results.Count + state.HeldBack.Values.Sum(h => h.Count - 1), "resultsDisplayed", results.Count, "searchState", clientSearch ? "ongoing" : "finished");
+			JArray groups = J.A(tracks.Select(t => (JToken)jd.Track(t, moreAvailable: state.HeldBack.ContainsKey(Cat.Id(t.uid)))));
 			JObject answer = J.O("jData.media.TrackSearchResults",
 				"resource", resource,
 				"revision", revision,
 				"groups", groups,
-				"tracks", J.A(tracks.Select(t => (JToken)jd.Track(t))),
+				"tracks", groups.DeepClone(),
 				"albums", J.A(albums.Select(a => (JToken)jd.Album(a))),
 				"searchresults", J.A(results),
 				"accumulationInformation", accumulation);
-			// "show all": the extra results reach the list as InsertItems events, as a search's plugin results do
-			if (kind == "more" && results.Count > 0)
-				s.Queue(J.O("jData.events.List.InsertItems", "functionality", "media", "resource", resource, "revision", revision,
-					"data", J.A(results), "predecessorItemID", null));
 			// The search is complete at once; the client learns that by the accumulation event too.
 			s.Queue(J.O("jData.events.Entity.ReplaceEntity", "functionality", "media", "resource", resource, "revision", revision,
 				"livingobject", "accumulationInformation", "data", accumulation.DeepClone()));

@@ -15,6 +15,8 @@ namespace TormeraServer
 		/// <summary>The view path below /broadcast/{resource}/ plus its query, e.g. "genre/g-rock" or "search?query=rock".</summary>
 		public string Current;
 		public Stack<string> History = new Stack<string>();
+		/// <summary>A track search's groups (track itemID) that hold more results than were sent: the group's first result (the row the client shows), then the held-back ones.</summary>
+		public Dictionary<int, List<JToken>> HeldBack = new Dictionary<int, List<JToken>>();
 	}
 
 	/// <summary>A wish list's fulfilment job on one client.</summary>
