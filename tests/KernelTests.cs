@@ -100,20 +100,6 @@ namespace IxroVex.Tests
             Assert.True(component.Started.Wait(5000)); // and the task ends once the thread is free
         }
 
-        /// <summary>
-        /// Under Mono, WindowsBase's Dispatcher.BeginInvoke(Delegate, params object[]) is not implemented: the last step of a
-        /// stop-all change (queueing the registered stop-all callbacks) throws there, after the state has been set.
-        /// </summary>
-        static void Set(ITormeraAction action, bool running)
-        {
-            try { action.setActionStatus(running); } catch (NotImplementedException) { }
-        }
-
-        static void Unregister(ITormeraAction action)
-        {
-            try { action.unregisterAction(); } catch (NotImplementedException) { }
-        }
-
         [Fact]
         public void ActivityLedsFollowTheRunningActionsOfEachTabAndStopAllIsOfferedWhileAnyWaitsOrRuns()
         {
@@ -125,30 +111,30 @@ namespace IxroVex.Tests
             {
                 var radio = handler.getTabIconStates(ETabButtonsSelection.btnRadio);
                 var podcasts = handler.getTabIconStates(ETabButtonsSelection.BUTTON_PODCASTS);
-                Set(download, true);
+                download.setActionStatus(true);
                 Assert.Equal(ELedState.YellowState, podcasts.LedState);
                 Assert.True(handler.IsStopAllEnabled);
                 Assert.False(handler.IsAnyActionRunning);
 
-                Set(waiting, true);
-                Set(recording, true);
+                waiting.setActionStatus(true);
+                recording.setActionStatus(true);
                 Assert.Equal(ELedState.GreenState, radio.LedState); // an active action outranks a passive one
                 Assert.True(handler.IsAnyActionRunning);
                 Assert.Equal(ELedState.YellowState, podcasts.LedState);
-                Unregister(recording); // unregistered while running
+                recording.unregisterAction(); // unregistered while running
                 Assert.Equal(ELedState.YellowState, radio.LedState);
                 Assert.False(handler.IsAnyActionRunning);
 
-                Set(waiting, false);
-                Set(download, false);
+                waiting.setActionStatus(false);
+                download.setActionStatus(false);
                 Assert.Equal(ELedState.None, podcasts.LedState);
                 Assert.Equal(ELedState.None, radio.LedState);
                 Assert.False(handler.IsStopAllEnabled);
             }
             finally
             {
-                Unregister(download);
-                Unregister(waiting);
+                download.unregisterAction();
+                waiting.unregisterAction();
             }
         }
 

@@ -70,13 +70,13 @@ namespace IxroVex
                     // section has a running or waiting job.
                     PowerManagement.Instance.preventSleep(isStopAllEnabled, "AllActionsActivityStatesHandler");                    
 
-                    UIDispatcher.Dispatcher.BeginInvoke(new Action(() =>
+                    UIDispatcher.BeginInvoke(() =>
                     {
                         foreach (Action action in stopAllStateActions)
                         {
                             action();
                         }
-                    }));
+                    });
                 }
             }
         }
