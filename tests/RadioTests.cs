@@ -254,9 +254,29 @@ namespace IxroVex.Tests
             }
             finally
             {
+                UIDispatcher.Invoke(() => bl.RipManager.StopManual()); // also after a failed assertion: no recording (and no lit radio tab) is left to the next test
                 TrackAnnouncer.TrackSeconds = 180; TrackAnnouncer.MinFirstTrackDelaySeconds = 3; TrackAnnouncer.RealignmentDelaySeconds = 3;
                 pp.SaveJingles = jingles; pp.DontSaveUnknownTracks = unknown;
             }
+        }
+
+        [Fact]
+        public void ARecordingOffersStopAllAndTheKernelsStopAllEndsIt()
+        {
+            var bl = StartRadio();
+            var stopAll = AllActionsActivityStatesHandler.Instance;
+            try
+            {
+                UIDispatcher.Invoke(() => bl.RipManager.StartItemManual(new RTStreamItem("st-popnow", "sr-popnow", "Pop Now"), false)); // (below the licence check)
+                Assert.True(stopAll.IsStopAllEnabled); // the stop-all button and tray entry are offered, sleep is held off
+            }
+            finally
+            {
+                // IxroVexKernel.StopAll sends TormeraClosing, on which RadioTormeraComponent calls this (its handler names the kernel, which Mono cannot load)
+                UIDispatcher.Invoke(() => bl.StopAllRipping());
+            }
+            Assert.False(Until(() => stopAll.IsStopAllEnabled, on => !on));
+            Assert.False(Until(() => bl.RipManager.GetRippingThread("sr-popnow") is RadioRippingThread r && r.Session.IsConnected, c => !c)); // the recording ends
         }
 
         [Fact]

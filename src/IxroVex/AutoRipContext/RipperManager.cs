@@ -19,6 +19,7 @@ namespace IxroVex.AutoRipContext
         private readonly RTDataModel dataModel;
         private readonly ITormeraInterfaces tormeraInterfaces;
         private readonly Dictionary<string, RippingThread> threads = new Dictionary<string, RippingThread>();
+        private readonly ITormeraAction recordingAction = TormeraActionsMaster.Instance.registerActiveAction(ETabButtonsSelection.BUTTON_RADIO, "RipperManager");
 
         private List<RTStreamItem> automaticSource = new List<RTStreamItem>();
         private bool isAutomaticRunning;
@@ -45,6 +46,15 @@ namespace IxroVex.AutoRipContext
         public int RunningServers { get { return all().Count; } }
         public int RecordingStationsCount { get { return all().Count(t => t.IsDownloading); } }
         public int AutomaticRunningServers { get { return all().Count(t => t.IsAutomatic && t.IsDownloading); } }
+
+        /// <summary>
+        /// The radio tab's activity light (and so stop-all): on while any thread records and is not
+        /// asked to stop.
+        /// </summary>
+        private void updateRecordingAction()
+        {
+            recordingAction.setActionStatus(all().Any(t => t.IsDownloading && !t.StopRippingWasRequested));
+        }
 
         public RippingThread GetRippingThread(string streamUID)
         {
@@ -74,6 +84,7 @@ namespace IxroVex.AutoRipContext
                 threads[item.StreamUID] = thread;
             }
             dataModel.AddRunningItems(thread);
+            updateRecordingAction();
             return thread;
         }
 
@@ -131,6 +142,7 @@ namespace IxroVex.AutoRipContext
             {
                 thread.StartManual_FromMainThread(continous);
                 dataModel.UpdateRunningItem(thread);
+                updateRecordingAction();
             }
             else
             {
@@ -146,6 +158,7 @@ namespace IxroVex.AutoRipContext
             {
                 thread.SetRecordingTimer();
                 dataModel.UpdateRunningItem(thread);
+                updateRecordingAction();
                 job.RecordingStatus = eRecordingTimerStatus.running;
             }
             else if ((thread = start(job.StreamItem, RippingMode.recording_job, false, job.Comment)) == null)
@@ -185,6 +198,7 @@ namespace IxroVex.AutoRipContext
             {
                 thread.StopRipping(stopCode);
             }
+            updateRecordingAction();
         }
 
         public void StopManual()
@@ -402,6 +416,7 @@ namespace IxroVex.AutoRipContext
             {
                 thread.destroyRippingItem();
             }
+            updateRecordingAction();
             if (playingStreamUID == streamUID)
             {
                 playingStreamUID = null;
