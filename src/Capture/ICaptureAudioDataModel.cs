@@ -31,6 +31,7 @@ namespace Capture
       // Config before that property is read.
       Config = null;
       CurrentSessionTags = null;
+      passiveAudioAction = TormeraActionsMaster.Instance.registerPassiveAction( ETabButtonsSelection.BUTTON_CAPTURE_AUDIO, "ICaptureAudioDataModel" );
     }
 
     #region Sessions
@@ -205,6 +206,7 @@ namespace Capture
     public void OnSessionStarted( CaptureSessionMethod sessionType )
     {
       ActiveSession = GetCaptureSession( sessionType );
+      passiveAudioAction.setActionStatus( true );
 
       if( isSoundRecording( sessionType ) )
       {
@@ -248,6 +250,7 @@ namespace Capture
         IxroVex.UserDataEvents.SaveAudio_Stop( session.Type, session.Id );
 
         ActiveSession = null;
+        passiveAudioAction.setActionStatus( false );
       }
     }
 
