@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -64,11 +63,23 @@ namespace IxroVex.Tests
             return bl;
         }
 
-        /// <summary>Reads the value on the UI thread until it meets the condition (10 s at most).</summary>
-        static T Until<T>(Func<T> read, Func<T, bool> ok)
+        /// <summary>
+        /// The kernel's post-processing queue, joined to the media database as the start joins the search component
+        /// (under Mono its WPF parts fail, and the start goes on).
+        /// </summary>
+        static MediaDatabase.MediaDatabase JoinMediaOrganizer(PostProcessing.PostProcessingQueue queue)
+        {
+            var database = new MediaDatabase.MediaDatabase();
+            new TormeraComponentsHost(new[] { new SearchMusic.SearchTormeraComponent(SearchPlugins.SearchPluginManager.Instance, database) })
+                .initializeAll(new TormeraSettings(RSConfigWrapper.Instance, false), new TormeraInterfaces(RSConfigWrapper.Instance, null, null, null, queue), false);
+            return database;
+        }
+
+        /// <summary>Reads the value on the UI thread until it meets the condition (10 s at most, or the given seconds).</summary>
+        static T Until<T>(Func<T> read, Func<T, bool> ok, int seconds = 10)
         {
             T value = default(T);
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < seconds * 10; i++)
             {
                 value = UIDispatcher.Invoke(read);
                 if (ok(value)) break;
@@ -237,18 +248,18 @@ namespace IxroVex.Tests
             bool jingles = pp.SaveJingles, unknown = pp.DontSaveUnknownTracks;
             pp.SaveJingles = true; // the tracks announced here last seconds and have no tags (no station rows under Mono)
             pp.DontSaveUnknownTracks = false;
-            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
             TrackAnnouncer.TrackSeconds = 2; TrackAnnouncer.MinFirstTrackDelaySeconds = TrackAnnouncer.RealignmentDelaySeconds = 1;
-            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            using (var queue = new PostProcessing.PostProcessingQueue())
             try
             {
+                var media = JoinMediaOrganizer(queue);
                 bl.postProcessing = queue;
                 UIDispatcher.Invoke(() => bl.RipManager.StartItemManual(new RTStreamItem("st-rockwave", "sr-rockwave", "Rockwave FM"), false)); // (below the licence check)
                 var ripper = (RadioRippingThread)bl.RipManager.GetRippingThread("sr-rockwave");
                 Assert.True(ripper.IsManual && ripper.IsDownloading);
-                Assert.True(taken.TryTake(out var track, 20000)); // begin, end, raw cut, realignment, final cut
-                Assert.True(File.Exists(track.currentFilePath));
-                Assert.Contains(bl.SongHistory.getLocalList("sr-rockwave", false), h => h.FilePath == track.currentFilePath);
+                var track = Until(() => media.GetFiles().FirstOrDefault(), f => f != null, 20); // begin, end, raw cut, realignment, final cut, media organizer
+                Assert.True(File.Exists(track.Path));
+                Assert.Contains(bl.SongHistory.getLocalList("sr-rockwave", false), h => h.FilePath == track.Path);
                 UIDispatcher.Invoke(() => bl.RipManager.StopManual());
                 Assert.False(Until(() => ripper.Session.IsConnected, c => !c));
             }
@@ -263,9 +274,9 @@ namespace IxroVex.Tests
         public void ADoneTrackGoesToTheStationsHistoryAndARecordedOneOnToThePostProcessingQueue()
         {
             var bl = StartRadio();
-            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
-            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            using (var queue = new PostProcessing.PostProcessingQueue())
             {
+                var media = JoinMediaOrganizer(queue);
                 bl.postProcessing = queue;
                 Func<string, bool, RippedFileData> done = (title, listenedOnly) =>
                 {
@@ -275,12 +286,12 @@ namespace IxroVex.Tests
                     return file;
                 };
                 var recorded = done("Bohemian Rhapsody", false);
-                Assert.True(taken.TryTake(out var item, 10000));
-                Assert.Equal(recorded.rippedFilePath, item.currentFilePath);
+                var item = Until(() => media.GetFiles().FirstOrDefault(), f => f != null);
+                Assert.Equal(new[] { recorded.rippedFilePath, "Queen", "Bohemian Rhapsody", "Rockwave FM" }, new[] { item.Path, item.Artist, item.Title, item.Album });
                 done("Under Pressure", true); // only listened to: history, no post-processing
                 Assert.Equal(new[] { "Bohemian Rhapsody", "Under Pressure" },
                     Until(() => bl.SongHistory.getLocalList("sr-rockwave", false).Select(h => h.Title).OrderBy(t => t).ToArray(), h => h.Length == 2));
-                Assert.False(taken.TryTake(out item, 1000));
+                Assert.Single(Until(() => media.GetFiles(), f => f.Count > 1, 1));
             }
         }
 
@@ -289,9 +300,9 @@ namespace IxroVex.Tests
         {
             var bl = StartRadio();
             var manager = new RadioRippedTracksManager(bl); // (RadioBusinessLogic.Initialize)
-            var taken = new BlockingCollection<SolneTor.TormeraItemData>();
-            using (var queue = new PostProcessing.PostProcessingQueue { TakeIntoMediaOrganizer = item => { taken.Add(item); return item.currentFilePath; } })
+            using (var queue = new PostProcessing.PostProcessingQueue())
             {
+                var media = JoinMediaOrganizer(queue);
                 bl.postProcessing = queue;
                 var ripper = new RadioRippingThread(bl, new RTStreamItem(new jData.broadcast.radio.Stream
                     { streamUID = "sr-rockwave", stationUID = "st-rockwave", name = "Rockwave FM", bitrate = 128, streamType = 1 }), RippingMode.manual, false, null);
@@ -314,8 +325,7 @@ namespace IxroVex.Tests
                 manager.addNewTCREvent(new jData.events.TrackFingerprintRealignment { songID = "s1", streamUID = "sr-rockwave", keep = 1, cutQuality = "good",
                     positionBegin = new jData.broadcaststream.StreamPosition { characteristicSequence = begin },
                     positionEnd = new jData.broadcaststream.StreamPosition { characteristicSequence = end } }, true);
-                Assert.True(taken.TryTake(out var item, 20000));
-                Assert.Equal(file, item.currentFilePath);
+                Assert.Equal(file, Until(() => media.GetFiles().FirstOrDefault(), f => f != null, 20).Path);
                 Assert.True(new FileInfo(file).Length < raw); // cut down to the realigned positions
                 Assert.Equal(Convert.FromBase64String(begin), File.ReadAllBytes(file).Take(16));
                 manager.Stop();

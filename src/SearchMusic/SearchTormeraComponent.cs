@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using BelsaTra.Utils;
 using IxroVex;
@@ -8,6 +9,7 @@ using IxroVex.MM;
 using IxroVex.Wishes;
 using ManagedInterfaces;
 using MediaManager;
+using MediaManager.Model;
 using SearchPlugins;
 using Wishlist;
 
@@ -60,15 +62,46 @@ namespace SearchMusic
 
         bool ITormeraComponent.initializeBussinessLogic(ITormeraInterfaces tormeraInterfaces, bool appWasStartedByICE)
         {
-            var dataModel = new SearchMusicDataModel();
-            searchBusinessLogic = new WishesAndSearchBusinessLogicBase(tormeraInterfaces, dataModel, pluginManager);
-            Music.MusicBusinessLogic.Instance.DataModel.SearchDataModel = dataModel;
+            // Finished recordings and downloads of the post-processing queue go into the media database.
+            var queue = tormeraInterfaces?.getPostProcessing() as PostProcessing.PostProcessingQueue;
+            if (queue != null && queue.TakeIntoMediaOrganizer == null)
+                queue.TakeIntoMediaOrganizer = takeIntoMediaOrganizer;
+
+            createSearchBusinessLogic(tormeraInterfaces);
 
             wishesBusinessLogic.Initialize();
 
             musicOrganizer.Start(tormeraInterfaces);
 
             return true;
+        }
+
+        /// <summary>
+        /// The search business logic with its data model, joined to the Music area. (It holds WPF
+        /// types, so this is a method of its own.)
+        /// </summary>
+        private void createSearchBusinessLogic(ITormeraInterfaces tormeraInterfaces)
+        {
+            var dataModel = new SearchMusicDataModel();
+            searchBusinessLogic = new WishesAndSearchBusinessLogicBase(tormeraInterfaces, dataModel, pluginManager);
+            Music.MusicBusinessLogic.Instance.DataModel.SearchDataModel = dataModel;
+        }
+
+        /// <summary>
+        /// Adds the finished file with its tags to the media database and returns its id there.
+        /// </summary>
+        private string takeIntoMediaOrganizer(SolneTor.TormeraItemData item)
+        {
+            var tags = item.fileTagsData;
+            return mediaDatabase.AddFile(new MediaFile
+            {
+                Artist = tags.artist,
+                Title = string.IsNullOrEmpty(tags.FILETAGSDATA_pureTitle) ? Path.GetFileNameWithoutExtension(item.currentFilePath) : tags.FILETAGSDATA_pureTitle,
+                Album = tags.album,
+                Genre = tags.genre,
+                IsVideo = MediaDatabase.MediaDatabase.VideoExtensions.Contains(Path.GetExtension(item.currentFilePath).ToLowerInvariant()),
+                FileInfo = new RealFileInfo(item.currentFilePath),
+            }).TormeraId;
         }
 
         public async Task startUp()
