@@ -1,5 +1,5 @@
 // Stands in for the engine's live player (the unmanaged engine's MFC player, an MfcLivePlayerBase,
-// that plays library files, podcast episodes and streams, and hands the items of tabs that play
+// that plays library and captured files, podcast episodes and streams, and hands the items of tabs that play
 // them themselves to their ICustomLivePlayer). It plays no audio or video: it reports playing for a
 // source that exists (a file on disk, an http(s) URL, an item the tab's player accepted), lets the
 // time run on from the start, follows pause and seek, and reports the end of a source whose length
@@ -33,6 +33,10 @@ namespace LivePlayer
             var track = item as GlobalTrackItemDisplayData;
             if (track != null)
                 return PlayFile(track.FilePath);
+
+            var captured = item as Capture.CapturedItem;
+            if (captured != null)
+                return PlayFile(captured.CoreItem.FilePath);
 
             var episode = item as Podcast_LivingItemDisplayData;
             if (episode != null)
