@@ -1,9 +1,11 @@
 // Stands in for the unmanaged capture engine (recording of web streams, sound card, screen and
-// video hooking). It does no audio or video work: for each stream it is asked to record it reports
+// video hooking). It records no real audio or video: for each stream it is asked to record it reports
 // the item events the engine would report (created, started, progress, finished/stopped/failed,
-// removed) and the session's start and end, with a recorded duration that grows with the clock.
+// removed) and the session's start and end, with a recorded duration that grows with the clock; a
+// recording that ends with something recorded leaves a file of silence that long (made by ffmpeg).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -256,6 +258,8 @@ namespace CaptureEngine
                 item.State = endState;
             }
 
+            if (item.RecordedSec > 0)
+                writeRecording(item);
             if (item.Request.Kind == CaptureEngineSourceKind.SoundCard)
                 SoundCard.ClearStreamData(item.Request.StreamingProcessId);
 
@@ -359,6 +363,17 @@ namespace CaptureEngine
         }
 
         #endregion
+
+        /// <summary>
+        /// Writes a playable file at the item's FilePath as long as it recorded: silence, with a
+        /// black picture for a video.
+        /// </summary>
+        private static void writeRecording(CaptureEngineItem item)
+        {
+            string picture = item.Request.IsVideo ? "-f lavfi -i color=c=black:s=320x240:r=25 " : string.Empty;
+            string args = string.Format(CultureInfo.InvariantCulture, "-y {0}-f lavfi -i anullsrc=r=44100:cl=stereo -t {1:0.###} \"{2}\"", picture, item.RecordedSec, item.FilePath);
+            IxroVex.VideoEditor.FFMpegHelper.RunFFMpegAsync(args, CancellationToken.None).Wait();
+        }
 
         private static string makeFileName(string name, int id)
         {
