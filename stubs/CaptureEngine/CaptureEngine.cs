@@ -227,7 +227,7 @@ namespace CaptureEngine
         }
 
         /// <summary>
-        /// Stops the item if it runs and forgets it.
+        /// Ends the item as stopped if it runs (a cancelled recording is not finished) and forgets it.
         /// </summary>
         public bool RemoveItem(int itemId)
         {
@@ -236,7 +236,7 @@ namespace CaptureEngine
                 return false;
 
             if (!item.IsEnded)
-                StopItem(itemId);
+                endItem(itemId, CaptureEngineItemState.Stopped);
 
             lock (engineLock)
             {
