@@ -23,6 +23,12 @@ namespace CaptureEngine
             public readonly HashSet<int> StreamingProcesses = new HashSet<int>();
         }
 
+        /// <summary>
+        /// The session method of pick video (CaptureSessionMethod.PickVideo): its streams are only
+        /// listed until the user saves one.
+        /// </summary>
+        private const int PickVideoMethod = 5;
+
         private readonly object engineLock = new object();
         private readonly Dictionary<string, EngineSession> sessions = new Dictionary<string, EngineSession>();
         private readonly Dictionary<int, CaptureEngineItem> items = new Dictionary<int, CaptureEngineItem>();
@@ -145,6 +151,8 @@ namespace CaptureEngine
 
                 if (request.DurationSec <= 0 && !string.IsNullOrEmpty(request.Url))
                     request.DurationSec = LinkDurationSec;
+                if (session.Method == PickVideoMethod)
+                    request.WaitForSave = true;
 
                 int id = nextItemId++;
                 string name = string.IsNullOrEmpty(request.Name) ? ("Capture " + id) : request.Name;
