@@ -305,9 +305,12 @@ namespace IxroVex.VideoEditor
                 // nothing.
                 cancellationToken.Register(() =>
                 {
-                    if (isRunning)
+                    lock (process)
                     {
-                        KillProcess(process);
+                        if (isRunning)
+                        {
+                            KillProcess(process);
+                        }
                     }
                 });
 
@@ -372,9 +375,12 @@ namespace IxroVex.VideoEditor
             public void StartAndWait()
             {
                 // isRunning is set before Start, so a cancel that arrives during startup still
-                // kills the process.
-                isRunning = true;
-                process.Start();
+                // kills the process: it waits for the start to end.
+                lock (process)
+                {
+                    isRunning = true;
+                    process.Start();
+                }
                 process.BeginErrorReadLine();
                 process.BeginOutputReadLine();
                 // Closing standard input stops the tool from waiting for keyboard input.
