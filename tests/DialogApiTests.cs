@@ -11,23 +11,8 @@ using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
-    public class DialogApiTests : IDisposable
+    public class DialogApiTests : ProgramDataTests
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public DialogApiTests()
-        {
-            Directory.CreateDirectory(dataDir);
-            GenUtils.LocalAppDataRoot = dataDir;
-            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
-            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
         /// <summary>IxroVexKernel.initializeDialogAPI without a window, up to its client-info report; the licence is the demo (every key is refused).</summary>
         static void InitializeDialogApi()
         {

@@ -16,23 +16,12 @@ using static IxroVex.Tests.ProgramStart;
 namespace IxroVex.Tests
 {
     /// <summary>The program's start (issue 3), its settings classes (issue 4) and the infrastructure jobs of issue 15.</summary>
-    public class KernelTests : IDisposable
+    public class KernelTests : ProgramDataTests
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
         public KernelTests()
         {
-            Directory.CreateDirectory(dataDir);
-            GenUtils.LocalAppDataRoot = dataDir;
-            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
-            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
             Config.FilePath = Path.Combine(dataDir, "settings.json");
             RSConfigWrapper.RegisterAllConfigValues(); // as the start does before any value is read
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dataDir, true); } catch (IOException) { }
         }
 
         static void Until(Func<bool> condition)

@@ -14,23 +14,8 @@ using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
-    public class RadioTests : IDisposable
+    public class RadioTests : ProgramDataTests
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public RadioTests()
-        {
-            Directory.CreateDirectory(dataDir);
-            GenUtils.LocalAppDataRoot = dataDir;
-            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
-            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
         /// <summary>
         /// The radio business logic the radio component creates, with the parts of initializeRTBusinessLogic that load under Mono
         /// (that method itself registers with TormeraKernelBase, which cannot load there).

@@ -24,23 +24,8 @@ using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
-    public class SearchTests : IDisposable
+    public class SearchTests : ProgramDataTests
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public SearchTests()
-        {
-            Directory.CreateDirectory(dataDir);
-            GenUtils.LocalAppDataRoot = dataDir;
-            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
-            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
         static SearchPluginManager PluginHostWithTestTube()
         {
             var host = new SearchPluginManager(false);

@@ -22,23 +22,8 @@ using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
-    public class ServerApiTests : IDisposable
+    public class ServerApiTests : ProgramDataTests
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public ServerApiTests()
-        {
-            Directory.CreateDirectory(dataDir);
-            GenUtils.LocalAppDataRoot = dataDir;
-            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
-            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
         static T Answer<T>(TormeraServerBaseAPI api) where T : class
         {
             api.Request();

@@ -22,23 +22,8 @@ using W = jData.wishlist;
 
 namespace IxroVex.Tests
 {
-    public class WishesTests : IDisposable
+    public class WishesTests : ProgramDataTests
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-
-        public WishesTests()
-        {
-            Directory.CreateDirectory(dataDir);
-            GenUtils.LocalAppDataRoot = dataDir;
-            UsageStatistics.FilePath = Path.Combine(dataDir, "UsageStatistics.json");
-            Logger.LogFilePath = Path.Combine(dataDir, "Tormera.log");
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(dataDir, true); } catch (IOException) { }
-        }
-
         /// <summary>The kernel's interfaces as a program without sign-in service or licence manager hands them on.</summary>
         class NoHostServices : ITormeraInterfaces
         {
