@@ -276,6 +276,30 @@ namespace IxroVex.Tests
         }
 
         [Fact]
+        public void AWishHuntOnAListenedStationEndedByTheServerGoesOnPlayingWithoutRecording()
+        {
+            var bl = StartRadio();
+            try
+            {
+                var wished = BroadcastStreamAPI.GetMirrors("sr-jazzlounge"); // the stream data that the server's StartListen carries
+                wished.Request();
+                UIDispatcher.Invoke(() => bl.RipManager.StartListenEventHandler((jData.broadcaststream.radio.ExtendedStreambase)wished.Response)); // (below the licence check)
+                Assert.True(UIDispatcher.Invoke(() => bl.StartRTItemPlay(new RTStreamItem("st-jazzlounge", "sr-jazzlounge", "Jazz Lounge"))));
+                var ripper = bl.RipManager.GetRippingThread("sr-jazzlounge");
+                Assert.True(ripper.IsWishHunting && ripper.IsDownloading && ripper.IsListening);
+                try { UIDispatcher.Invoke(() => bl.RipManager.StopListenEventHandler("sr-jazzlounge")); } // the server's StopListen
+                catch (TypeLoadException) { } // (under Mono, once switched: the station list's running item holds WPF display data)
+                Assert.True(ripper.IsListening && !ripper.IsDownloading && !ripper.StopRippingWasRequested);
+            }
+            finally
+            {
+                UIDispatcher.Invoke(() => bl.StopRTItemPlay());
+                // the radio light, as StopDownloading sets it after the station list's update (which Mono cannot load)
+                typeof(RipperManager).GetMethod("updateRecordingAction", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bl.RipManager, null);
+            }
+        }
+
+        [Fact]
         public void ADoneTrackGoesToTheStationsHistoryAndARecordedOneOnToThePostProcessingQueue()
         {
             var bl = StartRadio();

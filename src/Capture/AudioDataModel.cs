@@ -149,6 +149,8 @@ namespace Capture
                 firstItem.CoreItem.FilePath = target;
                 firstItem.CoreItem.TotalCompleted = items.Sum(i => i.CoreItem.TotalCompleted);
                 firstItem.CoreItem.RecordedDuration = items.Sum(i => i.CoreItem.RecordedDuration);
+                // As a finished item it goes through post-processing, which takes the joined file into the media organizer.
+                owner.PostProcessing.AddRippedFile(CaptureDataModel.getItemData4PPQ(firstItem.CoreItem), firstItem.TormeraItem);
                 foreach (var other in items.Skip(1))
                 {
                     owner.DoActionForCaptureItem(other, CapturedItemAction.Remove);

@@ -335,9 +335,9 @@ namespace IxroVex.AutoRipContext
                 return;
             }
             thread.stopWishHunting();
-            if (!thread.IsListening && !thread.IsManual && !thread.IsAutomatic && !thread.IsRecordingTimer)
+            if (!thread.IsManual && !thread.IsAutomatic && !thread.IsRecordingTimer)
             {
-                thread.StopRipping(ServerStopCode.stop_event_from_server);
+                StopDownloading(streamUID, ServerStopCode.stop_event_from_server);
             }
         }
 
