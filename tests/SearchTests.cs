@@ -30,8 +30,6 @@ namespace IxroVex.Tests
         {
             var host = new SearchPluginManager(false);
             host.RegisterPlugin(new SearchPluginDescription { Name = "TestTube", InfoString = "Manual:1.00;Version=7;SearchTube:1.2;", HasVideo = true });
-            host.AddMedia(new PluginMediaItem { Plugin = "TestTube", Artist = "Queen", Title = "Bohemian Rhapsody", PageUrl = "http://tube.test/v1", IsVideo = true });
-            host.AddMedia(new PluginMediaItem { Plugin = "TestTube", Artist = "Queen", Title = "Love of My Life", PageUrl = "http://tube.test/v2", IsVideo = true });
             return host;
         }
 
@@ -43,7 +41,7 @@ namespace IxroVex.Tests
             var host = PluginHostWithTestTube();
             var store = new EngineSearchPluginsStore(host);
             var clips = new ClipIdFilter();
-            clips.AddClipId("http://tube.test/v2", false, "Queen", "Love of My Life", "recorded");
+            clips.AddClipId("http://127.0.0.1:" + ServerFixture.Port + "/pages/TestTube/tr-love", false, "Queen", "Love of My Life", "recorded");
             ServerControlledSearchManager.Instance.Initialize(() => new ClipFilteringBackgroundSearcher(new BackgroundSearcher(host), clips));
             var events = new BlockingCollection<TormeraAPIEventBase>();
             MessageEventDelegate onEvent = events.Add;
@@ -57,7 +55,7 @@ namespace IxroVex.Tests
                 store.updateSearchPluginsCollection(); // tells the server which sources the client searches
                 Assert.Equal(new[] { "TestTube:7" }, store.PluginsToSearch);
 
-                // SearchOperation's request for an artist proposal in the (default) List view
+                // SearchOperation's request for an artist proposal in the (default) List view: one result a group
                 var request = new SearchRequestData { resource = "tsearch-R1" };
                 request.searchSources.AddRange(store.PluginsToSearch);
                 request.updateDataForListViewRequest();
@@ -68,24 +66,21 @@ namespace IxroVex.Tests
                 Assert.Contains(answer.tracks, t => ((Track)t).title == "Bohemian Rhapsody");
                 Assert.Equal("ongoing", answer.accumulationInformation.searchState);
 
-                TrackSearchResult found = null;
+                // the plugin's hit (its site's page of the track) joins a group that shows its one row: held back, the group offers "show all"
+                Track group = null;
                 string state = null;
                 while (state != "finished" && events.TryTake(out TormeraAPIEventBase e, 15000))
                 {
-                    if (e is jData.events.List.InsertItems insert)
-                        found = insert.data.OfType<TrackSearchResult>().Single(r => r.source == "TestTube:7");
+                    if (e is jData.events.List.ReplaceItems replaceGroup)
+                        group = (Track)replaceGroup.data.Single();
                     if (e is ReplaceEntity replace)
                         state = ((TrackSearchResultsAccumulationInformationEntityItem)replace.data).searchState;
                 }
                 Assert.Equal("finished", state);
-                Assert.Equal("Bohemian Rhapsody", found.title); // the clip downloaded once (v2) is not reported again
+                Assert.True(group.moreAvailable);
+                Assert.Equal("Bohemian Rhapsody", group.title); // the clip downloaded once (Love of My Life) is not reported again
 
-                // best-only (one result a group, no plugins): a group holding more offers "show all"; asked for more
-                // it comes back expanded, then its other results follow the row shown for it (as SearchOperation places them)
-                var best = SearchResultsAPI.searchByArtist("ar-queen", null, new SearchRequestData { resource = "tsearch-R1", dosearch = false, limit = 1 });
-                best.Request();
-                var shown = Assert.IsType<TrackSearchResults>(best.Response);
-                var group = shown.groups.Cast<Track>().First(t => t.moreAvailable);
+                // asked for more, the group comes back expanded, then the hit follows the row shown for it (as SearchOperation places them)
                 SearchResultsAPI.additionalSearchResults(group.itemID, "tsearch-R1", null, null).Request();
                 jData.events.List.ReplaceItems expanded = null;
                 jData.events.List.InsertItems more = null;
@@ -97,9 +92,9 @@ namespace IxroVex.Tests
                         more = e as jData.events.List.InsertItems;
                 }
                 Assert.True(((Track)expanded.data.Single()).wasExpanded);
-                Assert.Equal(shown.searchresults.Single(r => r.groupID == group.itemID).itemID, more.predecessorItemID);
-                Assert.NotEmpty(more.data);
-                Assert.All(more.data, r => Assert.Equal(group.itemID, r.groupID));
+                Assert.Equal(answer.searchresults.Single(r => r.groupID == group.itemID).itemID, more.predecessorItemID);
+                var hit = Assert.IsType<TrackSearchResult>(more.data.Single());
+                Assert.Equal(("TestTube:7", "Bohemian Rhapsody", group.itemID), (hit.source, hit.title, hit.groupID));
             }
             finally
             {
@@ -260,6 +255,9 @@ namespace IxroVex.Tests
             Assert.Empty(names(ArtistBrowserAPI.getGenreCompilations("g-rock", new TimePeriodOrRecentness(true, "2010-2019"))));
             Assert.Contains("Rock Classics", names(ArtistBrowserAPI.getSimilarCompilations("ar-queen", decade)));
             Assert.Empty(names(ArtistBrowserAPI.getSimilarCompilations("ar-queen", new TimePeriodOrRecentness(true, "1980-1989"))));
+            var similar = SearchResultsAPI.searchBySimilarTracks(new SearchRequestData { resource = "tsearch-C", dosearch = false }, "ar-queen", new TimePeriodOrRecentness(true, "1980-1989"));
+            similar.Request(); // the charts tab's "Similar to" track list keeps the period too
+            Assert.Empty(Assert.IsType<TrackSearchResults>(similar.Response).tracks);
         }
 
         [Fact]

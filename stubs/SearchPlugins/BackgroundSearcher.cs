@@ -1,7 +1,7 @@
 // Stand-in for the engine's background searcher (the plugin host running a server-controlled
 // search with several plugins). Each plugin's search is answered from SearchPluginManager at once:
-// the plugin reports its matching known media and COMPLETED; a plugin that is not installed
-// reports FAILED. No web access.
+// the plugin reports the media its site lists and COMPLETED; a plugin that is not installed
+// reports FAILED.
 using System.Collections.Generic;
 using System.Linq;
 using IxroVex.TormeraServerAPI;

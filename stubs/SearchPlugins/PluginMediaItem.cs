@@ -1,5 +1,5 @@
-// Stand-in for the engine's search plugin host: a piece of media one plugin can find (what the
-// plugin would report when it searches for a text that matches it).
+// Stand-in for the engine's search plugin host: a piece of media one plugin found (what the
+// plugin's site lists for the text it searched).
 using System.Collections.Generic;
 
 namespace SearchPlugins
@@ -20,22 +20,5 @@ namespace SearchPlugins
         /// Formats the plugin can deliver besides the default one (id -> display text).
         /// </summary>
         public Dictionary<string, string> AlternativeFormats { get; } = new Dictionary<string, string>();
-
-        /// <summary>
-        /// A search text matches when every word of it occurs in "artist title album", ignoring
-        /// case.
-        /// </summary>
-        public bool Matches(string searchString)
-        {
-            if (string.IsNullOrWhiteSpace(searchString))
-                return false;
-            string haystack = ((Artist ?? "") + " " + (Title ?? "") + " " + (Album ?? "")).ToLowerInvariant();
-            foreach (string word in searchString.ToLowerInvariant().Split(new[] { ' ', '\t', '-' }, System.StringSplitOptions.RemoveEmptyEntries))
-            {
-                if (!haystack.Contains(word))
-                    return false;
-            }
-            return true;
-        }
     }
 }

@@ -1,14 +1,17 @@
 // Stand-in for the engine's search plugin manager (the unmanaged plugin host behind
-// SearchPluginsStore and IBackgroundSearcher). It does no web access: it knows the plugins it is
-// given (RegisterPlugin, or the file "SearchPlugins.txt" next to the program: one plugin a line,
-// "name;infoString;hasVideo;hasDownloadEx[;imagePath]") and the media each plugin can find
-// (AddMedia), and a search reports the known media of the plugin that match the search text.
+// SearchPluginsStore and IBackgroundSearcher). It knows the plugins it is given (RegisterPlugin,
+// or the file "SearchPlugins.txt" next to the program: one plugin a line,
+// "name;infoString;hasVideo;hasDownloadEx[;imagePath]"); a plugin searches its site, which the
+// server stand-in plays (pages/{plugin}?text=...), and reports the media listed there.
 // A download succeeds when the plugin is installed and the page it is given is there.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
+using IxroVex.TormeraServerAPI;
+using Newtonsoft.Json.Linq;
 
 namespace SearchPlugins
 {
@@ -120,19 +123,10 @@ namespace SearchPlugins
             }
         }
 
-        public void AddMedia(PluginMediaItem item)
-        {
-            if (item == null || string.IsNullOrEmpty(item.Plugin))
-                return;
-            lock (sync)
-            {
-                media.Add(item);
-            }
-        }
-
         /// <summary>
-        /// What the plugin finds for the text: its known media that match, at most 10 a result
-        /// page; an unknown plugin finds nothing.
+        /// What the plugin finds for the text on its site (the server of the address setting, asked
+        /// as the search runs), at most 10 a result page; an unknown plugin, an empty text or a site
+        /// that does not answer finds nothing. The plugin keeps what it found.
         /// </summary>
         public List<PluginMediaItem> Search(string pluginNameOrNameAndVersion, string searchString, int maxResultPages)
         {
@@ -140,14 +134,28 @@ namespace SearchPlugins
             if (plugin == null)
                 return new List<PluginMediaItem>();
             int limit = maxResultPages > 0 ? maxResultPages * 10 : int.MaxValue;
+            List<PluginMediaItem> found;
+            try
+            {
+                string site = "http://" + DiscoveryAPI.GetConfiguredServer() + "/pages/" + Uri.EscapeDataString(plugin.Name) + "?text=" + Uri.EscapeDataString(searchString);
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                    found = JArray.Parse(client.DownloadString(site)).Take(limit).Select(p => new PluginMediaItem { Plugin = plugin.Name, Artist = (string)p["artist"],
+                        Title = (string)p["title"], Album = (string)p["album"], DurationInSeconds = (int)p["duration"], PageUrl = (string)p["url"], IsVideo = plugin.HasVideo }).ToList();
+            }
+            catch (Exception)
+            {
+                // no text, no address, or one that does not answer: nothing found
+                return new List<PluginMediaItem>();
+            }
             lock (sync)
             {
-                return media.Where(m => m.Plugin == plugin.Name && m.Matches(searchString)).Take(limit).ToList();
+                media.AddRange(found);
             }
+            return found;
         }
 
         /// <summary>
-        /// The media a plugin knows under the page url (for extra info and quality choosing).
+        /// The media a plugin found under the page url (for extra info, quality choosing and play).
         /// </summary>
         public PluginMediaItem GetMediaByPageUrl(string pluginName, string pageUrl)
         {

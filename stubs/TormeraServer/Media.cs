@@ -287,11 +287,11 @@ namespace TormeraServer
 				case "similar":
 				{
 					string genre = Cat.Artist(uid)?.genre ?? Cat.Artist(Cat.Track(uid)?.artist)?.genre;
-					tracks = Cat.tracks.Where(t => Cat.Artist(t.artist)?.genre == genre && t.uid != uid).ToList();
+					tracks = InPeriod(Cat.tracks.Where(t => Cat.Artist(t.artist)?.genre == genre && t.uid != uid), req.P("timeperiod")).ToList();
 					break;
 				}
 				case "genre":
-					tracks = Cat.TracksOfGenre(uid).ToList();
+					tracks = InPeriod(Cat.TracksOfGenre(uid), req.P("timeperiod")).ToList();
 					break;
 				case "station":
 				{
@@ -340,7 +340,7 @@ namespace TormeraServer
 
 			List<string> sources = req.L("searchSources");
 			if (sources.Count == 0) sources = new List<string> { "TormeraCloud", "WebRadioArchive" };
-			int perSource = Math.Max(1, req.I("limitPerSource", 4));
+			// limitPerSource caps the results of each source in a group: here a source finds one a track
 			string av = req.P("target") ?? "audio";
 			int limit = req.I("limit", int.MaxValue);
 			state.HeldBack.Clear();
@@ -349,7 +349,7 @@ namespace TormeraServer
 			{
 				int rating = (int)Math.Round(t.importance * 100);
 				List<JToken> found = new List<JToken>();
-				foreach (string source in sources.Take(perSource))
+				foreach (string source in sources)
 				{
 					int stars = Math.Max(1, Math.Min(5, (int)Math.Round(t.importance * 5) - sources.IndexOf(source)));
 					if (stars < minStars) continue;
@@ -386,7 +386,7 @@ namespace TormeraServer
 				List<string> wanted = req.L("searchSources");
 				List<string> plugins = wanted.Count == 0 ? s.SearchSources : s.SearchSources.Where(x => wanted.Any(w => Catalogue.Eq(w, x))).ToList();
 				if (plugins.Count == 0) plugins = s.SearchSources;
-				s.Searches[searchId] = new ClientSearch { Resource = resource, Revision = revision, Tracks = tracks };
+				s.Searches[searchId] = new ClientSearch { Resource = resource, Revision = revision, Tracks = tracks, Limit = limit, Shown = results };
 				CatTrack first = tracks[0];
 				string searchString = tracks.Count == 1 || kind == "artist" ? (Cat.Artist(first.artist)?.name + (tracks.Count == 1 ? " " + first.title : "")) : (text ?? first.title);
 				s.Queue(J.O("jData.events.Search.DoSearch", "functionality", "media", "searchId", searchId, "searchString", searchString.Trim(),
@@ -409,9 +409,17 @@ namespace TormeraServer
 			return answer;
 		}
 
-		/// <summary>pages/{source}/{track uid}: the page a search result names, which its plugin opens to record it; only the catalogue's tracks have one.</summary>
+		/// <summary>pages/{source}/{track uid}: the page a search result names, which its plugin opens to record it; only the catalogue's tracks have one.
+		/// pages/{source}?text=: the source's site search, the pages of the tracks whose title, artist or album hold every word.</summary>
 		public static JToken Page(Req req)
 		{
+			if (req.Seg.Length == 2)
+			{
+				string[] words = (req.P("text") ?? string.Empty).Split(new[] { ' ', '\t', '-' }, StringSplitOptions.RemoveEmptyEntries);
+				return J.A(Cat.tracks.Where(t => words.Length > 0 && words.All(w => Catalogue.Matches(w, t.title, Cat.Artist(t.artist)?.name, Cat.Album(t.album)?.name)))
+					.Select(t => (JToken)J.O(null, "artist", Cat.Artist(t.artist)?.name, "title", t.title, "album", Cat.Album(t.album)?.name, "duration", t.duration,
+						"url", "http://" + Program.OwnAddress + "/pages/" + req.Seg[1] + "/" + t.uid)));
+			}
 			CatTrack t = req.Seg.Length == 3 ? Cat.Track(req.Seg[2]) : null;
 			if (t == null) throw new ServerException(404, 404, "no such page: /" + req.Path);
 			return J.O(null, "source", req.Seg[1], "artist", Cat.Artist(t.artist)?.name, "title", t.title, "duration", t.duration);
@@ -437,16 +445,17 @@ namespace TormeraServer
 				var posted = (req.Body?["results"] as JArray ?? new JArray()).OfType<JObject>().ToList();
 				if (search != null && posted.Count > 0)
 				{
-					// each result joins the group (track) whose title it names
+					// each result joins the group (track) whose title it names; a group that shows its limit holds it back for "show all"
 					JData jd = new JData(Cat, req.Session);
 					var items = new List<JToken>();
+					var full = new List<CatTrack>();
 					foreach (JObject r in posted)
 					{
 						string title = (string)r["title"] ?? string.Empty;
 						CatTrack t = search.Tracks.FirstOrDefault(x => title.IndexOf(x.title, StringComparison.OrdinalIgnoreCase) >= 0) ?? (search.Tracks.Count == 1 ? search.Tracks[0] : null);
 						if (t == null) continue;
 						JObject o = J.O("jData.media.TrackSearchResult");
-						jd.Item(o, t.uid + "@" + (string)r["plugin"] + "#" + (search.Received + items.Count), null, null, null);
+						jd.Item(o, t.uid + "@" + (string)r["plugin"] + "#" + search.Received++, null, null, null);
 						o["groupID"] = Cat.Id(t.uid);
 						o["title"] = title;
 						o["artist"] = (string)r["artist"];
@@ -456,13 +465,27 @@ namespace TormeraServer
 						o["starRating"] = 3;
 						o["source"] = (string)r["plugin"];
 						o["resolvingInformation"] = J.O("jData.media.ResolvingInformation", "urlOfSourcePage", (string)r["url"]);
-						items.Add(o);
+						List<JToken> shown = search.Shown.Where(x => (int)x["groupID"] == Cat.Id(t.uid)).ToList(), held;
+						if (shown.Count < search.Limit)
+						{
+							items.Add(o);
+							search.Shown.Add(o);
+							continue;
+						}
+						ResourceState state = req.Session.Resource(search.Resource);
+						if (!state.HeldBack.TryGetValue(Cat.Id(t.uid), out held)) state.HeldBack[Cat.Id(t.uid)] = held = new List<JToken> { shown[0] };
+						held.Add(o);
+						full.Add(t);
 					}
-					search.Received += items.Count;
 					if (items.Count > 0)
 					{
 						req.Session.Queue(J.O("jData.events.List.InsertItems", "functionality", "media", "resource", search.Resource,
 							"revision", search.Revision, "data", J.A(items), "predecessorItemID", null));
+					}
+					if (full.Count > 0)
+					{
+						req.Session.Queue(J.O("jData.events.List.ReplaceItems", "functionality", "media", "resource", search.Resource, "revision", search.Revision,
+							"data", J.A(full.Distinct().Select(t => (JToken)jd.Track(t, moreAvailable: true)))));
 					}
 				}
 				return J.O(null, "ok", true, "searchID", id, "received", posted.Count);

@@ -36,6 +36,9 @@ namespace TormeraServer
 		public int Revision;
 		public List<CatTrack> Tracks = new List<CatTrack>();
 		public int Received;
+		/// <summary>The results a group shows at most, and those the client was sent.</summary>
+		public int Limit;
+		public List<JToken> Shown = new List<JToken>();
 	}
 
 	public class Session

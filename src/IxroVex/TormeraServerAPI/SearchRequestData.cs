@@ -54,12 +54,12 @@ namespace IxroVex.TormeraServerAPI
 		}
 
 		/// <summary>
-		/// The list view asks for every result of every group.
+		/// The list view shows one result a group; the others wait for "show all".
 		/// </summary>
 		public void updateDataForListViewRequest()
 		{
 			listview = true;
-			limit = int.MaxValue;
+			limit = 1;
 		}
 
 		/// <summary>
