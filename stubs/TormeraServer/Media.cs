@@ -363,7 +363,7 @@ namespace TormeraServer
 					r["rating"] = rating;
 					r["starRating"] = stars;
 					r["source"] = source;
-					r["resolvingInformation"] = J.O("jData.media.ResolvingInformation", "urlOfSourcePage", "http://" + Program.OwnAddress + "/pages/" + source + "/" + t.uid);
+					r["resolvingInformation"] = J.O("jData.media.ResolvingInformation", "urlOfSourcePage", PageUrl(source, t));
 					found.Add(r);
 				}
 				// a group sends at most limit results; the rest wait for "show all"
@@ -409,6 +409,12 @@ namespace TormeraServer
 			return answer;
 		}
 
+		/// <summary>The address of the track's page at the source (served by Page).</summary>
+		private static string PageUrl(string source, CatTrack t)
+		{
+			return "http://" + Program.OwnAddress + "/pages/" + source + "/" + t.uid;
+		}
+
 		/// <summary>pages/{source}/{track uid}: the page a search result names, which its plugin opens to record it; only the catalogue's tracks have one.
 		/// pages/{source}?text=: the source's site search, the pages of the tracks whose title, artist or album hold every word.</summary>
 		public static JToken Page(Req req)
@@ -418,7 +424,7 @@ namespace TormeraServer
 				string[] words = (req.P("text") ?? string.Empty).Split(new[] { ' ', '\t', '-' }, StringSplitOptions.RemoveEmptyEntries);
 				return J.A(Cat.tracks.Where(t => words.Length > 0 && words.All(w => Catalogue.Matches(w, t.title, Cat.Artist(t.artist)?.name, Cat.Album(t.album)?.name)))
 					.Select(t => (JToken)J.O(null, "artist", Cat.Artist(t.artist)?.name, "title", t.title, "album", Cat.Album(t.album)?.name, "duration", t.duration,
-						"url", "http://" + Program.OwnAddress + "/pages/" + req.Seg[1] + "/" + t.uid)));
+						"url", PageUrl(req.Seg[1], t))));
 			}
 			CatTrack t = req.Seg.Length == 3 ? Cat.Track(req.Seg[2]) : null;
 			if (t == null) throw new ServerException(404, 404, "no such page: /" + req.Path);
