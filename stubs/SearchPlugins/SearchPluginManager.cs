@@ -139,8 +139,7 @@ namespace SearchPlugins
             {
                 string site = "http://" + DiscoveryAPI.GetConfiguredServer() + "/pages/" + Uri.EscapeDataString(plugin.Name) + "?text=" + Uri.EscapeDataString(searchString);
                 using (var client = new WebClient { Encoding = Encoding.UTF8 })
-                    found = JArray.Parse(client.DownloadString(site)).Take(limit).Select(p => new PluginMediaItem { Plugin = plugin.Name, Artist = (string)p["artist"],
-                        Title = (string)p["title"], Album = (string)p["album"], DurationInSeconds = (int)p["duration"], PageUrl = (string)p["url"], IsVideo = plugin.HasVideo }).ToList();
+                    found = JArray.Parse(client.DownloadString(site)).Take(limit).Select(p => mediaOfPage(plugin, p)).ToList();
             }
             catch (Exception)
             {
@@ -155,15 +154,44 @@ namespace SearchPlugins
         }
 
         /// <summary>
+        /// What a page of the plugin's site lists: the track, its page and its media address.
+        /// </summary>
+        private static PluginMediaItem mediaOfPage(SearchPluginDescription plugin, JToken p)
+        {
+            return new PluginMediaItem { Plugin = plugin.Name, Artist = (string)p["artist"], Title = (string)p["title"], Album = (string)p["album"],
+                DurationInSeconds = (int)p["duration"], PageUrl = (string)p["url"], MediaUrl = (string)p["mediaUrl"], IsVideo = plugin.HasVideo };
+        }
+
+        /// <summary>
         /// The media a plugin found under the page url (for extra info, quality choosing and play).
+        /// A page it has not found yet the installed plugin opens, as it does to record it; a page
+        /// that is not there has no media.
         /// </summary>
         public PluginMediaItem GetMediaByPageUrl(string pluginName, string pageUrl)
         {
             var plugin = FindPlugin(pluginName);
             lock (sync)
             {
-                return media.FirstOrDefault(m => (plugin == null || m.Plugin == plugin.Name) && string.Equals(m.PageUrl, pageUrl, StringComparison.OrdinalIgnoreCase));
+                var known = media.FirstOrDefault(m => (plugin == null || m.Plugin == plugin.Name) && string.Equals(m.PageUrl, pageUrl, StringComparison.OrdinalIgnoreCase));
+                if (known != null || plugin == null || string.IsNullOrEmpty(pageUrl))
+                    return known;
             }
+            PluginMediaItem opened;
+            try
+            {
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                    opened = mediaOfPage(plugin, JObject.Parse(client.DownloadString(pageUrl)));
+                opened.PageUrl = pageUrl;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            lock (sync)
+            {
+                media.Add(opened);
+            }
+            return opened;
         }
 
         #region downloads

@@ -415,7 +415,14 @@ namespace TormeraServer
 			return "http://" + Program.OwnAddress + "/pages/" + source + "/" + t.uid;
 		}
 
-		/// <summary>pages/{source}/{track uid}: the page a search result names, which its plugin opens to record it; only the catalogue's tracks have one.
+		/// <summary>What the track's page at the source lists: the track, its page and its media address.</summary>
+		private static JObject PageContent(string source, CatTrack t)
+		{
+			return J.O(null, "source", source, "artist", Cat.Artist(t.artist)?.name, "title", t.title, "album", Cat.Album(t.album)?.name, "duration", t.duration,
+				"url", PageUrl(source, t), "mediaUrl", "http://" + Program.OwnAddress + "/media/tracks/" + t.uid + ".mp3");
+		}
+
+		/// <summary>pages/{source}/{track uid}: the page a search result names, which its plugin opens to play or record it; only the catalogue's tracks have one.
 		/// pages/{source}?text=: the source's site search, the pages of the tracks whose title, artist or album hold every word.</summary>
 		public static JToken Page(Req req)
 		{
@@ -423,12 +430,11 @@ namespace TormeraServer
 			{
 				string[] words = (req.P("text") ?? string.Empty).Split(new[] { ' ', '\t', '-' }, StringSplitOptions.RemoveEmptyEntries);
 				return J.A(Cat.tracks.Where(t => words.Length > 0 && words.All(w => Catalogue.Matches(w, t.title, Cat.Artist(t.artist)?.name, Cat.Album(t.album)?.name)))
-					.Select(t => (JToken)J.O(null, "artist", Cat.Artist(t.artist)?.name, "title", t.title, "album", Cat.Album(t.album)?.name, "duration", t.duration,
-						"url", PageUrl(req.Seg[1], t))));
+					.Select(t => (JToken)PageContent(req.Seg[1], t)));
 			}
-			CatTrack t = req.Seg.Length == 3 ? Cat.Track(req.Seg[2]) : null;
-			if (t == null) throw new ServerException(404, 404, "no such page: /" + req.Path);
-			return J.O(null, "source", req.Seg[1], "artist", Cat.Artist(t.artist)?.name, "title", t.title, "duration", t.duration);
+			CatTrack track = req.Seg.Length == 3 ? Cat.Track(req.Seg[2]) : null;
+			if (track == null) throw new ServerException(404, 404, "no such page: /" + req.Path);
+			return PageContent(req.Seg[1], track);
 		}
 
 		/// <summary>media/localtracks: the client's answer to a GetMultipleLocalTracks event (tracks of the own collection).</summary>
@@ -480,8 +486,9 @@ namespace TormeraServer
 						}
 						ResourceState state = req.Session.Resource(search.Resource);
 						if (!state.HeldBack.TryGetValue(Cat.Id(t.uid), out held)) state.HeldBack[Cat.Id(t.uid)] = held = new List<JToken> { shown[0] };
+						// only a group that first holds something back is sent again, with moreAvailable
+						if (held.Count == 1) full.Add(t);
 						held.Add(o);
-						full.Add(t);
 					}
 					if (items.Count > 0)
 					{
@@ -504,9 +511,11 @@ namespace TormeraServer
 					|| ((string)p.Value ?? "").IndexOf("run", StringComparison.OrdinalIgnoreCase) >= 0);
 				if (search != null)
 				{
+					// as the search's first status: the results sent to the client and those held back for "show all"
+					int held = req.Session.Resource(search.Resource).HeldBack.Values.Sum(h => h.Count - 1);
 					req.Session.Queue(J.O("jData.events.Entity.ReplaceEntity", "functionality", "media", "resource", search.Resource, "revision", search.Revision,
 						"livingobject", "accumulationInformation", "data", J.O("jData.events.Entity.TrackSearchResultsAccumulationInformationEntityItem",
-							"resultsAvailable", search.Received, "resultsDisplayed", search.Received, "searchState", running ? "ongoing" : "finished")));
+							"resultsAvailable", search.Shown.Count + held, "resultsDisplayed", search.Shown.Count, "searchState", running ? "ongoing" : "finished")));
 				}
 				return J.O(null, "ok", true, "searchID", id, "status", status, "finished", !running);
 			}
