@@ -138,8 +138,7 @@ namespace SearchPlugins
             try
             {
                 string site = "http://" + DiscoveryAPI.GetConfiguredServer() + "/pages/" + Uri.EscapeDataString(plugin.Name) + "?text=" + Uri.EscapeDataString(searchString);
-                using (var client = new WebClient { Encoding = Encoding.UTF8 })
-                    found = JArray.Parse(client.DownloadString(site)).Take(limit).Select(p => mediaOfPage(plugin, p)).ToList();
+                found = readPage(site).Take(limit).Select(p => mediaOfPage(plugin, p)).ToList();
             }
             catch (Exception)
             {
@@ -151,6 +150,15 @@ namespace SearchPlugins
                 media.AddRange(found);
             }
             return found;
+        }
+
+        /// <summary>
+        /// A page of the plugin's site: what it lists, as JSON.
+        /// </summary>
+        private static JToken readPage(string url)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                return JToken.Parse(client.DownloadString(url));
         }
 
         /// <summary>
@@ -179,8 +187,7 @@ namespace SearchPlugins
             PluginMediaItem opened;
             try
             {
-                using (var client = new WebClient { Encoding = Encoding.UTF8 })
-                    opened = mediaOfPage(plugin, JObject.Parse(client.DownloadString(pageUrl)));
+                opened = mediaOfPage(plugin, readPage(pageUrl));
                 opened.PageUrl = pageUrl;
             }
             catch (Exception)

@@ -393,7 +393,7 @@ namespace TormeraServer
 					"plugins", J.A(plugins), "maximumSearchDuration", 20, "maximumNumberOfResultPagesToVisit", 2));
 			}
 			JObject accumulation = J.O("jData.events.Entity.TrackSearchResultsAccumulationInformationEntityItem",
-				"resultsAvailable", results.Count + state.HeldBack.Values.Sum(h => h.Count - 1), "resultsDisplayed", results.Count, "searchState", clientSearch ? "ongoing" : "finished");
+				"resultsAvailable", results.Count + state.HeldBackCount, "resultsDisplayed", results.Count, "searchState", clientSearch ? "ongoing" : "finished");
 			JArray groups = J.A(tracks.Select(t => (JToken)jd.Track(t, moreAvailable: state.HeldBack.ContainsKey(Cat.Id(t.uid)))));
 			JObject answer = J.O("jData.media.TrackSearchResults",
 				"resource", resource,
@@ -512,10 +512,9 @@ namespace TormeraServer
 				if (search != null)
 				{
 					// as the search's first status: the results sent to the client and those held back for "show all"
-					int held = req.Session.Resource(search.Resource).HeldBack.Values.Sum(h => h.Count - 1);
 					req.Session.Queue(J.O("jData.events.Entity.ReplaceEntity", "functionality", "media", "resource", search.Resource, "revision", search.Revision,
 						"livingobject", "accumulationInformation", "data", J.O("jData.events.Entity.TrackSearchResultsAccumulationInformationEntityItem",
-							"resultsAvailable", search.Shown.Count + held, "resultsDisplayed", search.Shown.Count, "searchState", running ? "ongoing" : "finished")));
+							"resultsAvailable", search.Shown.Count + req.Session.Resource(search.Resource).HeldBackCount, "resultsDisplayed", search.Shown.Count, "searchState", running ? "ongoing" : "finished")));
 				}
 				return J.O(null, "ok", true, "searchID", id, "status", status, "finished", !running);
 			}

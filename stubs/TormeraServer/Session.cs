@@ -17,6 +17,8 @@ namespace TormeraServer
 		public Stack<string> History = new Stack<string>();
 		/// <summary>A track search's groups (track itemID) that hold more results than were sent: the group's first result (the row the client shows), then the held-back ones.</summary>
 		public Dictionary<int, List<JToken>> HeldBack = new Dictionary<int, List<JToken>>();
+		/// <summary>The results held back for "show all" (each group's list less its shown row).</summary>
+		public int HeldBackCount { get { return HeldBack.Values.Sum(h => h.Count - 1); } }
 	}
 
 	/// <summary>A wish list's fulfilment job on one client.</summary>
