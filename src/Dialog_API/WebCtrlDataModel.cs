@@ -126,7 +126,7 @@ namespace Dialog_API
 
             foreach (var action in actions)
             {
-                if (action != null && action.Next_ActionID != null && action.Next_ActionID.uid.Equals(actionID))
+                if (action != null && action.Next_ActionID != null && action.Next_ActionID.uid != null && action.Next_ActionID.uid.Equals(actionID))
                 {
                     return action.Next_ActionID;
                 }
