@@ -249,7 +249,7 @@ namespace IxroVex
             _originalSourceList = new List<MusicUniverseBaseItem>(source);
             // Sorted by descending visibility. The comparison never returns 0, so equal items get
             // no stable order.
-            _originalSourceList.Sort((a, b) => (a.Visability <= b.Visability ? 1 : -1));
+            _originalSourceList.Sort(visibilityComparer);
 
             _limitsDataHelper.LoadData(source);
         }
@@ -525,7 +525,7 @@ namespace IxroVex
 
                 // re-sort list
                 // sortedByVisibility
-                itemsFromDB.Sort((a, b) => (a.Visability <= b.Visability ? 1 : -1));
+                itemsFromDB.Sort(visibilityComparer);
             }
 
             // If the first item is a track, this keeps the tracks whose artist name starts with
@@ -709,7 +709,7 @@ namespace IxroVex
             }
 
             // ReSort by Visibility
-            retVal.Sort((a, b) => (a.Visability <= b.Visability ? 1 : -1));
+            retVal.Sort(visibilityComparer);
 
             Parent.DebugDataModel.UpdateLog(string.Format("----------- size {0}", retVal.Count));
 

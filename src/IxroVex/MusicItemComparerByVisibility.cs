@@ -11,8 +11,10 @@ namespace IxroVex
         {
             if (x.Visability > y.Visability)
                 return -1;
-            else
+            else if (x.Visability < y.Visability)
                 return 1;
+            else
+                return 0;
         }
     }
 }
