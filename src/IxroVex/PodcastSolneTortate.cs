@@ -63,7 +63,7 @@ namespace IxroVex
 		/// </summary>
 		protected override void NotifyActivityListeners()
 		{
-			if(IsProcessing && IsFailed)
+			if(IsFailed)
 			{
 				UserDataEvents.PodcastEpisodeRecord(episodeUID, podcastUID, downloadUrl, false);
 			}
