@@ -22,8 +22,7 @@ namespace IxroVex
     {
         /// <summary>
         /// One token source shared by every instance; starting a decode cancels the previous
-        /// decode, and a download replaces it with a fresh 4-second source, so a download also
-        /// takes over the token a pending decode would be cancelled through.
+        /// decode. Each download uses its own 4-second source and leaves this one untouched.
         /// </summary>
         private static CancellationTokenSource cancellationTokenSource;
         private SubtitleItem selectedSubtitle;
@@ -160,7 +159,8 @@ namespace IxroVex
             this.IsModified = true;
             // Only one existing subtitle is default at a time; items without a file are skipped.
             this.ExistingSubtitles.Where(s => s.SubtitleFile != null).ForEach(s => s.SubtitleFile.IsDefault = false);
-            subtitle.SubtitleFile.IsDefault = true;
+            if (subtitle.SubtitleFile != null)
+                subtitle.SubtitleFile.IsDefault = true;
         }
 
         protected override void OnSearchStarted()
@@ -254,6 +254,7 @@ namespace IxroVex
         {
             private bool isDownloading;
             private bool hasError;
+            private bool toBeSynchronizedPending;
             private Task<SubtitleDownloadResult> downloadingTask;
 
             public SubtitleItem(MediaFile mediaFile, SubtitleSearchResult searchResult, int id)
@@ -302,7 +303,10 @@ namespace IxroVex
                 // Stops a second click from starting a parallel download, and a finished item from
                 // downloading again.
                 if (isDownloading || DownloadResult != null)
+                {
+                    toBeSynchronizedPending = toBeSynchronizedPending || toBeSynchronized;
                     return;
+                }
 
                 this.IsDownloading = true;
 
@@ -310,18 +314,18 @@ namespace IxroVex
                 try
                 {
                     logger.Info($"Download started for subtitle {subtitleResult.Title} ({subtitleResult.Language}) from '{subtitleResult.PageUrl}'");
-                    // Gives the download 4 seconds; the source is static, so this replaces the one
-                    // a running decode would be cancelled through.
-                    cancellationTokenSource = new CancellationTokenSource(4000);
+                    // Gives the download 4 seconds through a source of its own, so a running
+                    // decode keeps the shared one.
+                    var downloadTimeoutSource = new CancellationTokenSource(4000);
 
-                    // Polls the shared source every 10 ms and finishes once it is cancelled, so
+                    // Polls the download's source every 10 ms and finishes once it is cancelled, so
                     // WhenAny below returns after at most about 4 seconds even if the download
                     // call never returns.
                     var dt = Task.Run(async () =>
                     {
                         while (true)
                         {
-                            if (cancellationTokenSource.IsCancellationRequested)
+                            if (downloadTimeoutSource.IsCancellationRequested)
                                 return;
 
                             await Task.Delay(10);
@@ -332,7 +336,7 @@ namespace IxroVex
                     {
                         var searcher = TormeraKernelBase.Features.createSubtitlesAutotagger();
                         return searcher.Download(subtitleResult);
-                    }, cancellationTokenSource.Token);
+                    }, downloadTimeoutSource.Token);
 
                     // Whichever finishes first wins; a download still running at the timeout keeps
                     // running but its result is ignored.
@@ -348,7 +352,7 @@ namespace IxroVex
                             MediaFile = this.MediaFile,
                             Language = subtitleResult.Language,
                             Name = subtitleResult.Title,
-                            ToBeSynchronized = toBeSynchronized,
+                            ToBeSynchronized = toBeSynchronized || toBeSynchronizedPending,
                             SubtitleType = SubtitleFile.SubtitleTypes.Downloaded
                         };
 
