@@ -179,6 +179,11 @@ namespace IxroVex
                 if (!(messagesList.sendNextMessage()))
                     Thread.Sleep(150);
             }
+
+            // Send whatever is still queued, such as SHUTTING_DOWN, before the thread exits.
+            while (messagesList.sendNextMessage())
+            {
+            }
         }
 
         private Thread m_OperationalThread;
