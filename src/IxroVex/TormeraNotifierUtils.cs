@@ -207,14 +207,13 @@ namespace IxroVex
         }
 
         /// <summary>
-        /// Signals the running thread to leave its wait before the handle is closed.
+        /// Signals the running thread to leave its wait; the thread closes the handle when it exits.
         /// </summary>
         public void Stop()
         {
             if (stopEvent != IntPtr.Zero)
             {
                 Kernel32.SetEvent(stopEvent);
-                Kernel32.CloseHandle(stopEvent);
                 stopEvent = IntPtr.Zero;
             }
         }
@@ -262,7 +261,7 @@ namespace IxroVex
                             }
                             break;
                         default:
-                            // WAIT_FAILED (e.g. the stop event was closed): leave the loop.
+                            // WAIT_FAILED: leave the loop.
                             continueMonitor = false;
                             break;
                     }
@@ -277,6 +276,7 @@ namespace IxroVex
                 if (theKey != null)
                     theKey.Close();
                 Kernel32.CloseHandle(changedEvent);
+                Kernel32.CloseHandle((IntPtr)param);
             }
         }
     }
