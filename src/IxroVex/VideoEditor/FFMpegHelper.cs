@@ -433,9 +433,10 @@ namespace IxroVex.VideoEditor
             pProcess.Start();
             pProcess.StandardInput.Flush();
             pProcess.StandardInput.Close();
+            // Standard output is read to its end before waiting for exit.
+            var output = pProcess.StandardOutput.ReadToEnd();
             pProcess.WaitForExit();
-            // Standard output is read only after exit.
-            return pProcess.StandardOutput.ReadToEnd();
+            return output;
         }
 
         private static void KillProcess(Process process)
