@@ -196,6 +196,8 @@ namespace IxroVex.Tests
             var both = await Save(editor); // cut and crop
             Assert.Equal(new[] { 320, 136 }, new[] { both.Width, both.Height });
             Assert.Equal(3, both.Duration, 0);
+            editor.Vm.Cropper.MainAspectRatios.Single(a => a.Type == VideoCropperVm.AspectRatioType.Auto).SelectCommand.Execute(null);
+            Assert.Equal(new System.Windows.Rect(0, 0, 320, 240), editor.Vm.Cropper.CropRect); // Auto is the whole frame
         }
 
         [Fact]

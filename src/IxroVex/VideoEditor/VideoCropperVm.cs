@@ -46,10 +46,10 @@ namespace IxroVex.VideoEditor
             get => originalSize;
             set
             {
-                // A zero width or height is stored as Size.Empty, so later checks only need to
-                // test IsEmpty.
+                // A zero width or height is stored as a 0x0 size, so the presets and the crop
+                // rect computed from it stay finite.
                 if (value.Width == 0 || value.Height == 0)
-                    value = Size.Empty;
+                    value = new Size();
 
                 if (SetAndNotify(ref originalSize, value))
                 {
@@ -75,8 +75,7 @@ namespace IxroVex.VideoEditor
                     Notify(nameof(SecondaryAspectRatios));
 
                     // Resets the crop to the full frame. The CropRect setter then selects the
-                    // matching preset, which is normally Auto, since its empty bounds rarely
-                    // match.
+                    // matching preset, which is Auto, since its bounds are the full frame.
                     CropRect = new Rect(new Point(), value);
                 }
             }
@@ -202,7 +201,8 @@ namespace IxroVex.VideoEditor
 
                 // This re-enters the CropRect setter. The guard at the top of this setter stops
                 // the recursion when the same preset is picked again.
-                CropRect = value.Bounds;
+                if (value != null)
+                    CropRect = value.Bounds;
 
                 Notify(nameof(SelectedAspectRatio));
 
@@ -309,8 +309,10 @@ namespace IxroVex.VideoEditor
 
                 ar.SelectCommand = new RelayCommand(() => vm.SelectedAspectRatio = ar);
 
-                // Auto and Custom are created with 0,0, so they get no bounds here; Custom
-                // receives them later from the CropRect setter.
+                // Auto and Custom are created with 0,0. Auto covers the whole frame; Custom
+                // receives its bounds later from the CropRect setter.
+                if (type == AspectRatioType.Auto)
+                    ar.Bounds = new Rect(new Point(), vm.originalSize);
                 if (width > 0 && height > 0)
                 {
                     var size = width / (double)height;
