@@ -533,6 +533,12 @@ namespace IxroVex.VideoEditor
                     firstKeyFrame = interval.Start;
                 if (lastKeyFrame == -1)
                     lastKeyFrame = interval.End;
+                // With no keyframe inside the interval, the whole interval becomes one re-encoded part.
+                if (firstKeyFrame > interval.End || lastKeyFrame < interval.Start)
+                {
+                    firstKeyFrame = interval.End;
+                    lastKeyFrame = interval.End;
+                }
 
                 string path;
 
