@@ -247,6 +247,11 @@ namespace IxroVex
             {
                 wishlistItem.updateWishlistItem(newData, clientUID);
 
+                lock (mapWishlistUIDToName)
+                {
+                    mapWishlistUIDToName[wishlistItem.WishlistUID] = wishlistItem.WishlistName;
+                }
+
                 if (CurrentWishlistItem == wishlistItem)
                 {
                     CurrentWishlistName = wishlistItem.WishlistName;
