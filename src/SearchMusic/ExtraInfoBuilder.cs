@@ -131,7 +131,7 @@ namespace SearchMusic
                     }
                     image = bi;
                 }
-                catch (InvalidOperationException ex)
+                catch (Exception ex)
                 {
                     Logger.Instance().WriteLog(LogLevels.WARN, "[ExtraInfoBuilder] Failed to build downloaded thumbnail: " + ex.Message);
                     image = null;
