@@ -443,8 +443,8 @@ namespace SearchMusic
                                 if (addSearchResultAsRow)
                                 {
                                     int indexOfTrack = searchResults.IndexOf(trackResult);
-                                    if (indexOfTrack >= 0 && trackResult.SearchResults?.Count == 0)
-                                        searchResults[indexOfTrack] = CreateSearchResultData(searchResult, trackResult);
+                                    if (indexOfTrack >= 0 && trackResult.SearchResults?.Count == 0 && CreateSearchResultData(searchResult, trackResult) is SearchResultData rowData)
+                                        searchResults[indexOfTrack] = rowData;
                                 }
                                 else
                                 {
