@@ -15,7 +15,7 @@ using static IxroVex.Tests.ProgramStart;
 
 namespace IxroVex.Tests
 {
-    /// <summary>The program's start (issue 3), its settings classes (issue 4) and the infrastructure jobs of issue 15.</summary>
+    /// <summary>The program's start, its settings classes and its infrastructure jobs.</summary>
     public class KernelTests : ProgramDataTests
     {
         public KernelTests()

@@ -6,7 +6,7 @@ using Xunit;
 namespace IxroVex.Tests
 {
     /// <summary>
-    /// The licence staying in force (issue 3): licence manager and the features validator's decisions (FeatureRules; the
+    /// The licence staying in force: licence manager and the features validator's decisions (FeatureRules; the
     /// validator class itself has a WPF member and does not load under Mono), and the FeatureLimitations matrix.
     /// </summary>
     public class LicenceTests : IDisposable
