@@ -60,22 +60,22 @@ namespace IxroVex
 						// check.
 						List<Profile> profilesForSearch = GetFilteredProfilesForSearch(profiles, isSelectedProfileLossless, containerFormat);
 
-						Profile resultProfiele;
+						Profile resultProfile;
 						if (isSelectedProfileLossless)
 						{
 							// search by sample rate
-							resultProfiele = profilesForSearch.FirstOrDefault(p => p.EncodingProfileSettings.EncodingProfileSampleRate == searchParameter);
+							resultProfile = profilesForSearch.FirstOrDefault(p => p.EncodingProfileSettings.EncodingProfileSampleRate == searchParameter);
 						}
 						else
 						{
 							// search by bit rate
-							resultProfiele = profilesForSearch.FirstOrDefault(p => p.EncodingProfileSettings.EncodingProfileBitRate == searchParameter);
+							resultProfile = profilesForSearch.FirstOrDefault(p => p.EncodingProfileSettings.EncodingProfileBitRate == searchParameter);
 						}
 
-						string resultProfileName = resultProfiele != null ? resultProfiele.Name : "NULL";
+						string resultProfileName = resultProfile != null ? resultProfile.Name : "NULL";
 						Logger.Instance().WriteLog(LogLevels.DEBUG, "AbstractProfileGenerator : resultProfileName = " + resultProfileName);
 
-						return resultProfiele;
+						return resultProfile;
 					}
 					else
 					{

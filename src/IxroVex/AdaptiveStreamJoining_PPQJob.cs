@@ -40,8 +40,7 @@ namespace IxroVex
         public override void writeJobResultTo(SolneTor.TormeraItemData itemData)
         {
             // Reads the joiner's current result, so call this only after the join has finished.
-            string newPath = joiner.getCurrentJoinResult().FilePath;
-            itemData.currentFilePath = newPath;
+            itemData.currentFilePath = joiner.getCurrentJoinResult().FilePath;
         }
 
         public override bool startJob()

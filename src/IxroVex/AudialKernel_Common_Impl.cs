@@ -465,7 +465,7 @@ namespace IxroVex
         {    
             // Only PBT_APMRESUMEAUTOMATIC restarts the session and the thread monitor. The other
             // two resume codes only pass on the saved message flag.
-            switch ((int)wParam)
+            switch (wParam)
             {
                 case PBT_APMSUSPEND:
                     onSystemIsSuspending();

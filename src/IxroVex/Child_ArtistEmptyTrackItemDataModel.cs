@@ -6,7 +6,7 @@ namespace IxroVex
     public class Child_ArtistEmptyTrackItemDataModel : WishItem
     {
         public Child_ArtistEmptyTrackItemDataModel()
-            : base(WishItemType.EmptyArtistDummyTrack, "UNDEFINED_WISH_UID", -1)
+            : base(WishItemType.EmptyArtistDummyTrack, "UNDEFINED_WISH_UID", DUMMY_LIST_ITEM_ID)
         {
         }
     }

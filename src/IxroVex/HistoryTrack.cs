@@ -111,7 +111,7 @@ namespace IxroVex
             {
                 if (value != null)
                 {
-                    ((ActivityNotifier)value).AddProcessingStateChangeListener(this);
+                    value.AddProcessingStateChangeListener(this);
                     IsSaving = true;
                 }
 

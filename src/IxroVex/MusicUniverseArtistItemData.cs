@@ -30,27 +30,27 @@ namespace IxroVex
 		public static MusicUniverseArtistItemData LoadFromText(string line, MusicUniverseDataModel dataModelParent, int itemID)
 		{
 			MusicUniverseArtistItemData item = null;
-			string[] dummyResults = line.Split(';');
+			string[] fields = line.Split(';');
 
-			if (dummyResults.Count() == 8)
+			if (fields.Count() == 8)
 			{
-				string text = dummyResults[0];
+				string text = fields[0];
 
-				double visability = Double.Parse(dummyResults[1], CultureInfo.InvariantCulture.NumberFormat);
-				double popularity = Double.Parse(dummyResults[2], CultureInfo.InvariantCulture.NumberFormat);
-				double posx = Double.Parse(dummyResults[3], CultureInfo.InvariantCulture.NumberFormat);
-				double posy = Double.Parse(dummyResults[4], CultureInfo.InvariantCulture.NumberFormat);
+				double visability = Double.Parse(fields[1], CultureInfo.InvariantCulture.NumberFormat);
+				double popularity = Double.Parse(fields[2], CultureInfo.InvariantCulture.NumberFormat);
+				double posx = Double.Parse(fields[3], CultureInfo.InvariantCulture.NumberFormat);
+				double posy = Double.Parse(fields[4], CultureInfo.InvariantCulture.NumberFormat);
 
-				string uid = dummyResults[5];
+				string uid = fields[5];
 				int color = 0;
 				// An empty colour field leaves 0, which the base constructor treats as no colour
 				// and turns into the default grey. The hex field must have no "0x" prefix.
-				if (dummyResults[6].Length > 0)
+				if (fields[6].Length > 0)
 				{
-					color = int.Parse(dummyResults[6], System.Globalization.NumberStyles.AllowHexSpecifier);
+					color = int.Parse(fields[6], System.Globalization.NumberStyles.AllowHexSpecifier);
 				} 
 
-				string urlImage = dummyResults[7];
+				string urlImage = fields[7];
 
 				// The same colour is passed as both centre and edge colour.
 				item = new MusicUniverseArtistItemData(itemID, text, new Point(posx, posy), visability, popularity, uid, color, color, urlImage, dataModelParent);
@@ -154,8 +154,7 @@ namespace IxroVex
 					object resource = GUIUtils.GetResource("ic_ArtistPlaceholder_VAB", null);
 					if (resource != null)
 					{
-						ImageBrush value = new ImageBrush((BitmapImage)resource);
-						this._image = value;
+						this._image = new ImageBrush((BitmapImage)resource);
 					}
 
 				}

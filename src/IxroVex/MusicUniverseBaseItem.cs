@@ -286,10 +286,10 @@ namespace IxroVex
 						{
 							continue;
 						}
-						result = (T)((object)child);
+						result = t;
 						break;
 					}
-					result = (T)((object)child);
+					result = t;
 					break;
 				}
 			}

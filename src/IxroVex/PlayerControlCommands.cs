@@ -1,4 +1,3 @@
-using GlobalPlayer;
 using System;
 
 namespace IxroVex
@@ -46,9 +45,7 @@ namespace IxroVex
 
         public static bool CanExecutePlay()
         {
-            // Casts the current display item to PlayableItem, so it throws if that item has
-            // another type.
-            return ((PlayableItem)BusinessLogic.DisplayItem_DataModel.CurrentDisplayItem).CanStartPlay;
+            return BusinessLogic.DisplayItem_DataModel.CurrentDisplayItem.CanStartPlay;
         }
 
         public static void Stop()

@@ -1860,8 +1860,7 @@ namespace IxroVex
 			{
 				if (job.IsScheduled)
 				{
-					var canExit = this.ScheduledTimersAllowTormeraToExit != null ? this.ScheduledTimersAllowTormeraToExit() : true;
-					return canExit;
+					return this.ScheduledTimersAllowTormeraToExit != null ? this.ScheduledTimersAllowTormeraToExit() : true;
 				}
 			}
 			return true;
@@ -2066,8 +2065,7 @@ namespace IxroVex
 		public LivingItemDisplayData navigateToSingleStation_and_StartPlaying(
 			RTListServerItem serverItem, GlobalPlayer.PlayList playList)
 		{
-			LivingItemDisplayData liDisplayData = ItemDisplayAndPlayerBusinessLogic.Instance.ForwardBtn_For_RadioList(playList, serverItem.getDisplayItem() as LivingItemDisplayData);
-			return liDisplayData;
+			return ItemDisplayAndPlayerBusinessLogic.Instance.ForwardBtn_For_RadioList(playList, serverItem.getDisplayItem() as LivingItemDisplayData);
 		}
 		#endregion Navigation from dashboard to station player
 

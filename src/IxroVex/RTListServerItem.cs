@@ -510,8 +510,7 @@ namespace IxroVex
 		{
 			if (obj is RTListServerItem)
 			{
-				RTListServerItem foo = (RTListServerItem)obj;
-				return Equals(foo);
+				return Equals((RTListServerItem)obj);
 			}
 			return false;
 		}

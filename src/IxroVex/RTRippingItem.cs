@@ -162,9 +162,9 @@ namespace IxroVex
 		{
 			get
 			{
-				long foo = DownloadedBytes;
+				long bytesSinceLastRead = DownloadedBytes;
 				DownloadedBytes = 0;
-				return foo;
+				return bytesSinceLastRead;
 			}
 		}
 
@@ -172,8 +172,7 @@ namespace IxroVex
 		{
 			get
 			{
-				RTListServerItem serverItem = GUIServerItems.Count > 0 ? GUIServerItems[0] : null;
-				return serverItem;
+				return GUIServerItems.Count > 0 ? GUIServerItems[0] : null;
 			}
 		}
 

@@ -399,9 +399,9 @@ namespace IxroVex
 
                             ret.RestrictionType = browseListView.leftSideMode;
                             ret.RestrictionValues = browseListView.leftSideSelectedItems;
-                            ret.OwnItemsRestrictionValues = (browseListView as BrowseListView)?.leftSideOwnSelectedItems;
+                            ret.OwnItemsRestrictionValues = browseListView.leftSideOwnSelectedItems;
 
-                            ret.Genre = (browseListView as BrowseListView)?.Genre;
+                            ret.Genre = browseListView.Genre;
                             ret.ActiveFavoritesList = browseListView.activeFavList;
                             ret.CurrentFavoritesList = browseListView.favListName;
                             ret.IsDeleteFavListEnabled = browseListView.isDeleteFavListEnabled;

@@ -15,7 +15,7 @@ namespace IxroVex
     {
         // for initialization of empty album tracks
         protected ResultingTrackItem()
-            : base(WishItemType.ResultTrack, "UNDEFINED_WISH_UID", -1)
+            : base(WishItemType.ResultTrack, "UNDEFINED_WISH_UID", DUMMY_LIST_ITEM_ID)
         {
         }
 

@@ -824,15 +824,10 @@ namespace IxroVex
 
                 var trackInfo = mapCutTracks[tmpEnd.songID];
 
-                TrackEndBase end = tmpEnd as TrackEndBase;
-                if (end != null)
+                if (trackInfo.canProcessTrackEndEvent())
                 {
-                    TrackEndBase ev = end;
-                    if (trackInfo.canProcessTrackEndEvent())
-                    {
-                        processTrackEndEvent(trackInfo, ev);
-                        storedTrackEndEvents.Remove(tmpEnd.songID);
-                    }
+                    processTrackEndEvent(trackInfo, tmpEnd);
+                    storedTrackEndEvents.Remove(tmpEnd.songID);
                 }
 
             }

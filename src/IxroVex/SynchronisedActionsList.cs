@@ -65,9 +65,7 @@ namespace IxroVex
                     }
                 }
 
-                // The comparison to 0 relies on ELedState.None being the zero value, the same
-                // value newState starts with.
-                if (newState == 0)
+                if (newState == ELedState.None)
                 {
                     foreach (TormeraAction action in passiveActionsList)
                     {

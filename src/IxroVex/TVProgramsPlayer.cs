@@ -171,7 +171,7 @@ namespace IxroVex
                 tags.Title = item.Title;
                 // Strips the " - channel" suffix from the display name, e.g. "News - BBC" with
                 // channel "BBC" gives "News".
-                tags.TvShow = ((PlayableItem)item).PlayerDisplayName.Replace(" - " + item.ChannelName, "");
+                tags.TvShow = item.PlayerDisplayName.Replace(" - " + item.ChannelName, "");
                 tags.Year = Convert.ToString(item.Year);
                 tags.TvNetworkName = item.ChannelName;
                 tags.Source = item.ChannelName;

@@ -377,10 +377,10 @@ namespace IxroVex
                 //now let's save new credentials to ini file:
                 if (account.IsAnonymous)
                 {
-                    string currentURI = this.commonConfig.getLoginUsername();
-                    if (currentURI != "") //if current username is not empty, save it as last logined username
+                    string currentUsername = this.commonConfig.getLoginUsername();
+                    if (currentUsername != "") //if current username is not empty, save it as last logined username
                     {
-                        commonConfig.setLastLoginUsername(currentURI);                        
+                        commonConfig.setLastLoginUsername(currentUsername);                        
                     }
 
                     commonConfig.setLoginUsername(""); //we don't need to save info that we logged in to anonymous account

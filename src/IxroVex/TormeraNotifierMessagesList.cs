@@ -19,9 +19,9 @@ namespace IxroVex
         private static uint WM_TORMERA_ACCOUNT_CHANGED = User32.RegisterWindowMessage("WM_TORMERA_ACCOUNT_CHANGED");
         private static uint WM_TORMERA_LICENSE_CHANGED = User32.RegisterWindowMessage("WM_TORMERA_LICENSE_CHANGED");
 
-        public TormeraNotifierMessagesList(IntPtr mainWndHandler)
+        public TormeraNotifierMessagesList(IntPtr mainWndHandle)
         {
-            this.mainWndHandler = mainWndHandler;
+            this.mainWndHandle = mainWndHandle;
         }
 
         // return has next message
@@ -122,7 +122,7 @@ namespace IxroVex
             Marshal.FreeHGlobal(data.lpData);
         }
 
-        private IntPtr mainWndHandler = IntPtr.Zero;
+        private IntPtr mainWndHandle = IntPtr.Zero;
 
         private object operationalLock = new object();
 
@@ -199,7 +199,7 @@ namespace IxroVex
         private void sendMessage(Win32Structures.COPYDATASTRUCT copyDataStruct)
         {
             IntPtr hwnd = GetTormeraTrayWnd();
-            if (mainWndHandler == IntPtr.Zero)
+            if (mainWndHandle == IntPtr.Zero)
             {
                 Logger.kernelLog.Error("SendMessage: Tormera main window handle is NULL");
                 return;
@@ -212,7 +212,7 @@ namespace IxroVex
 
             // A zero return is treated as failure. A receiver that returns zero on success is also
             // logged as an error.
-            if (IntPtr.Zero == ProcessUtils.SendCopyDataMessage(hwnd, mainWndHandler, copyDataStruct))
+            if (IntPtr.Zero == ProcessUtils.SendCopyDataMessage(hwnd, mainWndHandle, copyDataStruct))
             {
                 Logger.kernelLog.Error("Error sending message to TormeraNotifier");
             }

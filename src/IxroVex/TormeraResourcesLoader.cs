@@ -212,8 +212,7 @@ namespace IxroVex
         {
             try
             {
-                var ret = Activator.CreateInstance(targetType);
-                return ret;
+                return Activator.CreateInstance(targetType);
             }
             catch (Exception ex)
             {

@@ -68,10 +68,10 @@ namespace IxroVex
             int partLength = startBytes.Length;
 
             FileStream fs = null;
-            BinaryReader bw = null;
+            BinaryReader reader = null;
             long startIndex = -1;
 
-            DateTime era_try = DateTime.Now;
+            DateTime firstAttempt = DateTime.Now;
             // Opening the file is retried every 500 ms for about 3 seconds, since it may still be
             // held by the writer.
             while (fs == null)
@@ -84,7 +84,7 @@ namespace IxroVex
 
                 if (fs == null)
                 {
-                    if ((DateTime.Now - era_try).TotalSeconds >= 3)
+                    if ((DateTime.Now - firstAttempt).TotalSeconds >= 3)
                     {
                         Logger.Instance().WriteLog(LogLevels.logERROR, "TrackCutRealignamentTask.FindStartIndex for " + songId + ": cannot open input file '" + fileName + "', gave up after 3 seconds");
                         return -1;
@@ -94,20 +94,20 @@ namespace IxroVex
                 }
             }
 
-            bw = new BinaryReader(fs);
-            bw.BaseStream.Position = 0;
+            reader = new BinaryReader(fs);
+            reader.BaseStream.Position = 0;
 
             bool foundAtLeastOnce = false;
-            long foundPos = bw.BaseStream.Position;
+            long foundPos = reader.BaseStream.Position;
             int countIndex = 0;
-            while (bw.BaseStream.Position < fs.Length)
+            while (reader.BaseStream.Position < fs.Length)
             {
-                byte readByte = bw.ReadByte();
+                byte readByte = reader.ReadByte();
                 if (readByte == startBytes[countIndex])
                 {
                     if (!foundAtLeastOnce)
                     {
-                        foundPos = bw.BaseStream.Position;
+                        foundPos = reader.BaseStream.Position;
                         foundAtLeastOnce = true;
                     }
                     countIndex++;
@@ -120,7 +120,7 @@ namespace IxroVex
                         foundAtLeastOnce = false;
                         // On a mismatch after a partial match, the scan goes back to the byte
                         // after the first matched byte, so overlapping candidates are not skipped.
-                        bw.BaseStream.Position = foundPos;
+                        reader.BaseStream.Position = foundPos;
                     }
                 }
                 if (countIndex == partLength)
@@ -133,7 +133,7 @@ namespace IxroVex
                 }
             }
 
-            if (bw != null) bw.Close();
+            if (reader != null) reader.Close();
             if (fs != null) fs.Close();
 
             return startIndex;
@@ -154,10 +154,10 @@ namespace IxroVex
             int partLength = endBytes.Length;
 
             FileStream fs = null;
-            BinaryReader bw = null;
+            BinaryReader reader = null;
             long endIndex = -1;
 
-            DateTime era_try = DateTime.Now;
+            DateTime firstAttempt = DateTime.Now;
             while (fs == null && wasNotCanceled)
             {
                 try
@@ -168,7 +168,7 @@ namespace IxroVex
 
                 if (fs == null)
                 {
-                    if ((DateTime.Now - era_try).TotalSeconds >= 3)
+                    if ((DateTime.Now - firstAttempt).TotalSeconds >= 3)
                     {
                         Logger.Instance().WriteLog(LogLevels.logERROR, "TrackCutRealignamentTask.FindEndIndex for " + songId + ": cannot open input file, gave up after 3 seconds");
                         return -1;
@@ -180,25 +180,25 @@ namespace IxroVex
 
             if (wasNotCanceled)
             {
-                bw = new BinaryReader(fs);
-                bw.BaseStream.Position = fs.Length; // start at end
+                reader = new BinaryReader(fs);
+                reader.BaseStream.Position = fs.Length; // start at end
 
                 int countIndex = partLength - 1;
                 bool foundAtLeastOnce = false;
-                long foundPos = bw.BaseStream.Position;
-                while (bw.BaseStream.Position >= 0 && wasNotCanceled)
+                long foundPos = reader.BaseStream.Position;
+                while (reader.BaseStream.Position >= 0 && wasNotCanceled)
                 {
                     // Each step moves back one byte, reads it, and moves back again, so Position
                     // ends up pointing at the byte just compared.
-                    bw.BaseStream.Position--;
-                    byte readByte = bw.ReadByte();
-                    bw.BaseStream.Position--;
+                    reader.BaseStream.Position--;
+                    byte readByte = reader.ReadByte();
+                    reader.BaseStream.Position--;
                     if (readByte == endBytes[countIndex])
                     {
                         if (!foundAtLeastOnce)
                         {
                             foundAtLeastOnce = true;
-                            foundPos = bw.BaseStream.Position;
+                            foundPos = reader.BaseStream.Position;
                         }
                         countIndex--;
                     }
@@ -208,7 +208,7 @@ namespace IxroVex
                         if (foundAtLeastOnce)
                         {
                             foundAtLeastOnce = false;
-                            bw.BaseStream.Position = foundPos;
+                            reader.BaseStream.Position = foundPos;
                         }
                     }
                     if (countIndex < 0)
@@ -218,10 +218,10 @@ namespace IxroVex
                         endIndex = foundPos - partLength + 1;
                         break;
                     }
-                    if (bw.BaseStream.Position == 0)
+                    if (reader.BaseStream.Position == 0)
                         break;
                 }
-                if (bw != null) bw.Close();
+                if (reader != null) reader.Close();
             }
 
             if (fs != null) fs.Close();

@@ -15,7 +15,7 @@ namespace IxroVex
     public class Track_WishItemDataModel : WishItem
     {
         public Track_WishItemDataModel(string artist, string title)
-            : base(WishItemType.WishedTrack, "UNDEFINED_WISH_UID", -1)
+            : base(WishItemType.WishedTrack, "UNDEFINED_WISH_UID", DUMMY_LIST_ITEM_ID)
         {
             this.Artist = artist;
             this.Title = title;

@@ -32,7 +32,7 @@ namespace IxroVex
             if (levelsFromServer != null)
             {
                 TvGroupLevels tvgl;
-                foreach (object element in levelsFromServer as IEnumerable)
+                foreach (object element in levelsFromServer)
                 {
                     if (Enum.TryParse<TvGroupLevels>(element as string, true, out tvgl))
                         levels.Add(tvgl);
@@ -40,7 +40,7 @@ namespace IxroVex
             }
             if (channelsFromServer != null)
             {
-                foreach (object element in channelsFromServer as IEnumerable)
+                foreach (object element in channelsFromServer)
                 {
                     channels.Add(element as string);
                 }

@@ -114,8 +114,7 @@ namespace IxroVex
                     if (!Enum.IsDefined(typeof(TvGroupLevels), level))
                         continue;
 
-                    TvGroupLevels tvlevel = (TvGroupLevels)level;
-                    groupsDictionary[groupUid] = tvlevel;
+                    groupsDictionary[groupUid] = (TvGroupLevels)level;
                 }
 
                 if (groupsDictionary.Count > 0)

@@ -12,7 +12,7 @@ namespace IxroVex
     public class Artist_WishItemDataModel : WishItem
     {
         public Artist_WishItemDataModel(string artist)
-            : base(WishItemType.Artist, "UNDEFINED_WISH_UID", -1)
+            : base(WishItemType.Artist, "UNDEFINED_WISH_UID", DUMMY_LIST_ITEM_ID)
         {
             // Locally created wishes have no server UID or item id yet: the placeholder UID and -1
             // are used.
@@ -56,7 +56,7 @@ namespace IxroVex
         /// An empty artist turns the wish into a compilation.
         /// </summary>
         public Album_WishItemDataModel(string artist, string album)
-            : base((string.IsNullOrEmpty(artist) ? WishItemType.Compilation : WishItemType.ArtistAlbum), "UNDEFINED_WISH_UID", -1)
+            : base((string.IsNullOrEmpty(artist) ? WishItemType.Compilation : WishItemType.ArtistAlbum), "UNDEFINED_WISH_UID", DUMMY_LIST_ITEM_ID)
         {
             Artist      = artist;
             WishesListBoxDisplayName = Album = album;

@@ -403,8 +403,8 @@ namespace IxroVex
             WishlistItem returnValue = null;
             if (hasWishlists())
             {
-                string currentWishlist = CMusicFinderConfig.Instance.WishGroup;
-                returnValue = getWishlistByName(currentWishlist);
+                string savedWishlistName = CMusicFinderConfig.Instance.WishGroup;
+                returnValue = getWishlistByName(savedWishlistName);
 
                 if (returnValue == null)
                     returnValue = WishlistsListboxItems[0];

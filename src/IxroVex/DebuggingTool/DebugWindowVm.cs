@@ -224,8 +224,7 @@ namespace IxroVex.DebuggingTool
 				}
 				else
 				{
-					var evtList = evt.EventList;
-					foreach (var e in evtList.events)
+					foreach (var e in evt.EventList.events)
 					{
 						string resource = (e as LivingAPIEventBase)?.resource;
 						var apiItem = new ApiItem()

@@ -65,8 +65,7 @@ namespace IxroVex.Templist
             var name = templist.Name;
             if (String.IsNullOrEmpty(name))
                 name = "Dummy Playlist";
-            var uid = await TormeraServerAPI.TemplistAPI.CreateOrUpdateAsync(name, trackList);
-            return uid;
+            return await TormeraServerAPI.TemplistAPI.CreateOrUpdateAsync(name, trackList);
         }
 
         /// <summary>

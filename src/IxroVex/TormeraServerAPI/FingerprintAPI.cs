@@ -105,9 +105,9 @@ namespace IxroVex.TormeraServerAPI
         /// </summary>
         public static bool askUpload(FpUploadData data)
         {
-            FingerprintAPI newTempList = new FingerprintAPI(POST("", "fingerprint/requestuploadfp", getUploadDataParams(data, false), false));
-            newTempList.Request();
-            return newTempList.doUpload;
+            FingerprintAPI api = new FingerprintAPI(POST("", "fingerprint/requestuploadfp", getUploadDataParams(data, false), false));
+            api.Request();
+            return api.doUpload;
         }
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace IxroVex.TormeraServerAPI
         /// </summary>
         public static bool uploadData(FpUploadData data)
         {
-            FingerprintAPI newTempList = new FingerprintAPI(POST("", "fingerprint/uploadfp", getUploadDataParams(data, true), false));
-            newTempList.Request();
-            return newTempList.accepted;
+            FingerprintAPI api = new FingerprintAPI(POST("", "fingerprint/uploadfp", getUploadDataParams(data, true), false));
+            api.Request();
+            return api.accepted;
         }
 
         /// <summary>

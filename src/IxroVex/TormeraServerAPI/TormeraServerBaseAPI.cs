@@ -520,8 +520,7 @@ namespace IxroVex.TormeraServerAPI
 
 			try
 			{
-				Uri RequestURL = getRequestUrl();
-				Request(RequestURL);
+				Request(getRequestUrl());
 			}
 			catch (NoSessionAvailableException)
 			{

@@ -166,10 +166,10 @@ namespace IxroVex.Utils
 
                         // Only a quarter of the excess comes off the top and the rest off the
                         // bottom, e.g. 1000x1000 at 16:10 gives height 625 and a top offset of 93.
-                        var toWinCrop = (intHeight - desiredHeight) / 4;
+                        var topOffset = (intHeight - desiredHeight) / 4;
 
                         return new CroppedBitmap(bitmapImage,
-                             new System.Windows.Int32Rect(0, toWinCrop,
+                             new System.Windows.Int32Rect(0, topOffset,
                                 intWidth, desiredHeight));
                     }
                 }

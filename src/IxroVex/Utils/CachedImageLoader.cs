@@ -201,7 +201,7 @@ namespace IxroVex.Utils
                             }
                             using (var fileOut = File.Create(Path.GetFullPath(localPath)))
                             {
-                                fileOut.Write(myDataBuffer, (int)0, myDataBuffer.Length);
+                                fileOut.Write(myDataBuffer, 0, myDataBuffer.Length);
                             }
                             File.SetCreationTime(localPath, DateTime.Now);
                         }

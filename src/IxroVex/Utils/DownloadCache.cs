@@ -127,8 +127,8 @@ namespace IxroVex.Utils {
             if (!File.Exists(indexFilePath)) return;
 
             using (StreamReader reader = new StreamReader(indexFilePath)) {
-                string json = await reader.ReadToEndAsync().ConfigureAwait(false);
-                var lines = json.Split("\n".ToCharArray());
+                string text = await reader.ReadToEndAsync().ConfigureAwait(false);
+                var lines = text.Split("\n".ToCharArray());
                 foreach (var line in lines) {
                     var entry = Entry.Parse(line);
                     if (entry == null) continue;
@@ -206,8 +206,7 @@ namespace IxroVex.Utils {
             }            
             // The extension is always jpg, whatever the downloaded format.
             string ext = "jpg";
-            string localPath = string.Format("{0}\\{1}.{2}", localDir, hash, ext);
-            return localPath;
+            return string.Format("{0}\\{1}.{2}", localDir, hash, ext);
         }
 
         public async Task CleanupAsync() {
@@ -290,8 +289,7 @@ namespace IxroVex.Utils {
         }
 
         static string GetLocalPath(string input) {
-            string localPath = "D:\\Temp\\" + input + ".png";
-            return localPath;
+            return "D:\\Temp\\" + input + ".png";
         }
 
         static void LogPathAccessInfo(string path) {

@@ -116,18 +116,18 @@ namespace IxroVex.VideoEditor
             var result = OnRunFFMpeg(false, args, new CancellationTokenSource(1000).Token, false);
 
             var lines = result.Split("\r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
-            var cropedtLines = lines.Where(l => l.Contains("[Parsed_cropdetect_0") && l.Contains("crop=")).ToList();
+            var cropLines = lines.Where(l => l.Contains("[Parsed_cropdetect_0") && l.Contains("crop=")).ToList();
 
             var visibleRects = new HashSet<Rect>();
 
-            foreach (var croptedLine in cropedtLines)
+            foreach (var cropLine in cropLines)
             {
-                var cropIndex = croptedLine.IndexOf("crop=");
+                var cropIndex = cropLine.IndexOf("crop=");
                 if (cropIndex >= 0)
                 {
                     // The value after "crop=" is w:h:x:y, while Rect takes x, y, width, height;
                     // the arguments are reordered to match.
-                    var rectParams = croptedLine.Substring(cropIndex + 5).Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    var rectParams = cropLine.Substring(cropIndex + 5).Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     int w, h, x, y;
                     if (rectParams.Length == 4 && int.TryParse(rectParams[0], out w) && w >= 0 && int.TryParse(rectParams[1], out h) && h >= 0
                         && int.TryParse(rectParams[2], out x) && x >= 0 && int.TryParse(rectParams[3], out y) && y >= 0)

@@ -205,25 +205,25 @@ namespace IxroVex.VideoEditor
 				var k = str.Split("\n\r".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Select(s =>
 					double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 				double[] kSnapped = new double[k.Length];
-				int notMaching = 0;
-				double notMaxTime = 0;
+				int misalignedCount = 0;
+				double maxMisalignment = 0;
 				for (int i = 0; i < k.Length; i++)
 				{
 					double tAdjusted = businessLogic.Vm.SnapToFrame(k[i]);
 					var diff = Math.Abs(tAdjusted - k[i]);
 					// Key frames more than a microsecond from the nearest frame are counted and
 					// logged, but still snapped and stored.
-					if (diff > 0.000_001)
+					if (diff > TimeInterval.Eps)
 					{
-						notMaching++;
-						notMaxTime = Math.Max(notMaxTime, diff);
+						misalignedCount++;
+						maxMisalignment = Math.Max(maxMisalignment, diff);
 					}
 					kSnapped[i] = tAdjusted;
 				}
 
-				if (notMaching > 0)
+				if (misalignedCount > 0)
 				{
-					Logger.Info($"Warning: {notMaching} key frames were not aligned with real frames. Max distance: {(int)(notMaxTime * 1000)} ms");
+					Logger.Info($"Warning: {misalignedCount} key frames were not aligned with real frames. Max distance: {(int)(maxMisalignment * 1000)} ms");
 				}
 
 				item.KeyFramePositions.UnionWith(kSnapped);

@@ -111,7 +111,7 @@ namespace IxroVex.VideoEditor
                 cancellationTokenSource = new CancellationTokenSource();
                 await (currentTask = RunAsync(timeInterval, item, cancellationTokenSource.Token));
 
-                bool reencoded = false;
+                bool merged = false;
 
                 // Adjacent sections whose end equals the next start are folded into one item. For
                 // example, 0..5 and 5..10 become 0..10, and the dictionary is replaced only when
@@ -133,13 +133,13 @@ namespace IxroVex.VideoEditor
                         var mergedKey = lastItem.Key.Clone;
                         mergedKey.End = pair.Key.End;
                         tempDictionary[mergedKey] = newItem;
-                        reencoded = true;
+                        merged = true;
                     }
                     else
                         tempDictionary[pair.Key] = pair.Value;
                 }
 
-                if (reencoded)
+                if (merged)
                     dictionary = tempDictionary;
 
                 // A run cancelled after finishing must not keep its result, so it throws here and

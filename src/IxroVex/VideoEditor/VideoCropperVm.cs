@@ -156,8 +156,8 @@ namespace IxroVex.VideoEditor
             {
                 // While cropping is in progress, the thumbnail keeps the full frame's ratio rather
                 // than the partial crop. A zero height gives 0 so the ratio never divides by zero.
-                var cropRect = isCropping ? originalSize : this.cropRect.Size;
-                return cropRect.Height > 0 ? cropRect.Width / cropRect.Height : 0;
+                var shownSize = isCropping ? originalSize : this.cropRect.Size;
+                return shownSize.Height > 0 ? shownSize.Width / shownSize.Height : 0;
             }
         }
 
@@ -315,14 +315,14 @@ namespace IxroVex.VideoEditor
                     ar.Bounds = new Rect(new Point(), vm.originalSize);
                 if (width > 0 && height > 0)
                 {
-                    var size = width / (double)height;
+                    var ratio = width / (double)height;
                     var originalSize = vm.originalSize;
 
                     // The preset is fitted inside the frame and centred. For 16:9 on a 1440x1080
                     // frame, the width 1080*16/9 = 1920 is not narrower than 1440, so the height
                     // 1440/(16/9) = 810 is used, giving the rect 0,135,1440,810.
-                    var arWidth = (int)(originalSize.Height * size);
-                    var arHeight = (int)(originalSize.Width / size);
+                    var arWidth = (int)(originalSize.Height * ratio);
+                    var arHeight = (int)(originalSize.Width / ratio);
 
                     ar.Bounds = arWidth < originalSize.Width ? new Rect((originalSize.Width - arWidth) / 2, 0, arWidth, originalSize.Height) : new Rect(0, (originalSize.Height - arHeight) / 2, originalSize.Width, arHeight);
                 }

@@ -401,7 +401,7 @@ namespace IxroVex.VideoEditor {
         /// entries are dropped.
         /// </summary>
         private void OnRefreshThumbnailPositions() {
-            var newPositions = ComputeThumbnailsPosisitions();
+            var newPositions = ComputeThumbnailPositions();
             newPositions.Sort();
             var currentPositions = ThumbnailPositions;
             for (var i = 0; i < newPositions.Count; i++) {
@@ -424,7 +424,7 @@ namespace IxroVex.VideoEditor {
         /// This walks each thumbnail interval in steps of one thumbnail width in seconds. A
         /// thumbnail that starts before the view but reaches into it is still included.
         /// </summary>
-        private List<double> ComputeThumbnailsPosisitions() {
+        private List<double> ComputeThumbnailPositions() {
             var list = new List<double>();
             var thumbnailWidth = ThumbnailWidth;
             // The negated test also rejects NaN, which arises when PixelsPerSecond is 0.

@@ -225,12 +225,9 @@ namespace IxroVex.Wishes
         {
             if (!string.IsNullOrEmpty(clipId))
             {
-                HashSet<string> container;
-
                 lock (this)
                 {
-                    container = getClipIDs(audioVideoFlag);
-                    return container.Contains(clipId);
+                    return getClipIDs(audioVideoFlag).Contains(clipId);
                 }
             }
 

@@ -132,8 +132,8 @@ namespace IxroVex.VideoEditor.Internal
 			initialIntervals = Vm.AllIntervals.ToList();
 			// Cut points are matched with a 1e-6 tolerance because both times are doubles snapped
 			// to frames; if neither side matches, the drag does nothing.
-			firstIndex = initialIntervals.FindIndex(i => Math.Abs(i.End - time) < 1e-6);
-			secondIndex = initialIntervals.FindIndex(i => Math.Abs(i.Start - time) < 1e-6);
+			firstIndex = initialIntervals.FindIndex(i => Math.Abs(i.End - time) < TimeInterval.Eps);
+			secondIndex = initialIntervals.FindIndex(i => Math.Abs(i.Start - time) < TimeInterval.Eps);
 			if(firstIndex == -1 && secondIndex == -1) {
 				return;
 			}
