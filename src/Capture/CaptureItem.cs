@@ -333,9 +333,7 @@ namespace Capture
 			// or null once the list is empty.
 			if (PerformanceInfo == item.CoreItem)
 			{
-				var core_item = CapturedItems.Count > 0 ? CapturedItems[0].CoreItem : null;
-				
-				PerformanceInfo = core_item;
+				PerformanceInfo = CapturedItems.Count > 0 ? CapturedItems[0].CoreItem : null;
 			}
 
 			UpdateProps();
@@ -1029,11 +1027,11 @@ namespace CaptureCore
 			// percentage of the buffers beyond it. Example: fps 25 gives a reserve of 49; with 149
 			// buffers and 99 in use, (99-49)*100/100 = 50. Occupancy at or below the reserve reads
 			// 0, also when there are no buffers beyond the reserve.
-			int freeBuffersPercentage = (int)((Math.Max(status.allVideoBuffers - status.freeVideoBuffers, (int)(2.0 * OptionsFrameRate - 1))
+			int usedBuffersPercent = (int)((Math.Max(status.allVideoBuffers - status.freeVideoBuffers, (int)(2.0 * OptionsFrameRate - 1))
 											- (int)(2.0 * OptionsFrameRate - 1.0)) * 100.0 / (status.allVideoBuffers - (int)(2.0 * OptionsFrameRate - 1)));
-			if (status.allVideoBuffers <= (int)(2.0 * OptionsFrameRate - 1)) freeBuffersPercentage = 0;	// no buffers beyond the reserve: 0/0 would give NaN
+			if (status.allVideoBuffers <= (int)(2.0 * OptionsFrameRate - 1)) usedBuffersPercent = 0;	// no buffers beyond the reserve: 0/0 would give NaN
 
-			int systemLoad = freeBuffersPercentage;
+			int systemLoad = usedBuffersPercent;
 
 			var load_parameters = DebugInfoRetriever.Instance.GetSystemLoadParameters();
 
@@ -1052,7 +1050,7 @@ namespace CaptureCore
 
 			// Both the buffer figure and the final maximum go to the stats, so the two can be told
 			// apart later.
-			RegularStats.Update_SystemLoad(freeBuffersPercentage, load_parameters, systemLoad);
+			RegularStats.Update_SystemLoad(usedBuffersPercent, load_parameters, systemLoad);
 		}
 
 		public void onVideoHookingFpsChanges(double @var, double frameRate, double optionsFrameRate)
@@ -1061,19 +1059,18 @@ namespace CaptureCore
 			// Raw variance is capped at 50 and scaled to 0..100, so a variance of 25 becomes 50.
 			double real_variance = Math.Min(@var, 50.0) * 100.0 / 50.0;
 
-			int freeBuffersPercent = VideoRecordingFeedback.VideoBuffer_FreeBuffersPercent;
 			// Maps free buffers to a 0..100 pressure: 50% free or more gives 0, 25% free gives 50,
 			// 0% free gives 100.
-			freeBuffersPercent = Math.Max(Math.Min((50 - freeBuffersPercent) * 2, 100), 0);
+			int bufferPressure = Math.Max(Math.Min((50 - VideoRecordingFeedback.VideoBuffer_FreeBuffersPercent) * 2, 100), 0);
 
 			// Blends variance toward 100 as buffer pressure rises. Example: variance 50 with
 			// pressure 50 gives 0.5*50+50 = 75; at pressure 100 the result is always 100.
-			real_variance = ((100.0 - freeBuffersPercent) / 100.0) * real_variance + freeBuffersPercent;
+			real_variance = ((100.0 - bufferPressure) / 100.0) * real_variance + bufferPressure;
 
 			VariancePercentage = (int)real_variance;
 
 			VideoHookingFpsChanges.Add(VariancePercentage);
-			VideoHookingBufferFillState.Add(freeBuffersPercent);
+			VideoHookingBufferFillState.Add(bufferPressure);
 			Notify("VideoHookingFpsChanges");
 			Notify("VideoHookingBufferFillState");
 

@@ -136,8 +136,7 @@ namespace Capture
                 {
                     // The first NextValue on a rate counter usually returns 0, so the first sample
                     // after creation reads as idle.
-                    int cpuUsagePercent = (int) _cpuCounter.NextValue();
-                    loadParameters.cpuUsagePercent = cpuUsagePercent;
+                    loadParameters.cpuUsagePercent = (int) _cpuCounter.NextValue();
                 }
 
                 foreach (var counter in _diskCounters)

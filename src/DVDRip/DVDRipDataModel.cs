@@ -1,5 +1,4 @@
 using SolneTor;
-using GlobalPlayer;
 using ManagedInterfaces;
 using System.Collections.ObjectModel;
 
@@ -63,7 +62,7 @@ namespace DVDRip
             IsDvdPresent = isDvd;
             IsProtectedDisc = isProtected;
 
-            ((PlayableItem)this.dvdDisplayItem).IsPlayable = isDvd && !isProtected;
+            this.dvdDisplayItem.IsPlayable = isDvd && !isProtected;
         }
 
         public bool IsDvdPresent

@@ -108,7 +108,7 @@ namespace GlobalPlayer
         private void updateTimer_Tick(object sender, EventArgs e)
         {
             if(CurrentPlayingItem.IsPlaying)
-                (getCurrentItemPlayer() as ItemPlayerBase).updateTimeAndPosition();
+                getCurrentItemPlayer().updateTimeAndPosition();
         }
 
         /// <summary>
@@ -117,12 +117,12 @@ namespace GlobalPlayer
         /// </summary>
         public bool setPlayingItemNEW(PlayableItem newItem)
         {
-            var title_changed = false;
+            var itemChanged = false;
             if(newItem == null)
                 newItem = PlayableItem.DummyItem;
             if(currentPlayingItem != newItem)
             {
-                title_changed = true;
+                itemChanged = true;
                 // The old item is stopped before the new one is assigned, because stopCurrentItem
                 // acts on whatever is current at the moment it is called.
                 if(currentPlayingItem.IsPlaying)
@@ -137,7 +137,7 @@ namespace GlobalPlayer
                 onDisplayOrPlayingItemChanged();
             }
           
-            return title_changed;
+            return itemChanged;
         }
 
 
@@ -160,8 +160,7 @@ namespace GlobalPlayer
                 //during browsing the Stationpage, the currentPlayingItem is shown only as a (running) button at the left (side panel of tormera). This also applies for videos, because there is no video placeholder there
                 //when entering Tormera, the currentPlayingItem is shown only as a button in the same manner
 
-                var result = (!IxroVex.ItemDisplayAndPlayerBusinessLogic.isConnectedMode() || IsPlayingVideo);
-                return result;
+                return !IxroVex.ItemDisplayAndPlayerBusinessLogic.isConnectedMode() || IsPlayingVideo;
             }
         }
 

@@ -117,8 +117,7 @@ namespace GlobalPlayer
          playerDataModel.setCurrentItemIsSeekable( true );
          playerDataModel.setPlayingState( PlayingStateType.Playing );
 
-         string path;
-         RealMediaPlayer.FilePath = path = GetFilePath( item );
+         RealMediaPlayer.FilePath = GetFilePath( item );
          RealMediaPlayer.Play();
 
          playerDataModel.ClearSubtitlesAndFragmentsToSkip();
@@ -348,8 +347,7 @@ namespace GlobalPlayer
             if( !ci.TormeraItem.IsInMO )
                return null;
 
-            var provider = MMHolder.DataProvider;
-            return provider.GetFile( ci.TormeraItem.TormeraID );
+            return MMHolder.DataProvider.GetFile( ci.TormeraItem.TormeraID );
 
          }
 
