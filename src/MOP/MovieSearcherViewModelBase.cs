@@ -22,7 +22,7 @@ namespace MOP
         /// </summary>
         protected static log4net.ILog logger;
 
-		protected CancellationTokenSource aas;
+		protected CancellationTokenSource searchCancellationTokenSource;
 
         public MovieSearcherViewModelBase()
         {
@@ -90,14 +90,14 @@ namespace MOP
             {
                 this.OnSearchStarted();
                 //// Just a workaround, since await Task.Run(...) doesn't support cancellation
-                this.aas = new CancellationTokenSource();
-                object result = await TaskUtil.RunWithForcedCancellation(this.OnSearching, this.aas.Token);
+                this.searchCancellationTokenSource = new CancellationTokenSource();
+                object result = await TaskUtil.RunWithForcedCancellation(this.OnSearching, this.searchCancellationTokenSource.Token);
 
                 // Runs even after a cancel; the token check that follows then throws, which moves
                 // the state back to NotStarted instead of Finished.
                 this.OnSearchFinished(result);
 
-                this.aas.Token.ThrowIfCancellationRequested();
+                this.searchCancellationTokenSource.Token.ThrowIfCancellationRequested();
                 this.SearchState = IxroVex.SimpleSearchState.Finished;
 
             }
@@ -122,7 +122,7 @@ namespace MOP
 		private void OnCancel()
         {
             // Does nothing before the first search. After that it cancels the latest token.
-            this.aas?.Cancel();
+            this.searchCancellationTokenSource?.Cancel();
         }
 
         private void OnBack()

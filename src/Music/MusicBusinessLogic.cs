@@ -141,7 +141,7 @@ namespace Music
 			Func<T, string> mainPropertyFunc, Action<T, T> mergeItemAction = null)
 			where T : CommonDataListItem
 		{
-			var interserction = new List<T>();
+			var matchedServerItems = new List<T>();
 			foreach (var localItem in localSource)
 			{
 				var serverItem = serverSource.FirstOrDefault(s =>
@@ -150,17 +150,17 @@ namespace Music
 				{
 					// If several local items match the same online item, only the first one takes
 					// its itemID. The merge action still runs for each of them.
-					if (!interserction.Contains(serverItem))
+					if (!matchedServerItems.Contains(serverItem))
 					{
 						localItem.itemID = serverItem.itemID;
 					}
 					mergeItemAction?.Invoke(localItem, serverItem);
-					interserction.Add(serverItem);
+					matchedServerItems.Add(serverItem);
 				}
 			}
 			// Matched online items are removed before the local list goes in front, so each entry
 			// appears once.
-			interserction.ForEach(i => serverSource.Remove(i));
+			matchedServerItems.ForEach(i => serverSource.Remove(i));
 			serverSource.InsertRange(0, localSource);
 		}
 
@@ -228,8 +228,7 @@ namespace Music
 			while (limit < list.Count)
 			{
 				var index = list.Count-1;
-				var indexItem = list[index];
-				if (indexItem?.itemID == autoCompleteItem)
+				if (list[index]?.itemID == autoCompleteItem)
 				{
 					index--;
 				}

@@ -64,7 +64,7 @@ namespace NewArtistBrowser
             if (string.IsNullOrEmpty(ImageUriString))
                 return;
 
-            var image = new CachedServerImage(ImageUriString, onDownloaded).Image;
+            _ = new CachedServerImage(ImageUriString, onDownloaded).Image;
         }
 
         public override string ToString()

@@ -119,10 +119,9 @@ namespace SearchMusic
                 // build BitmapImage from bytes
                 try
                 {
-                    var bytes = this.pictureBytes;
                     var bi = new BitmapImage();
                     bi.BeginInit();
-                    bi.StreamSource = new MemoryStream(bytes);
+                    bi.StreamSource = new MemoryStream(this.pictureBytes);
                     bi.EndInit();
                     // A frozen bitmap can be used from threads other than the one that built it.
                     if (bi.CanFreeze)

@@ -533,10 +533,10 @@ namespace SearchMusic
 
         // while searching: protect searchresult from changes by user.
 
-        private object pinnendItem;
+        private object pinnedItem;
         public object PinnedItem
         {
-            get => pinnendItem;
+            get => pinnedItem;
             set => SetPinnedItem(value);
         }
         /// <summary>
@@ -546,15 +546,15 @@ namespace SearchMusic
         /// </summary>
         private void SetPinnedItem(object value)
         {
-            if (pinnendItem != value)
+            if (pinnedItem != value)
             {
-                var previouslyProtectedItem = pinnendItem;
-                pinnendItem = null;
+                var previouslyProtectedItem = pinnedItem;
+                pinnedItem = null;
                 if (previouslyProtectedItem != null)
                     Remove(previouslyProtectedItem);
                 if (value != null)
                     Insert(0, value);
-                pinnendItem = value;
+                pinnedItem = value;
             }
 
         }
@@ -565,8 +565,8 @@ namespace SearchMusic
         protected override void ClearItems()
         {
             base.ClearItems();
-            if (pinnendItem != null)
-                Insert(0, pinnendItem);
+            if (pinnedItem != null)
+                Insert(0, pinnedItem);
         }
         /// <summary>
         /// While an item is pinned, an insert at index 0 of any other item goes to index 1, so the
@@ -575,7 +575,7 @@ namespace SearchMusic
         /// </summary>
         protected override void InsertItem(int index, object item)
         {
-            if (index == 0 && pinnendItem != null && pinnendItem != item)
+            if (index == 0 && pinnedItem != null && pinnedItem != item)
                 index = 1;
             base.InsertItem(index, item);
         }
@@ -585,9 +585,9 @@ namespace SearchMusic
         /// </summary>
         protected override void MoveItem(int oldIndex, int newIndex)
         {
-            if (oldIndex == 0 && pinnendItem != null)
+            if (oldIndex == 0 && pinnedItem != null)
                 return;
-            if (newIndex == 0 && pinnendItem != null)
+            if (newIndex == 0 && pinnedItem != null)
                 newIndex = 1;
             base.MoveItem(oldIndex, newIndex);
         }
@@ -597,7 +597,7 @@ namespace SearchMusic
         /// </summary>
         protected override void RemoveItem(int index)
         {
-            if (index > 0 || pinnendItem == null)
+            if (index > 0 || pinnedItem == null)
                 base.RemoveItem(index);
         }
 
@@ -606,7 +606,7 @@ namespace SearchMusic
         /// </summary>
         protected override void SetItem(int index, object item)
         {
-            if (index > 0 || pinnendItem == null)
+            if (index > 0 || pinnedItem == null)
                 base.SetItem(index, item);
         }
     }

@@ -153,14 +153,12 @@ namespace SearchMusic
 
         public bool Record(IList<SearchResultData> searchResults)
         {
-            AlternativeQualityFormat qualityFormat = null;
-            return startRecord(searchResults, false, qualityFormat);
+            return startRecord(searchResults, false, qualityFormat: null);
         }
 
         public bool RecordAsAudio(IList<SearchResultData> searchResults)
         {
-            AlternativeQualityFormat qualityFormat = null;
-            return startRecord(searchResults, true, qualityFormat);
+            return startRecord(searchResults, true, qualityFormat: null);
         }
 
         public bool RecordVideoInSpecificFormat(IList<SearchResultData> searchResults, AlternativeQualityFormat qualityFormat)
@@ -280,7 +278,7 @@ namespace SearchMusic
                     // If loading threw, the exception is logged here and the info is stored as not loaded.
                     try
                     {
-                        var resultTask = await tcs.Task;
+                        await tcs.Task;
                     }
                     catch (Exception ex)
                     {

@@ -57,9 +57,9 @@ namespace SearchMusic
 
             isRankedViewAutoplayEnabled = CSearchMusicConfig.Instance.IsRankedViewAutoplayEnabled;
             isBest_or_All = CSearchMusicConfig.Instance.IsBestOnly;
-            // The config stores only a hit-order flag: true maps to enum value 0 and false to
-            // value 1, so the order of SearchResultsSortMethod members must not change.
-            currentSearchResultsSortMethod = (SearchResultsSortMethod)(CSearchMusicConfig.Instance.IsHitOrder ? 0 : 1);
+            // The config stores only a hit-order flag: true maps to byPopularity and false to
+            // byTitleAZ.
+            currentSearchResultsSortMethod = CSearchMusicConfig.Instance.IsHitOrder ? SearchResultsSortMethod.byPopularity : SearchResultsSortMethod.byTitleAZ;
             ShowResultList = true;
             DoNotStartAutoPlay = false;
 

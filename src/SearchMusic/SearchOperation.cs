@@ -613,7 +613,7 @@ namespace SearchMusic
 
                     foreach (SearchResultData item in groupItem.SearchResults) {
                         if (item != null) {
-                            this.actionUpdateWishedState.Invoke((IWishableItem) item);
+                            this.actionUpdateWishedState.Invoke(item);
                         }
                     }
 
@@ -737,8 +737,6 @@ namespace SearchMusic
         /// </summary>
         private Object ReplaceGroupItem(ListItem groupItem, bool hasMoreAvailable)
         {
-            Object diplayOrNull = null;
-
             if (groupItem == null) {
                 Logger.Instance().WriteLog(LogLevels.logERROR,
                     this.mySearchLogId + " UNEXPECTED error: ReplaceGroupItem: NULL Track");
@@ -839,7 +837,7 @@ namespace SearchMusic
                 }
             }
 
-            return diplayOrNull;
+            return null;
         }
 
         /// <summary>
@@ -887,9 +885,8 @@ namespace SearchMusic
 
         private SearchMusicItemBase GetItemFromVisibleList(int itemID)
         {
-            SearchMusicItemBase item = this.visibleListBoxItems.OfType<SearchMusicItemBase>()
+            return this.visibleListBoxItems.OfType<SearchMusicItemBase>()
                 .FirstOrDefault(itm => itm.ListItemData.itemID == itemID);
-            return item;
         }
 
         private SearchMusicGroupBase GetGroupFromVisibleList(int groupID)
@@ -912,7 +909,7 @@ namespace SearchMusic
 		/// </summary>
 		private int GetGroupIndexToInsertInVisibleList(int? predecessorItemID)
         {
-            int startvisibleListBoxItems = 0;
+            int insertIndex = 0;
             if (predecessorItemID != null && predecessorItemID.HasValue)
             {
                 int predecessorIndex = visibleListBoxItems.OfType<SearchMusicItemBase>().ToList()
@@ -921,17 +918,17 @@ namespace SearchMusic
      
                 if (predecessorIndex >= 0)
                 {
-                    startvisibleListBoxItems = predecessorIndex;
+                    insertIndex = predecessorIndex;
 
                     // Now find the appropriate index for search result ... can not insert between search result and associated TRACK group
                     // because the group after the search result item is supposed to be NEW track
 
-                    startvisibleListBoxItems++; // not if found, just in case TRACK with search result is last one - continue after that
+                    insertIndex++; // not if found, just in case TRACK with search result is last one - continue after that
 
-                    for (; startvisibleListBoxItems < visibleListBoxItems.Count; startvisibleListBoxItems++)
+                    for (; insertIndex < visibleListBoxItems.Count; insertIndex++)
                     {
                         // This cast assumes every row from here on is a SearchMusicItemBase.
-                        if ((visibleListBoxItems[startvisibleListBoxItems] as SearchMusicItemBase).ListItemData.groupID != predecessorItemID.Value)
+                        if ((visibleListBoxItems[insertIndex] as SearchMusicItemBase).ListItemData.groupID != predecessorItemID.Value)
                         {
                             break;
                         }
@@ -951,7 +948,7 @@ namespace SearchMusic
                 }
             }
 
-            return startvisibleListBoxItems;
+            return insertIndex;
         }
 		
         private void InsertData(SearchMusicItemBase itm, int index)
@@ -980,8 +977,7 @@ namespace SearchMusic
 
             if (insertIndex < 0)
             {
-                CacheGroupItem cacheItem = new CacheGroupItem(groupItem, predecessorItemID);
-                this._cachedGroup.Add(cacheItem);
+                this._cachedGroup.Add(new CacheGroupItem(groupItem, predecessorItemID));
 
                 return;
             }
@@ -1017,8 +1013,7 @@ namespace SearchMusic
                     // NOT inserting group which is empty - since it should be together with the image, so until
                     // we get the image - we will not show Group item (for instance, for InP)
 
-                    CacheGroupItem cacheItem = new CacheGroupItem(groupItem, predecessorItemID);
-                    this._cachedGroup.Add(cacheItem);
+                    this._cachedGroup.Add(new CacheGroupItem(groupItem, predecessorItemID));
                 }
                 else if (groupItem.SearchResults.Count == 1)
                 {
@@ -1324,7 +1319,7 @@ namespace SearchMusic
         {
             int? showMoreLimitUsedInCase = null; // for default
             if (this.isBestOnlyMode) {
-                showMoreLimitUsedInCase = (int) SearchOperation.MAX_SHOWMORE_RESULTS_BESTONLY_MODE;
+                showMoreLimitUsedInCase = SearchOperation.MAX_SHOWMORE_RESULTS_BESTONLY_MODE;
             }
 
             SearchResultsAPI apiCall = SearchResultsAPI.additionalSearchResults(

@@ -252,10 +252,10 @@ namespace SearchMusic
 		/// Expanding or collapsing also toggles the group's "show less" button, which changes this
 		/// item's rating visibility.
 		/// </summary>
-		public void ParentGroup_WasExtendedChanged(bool wasExtened)
+		public void ParentGroup_WasExtendedChanged(bool wasExpanded)
 		{
-			ParentGroup.WasExpanded = wasExtened;
-			ParentGroup.ShowLessBtnOnSameListItem = wasExtened;
+			ParentGroup.WasExpanded = wasExpanded;
+			ParentGroup.ShowLessBtnOnSameListItem = wasExpanded;
 			Notify("IsRaitingImageVisible");
 		}
 

@@ -76,9 +76,9 @@ namespace SearchMusic
         {
             if (albumData is TopHitsAlbum)
             {
-                Wishlist.ArtistWish iw = new Wishlist.ArtistWish(artistUid, artistName);
-                listViewResults.Add(new ListView_TopHitsItem(albumData, iw, false));
-                listViewResults.Add(new ListView_TopHitsItem(albumData, iw, true));
+                Wishlist.ArtistWish artistWish = new Wishlist.ArtistWish(artistUid, artistName);
+                listViewResults.Add(new ListView_TopHitsItem(albumData, artistWish, false));
+                listViewResults.Add(new ListView_TopHitsItem(albumData, artistWish, true));
             }
             else
             {

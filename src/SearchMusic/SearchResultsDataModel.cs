@@ -253,9 +253,7 @@ namespace SearchMusic
 
 		public bool ShowGenericRecordButton
 		{
-			// 0 is the first RecordChoiceType value; the generic button shows for it or when the
-			// selection cannot be recorded.
-			get { return RecordChoice == 0 || IsCurrentSelectionRecordable == false; }
+			get { return RecordChoice == RecordChoiceType.None || IsCurrentSelectionRecordable == false; }
 		}
 
 		public void UpdateSearchBtnText_for_ChartsTab(IList<SearchMusicItemBase> allSelected)

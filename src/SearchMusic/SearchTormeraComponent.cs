@@ -110,7 +110,7 @@ namespace SearchMusic
             string musicFolder = mediaManager.DeviceManager.PcDevice?.RootPath;
             if (!string.IsNullOrEmpty(musicFolder) && Directory.Exists(musicFolder))
             {
-                var scan = Task.Run(() => mediaDatabase.AddFolder(musicFolder, true)).ContinueWith(t =>
+                _ = Task.Run(() => mediaDatabase.AddFolder(musicFolder, true)).ContinueWith(t =>
                 {
                     if (t.IsFaulted)
                         Logger.Instance().WriteLog(LogLevels.Error, "SearchTormeraComponent: music folder scan failed: " + t.Exception?.GetBaseException().Message);

@@ -35,21 +35,21 @@ namespace SearchMusic
 			Year = track.year;
 
 			setAlbumCover(track.coverURL);
-			int iTmp;
+			int parsedTrackNumber;
 			// A missing or unparseable track number becomes -1, and numbers of 0 or below are
 			// never shown.
-			if (!int.TryParse(track.trackNr, out iTmp))
-				iTmp = -1;
+			if (!int.TryParse(track.trackNr, out parsedTrackNumber))
+				parsedTrackNumber = -1;
 
-			if (iTmp > 0)
+			if (parsedTrackNumber > 0)
 			{
 				// Pads to two digits, so track 7 becomes "07".
-				TrackNumber = string.Format("{0:00}", iTmp);
+				TrackNumber = string.Format("{0:00}", parsedTrackNumber);
 				IsTrackNumberVisible = showTrackNumber;
 			}
 
 			var prefixTrackNr = string.Empty;
-			if (showTrackNumber && iTmp > 0)
+			if (showTrackNumber && parsedTrackNumber > 0)
 				prefixTrackNr = TrackNumber + " ";
 
 			var prefixArtist = string.Empty;

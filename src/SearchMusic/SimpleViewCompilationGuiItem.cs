@@ -100,8 +100,7 @@ namespace SearchMusic
             string monthStr = null;
             if (!string.IsNullOrEmpty(CompilationName))
             {
-                var match = extractYearMonth.Match(CompilationName);
-                var yearMonth = match.Value;
+                var yearMonth = extractYearMonth.Match(CompilationName).Value;
                 if (!string.IsNullOrEmpty(yearMonth))
                 {
                     yearStr = yearMonth.Substring(0, 4);
