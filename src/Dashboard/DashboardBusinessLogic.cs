@@ -826,7 +826,7 @@ namespace Dashboard
 			List<ListItemBase> dataItems = new List<ListItemBase>();
 			// Tracks whether the previous server entry was a label, even when that entry gave no
 			// item. A separator is inserted before the first real item after a label.
-			bool isPresLabel = false;
+			bool isPreviousLabel = false;
 
 			foreach (ListItem listItem in listView.data)
 			{
@@ -853,12 +853,12 @@ namespace Dashboard
 
 				if(item != null)
                 {
-					if (isPresLabel && !isLabel)
+					if (isPreviousLabel && !isLabel)
 						dataItems.Add(new GlobalSeparatorItem());
 					dataItems.Add(item);
                 }
 
-				isPresLabel = isLabel;
+				isPreviousLabel = isLabel;
 			}
 			if (isDashboard) cachedDashboardDataItems = new List<ListItemBase>(dataItems);
 			return dataItems;

@@ -116,15 +116,15 @@ namespace Dialog_API
                 }
             }
 
-            HttpWebResponse responsee = null;
+            HttpWebResponse response = null;
             string content = null;
             if (request != null)
             {
                 try
                 {
-                    responsee = request.GetResponse() as HttpWebResponse;
+                    response = request.GetResponse() as HttpWebResponse;
 
-                    using (StreamReader sr = new StreamReader(responsee.GetResponseStream(), Encoding.UTF8))
+                    using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                     {
                         content = sr.ReadToEnd();
                         Logger.Instance().DialogAPILog(LogLevels.logVERBOSE, "Received: " + content);
@@ -132,14 +132,14 @@ namespace Dialog_API
                 }
                 catch (Exception ex)
                 {
-                    Logger.Instance().DialogAPILog(LogLevels.logERROR, string.Format("Cannot obtain DialogAPI server response for {0}; reason: {1}", callType.ToString(), ex.Message));
+                    Logger.Instance().DialogAPILog(LogLevels.logERROR, string.Format("Cannot obtain DialogAPI server response for {0}; reason: {1}", callType, ex.Message));
                 }
                 // Aborting after reading releases the connection even when GetResponse threw.
                 request.Abort();
             }
 
-            if(responsee != null)
-                responsee.Close();
+            if(response != null)
+                response.Close();
 
             lock (syncObject)
             {

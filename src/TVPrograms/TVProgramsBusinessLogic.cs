@@ -317,13 +317,13 @@ namespace TVPrograms
                 // Rows missing their programme or episode give null and are left out by the
                 // caller.
                 if (programListItem.latestEpisode != null && programListItem.program != null) {
-                    item = createProgramItem(listItem as ProgramListItem, displayItem, playItem, basePath, resource);
+                    item = createProgramItem(programListItem, displayItem, playItem, basePath, resource);
                 }
             }
             else if (listItem is EpisodeListItem) {
                 EpisodeListItem episodeListItem = listItem as EpisodeListItem;
                 if (episodeListItem.episode != null && episodeListItem.program != null) {
-                    item = createEpisodeItem(listItem as EpisodeListItem, displayItem, playItem, basePath, resource);
+                    item = createEpisodeItem(episodeListItem, displayItem, playItem, basePath, resource);
                 }
             }
             else if (listItem is EpisodeDetailListItem) {
@@ -416,9 +416,7 @@ namespace TVPrograms
 
         public void navigateInSameView(bool negateTwoColumnsFlag)
         {
-            TVProgramsAPI_ParametersData parametersData = getCurrentParametersData(negateTwoColumnsFlag);
-
-            startNewWorkerAsync(TVProgramsAPI.navigate(string.Empty, parametersData).Request);
+            startNewWorkerAsync(TVProgramsAPI.navigate(string.Empty, getCurrentParametersData(negateTwoColumnsFlag)).Request);
         }
 
         public void refreshCurrentView()
@@ -433,9 +431,7 @@ namespace TVPrograms
             {
                 isRefreshRequestInProgress = true;
 
-                TVProgramsAPI_ParametersData parametersData = getCurrentParametersData();
-
-                startNewWorkerAsync(TVProgramsAPI.refresh(parametersData).Request);
+                startNewWorkerAsync(TVProgramsAPI.refresh(getCurrentParametersData()).Request);
             }
         }
 
@@ -450,9 +446,7 @@ namespace TVPrograms
 
         public void navigateBack()
         {
-            TVProgramsAPI_ParametersData parametersData = getCurrentParametersData();
-
-            startNewWorkerAsync( TVProgramsAPI.navigateBack(parametersData).Request);
+            startNewWorkerAsync(TVProgramsAPI.navigateBack(getCurrentParametersData()).Request);
         }
 
         public void doServerRequest(ServerRequestType requestType, object parameter = null)
