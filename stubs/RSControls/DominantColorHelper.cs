@@ -66,7 +66,7 @@ namespace RSControls
                 if (!source.IsFrozen && !source.CheckAccess())
                 {
                     var original = source;
-                    source = (BitmapSource)original.Dispatcher.Invoke(new Func<BitmapSource>(() =>
+                    source = original.Dispatcher.Invoke(new Func<BitmapSource>(() =>
                     {
                         var copy = original.Clone();
                         copy.Freeze();

@@ -81,7 +81,7 @@ namespace TaskDialogInterop
         {
             var app = Application.Current;
             if (app != null && !app.Dispatcher.CheckAccess())
-                return (TaskDialogResult)app.Dispatcher.Invoke(new Func<TaskDialogResult>(() => ShowOnUiThread(options)));
+                return app.Dispatcher.Invoke(new Func<TaskDialogResult>(() => ShowOnUiThread(options)));
             return ShowOnUiThread(options);
         }
 

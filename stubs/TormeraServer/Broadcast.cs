@@ -433,8 +433,7 @@ namespace TormeraServer
 					el["breadcrumbs"] = crumbs;
 					return el;
 				}
-				JObject sp = J.O("jData.broadcast.tv.SingleProgramView", "data", jd.TvProgramItem(p), "breadcrumbs", crumbs, "isHome", false);
-				return sp;
+				return J.O("jData.broadcast.tv.SingleProgramView", "data", jd.TvProgramItem(p), "breadcrumbs", crumbs, "isHome", false);
 			}
 			if (kind == "episode")
 			{

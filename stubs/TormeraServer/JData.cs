@@ -1,5 +1,5 @@
 // Part of the Tormera server stand-in (see Program.cs): builds the JSON of the server's data model (the client's
-// jData classes). Every object carries "$type" with the full jData class name first, as notes/jdata.md agrees.
+// jData classes). Every object carries "$type" with the full jData class name first.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Replaces the server's data model library (jData): the base list item, list view and helpers of the
 // Tormera server's JSON answers. Plain data classes (public members, parameterless constructors) that the
-// JSON replacement builds from the server's answers ("$type" names the class, see notes/jdata.md).
+// JSON replacement builds from the server's answers ("$type" names the class).
 using System;
 using System.Collections.Generic;
 
