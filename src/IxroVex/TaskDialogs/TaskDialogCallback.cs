@@ -1,10 +1,5 @@
 namespace IxroVex.TaskDialogs
 {
-    public interface ITaskDialog
-    {
-        TaskDialogResult Show(TaskDialogOptions options);
-    }
-
     /// <summary>
     /// Receives TaskDialogNotificationArgs for each notification; TaskDialogNotificationType lists
     /// the kinds.
