@@ -115,6 +115,8 @@ namespace IxroVex.Tests
             Assert.Equal("Ad", ad.Title);
 
             var subtitle = new SubtitleFile { Name = "en", FilePath = Path.Combine(dir, "none.srt") };
+            // a decoded start of the track, replaced at once by the whole track: only the last text's items stay
+            subtitle.Text = "1\n00:00:01,000 --> 00:00:01,500\nstart\n";
             subtitle.Text = "1\n00:00:05,000 --> 00:00:06,000\nbefore\n\n2\n00:00:15,000 --> 00:00:16,000\ncut away\n\n3\n00:00:25,500 --> 00:00:26,000\nafter\n";
             Assert.True(editor.CutSubtitle(subtitle));
             subtitle.WaitForParsing();

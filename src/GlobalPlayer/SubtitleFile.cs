@@ -126,7 +126,8 @@ namespace GlobalPlayer
 
       private void StartParsing()
       {
-         parsingTask = Task.Run( () => Parse() );
+         // Parses run one after another, so waiting for the last one waits for all; readers wait for a whole list.
+         parsingTask = ( parsingTask ?? Task.CompletedTask ).ContinueWith( _ => { lock( Items ) Parse(); }, TaskScheduler.Default );
       }
 
       private void Parse()
@@ -180,24 +181,27 @@ namespace GlobalPlayer
 
       public Item GetSubtitleItem( double time )
       {
-         if( lastValidIndex >= 0 && lastValidIndex < Items.Count && Items[ lastValidIndex ].Contains( time ) )
-            return Items[ lastValidIndex ];
-
-         var start = lastValidIndex + 1;
-         if( 0 <= start && start < Items.Count && Items[ start ].Contains( time ) )
+         lock( Items )
          {
-            lastValidIndex = start;
-            return Items[ start ];
-         }
+            if( lastValidIndex >= 0 && lastValidIndex < Items.Count && Items[ lastValidIndex ].Contains( time ) )
+               return Items[ lastValidIndex ];
 
-         var index = Items.FindIndex( i => i.Contains( time ) );
-         if( index >= 0 )
-         {
-            lastValidIndex = index;
-            return Items[ index ];
-         }
+            var start = lastValidIndex + 1;
+            if( 0 <= start && start < Items.Count && Items[ start ].Contains( time ) )
+            {
+               lastValidIndex = start;
+               return Items[ start ];
+            }
 
-         return null;
+            var index = Items.FindIndex( i => i.Contains( time ) );
+            if( index >= 0 )
+            {
+               lastValidIndex = index;
+               return Items[ index ];
+            }
+
+            return null;
+         }
       }
 
       public async Task<bool> LoadAsync( CancellationToken cancellationToken, bool decodeWholeFile, bool force = false )
