@@ -360,16 +360,16 @@ namespace IxroVex
             {
                 MUAlgorithmSuportingPoints mid = pointsMid[i];
                 MUAlgorithmSuportingPoints combined = new MUAlgorithmSuportingPoints();
-                // Rows and importance entries are paired purely by index. The Less and More tables
-                // must therefore have at least as many rows, and rows at least as long, as the mid
-                // table, or this throws.
-                MUAlgorithmSuportingPoints loop = Parent.VisibilityFactor > 0 ? pointsMore[i] : pointsLess[i];
+                // Rows and importance entries are paired purely by index. A row or entry that the
+                // Less or More table lacks (after a text edit of the mid table) keeps the mid value.
+                List<MUAlgorithmSuportingPoints> loopList = Parent.VisibilityFactor > 0 ? pointsMore : pointsLess;
+                MUAlgorithmSuportingPoints loop = i < loopList.Count ? loopList[i] : mid;
 
                 combined.ZoomLevel = mid.ZoomLevel;
                 for (int j = 0; j < mid.ImportanceList.Count; j++)
                 {
                     KeyValuePair<int, double> og = mid.ImportanceList[j];
-                    KeyValuePair<int, double> lp = loop.ImportanceList[j];
+                    KeyValuePair<int, double> lp = j < loop.ImportanceList.Count ? loop.ImportanceList[j] : og;
 
                     // Mixes each mid threshold with the Less or More table, chosen by the sign of
                     // VisibilityFactor, with weight |factor|/10. Example: factor -3 gives 0.7*mid
