@@ -186,7 +186,7 @@ namespace IxroVex
                 int countIndex = partLength - 1;
                 bool foundAtLeastOnce = false;
                 long foundPos = reader.BaseStream.Position;
-                while (reader.BaseStream.Position >= 0 && wasNotCanceled)
+                while (reader.BaseStream.Position > 0 && wasNotCanceled)
                 {
                     // Each step moves back one byte, reads it, and moves back again, so Position
                     // ends up pointing at the byte just compared.
