@@ -429,15 +429,17 @@ namespace SearchMusic
             if (worker.CancellationPending) {
                 Logger.Instance().WriteLog(LogLevels.logINFO, this.mySearchLogId + " Search was cancelled BEFORE results arrived");
                 e.Cancel = true;
+                // The server cancel needs the revision of the search that was started.
+                if (searchResultsAPI.Response is TrackSearchResults cancelledResults)
+                    this.initialRevision = cancelledResults.revision;
+                this.searchRequestSent.Set();
                 return;
             }
 
             TrackSearchResults srOrNull = searchResultsAPI.Response as TrackSearchResults;
 
             // Signalled only after the response arrived, so a waiting cancel worker sees the
-            // revision from this response. On a cancel that happens while the response is pending,
-            // the method returns above without setting it, and the waiters fall back to the 5 s
-            // timeout.
+            // revision from this response (on a cancel while it was pending, above).
             this.searchRequestSent.Set();
 
             Logger.Instance().WriteLog(LogLevels.logDEBUG, string.Format(
@@ -1084,6 +1086,8 @@ namespace SearchMusic
                 if (groupItem != null)
                 {
                     this.BuildSearchResult(searchResultOrLocalTrack, groupItem);
+                    // Shown now (InsertGroupItem holds it back again if it still has no place).
+                    this._cachedGroup.Remove(cacheItem);
                     InsertGroupItem(groupItem, cacheItem.predecessorID);
                     return;
                 }
