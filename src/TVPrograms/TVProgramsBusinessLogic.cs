@@ -49,16 +49,16 @@ namespace TVPrograms
 
         public void startNewWorkerAsync(DoWorkEventHandler eventHandler)
         {
-            // The old worker is only asked to cancel and is replaced at once, so its completion
-            // can still arrive and call updateData later.
+            // The old worker is only asked to cancel and is replaced at once; its completion can
+            // still arrive later, and onNavigateDone drops it.
             if (_worker.IsBusy) {
                 _worker.CancelAsync();
             }
             _worker = new BackgroundWorker();
             _worker.WorkerSupportsCancellation = true;
             _worker.DoWork += eventHandler;
-            // Every finished request goes through onNavigateDone, which sends the result to
-            // updateData on the UI thread.
+            // Every finished request goes through onNavigateDone, which sends the current
+            // worker's result to updateData on the UI thread.
             _worker.RunWorkerCompleted += onNavigateDone;
             _worker.RunWorkerAsync();
         }
@@ -66,8 +66,9 @@ namespace TVPrograms
         private void onNavigateDone(object sender, RunWorkerCompletedEventArgs e)
         {
             // The result arrives off the UI thread, so the model is updated through the
-            // dispatcher.
-            UIDispatcher.BeginInvoke(() => updateData(e.Error == null && !e.Cancelled ? e.Result : null));
+            // dispatcher. A request that a newer one replaced is dropped, so it cannot overwrite
+            // the newer view.
+            UIDispatcher.BeginInvoke(() => { if (sender == _worker) updateData(e.Error == null && !e.Cancelled ? e.Result : null); });
         }
 
         #region SingleProgramView / SingleEpisodeView
