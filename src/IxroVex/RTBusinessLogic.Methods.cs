@@ -633,8 +633,8 @@ namespace IxroVex
 					if (response.Data != null)
 					{					
 						var lst = (System.Linq.Enumerable.OfType<RTListItem>(response.Data)).ToList();					
-						// Replace events held back for this revision are applied to a local copy
-						// only; the lists built below come again from response.Data.
+						// Replace events held back for this revision are applied to a local copy;
+						// the lists built below come again from response.Data.
 						this.ApplyStoredReplaceItemsForCurrentView(lst, revision, resource);
 						// The replacements go back into the answer, whose lists are built below.
 						for (int i = 0, k = 0; i < response.Data.Count; i++) if (response.Data[i] is RTListItem) response.Data[i] = lst[k++];
