@@ -358,6 +358,15 @@ namespace IxroVex.Tests
                 Assert.True(new FileInfo(file).Length < raw); // cut down to the realigned positions
                 Assert.Equal(Convert.FromBase64String(begin), File.ReadAllBytes(file).Take(16));
                 manager.Stop();
+
+                // a recorded file that is still empty: no positions are found, and the file is left free for its writer
+                File.WriteAllBytes(file, new byte[0]);
+                var empty = new TrackCutRealignamentTask(file, new jData.events.TrackFingerprintRealignment {
+                    positionBegin = new jData.broadcaststream.StreamPosition { characteristicSequence = begin },
+                    positionEnd = new jData.broadcaststream.StreamPosition { characteristicSequence = end } });
+                Until(() => empty._jobsDone, done => done, 10);
+                Assert.Equal(new long[] { -1, -1 }, new[] { empty._startIndex, empty._endIndex });
+                new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             }
         }
 
