@@ -364,7 +364,7 @@ namespace IxroVex.Tests
                 var empty = new TrackCutRealignamentTask(file, new jData.events.TrackFingerprintRealignment {
                     positionBegin = new jData.broadcaststream.StreamPosition { characteristicSequence = begin },
                     positionEnd = new jData.broadcaststream.StreamPosition { characteristicSequence = end } });
-                Until(() => empty._jobsDone, done => done, 10);
+                Assert.True(Until(() => empty._jobsDone, done => done, 10));
                 Assert.Equal(new long[] { -1, -1 }, new[] { empty._startIndex, empty._endIndex });
                 new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             }
